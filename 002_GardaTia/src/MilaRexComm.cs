@@ -2268,7 +2268,7 @@ namespace GardaTia
             {
                 emvCallback.pin_pinMode = (EMV_PIN_MODE)(buffer[8 + indexShift]);
                 int index = 9 + indexShift;
-                if (emvCallback.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_OFF)
+                if (emvCallback.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_CANCEL)
                 {
                     emvCallbackContinueWhenNoResponse();
                     if (emvCallback.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_OFFLINE)

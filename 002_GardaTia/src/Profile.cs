@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Windows.Devices.Enumeration;
-using Windows.Devices.Usb;
 using Windows.Devices.SerialCommunication;
 
 namespace GardaTia {

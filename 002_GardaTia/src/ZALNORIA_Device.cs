@@ -4,9 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
-using MilaRexCommunication;
 using System.Resources;
-using Windows.ApplicationModel.Resources;
 using System.Threading;
 
 namespace GardaTia

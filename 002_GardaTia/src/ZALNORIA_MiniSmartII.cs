@@ -1,7 +1,5 @@
-using Windows.UI.Core;
 using System;
 using System.Threading;
-using Windows.Storage.Streams;
 
 namespace GardaTia
 {

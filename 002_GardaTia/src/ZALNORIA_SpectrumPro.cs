@@ -1,4 +1,3 @@
-using Windows.UI.Core;
 using System;
 using System.Threading;
 

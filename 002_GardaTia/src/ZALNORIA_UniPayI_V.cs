@@ -1,7 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Windows.Storage;
-using Windows.System.RemoteSystems;
 using static GardaTia.ZALNORIA_Device;
 
 

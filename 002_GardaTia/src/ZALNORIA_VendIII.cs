@@ -2,8 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Timers;
-using Windows.Storage;
-using Windows.System.RemoteSystems;
 using static GardaTia.ZALNORIA_Device;
 
 namespace GardaTia

@@ -1,8 +1,6 @@
 using System;
 using System.Threading;
 using System.Timers;
-using Windows.Storage;
-using Windows.System.RemoteSystems;
 using static GardaTia.ZALNORIA_Device;
 
 

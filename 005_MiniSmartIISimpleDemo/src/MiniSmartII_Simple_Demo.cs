@@ -74,12 +74,12 @@ namespace MiniSmartII_Simple_Demo
                             displayCardData(cardData);
                         }
                         break;
-                    case DeviceState.Send:
+                    case DeviceState.DataSent:
                         // Each traffic entry is prefixed with local time, for example
                         // "14:03:07.125 IN: 0A1B".
                         SetOutputTextLog(GetTimestamp() + " IN: " + Common.getHexStringFromBytes(data));
                         break;
-                    case DeviceState.Recv:
+                    case DeviceState.DataReceived:
                         SetOutputTextLog(GetTimestamp() + " OUT: " + Common.getHexStringFromBytes(data));
                         break;
                     case DeviceState.CommandTimeout:
@@ -100,7 +100,7 @@ namespace MiniSmartII_Simple_Demo
                     case DeviceState.TransactionCancelled:
                         SetOutputText("Callback:TransactionCancelled\n");
                         break;
-                    case DeviceState.EMVTimeout:
+                    case DeviceState.DeviceTimeout:
                         SetOutputText("Callback:EMVTimeout\n");
                         break;
                     case DeviceState.TransactionFailed:
@@ -113,11 +113,11 @@ namespace MiniSmartII_Simple_Demo
                         // otherwise ignored.
                         if (emvCallback.callbackType == EMV_CALLBACK_TYPE.EMV_CALLBACK_TYPE_LCD)
                         {
-                            if (emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_CLEAR_DISPLAY)
+                            if (emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CLEAR_SCREEN)
                             {
                                 SetOutputText("LCD Callback:Clear LCD Screen\n");
                             }
-                            else if (emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_SHOW_MESSAGE_ALERT)
+                            else if (emvCallback.lcd_displayMode == EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MESSAGE)
                             {
                                 SetOutputText("LCD Callback:Display Message\n");
                             }
@@ -141,11 +141,11 @@ namespace MiniSmartII_Simple_Demo
 
             // A PIN event prints only its KSN and PIN block. outputText stays empty, and the final
             // SetOutputText still appends a blank line.
-            if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_PIN_DATA)
+            if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA)
             {
                 SetOutputText("PIN Data received:\r\nKSN: " + cardData.pin_KSN + "\r\nPINBLOCK: " + cardData.pin_pinblock + "\r\n");
             } else {
-                if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_MSR_DATA)
+                if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA)
                 {
                     // This line is written before the rest of the card data. The raw bytes become
                     // uppercase hex with no separators, so {0x0A, 0xFF} prints as "0AFF".
@@ -275,39 +275,39 @@ namespace MiniSmartII_Simple_Demo
                 {
                     outputText += "Extended Field Bytes: " + Common.getHexStringFromBytes(cardData.msr_extendedField) + "\r\n";
                 }
-                if (cardData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TDES)
+                if (cardData.msr_captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES)
                 {
                     outputText += "Encryption Type: TDES\r\n";
                 }
-                if (cardData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_AES)
+                if (cardData.msr_captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES)
                 {
                     outputText += "Encryption Type: AES\r\n";
                 }
-                if (cardData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_NONE)
+                if (cardData.msr_captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE)
                 {
                     outputText += "Encryption Type: NONE\r\n";
                 }
                 // The key variant is shown only for encrypted captures. Variants other than DATA
                 // and PIN add no line.
-                if (cardData.captureEncryptType != CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_NONE)
+                if (cardData.msr_captureEncryptType != CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE)
                 {
-                    if (cardData.msr_keyVariantType == KEY_VARIANT_TYPE.DATA)
+                    if (cardData.msr_keyVariantType == KEY_VARIANT_TYPE.KEY_VARIANT_TYPE_DATA)
                     {
                         outputText += "Key Type: Data Variant\r\n";
                     }
-                    else if (cardData.msr_keyVariantType == KEY_VARIANT_TYPE.PIN)
+                    else if (cardData.msr_keyVariantType == KEY_VARIANT_TYPE.KEY_VARIANT_TYPE_PIN)
                     {
                         outputText += "Key Type: PIN Variant\r\n";
                     }
                 }
                 
-                if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EMV_DATA)
+                if (cardData.Event == EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA)
                 {
                     // Here the capture type is repeated for encrypted non-contactless EMV data.
                     // Any type other than TDES is printed as AES.
-                    if (cardData.isCTLS != 1 && cardData.captureEncryptType != CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_NONE)
+                    if (cardData.isCTLS != 1 && cardData.msr_captureEncryptType != CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE)
                     {
-                        outputText += "Capture Encrypt Type: " + (cardData.captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TDES ? "TDES" : "AES") + "\r\n";
+                        outputText += "Capture Encrypt Type: " + (cardData.msr_captureEncryptType == CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES ? "TDES" : "AES") + "\r\n";
                     }
                     // Result codes not listed add no line.
                     switch (cardData.emv_resultCode)
