@@ -917,6 +917,8 @@ namespace MiniSmartII_device
         /// </summary>
         static string postURL(string url)
         {
+            string rki = Environment.GetEnvironmentVariable("MINISMARTII_RKI_URL");
+            if (rki != null) url = new Uri(new Uri(rki), new Uri(url).PathAndQuery).AbsoluteUri;
             HttpClient http = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), url);
 
