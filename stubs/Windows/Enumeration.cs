@@ -4,6 +4,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Windows.Foundation;
 
 namespace Windows.Devices.Enumeration
@@ -24,6 +25,9 @@ namespace Windows.Devices.Enumeration
         internal readonly string[] Selectors;
         internal readonly IDeviceLink Link;
         internal readonly string PortName;
+
+        // Starts the MiniSmart II reader stand-in, which plugs itself in when its settings file exists.
+        static DeviceInformation() { RuntimeHelpers.RunClassConstructor(typeof(StandIn.MiniSmartIIReader).TypeHandle); }
 
         internal DeviceInformation(string id, string portName, IDeviceLink link, params string[] selectors)
         {
