@@ -21,9 +21,14 @@ namespace GardaTia
         ZALNORIA_DEVICE_VENDI = 12,
         ZALNORIA_DEVICE_L100 = 13,
         ZALNORIA_DEVICE_VENDIII = 14,
+        ZALNORIA_DEVICE_P3 = 15,
+        ZALNORIA_DEVICE_UPT = 16,
+        ZALNORIA_DEVICE_AUGUSTA_SP = 17,
+        ZALNORIA_DEVICE_AUGUSTA_MSR = 18,
+        ZALNORIA_DEVICE_AUGUSTA_MSR_AUDIO = 19,
 
         /// <summary>
-        /// COUNT must stay last. It equals the number of readers (15) only while values run from 0
+        /// COUNT must stay last. It equals the number of readers (20) only while values run from 0
         /// without gaps, so any new reader goes above it.
         /// </summary>
         COUNT

@@ -787,14 +787,14 @@ namespace GardaTia
                         Char[] sep1 = { '_' };
                         string[] parts1 = temp.Split(sep1);
                         int index1 = 0;
-                        // For a three-part name the type suffix is the third part; otherwise it is
-                        // the second. For example, "A_B_C" gives type "A_B_C.MilaRex_C", and
-                        // "A_B" gives "A_B.MilaRex_B".
-                        if (parts1.Length == 3)
+                        // The type is named as executeDLL finds it, without "_UWP": the suffix is
+                        // the third part of a four-part name, otherwise the second. For example,
+                        // "A_B_C_UWP" gives "A_B_C.MilaRex_C", and "A_B_UWP" gives "A_B.MilaRex_B".
+                        if (parts1.Length == 4)
                         {
                             index1 = 1;
                         }
-                        MethodInfo myMethod1 = _dll.GetType(temp + ".MilaRex_" + parts1[1 + index1]).GetMethod("DLL_Version");
+                        MethodInfo myMethod1 = _dll.GetType(temp.Substring(0, temp.Length - 4) + ".MilaRex_" + parts1[1 + index1]).GetMethod("DLL_Version");
                         object[] parameters1 = new object[] { };
                         string result1 = (string)myMethod1.Invoke(null, parameters1);
                         _dllVersions.Add(result1);
@@ -935,8 +935,8 @@ namespace GardaTia
             {
                 return;
             }
-            // The type name here includes "_UWP", which differs from the name used by executeDLL.
-            Type _type = _assembly.GetType(Profile.dllType() + "_" + parts[0] + "_UWP.MilaRex_" + parts[0]);
+            // The type name here is the one executeDLL uses.
+            Type _type = _assembly.GetType(Profile.dllType() + "_" + parts[0] + ".MilaRex_" + parts[0]);
             if (_type == null)
             {
                 return;

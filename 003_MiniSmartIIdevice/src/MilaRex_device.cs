@@ -107,7 +107,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, encrypted, 1500);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -135,7 +135,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, encrypted, 1500);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -152,11 +152,11 @@ namespace MiniSmartII_device
                 }
                 else if (response.Length == 2 && response[0] == 0x15)
                 {
-                    // A 2-byte 0x15 reply has only one error byte, which is added to the base
-                    // error value.
-                    return RETURN_CODE.ERROR_ERROR_RESPONSE_MESSAGE + response[1];
+                    // A 2-byte 0x15 reply has only one error byte, which is added to 0xC00, the
+                    // device status block of RETURN_CODE.
+                    return (RETURN_CODE)(0x0C00 + response[1]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             // Everything after the leading 0x06 is the version text as ASCII.
             byte[] response1 = new byte[response.Length-1];
@@ -183,13 +183,13 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -215,22 +215,22 @@ namespace MiniSmartII_device
             // The slot index must be 1 to 6 and the merchant ID must be non-empty.
             if (index < 1 || index > 6)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (merchantID == null || merchantID.Length == 0)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -252,18 +252,18 @@ namespace MiniSmartII_device
 
             if (index < 1 || index > 6)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -289,14 +289,14 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -351,14 +351,14 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -411,7 +411,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             // The timeout grows with the beep length: time is in tenths of a second, so time * 100
@@ -430,9 +430,9 @@ namespace MiniSmartII_device
                 }
                 else if (response.Length == 2 && response[0] == 0x15)
                 {
-                    return RETURN_CODE.ERROR_ERROR_RESPONSE_MESSAGE + response[1];
+                    return (RETURN_CODE)(0x0C00 + response[1]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }  
@@ -447,7 +447,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response1, true);
@@ -464,9 +464,9 @@ namespace MiniSmartII_device
                 }
                 else if (response1.Length == 2 && response1[0] == 0x15)
                 {
-                    return RETURN_CODE.ERROR_ERROR_RESPONSE_MESSAGE + response1[1];
+                    return (RETURN_CODE)(0x0C00 + response1[1]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             byte[] response2 = new byte[response1.Length - 1];
             for (int i = 0; i < response1.Length - 1; i++)
@@ -492,18 +492,18 @@ namespace MiniSmartII_device
             // before anything is sent.
             if (UID.Length != 16)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             if (keyType < 0 || keyType > 2)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             byte[] response = new byte[1];
             byte[] cmd = new byte[1];
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             return retCode;
@@ -544,7 +544,7 @@ namespace MiniSmartII_device
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                 ZALNORIA_Device.firmwareUpdate = false;
                 return;
             }
@@ -556,14 +556,14 @@ namespace MiniSmartII_device
                 }
                 else
                 {
-                    retCode = RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                    retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                 ZALNORIA_Device.firmwareUpdate = false;
                 return;
             }
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, RETURN_CODE.RETURN_CODE_FIRMWARE_UPDATE_LOADER_INIT);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             // i counts chunks already sent; after the loop it equals chunkLen, so the partial
             // chunk below starts at offset 256 + chunkLen * 4096.
             int i = 0;
@@ -583,21 +583,21 @@ namespace MiniSmartII_device
                 retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 // A communication error is retried up to three more times, four tries in all. Any
                 // other error code ends the update at once.
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
@@ -612,16 +612,16 @@ namespace MiniSmartII_device
                     }
                     else
                     {
-                        retCode = RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                        retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
 
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
                 // Sent after each accepted chunk so the callback can show progress as ackResult[0]
                 // of ackResult[1].
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, RETURN_CODE.RETURN_CODE_FIRMWARE_UPDATE_LOADER_INIT);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             }
             if (lastChunkLen > 0)
             {
@@ -641,21 +641,21 @@ namespace MiniSmartII_device
                 cmd[7] = (byte)(lastChunkLen & 0xff);
                 cmd[8] = (byte)(lastChunkLen >> 8 & 0xff);
                 retCode = MilaRexComm.sendCommand(cmd, ref response, true);
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
-                if (retCode == RETURN_CODE.ERROR_COMMUNICATION)
+                if (retCode == RETURN_CODE.RETURN_CODE_ERR_DISCONNECT)
                 {
                     retCode = MilaRexComm.sendCommand(cmd, ref response, true);
                 }
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
@@ -667,18 +667,18 @@ namespace MiniSmartII_device
                     }
                     else
                     {
-                        retCode = RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                        retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
 
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, RETURN_CODE.RETURN_CODE_FIRMWARE_UPDATE_LOADER_INIT);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             }
             // Reported before the final command so the callback knows all chunks are sent and the
             // device is now checking the image.
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, RETURN_CODE.RETURN_CODE_FIRMWARE_UPDATE_LOADER_VERIFY);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE);
             cmd = Common.getByteArray(deviceType + "46" + "8200" + "00");
             // This final step is given 10 seconds to answer, longer than the default used for the
             // chunks.
@@ -693,10 +693,10 @@ namespace MiniSmartII_device
                 }
                 else
                 {
-                    retCode = RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                    retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_SRED_USB, ackResult, retCode);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
             ZALNORIA_Device.firmwareUpdate = false;
         }
 
@@ -715,7 +715,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);           
@@ -731,7 +731,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -766,7 +766,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -781,7 +781,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -825,7 +825,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, encrypted);
@@ -840,7 +840,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, encrypted);
@@ -854,7 +854,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -868,7 +868,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -886,7 +886,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -901,7 +901,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             // The device nonce is the 16 bytes at offset 8 of the reply, so the reply must be at
@@ -942,7 +942,7 @@ namespace MiniSmartII_device
             retValue = ZALNORIA_Device.sharedController.config_getSerialNumber(ref response);
             if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             // The serial number and version are taken from MilaRexComm._lastResponse, the raw bytes
@@ -951,7 +951,7 @@ namespace MiniSmartII_device
             retValue = ZALNORIA_Device.sharedController.device_getFirmwareVersion(ref response);
             if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
 
             String version = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
@@ -968,7 +968,7 @@ namespace MiniSmartII_device
             retValue = device_sendDataCommand(getJsonValue(responseURL, "Command"), false, ref dataResponse);
             if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             // Read right after the device command, before any other call can overwrite the last
@@ -985,7 +985,7 @@ namespace MiniSmartII_device
             retValue = device_sendDataCommand(getJsonValue(responseURL, "Command4"), false, ref dataResponse);
             if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
                      
             String response4 = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
@@ -1002,7 +1002,7 @@ namespace MiniSmartII_device
             retValue = device_sendDataCommand(getJsonValue(responseURL, "Command5"), false, ref dataResponse);
             if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             String response5 = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
@@ -1033,7 +1033,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1049,7 +1049,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             status = new byte[6];
@@ -1064,7 +1064,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1079,7 +1079,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             byte[]  response1 = new byte[response.Length - 1];
             for (int i = 0; i < response.Length-1; i++)
@@ -1112,7 +1112,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1126,7 +1126,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -1154,7 +1154,7 @@ namespace MiniSmartII_device
             cmd = Common.getByteArray("785301500806" + currentTime + "00");
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1168,7 +1168,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -1226,7 +1226,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1242,7 +1242,7 @@ namespace MiniSmartII_device
             }
             else
             {
-                retCode = RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 return retCode;
             }
 
@@ -1264,7 +1264,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             // While the comm object is listening for an EMV transaction, the command is put into
@@ -1292,7 +1292,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1302,7 +1302,7 @@ namespace MiniSmartII_device
 
             if (response.Length == 1 && response[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (response[11] != 0x00)
             {
@@ -1326,7 +1326,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true, 2000);
@@ -1359,7 +1359,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref data, true /*encrypted*/);
@@ -1369,7 +1369,7 @@ namespace MiniSmartII_device
             }
             if (data.Length == 1 && data[0] == 0x00)
             {
-                return RETURN_CODE.ERROR_COMMUNICATION;
+                return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
             else if (data[11] != 0x00)
             {
@@ -1390,7 +1390,7 @@ namespace MiniSmartII_device
             
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1404,7 +1404,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             return retCode;
@@ -1414,13 +1414,13 @@ namespace MiniSmartII_device
         {
             if (frequency < 1000 || frequency > 20000)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;
             }
             // The duration must be 1 to 65525 and the frequency 1000 to 20000 Hz; values outside
             // are refused before anything is sent.
             if (duration < 1 || duration > 65525)
             {
-                return RETURN_CODE.ERROR_DATA_INVALID;            
+                return RETURN_CODE.RETURN_CODE_ERR_INVALID_PARAMETER;            
             }
 
             byte[] response = new byte[1];
@@ -1428,7 +1428,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -1453,7 +1453,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             return retCode;
@@ -1476,7 +1476,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -1499,7 +1499,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -1528,7 +1528,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -1543,7 +1543,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
 
@@ -1571,7 +1571,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
@@ -1586,7 +1586,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             status = new byte[response.Length-1];
@@ -1627,7 +1627,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1641,7 +1641,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -1658,7 +1658,7 @@ namespace MiniSmartII_device
 
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1672,7 +1672,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         }
@@ -1689,7 +1689,7 @@ namespace MiniSmartII_device
             cmd = Common.getByteArray("78" + "4649");
             if (cmd.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
@@ -1703,7 +1703,7 @@ namespace MiniSmartII_device
                 {
                     return (RETURN_CODE)((response[1] << 8) + response[2]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             return retCode;
         } 
@@ -1726,12 +1726,12 @@ namespace MiniSmartII_device
             // A null or empty command string is refused before any device traffic.
             if (cmd == null || cmd.Length == 0)
             {
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             cmd1 = Common.getByteArray(cmd);
             if (cmd1.Length < 1)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd1, ref response1, encrypted);
@@ -1750,9 +1750,9 @@ namespace MiniSmartII_device
                 else if (response1.Length == 2 && response1[0] == 0x15)
                 {
                     /* special case -- just an ACK NAK -- potentially gather info... */
-                    return RETURN_CODE.ERROR_ERROR_RESPONSE_MESSAGE + response1[1];
+                    return (RETURN_CODE)(0x0C00 + response1[1]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             // The caller gets the full raw reply, including the leading 0x06.
@@ -1783,7 +1783,7 @@ namespace MiniSmartII_device
 
             if (cmd1.Length < 2)
             {
-                return RETURN_CODE.ERROR_UNKNOWN;
+                return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd1, ref response1, encrypted);
@@ -1802,9 +1802,9 @@ namespace MiniSmartII_device
                 else if (response1.Length == 2 && response1[0] == 0x15)
                 {
                     /* special case -- just an ACK NAK -- potentially gather info... */
-                    return RETURN_CODE.ERROR_ERROR_RESPONSE_MESSAGE + response1[1];
+                    return (RETURN_CODE)(0x0C00 + response1[1]);
                 }
-                return RETURN_CODE.ERROR_RESPONSE_MESSAGE_LENGTH_TOO_SHORT;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             response = response1;

@@ -33,15 +33,15 @@ namespace MiniSmartII_parse
             }
             switch (resData[0])
             {
-                case (byte)0x80: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.ISO_ABA; break;
-                case (byte)0x81: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.AAMVA; break;
-                default: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.UNKNOWN; break;
+                case (byte)0x80: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_ISOABA; break;
+                case (byte)0x81: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_AAMVA; break;
+                default: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_UNKNOWN; break;
             }
             int australianBlock = 8;
-            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_3DES;
+            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
             if ((resData[5] & 0x10) == 0x10)
             {
-                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_AES;
+                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                 australianBlock = 16;
             }
             bool trailer = ((resData[1] & 0x40) == 0x40);
@@ -58,11 +58,11 @@ namespace MiniSmartII_parse
             {
                 cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_NOT_PRESENT;
             }
-            cData.msr_keyVariantType = GardaTia.KEY_VARIANT_TYPE.KEY_VARIANT_REQUEST;
+            cData.msr_keyVariantType = GardaTia.KEY_VARIANT_TYPE.KEY_VARIANT_TYPE_DATA;
 
             if ((resData[5] & 0x20) == 0x20)
             {
-                cData.msr_keyVariantType = GardaTia.KEY_VARIANT_TYPE.KEY_VARIANT_RESPONSE;
+                cData.msr_keyVariantType = GardaTia.KEY_VARIANT_TYPE.KEY_VARIANT_TYPE_PIN;
             }
 
             bool KSN = ((resData[6] & 0x80) == 0x80);
@@ -300,7 +300,7 @@ namespace MiniSmartII_parse
         } //parserEnhancedEncryptionMSRFormat()
         private static void parserPlaintextNGAMSRFormat(GardaTia.ZALNORIATransactionData cData, byte[] resData)
         {
-            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_NONE;
+            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
             if (!hasBytes(resData, 0, 9))
             {
                 return;
@@ -368,7 +368,7 @@ namespace MiniSmartII_parse
                     offset++;
                 }
             }
-            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
         }
         private static void parserUniPayEncryptionMSRFormat(GardaTia.ZALNORIATransactionData cData, byte[] resData)
         {
@@ -379,11 +379,11 @@ namespace MiniSmartII_parse
             }
             if ((resData[0] & 0x02) == 0x02)
             {
-                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_AES;
+                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
             }
             if ((resData[0] & 0x02) == 0)
             {
-                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_3DES;
+                cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
             }
             cData.msr_captureEncodeStatus = resData[5];
             int t1len = resData[6];
@@ -392,7 +392,7 @@ namespace MiniSmartII_parse
             char tflag1 = (char)resData[9];
             char tflag2 = (char)resData[10];
             int australianBlock = 8;
-            if (cData.msr_captureEncryptType == GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_AES)
+            if (cData.msr_captureEncryptType == GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES)
             {
                 australianBlock = 16;
             }
@@ -600,7 +600,7 @@ namespace MiniSmartII_parse
             if (resData.Length > 1 && resData[1] == (byte)0x25)
             {
                 string[] tracks = new string(ascTrackData).Split('?');
-                cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.ISO_ABA;
+                cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_ISOABA;
                 if (tracks.Count() > 0)
                 {
                     string track1 = tracks[0];
@@ -628,7 +628,7 @@ namespace MiniSmartII_parse
                         cData.msr_track3Length = cData.msr_track3.Length;
                         if (cData.msr_track3.StartsWith("%"))
                         {
-                            cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.AAMVA;
+                            cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_AAMVA;
                         }
                     }
                 }
@@ -636,7 +636,7 @@ namespace MiniSmartII_parse
         }
         private static bool processNotification(byte[] respI)
         {
-            GardaTia.EVENT_NOTIFICATION_Types notificationType = GardaTia.EVENT_NOTIFICATION_Types.NOTIFICATION_NONE;
+            GardaTia.EVENT_NOTIFICATION_Types notificationType = GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN;
             bool processed = GardaTia.Common.checkNotification(respI, ref notificationType);
 
             if (processed)
@@ -646,13 +646,13 @@ namespace MiniSmartII_parse
                 eventData.Notification = notificationType;
                 switch (notificationType)
                 {
-                    case GardaTia.EVENT_NOTIFICATION_Types.NOTIFICATION_NONE:
+                    case GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN:
                         break;
-                    case GardaTia.EVENT_NOTIFICATION_Types.NOTIFICATION_READER_RESET:
-                    case GardaTia.EVENT_NOTIFICATION_Types.NOTIFICATION_FIRMWARE_VERSION:
-                    case GardaTia.EVENT_NOTIFICATION_Types.NOTIFICATION_CARD_PRESENCE:
+                    case GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_ICC_Card_Not_Seated:
+                    case GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_ICC_Card_Seated:
+                    case GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_MSR_Swipe_Card:
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_NOTIFICATION, null, eventData, null, rt);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.Notification, null, eventData, null, rt);
                         break;
                     default:
                         break;
@@ -674,7 +674,7 @@ namespace MiniSmartII_parse
             {
                 return;//ignore SigCap start notifications
             }
-            if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+            if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
                 if (resData.Length > 12 && resData[10] == 0x61)
                 {
@@ -717,11 +717,11 @@ namespace MiniSmartII_parse
                         int len = resData[2] * 256 + resData[3];
                         if (resData.Length > (len + 5)) 
                         {
-                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             cData.msr_rawData = new byte[len];
                             Array.Copy(resData, 4, cData.msr_rawData, 0, len);
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
                             GardaTia.ZALNORIA_Device.cardSwiped = false;
                             GardaTia.ZALNORIA_Device.emvEvent = false;
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
@@ -732,7 +732,7 @@ namespace MiniSmartII_parse
             }
             if (GardaTia.ZALNORIA_Device.emvEvent)
             {
-                if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+                if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
                     if (resData.Length > 10)
                     {
@@ -745,8 +745,7 @@ namespace MiniSmartII_parse
                     }
                 }
             }
-            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2) ||
-                (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2_RS232))
+            if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
             {
                 GardaTia.ZALNORIA_Device.emvEvent = true;
                 GardaTia.ZALNORIA_Device.cardSwiped = false;
@@ -755,9 +754,9 @@ namespace MiniSmartII_parse
             }
             if (GardaTia.ZALNORIA_Device.pinpadEvent)
             {
-                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3 && resData.Length == 35)
+                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII && resData.Length == 35)
                 {
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_ENCRYPTED_PIN_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                     byte[] PinBlock = new byte[8];
                     Array.Copy(resData, 24, PinBlock, 0, 8);
                     cData.pin_pinblock = GardaTia.Common.getHexStringFromBytes(PinBlock);
@@ -765,23 +764,23 @@ namespace MiniSmartII_parse
                     byte[] ksn = new byte[10];
                     Array.Copy(resData, 12, ksn, 0, 10);
                     cData.pin_KSN = GardaTia.Common.getHexStringFromBytes(ksn);
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
                     GardaTia.ZALNORIA_Device.pinpadEvent = false;
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
                     return;
                 }
-                else if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3 && resData.Length == 12)
+                else if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII && resData.Length == 12)
                 {
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_ENCRYPTED_PIN_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                     if (resData[4] == (byte)0x67 && resData[5] == (byte)0x46)
                     {
                         //Non-PIN Entry 
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_TIMEOUT, null, cData, null, rt);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.SwipeTimeout, null, cData, null, rt);
                     }
                     else
                     {
                         //Bypassed 
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_SWIPE, null, cData, null, rt);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.ToSwipe, null, cData, null, rt);
                     }
                     GardaTia.ZALNORIA_Device.pinpadEvent = false;
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
@@ -797,32 +796,32 @@ namespace MiniSmartII_parse
                 }
                 if (resData.Length == 43)
                 {
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_ENCRYPTED_PIN_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                     cData.pin_KSN = GardaTia.Common.byteToString(resData, 4, 20);
                     cData.pin_pinblock = GardaTia.Common.byteToString(resData, 24, 16);
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
                     GardaTia.ZALNORIA_Device.pinpadEvent = false;
                     return;
                 }
                 else if (resData.Length == 24)
                 {
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_ENCRYPTED_PIN_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                     string hexstring = GardaTia.Common.getHexStringFromBytes(resData);
                     cData.pin_KeyEntry = hexstring.Substring(10, resData[4]);
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
                     GardaTia.ZALNORIA_Device.pinpadEvent = false;
                     return;
                 }
                 else if (resData.Length == 9 || resData.Length == 8)
                 {
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_ENCRYPTED_PIN_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_PIN_DATA;
                     cData.pin_KeyEntry = GardaTia.Common.byteToString(resData, 4, resData.Length - 7);
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
                     GardaTia.ZALNORIA_Device.pinpadEvent = false;
                     return;
                 }
             }
-            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3) && (resData.Length > (byte)10)
+            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII) && (resData.Length > (byte)10)
                 && (resData[(byte)0] & (byte)0x80) == 0x80)
             {
                 GardaTia.ZALNORIA_Device.cardSwiped = true;
@@ -852,12 +851,12 @@ namespace MiniSmartII_parse
                     {
                         if (resData[6] != 0x06)
                         {
-                            cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC;
+                            cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
                             if (resData[5] == (byte)0x11)
                             {
-                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_REVERSAL;
+                                cData.emv_hasReversal = true;
                             }
-                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
+                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                             GardaTia.ZALNORIATransactionData tmp = null;
                             GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref tmp);
                             if (tmp != null && tmp.emv_unencryptedTags != null)
@@ -872,7 +871,7 @@ namespace MiniSmartII_parse
                                 Array.Copy(resData, 6, cData.emv_unencryptedTags, 0, cData.emv_unencryptedTags.Length);
                             }
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                             return;
                         }
                     }
@@ -888,12 +887,12 @@ namespace MiniSmartII_parse
                     {
                         parserPlaintextNGAMSRFormat(cData, resData);
                     }
-                    cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC;
+                    cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
                     if (resData[5] == (byte)0x11)
                     {
-                        cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_REVERSAL;
+                        cData.emv_hasReversal = true;
                     }
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
                     GardaTia.ZALNORIATransactionData ctmp = null;
                     GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref ctmp);
@@ -903,12 +902,11 @@ namespace MiniSmartII_parse
                         Array.Copy(ctmp.emv_unencryptedTags, cData.emv_unencryptedTags, cData.emv_unencryptedTags.Length);
                     }
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                     return;
                 }
             }
-            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2)
-            || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2_RS232)
+            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
             || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_P3)
             || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UPT)
             || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_MSR_AUDIO))
@@ -938,7 +936,7 @@ namespace MiniSmartII_parse
                         GardaTia.ZALNORIA_Device.sharedController.device_controlLED_ICC(2, 500);
                         GardaTia.ZALNORIA_Device._ledStatus = 2;
                         Task.Factory.StartNew(() => { GardaTia.ZALNORIA_Device.sharedController.device_listenForCardRemoval(); }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default);
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CANCEL_TRANSACTION_WITH_CARD_PRESENT, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionCancelled, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                         GardaTia.ZALNORIA_Device.sharedController.emv_cancelTransaction();
                     }
                 }
@@ -946,7 +944,7 @@ namespace MiniSmartII_parse
                 if (GardaTia.ZALNORIA_Device.cardSwiped)
                 {
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CANCEL_TRANSACTION, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionCancelled, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                     GardaTia.ZALNORIA_Device.sharedController.msr_cancelMSRSwipe();
 
                     return;
@@ -954,7 +952,7 @@ namespace MiniSmartII_parse
                 if (GardaTia.ZALNORIA_Device.emvEvent)
                 {
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CANCEL_TRANSACTION_WITH_CARD_PRESENT, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionCancelled, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                     GardaTia.ZALNORIA_Device.sharedController.emv_cancelTransaction();
 
                     return;
@@ -974,7 +972,7 @@ namespace MiniSmartII_parse
                     }
                 }
                 GardaTia.ZALNORIA_Device.sharedController.msr_cancelMSRSwipe();
-                GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CANCEL_TRANSACTION_AFTER_CARD_SWIPE, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionCancelled, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                 return;
             }
             if (GardaTia.ZALNORIA_Device.emvEvent) //encrypted MSR + EMV
@@ -1021,7 +1019,7 @@ namespace MiniSmartII_parse
                         }
                     }
                     GardaTia.ZALNORIA_Device.emvEvent = false;
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                     byte[] respSrp = null;
                     rt = GardaTia.ZALNORIA_Device.sharedController.device_sendDataCommand("7E26", true, ref respSrp);
                     if (rt == GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS && respSrp != null)
@@ -1046,19 +1044,17 @@ namespace MiniSmartII_parse
                         cData.emv_resultCode = (GardaTia.EMV_RESULT_CODE)respSrp[1];
                     }
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                     return;
                 }
-                else if (!GardaTia.ZALNORIA_Device.IsEligible(resData) && GardaTia.ZALNORIA_Device._protocolType != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+                else if (!GardaTia.ZALNORIA_Device.IsEligible(resData) && GardaTia.ZALNORIA_Device._protocolType != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                 {
-                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_TRANSACTION_ERROR, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE);
+                    GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, null, null, GardaTia.RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE);
                     GardaTia.ZALNORIA_Device.emvEvent = false;
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
                     return;
                 }
-                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3_BT || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3
-                    || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2_RS232 || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
-                    || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2)
+                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA)
                 {
                     if (resData.Length > 5)
                     {
@@ -1066,14 +1062,14 @@ namespace MiniSmartII_parse
                     }
                     if (resData[3] == 0x15)
                     {
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_TRANSACTION_ERROR, null, null, null, rt);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, null, null, rt);
                         GardaTia.ZALNORIA_Device.emvEvent = false;
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
                         GardaTia.ZALNORIA_Device.sharedController.emv_cancelTransaction();
                         return;
                     }
                     int offset = 0;
-                    if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+                    if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                     {
                         offset = 8;
                     }
@@ -1086,15 +1082,15 @@ namespace MiniSmartII_parse
                     {
                         cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_NOT_PRESENT;
                     }
-                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_AES;
+                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_AES;
                     if ((resData[6 + offset] & 0x06) == 0x00)
                     {
-                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_3DES;
+                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_TDES;
                     }
                     GardaTia.ZALNORIA_Device.emvEvent = false;
 
                     int tagsLength = resData.Length - 10;
-                    if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+                    if (GardaTia.ZALNORIA_Device._protocolType == GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                     {
                         tagsLength = resData[12] * 256 + resData[13] - 1;
                         if (tagsLength < 0)
@@ -1104,7 +1100,7 @@ namespace MiniSmartII_parse
                         }
                     }
                     bool hasMAC = false;
-                    if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3)
+                    if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII)
                     {
                         offset = 5;
                         tagsLength = resData[11] * 256 + resData[10];
@@ -1176,7 +1172,7 @@ namespace MiniSmartII_parse
                                 cData.emv_encryptionMode = (GardaTia.EMV_ENCRYPTION_MODE)((mData >> 1 & 1) + 1);
                                 if ((mData & 0x80) == 0)
                                 {
-                                    cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_NONE;
+                                    cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
                                 }
                             }
                         }
@@ -1184,7 +1180,7 @@ namespace MiniSmartII_parse
 
                     if (!foundTLV)
                     {
-                        if (GardaTia.ZALNORIA_Device._protocolType != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDE)
+                        if (GardaTia.ZALNORIA_Device._protocolType != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
                             _tcr = (GardaTia.EMV_RESULT_CODE)(resData[4] * 256 + resData[5]);
                         }
@@ -1192,21 +1188,21 @@ namespace MiniSmartII_parse
                         {
                             if ((resData[14] & 0x01) == 0x01 || (resData[14] & 0x08) == 0x08)
                             {
-                                _tcr = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_ONLINE;
+                                _tcr = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
                             }
                         }
                     }
                     cData.emv_resultCode = _tcr;
 
                     GardaTia.ZALNORIA_Device.emvEvent = false;
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
-                    if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC)
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
+                    if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE)
                     {
-                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                        GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
                         return;
                     }
-                    else if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_START_TRANSACTION_SUCCESS && GardaTia.ZALNORIA_Device._autoAuthenticate == true)
+                    else if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION && GardaTia.ZALNORIA_Device._autoAuthenticate == true)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1221,7 +1217,7 @@ namespace MiniSmartII_parse
                             {
                                 if (GardaTia.ZALNORIA_Device._ledStatus > 0)
                                 {
-                                    if (_tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_REQ_ONLINE_AUTHORIZATION && _tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_START_TRANSACTION_SUCCESS)
+                                    if (_tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE && _tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION)
                                     {
                                         GardaTia.ZALNORIA_Device.bypassCheck = true;
                                         GardaTia.ZALNORIA_Device.sharedController.device_controlLED_ICC(2, 500);
@@ -1233,7 +1229,7 @@ namespace MiniSmartII_parse
                         }
                         if (GardaTia.ZALNORIA_Device._bypassCompletion == false)
                         {
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                         }
                         GardaTia.ZALNORIA_Device._bypassCompletion = false;
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
@@ -1243,19 +1239,19 @@ namespace MiniSmartII_parse
             }
             else if (GardaTia.ZALNORIA_Device.cardSwiped)
             {
-                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAY3)
+                if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII)
                 {
                     cData.msr_rawData = resData;
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                     parserEnhancedEncryptionMSRFormat(cData, resData);
                 }
                 else if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA || sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_MSR)
                 {
                     cData.msr_rawData = resData;
-                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                     if (card_removal)
                     {
-                        cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
+                        cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                     }
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
                     if (GardaTia.ZALNORIA_Device._deviceType == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA)
@@ -1272,7 +1268,7 @@ namespace MiniSmartII_parse
                         if ((byte)0x15 == resData[3])
                         {
                             GardaTia.ZALNORIA_Device.cardSwiped = false;
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_TRANSACTION_ERROR, null, cData, null, (GardaTia.RETURN_CODE)(resData[4] * 256 + resData[5]));
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, cData, null, (GardaTia.RETURN_CODE)(resData[4] * 256 + resData[5]));
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
                             return;
                         }
@@ -1282,7 +1278,7 @@ namespace MiniSmartII_parse
                         if ((byte)0x15 == resData[0])
                         {
                             GardaTia.ZALNORIA_Device.cardSwiped = false;
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_TRANSACTION_ERROR, null, cData, null, (GardaTia.RETURN_CODE)(resData[1] * 256 + resData[2]));
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, cData, null, (GardaTia.RETURN_CODE)(resData[1] * 256 + resData[2]));
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
                             return;
                         }
@@ -1291,7 +1287,7 @@ namespace MiniSmartII_parse
                     {
                         if ((byte)0x15 == resData[4])
                         {
-                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_TRANSACTION_ERROR, null, null, null, (GardaTia.RETURN_CODE)(resData[5] * 256 + resData[6]));
+                            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionFailed, null, null, null, (GardaTia.RETURN_CODE)(resData[5] * 256 + resData[6]));
                             GardaTia.ZALNORIA_Device.resetSDKStatus();
                             return;
                         }
@@ -1373,7 +1369,7 @@ namespace MiniSmartII_parse
                             }
                             if (!GardaTia.ZALNORIA_Device.IsEligible(notifyChk))
                             {
-                                cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_NOTIFICATION;
+                                cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_MSR_NOTIFICATION;
                             }
                             else
                             {
@@ -1383,8 +1379,7 @@ namespace MiniSmartII_parse
                     }
                 }
                 //support CTLS-HCE cards
-                if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2)
-                || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2_RS232)
+                if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_P3)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UPT)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_MSR_AUDIO))
@@ -1406,18 +1401,18 @@ namespace MiniSmartII_parse
                                     {
                                         cData.isCTLS = (int)GardaTia.CTLS_TYPE.CTLS_TYPE_CONTACT;
                                     }
-                                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_3DES;
+                                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_TDES;
                                     if ((resData[3] & (byte)0x02) == (byte)0x02)
                                     {
-                                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_AES;
+                                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_AES;
                                     }
                                     GardaTia.Common.processTLVStream(GardaTia.Common.subBytes(resData, 4, resData.Length - 6), ref cData);
-                                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 }
                                 else if (resData[0] == (byte)0x01 && resData[1] == (byte)0x00 && resData[3] > (byte)0x1F)
                                 {//NGA CTLS
                                     cData.ctlsApplication = (GardaTia.CTLS_APPLICATION)resData[2];
-                                    if (cData.ctlsApplication != GardaTia.CTLS_APPLICATION.PAYPASS_20_MODE)
+                                    if (cData.ctlsApplication != GardaTia.CTLS_APPLICATION.CTLS_APPLICATION_NONE)
                                     {
                                         cData.isCTLS = (int)GardaTia.CTLS_TYPE.CTLS_TYPE_CTLS;
                                     }
@@ -1457,12 +1452,12 @@ namespace MiniSmartII_parse
                                     }
                                     cData.msr_rawData = new byte[resData.Length];
                                     Array.Copy(resData, cData.msr_rawData, resData.Length);
-                                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                                    cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                 }
                                 else
                                 {
                                     cData.ctlsApplication = (GardaTia.CTLS_APPLICATION)resData[2];
-                                    if (cData.ctlsApplication != GardaTia.CTLS_APPLICATION.PAYPASS_20_MODE)
+                                    if (cData.ctlsApplication != GardaTia.CTLS_APPLICATION.CTLS_APPLICATION_NONE)
                                     {
                                         cData.isCTLS = (int)GardaTia.CTLS_TYPE.CTLS_TYPE_CTLS;
                                     }
@@ -1571,7 +1566,7 @@ namespace MiniSmartII_parse
                                                 }
                                             }
 
-                                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                                         }
                                     }
                                 }
@@ -1580,8 +1575,7 @@ namespace MiniSmartII_parse
                     }
                 }
 
-                if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2)
-                || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMART2_RS232)
+                if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_P3)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UPT)
                 || (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_MSR_AUDIO))
@@ -1599,7 +1593,7 @@ namespace MiniSmartII_parse
 
                             if (sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UPT && respCode == (byte)0x01)//timeout
                             {
-                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_NO_CARD_RESPONSE;
+                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_TIMEOUT;
                             }
 
                             if (respCode == (byte)0x00)
@@ -1608,11 +1602,11 @@ namespace MiniSmartII_parse
                             }
                             if (respCode == (byte)0x30)
                             {
-                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_REQ_ONLINE_AUTHORIZATION;
+                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE;
                             }
                             if (respCode == (byte)0x23 || respCode == (byte)0x57)
                             {
-                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_ONLINE;
+                                cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
                             }
                             if (respCode == (byte)0x0A)
                             {
@@ -1622,10 +1616,10 @@ namespace MiniSmartII_parse
                             int dLen = resData[12] * 256 + resData[13];
                             int offset = 14;
 
-                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT;
+                            cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA;
                             if (card_removal)
                             {
-                                cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT;
+                                cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                             }
 
                             //support CTLS-HCE cards for P3
@@ -1647,10 +1641,10 @@ namespace MiniSmartII_parse
                                         cData.isCTLS = (int)GardaTia.CTLS_TYPE.CTLS_TYPE_CONTACT;
                                     }
 
-                                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_3DES;
+                                    cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_TDES;
                                     if ((resData[14] & (byte)0x02) == (byte)0x02)
                                     {
-                                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPT_AES;
+                                        cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_AES;
                                     }
                                     int oo = 15;
                                     int tT = 0;
@@ -1867,12 +1861,12 @@ namespace MiniSmartII_parse
                         cData.emv_encryptionMode = (GardaTia.EMV_ENCRYPTION_MODE)((mData >> 1 & 1) + 1);
                         if ((mData & 0x80) == 0)
                         {
-                            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.ENCRYPT_NONE;
+                            cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_NONE;
                         }
                     }
                 }
             }
-            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.DEVICE_STATE_CARD_DATA, null, cData, null, rt);
+            GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, rt);
             GardaTia.ZALNORIA_Device.cardSwiped = false;
             GardaTia.ZALNORIA_Device.emvEvent = false;
         }
@@ -1882,11 +1876,11 @@ namespace MiniSmartII_parse
             {
                 return;
             }
-            if (cData.Event == GardaTia.EVENT_TRANSACTION_DATA_Types.MSR_DATA_EVENT)
+            if (cData.Event == GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_CARD_DATA)
             {
                 return;
             }
-            else if (cData.Event == GardaTia.EVENT_TRANSACTION_DATA_Types.EMV_AUTH_ARQC_EVENT)
+            else if (cData.Event == GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA)
             {
                 bool isChipCard = false;
                 Dictionary<string, string> umTLV = new Dictionary<string, string>();
@@ -1967,7 +1961,7 @@ namespace MiniSmartII_parse
                         isChipCard = true;
                     }
                 }
-                else if (cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC)
+                else if (cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE)
                 {
                     nTLV.Add("9F39", "9010");
                 }
@@ -2131,7 +2125,7 @@ namespace MiniSmartII_parse
                 {
                     nTLV.Add("DF4F", temp);
                 }
-                else if (cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC)
+                else if (cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE)
                 {
                     nTLV.Add("DF4F", "03");
                 }
@@ -2164,7 +2158,7 @@ namespace MiniSmartII_parse
                     nTLV.Add("5F24", "");
                 }
                 nTLV.Add("5F2A", "0410");
-                if (isChipCard || cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AAC || cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_REVERSAL)
+                if (isChipCard || cData.emv_resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE || cData.emv_hasReversal)
                 {
                     if (umTLV.TryGetValue("DF4B", out temp))
                     {
