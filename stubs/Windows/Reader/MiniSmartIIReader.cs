@@ -91,10 +91,11 @@ namespace StandIn
             return "";
         }
 
-        /// <summary>Sends an unsolicited NGA frame holding data through the link of the last command, after delayMs.</summary>
+        /// <summary>Sends an NGA frame holding data, after delayMs, through the link of the last command (else USB). Frames
+        /// a command handler sends go out before its reply unless their delay is longer.</summary>
         internal static void Send(byte[] data, int delayMs = ReplyDelayMs)
         {
-            Link link = lastLink;
+            Link link = lastLink ?? (Link)usb?.Link;
             if (link == null) return;
             DateTime due = DateTime.UtcNow.AddMilliseconds(delayMs);
             lock (outbox)
