@@ -992,6 +992,7 @@ namespace GardaTia
         {
             if (Profile.listenOnBackground(deviceType) && !_inSendCommand)
             {
+                _listenForData = true;
                 Task.Run(() => listenForDataOnThread());
             }
         }
@@ -1064,6 +1065,7 @@ namespace GardaTia
             if (!_burstMode || !_autoPoll)
                 return;
 
+            _listenForData = true;
             Task.Run(() => listenForDataOnThread());
         }
         public bool pauseEMVListen()
@@ -1116,7 +1118,6 @@ namespace GardaTia
             if (!Profile.listenOnBackground(deviceType))
                 return;
 
-            _listenForData = true;
             while (_listenForData)
             {
                 _inListenForData = true;
