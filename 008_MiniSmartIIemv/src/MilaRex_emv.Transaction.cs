@@ -1,0 +1,150 @@
+using GardaTia;
+using System;
+using System.Collections.Generic;
+
+namespace MiniSmartII_emv
+{
+    partial class MilaRex_emv
+    {
+        /// <summary>
+        /// Sends a transaction command that the reader ACKs and then follows with callback ("Ir") and result frames:
+        /// MilaRexComm.listenOnThread starts after the ACK, for the start's timeout, and hands those frames to
+        /// parserEMVCallback and the parse module. EMV transaction commands: 65 46 xx; xx: 01 start, 02 cancel,
+        /// 03 authenticate, 04 complete, 05 / 06 / 07 LCD / PIN / MSR callback response; 65 52 31 transaction result.
+        /// </summary>
+        private static RETURN_CODE sendAndListen(string cmd)
+        {
+            MilaRexComm.waitForAdditionalData();
+            MilaRexComm.setListenTimeout(ZALNORIA_Device._timeout * 1000);
+            RETURN_CODE retCode = sendConfig(cmd);
+            if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                ZALNORIA_Device.emvEvent = true;
+            }
+            else
+            {
+                MilaRexComm.cancelWaitForAdditionalData();
+            }
+            return retCode;
+        }
+
+        /// <summary>
+        /// While the listener runs, the command goes in through insertCommand and the listener sends it; it does so
+        /// only once a callback counts as answered (emvCallbackCommitted). Otherwise it is sent as usual.
+        /// </summary>
+        private static RETURN_CODE sendDuringTransaction(string cmd, ref byte[] payload)
+        {
+            MilaRexComm comm = Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType);
+            if (comm == null || !comm.isListeningForEMV())
+            {
+                return sendConfig(cmd, ref payload);
+            }
+            byte[] response = new byte[1];
+            MilaRexComm.emvCallbackCommitted();
+            RETURN_CODE retCode = comm.insertCommand(Common.getByteArray(cmd), ref response, true);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                return retCode;
+            }
+            if (response.Length < 1 || response[0] != 0x06)
+            {
+                return response.Length == 3 && response[0] == 0x15 ? (RETURN_CODE)((response[1] << 8) + response[2]) : RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+            }
+            payload = Common.subBytes(response, 1, response.Length - 1);
+            return retCode;
+        }
+
+        /// <summary>Amount in minor units (amount * 10^exponent) as 6 bytes BCD, as tags 9F02 / 9F03 hold it.</summary>
+        private static string amountBCD(double amount, int exponent)
+        {
+            return ((long)Math.Round(amount * Math.Pow(10, exponent))).ToString("D12");
+        }
+
+        /// <summary>
+        /// 65 46 01 | timeout in seconds (2, BE) | force online (1) | 9F02 amount | 9F03 other amount | 9C type | tags.
+        /// Callbacks and results then come through the callback set with setCallback.
+        /// </summary>
+        public static RETURN_CODE emv_startTransaction(double amount, double amtOther, int exponent, int type, int timeout, byte[] tags, bool forceOnline)
+        {
+            ZALNORIA_Device._forceOnline = forceOnline;
+            ZALNORIA_Device._timeout = timeout;
+            ZALNORIA_Device._tagQueue = null;
+            string tlv = "9F0206" + amountBCD(amount, exponent) + "9F0306" + amountBCD(amtOther, exponent) + "9C01" + ((byte)type).ToString("X2");
+            return sendAndListen("654601" + ((ushort)timeout).ToString("X4") + (forceOnline ? "01" : "00") + tlv + Common.getHexStringFromBytes(tags));
+        }
+
+        /// <summary>
+        /// During a transaction the reader ACKs and then sends the cancel frame (06 00 12 ..), which ends the listener
+        /// with TransactionCancelled.
+        /// </summary>
+        public static RETURN_CODE emv_cancelTransaction()
+        {
+            byte[] payload = null;
+            RETURN_CODE retCode = sendDuringTransaction("654602", ref payload);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                MilaRexComm.transactionCancel();
+            }
+            return retCode;
+        }
+
+        /// <summary>65 46 03 | TLVs to update; answers the result AUTHENTICATE_TRANSACTION.</summary>
+        public static RETURN_CODE emv_authenticateTransaction(byte[] updatedTLV)
+        {
+            return sendAndListen("654603" + Common.getHexStringFromBytes(updatedTLV));
+        }
+
+        /// <summary>
+        /// 65 46 04 | communication error (1) | 8A authCode | 91 iad | scripts | TLVs; answers the result GO_ONLINE.
+        /// </summary>
+        public static RETURN_CODE emv_completeTransaction(bool commError, byte[] authCode, byte[] iad, byte[] tlvScripts, byte[] tlv)
+        {
+            Dictionary<string, string> host = new Dictionary<string, string>();
+            if (authCode != null)
+            {
+                host["8A"] = Common.getHexStringFromBytes(authCode);
+            }
+            if (iad != null)
+            {
+                host["91"] = Common.getHexStringFromBytes(iad);
+            }
+            return sendAndListen("654604" + (commError ? "01" : "00") + Common.getHexStringFromBytes(Common.encodeTagsNoSort(host))
+                + Common.getHexStringFromBytes(tlvScripts) + Common.getHexStringFromBytes(tlv));
+        }
+
+        /// <summary>65 46 05 | display mode (1) | selection (1).</summary>
+        public static RETURN_CODE emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE type, byte selection)
+        {
+            byte[] payload = null;
+            return sendDuringTransaction("654605" + ((byte)type).ToString("X2") + selection.ToString("X2"), ref payload);
+        }
+
+        /// <summary>65 46 06 | PIN mode (1) | KSN length (1) | KSN | PIN length (1) | PIN.</summary>
+        public static RETURN_CODE emv_callbackResponsePIN(EMV_PIN_MODE type, byte[] KSN, byte[] PIN)
+        {
+            byte[] payload = null;
+            return sendDuringTransaction("654606" + ((byte)type).ToString("X2") + ((byte)(KSN == null ? 0 : KSN.Length)).ToString("X2") + Common.getHexStringFromBytes(KSN)
+                + ((byte)(PIN == null ? 0 : PIN.Length)).ToString("X2") + Common.getHexStringFromBytes(PIN), ref payload);
+        }
+
+        /// <summary>65 46 07 | MSR data.</summary>
+        public static RETURN_CODE emv_callbackResponseMSR(byte[] MSR)
+        {
+            byte[] payload = null;
+            return sendDuringTransaction("654607" + Common.getHexStringFromBytes(MSR), ref payload);
+        }
+
+        /// <summary>65 52 31 | tags wanted (none: all); tlv gets the last transaction's TLVs of those tags.</summary>
+        public static RETURN_CODE emv_retrieveTransactionResult(byte[] tags, ref ZALNORIATransactionData tlv)
+        {
+            byte[] data = null;
+            RETURN_CODE retCode = sendDuringTransaction("655231" + Common.getHexStringFromBytes(tags), ref data);
+            if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            {
+                tlv = new ZALNORIATransactionData();
+                Common.processTLVStream(data, ref tlv);
+            }
+            return retCode;
+        }
+    }
+}
