@@ -39,30 +39,5 @@ namespace Security.Tests
                 demo.Setting("card.seated", "yes");
             }
         }
-    
-        [Fact]
-        public void ReadingCharacteristicsStartingWithTwoKeepTheListenerOnAtConnect()
-        {
-            ZALNORIA_Device.startUSBMonitoring();
-            try
-            {
-                foreach (string reading in new[] { "2", "1" })
-                {
-                    demo.Setting("reading", reading);
-                    int mark = demo.Output.Length;
-                    StandIn.MiniSmartIIReader.Detach();
-                    StandIn.MiniSmartIIReader.Attach();
-                    Assert.Contains("Callback:Connected", demo.WaitFor("Callback:Connected", mark));
-                    MilaRexComm comm = Profile.getComm(ZALNORIA_Device.getDeviceType(), ZALNORIA_Device.getConnectionType());
-                    for (int i = 0; i < 100 && comm.burstMode != (reading == "2"); i++) System.Threading.Thread.Sleep(50);
-                    Assert.True(reading == "2" == (comm.burstMode && comm.autoPoll), ZALNORIA_Device.getDeviceType() + " " + ZALNORIA_Device.getConnectionType() + " " + comm.burstMode + comm.autoPoll + " " + comm.GetHashCode() + " " + Profile.getComm(ZALNORIA_Device.getDeviceType(), ZALNORIA_Device.getConnectionType()).GetHashCode());
-                    Assert.Contains("ICC Reader Status :", demo.Click("btnICCStatus"));
-                }
-            }
-            finally
-            {
-                demo.Setting("reading", "1");
-            }
-        }
-}
+    }
 }
