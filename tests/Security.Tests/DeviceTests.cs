@@ -56,6 +56,7 @@ namespace Security.Tests
             }
             finally
             {
+                Profile.closeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL);
                 ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA);
                 demo.OnUi(() => demo.Control<RadioButton>("rbUSB").Checked = true);
             }
@@ -79,6 +80,7 @@ namespace Security.Tests
             int mark = demo.Output.Length;
             MiniSmartIIReader.Detach();
             Assert.Contains("Callback:Disconnected", demo.WaitFor("Callback:Disconnected", mark));
+            for (int i = 0; i < 100 && ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE; i++) System.Threading.Thread.Sleep(50);
             mark = demo.Output.Length;
             MiniSmartIIReader.Attach();
             Assert.Contains("Callback:Connected", demo.WaitFor("Callback:Connected", mark));
