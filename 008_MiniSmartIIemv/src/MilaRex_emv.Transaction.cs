@@ -6,6 +6,8 @@ namespace MiniSmartII_emv
 {
     partial class MilaRex_emv
     {
+        private static DateTime listenEnd = DateTime.MinValue;
+
         /// <summary>
         /// Sends a transaction command that the reader ACKs and then follows with callback ("Ir") and result frames:
         /// MilaRexComm.listenOnThread starts after the ACK, for the start's timeout, and hands those frames to
@@ -16,6 +18,7 @@ namespace MiniSmartII_emv
         {
             MilaRexComm.waitForAdditionalData();
             MilaRexComm.setListenTimeout(ZALNORIA_Device._timeout * 1000);
+            listenEnd = DateTime.Now.AddSeconds(ZALNORIA_Device._timeout);
             RETURN_CODE retCode = sendConfig(cmd);
             if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
@@ -30,13 +33,16 @@ namespace MiniSmartII_emv
 
         /// <summary>
         /// While the listener runs, the command goes in through insertCommand and the listener sends it; it does so
-        /// only once a callback counts as answered (emvCallbackCommitted). Otherwise it is sent as usual.
+        /// only once a callback counts as answered (emvCallbackCommitted), and only before its timeout: later (the cancel
+        /// that DeviceTimeout sends, on the listener's thread when callbacks are not posted) the command is sent as usual
+        /// and its ACK starts no listener.
         /// </summary>
         private static RETURN_CODE sendDuringTransaction(string cmd, ref byte[] payload)
         {
             MilaRexComm comm = Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType);
-            if (comm == null || !comm.isListeningForEMV())
+            if (comm == null || !comm.isListeningForEMV() || DateTime.Now >= listenEnd)
             {
+                MilaRexComm.cancelWaitForAdditionalData();
                 return sendConfig(cmd, ref payload);
             }
             byte[] response = new byte[1];

@@ -199,13 +199,14 @@ namespace StandIn
             return Ack();
         }
 
-        /// <summary>Ends the transaction; while the host listens for its frames, the cancel frame 06 00 12 00 follows the ACK.</summary>
+        /// <summary>Ends the transaction; while the host listens for its frames, the cancel frame 06 00 12 flags (bit 0: no
+        /// card read) follows the ACK.</summary>
         [Command("654602")]
         private static byte[] CancelTransaction(byte[] command)
         {
             lock (txnGate)
             {
-                if (TxnListened) Send(new byte[] { 0x06, 0x00, (byte)ResultCancelled, 0x00 }, TxnDelayMs);
+                if (TxnListened) Send(new byte[] { 0x06, 0x00, (byte)ResultCancelled, (byte)(txnStep == TxnStep.Card ? 0x01 : 0x00) }, TxnDelayMs);
                 txnStep = TxnStep.None;
                 txnDue = null;
             }
