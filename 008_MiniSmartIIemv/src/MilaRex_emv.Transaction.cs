@@ -16,6 +16,12 @@ namespace MiniSmartII_emv
         /// </summary>
         private static RETURN_CODE sendAndListen(string cmd)
         {
+            // The serial listener hands a frame on before it looks whether more is awaited: it must end first.
+            MilaRexComm comm = Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType);
+            for (int i = 0; comm != null && comm.isListeningForEMV() && i < 20; i++)
+            {
+                Common.pause(50);
+            }
             MilaRexComm.waitForAdditionalData();
             MilaRexComm.setListenTimeout(ZALNORIA_Device._timeout * 1000);
             listenEnd = DateTime.Now.AddSeconds(ZALNORIA_Device._timeout);
@@ -35,7 +41,7 @@ namespace MiniSmartII_emv
         /// While the listener runs, the command goes in through insertCommand and the listener sends it; it does so
         /// only once a callback counts as answered (emvCallbackCommitted), and only before its timeout: later (the cancel
         /// that DeviceTimeout sends, on the listener's thread when callbacks are not posted) the command is sent as usual
-        /// and its ACK starts no listener.
+        /// and its ACK starts no listener. The serial listener never sends inserted commands: there the command is refused.
         /// </summary>
         private static RETURN_CODE sendDuringTransaction(string cmd, ref byte[] payload)
         {
@@ -44,6 +50,10 @@ namespace MiniSmartII_emv
             {
                 MilaRexComm.cancelWaitForAdditionalData();
                 return sendConfig(cmd, ref payload);
+            }
+            if (ZALNORIA_Device._connectionType == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
+            {
+                return RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV;
             }
             byte[] response = new byte[1];
             MilaRexComm.emvCallbackCommitted();
