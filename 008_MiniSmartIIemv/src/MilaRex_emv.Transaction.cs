@@ -91,13 +91,14 @@ namespace MiniSmartII_emv
 
         /// <summary>
         /// During a transaction the reader ACKs and then sends the cancel frame (06 00 12 ..), which ends the listener
-        /// with TransactionCancelled.
+        /// with TransactionCancelled; when the command fails, the listener is stopped (refused on the serial link: the
+        /// transaction goes on).
         /// </summary>
         public static RETURN_CODE emv_cancelTransaction()
         {
             byte[] payload = null;
             RETURN_CODE retCode = sendDuringTransaction("654602", ref payload);
-            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS && retCode != RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 MilaRexComm.transactionCancel();
             }
