@@ -80,7 +80,9 @@ namespace Security.Tests
             int mark = demo.Output.Length;
             MiniSmartIIReader.Detach();
             Assert.Contains("Callback:Disconnected", demo.WaitFor("Callback:Disconnected", mark));
+            // Plugged in again after a while, as a person would: the SDK's old listener takes up to ~2 s to stop.
             for (int i = 0; i < 100 && ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE; i++) System.Threading.Thread.Sleep(50);
+            System.Threading.Thread.Sleep(2500);
             mark = demo.Output.Length;
             MiniSmartIIReader.Attach();
             Assert.Contains("Callback:Connected", demo.WaitFor("Callback:Connected", mark));

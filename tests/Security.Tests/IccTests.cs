@@ -39,5 +39,28 @@ namespace Security.Tests
                 demo.Setting("card.seated", "yes");
             }
         }
+
+        [Fact]
+        public void ReadingCharacteristicsStartingWithTwoKeepTheListenerOnAfterConnect()
+        {
+            try
+            {
+                foreach (string reading in new[] { "2", "1" })
+                {
+                    demo.Setting("reading", reading);
+                    Profile.closeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+                    int mark = demo.Output.Length;
+                    demo.OnUi(() => ZALNORIA_MiniSmartII.useUSB());
+                    Assert.Contains("Callback:Connected", demo.WaitFor("Callback:Connected", mark));
+                    MilaRexComm comm = Profile.getComm(ZALNORIA_Device.getDeviceType(), ZALNORIA_Device.getConnectionType());
+                    Assert.Equal(reading == "2", comm.burstMode && comm.autoPoll);
+                    Assert.Contains("ICC Reader Status :", demo.Click("btnICCStatus"));
+                }
+            }
+            finally
+            {
+                demo.Setting("reading", "1");
+            }
+        }
     }
 }
