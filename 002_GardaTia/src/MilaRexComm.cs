@@ -697,9 +697,18 @@ namespace GardaTia
                     catch (Exception)
                     {
                         _noResponse = false;
+                        if (Common.mutexEnabled)
+                        {
+                            Common.mutex.ReleaseMutex();
+                        }
+                        rc = 1;
                     }
 
                     _noResponse = false;
+                    if (rc != 0)
+                    {
+                        return RETURN_CODE.RETURN_CODE_FAILED;
+                    }
                     if (!_waitForAdditionalData && !_waitForAdditionalDataCM100)
                     {
                         if (Profile.listenOnBackground(deviceType))
@@ -1398,7 +1407,7 @@ namespace GardaTia
                         }
                     }
 
-                    if (rc > 14)
+                    if (rc > 14 && _protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                     {
                         int payloadLen = respBuffer[13] + respBuffer[12] * 256 + 16;
 
@@ -1567,13 +1576,13 @@ namespace GardaTia
 
                                 while (readLocation < rc)
                                 {
-                                    if (respI[readLocation] == 0x02)
+                                    if (respI[readLocation] == 0x02 && readLocation + 2 < rc)
                                     {
                                         Int16 len = respI[readLocation + 2];
                                         len <<= 8;
                                         len = (Int16)(len & 0xff00);
                                         len |= respI[readLocation + 1];
-                                        if (respI[readLocation + len + 5] == 0x03)
+                                        if (readLocation + len + 5 < rc && respI[readLocation + len + 5] == 0x03)
                                         {
                                             int tmpLen = len + 6;
                                             byte[] tempData = new byte[tmpLen];
@@ -1608,6 +1617,14 @@ namespace GardaTia
                                             }
                                             readLocation = readLocation + len + 6;
                                         }
+                                        else
+                                        {
+                                            readLocation++;
+                                        }
+                                    }
+                                    else
+                                    {
+                                        readLocation++;
                                     }
                                 }
                             }
@@ -1756,6 +1773,10 @@ namespace GardaTia
                             {
                                 if (respI1[11] == 0x08)
                                 {
+                                    if (Common.mutexEnabled)
+                                    {
+                                        Common.mutex.ReleaseMutex();
+                                    }
                                     ZALNORIA_Device.sendCallback(DeviceState.SwipeTimeout, null, null, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                                     _inListenOnThread = false;
                                     _listenForEMVData = false;
@@ -1787,7 +1808,10 @@ namespace GardaTia
                             Array.Copy(respI1, act, act.Length);
                             if (processNotification(act))
                             {
-
+                                if (Common.mutexEnabled)
+                                {
+                                    Common.mutex.ReleaseMutex();
+                                }
                                 respI1[3] = 0x49;
                                 respI1[4] = 0x72;
                                 continue;
@@ -1974,6 +1998,7 @@ namespace GardaTia
                 {
                     if (!_waitForAdditionalData)
                     {
+                        _inListenOnThread = false;
                         return;
                     }
                     DateTime dtEnd = DateTime.Now;
@@ -2092,9 +2117,14 @@ namespace GardaTia
             {
                 injectCommand = command;
             }
-            while (!commandExecuted)
+            while (!commandExecuted && _inListenOnThread)
             {
                 Common.pause(200);
+            }
+            if (!commandExecuted)
+            {
+                injectCommand = null;
+                return RETURN_CODE.RETURN_CODE_FAILED;
             }
 
             ZALNORIA_Device.sendDataReceiveCallback(deviceType, injectCommandResponse);
@@ -2445,8 +2475,7 @@ namespace GardaTia
                 }
                 else
                 {
-                    if (result != null)
-                        sendCommand(Common.getByteArray("7346510130"), ref result, true);
+                    sendCommand(Common.getByteArray("7346510130"), ref result, true);
                     if (result != null && result.Length == 3)
                     {
                         if (result[0] == 0x15)
@@ -2534,8 +2563,8 @@ namespace GardaTia
                 {
                     body = new byte[res5.Length - 4];
                     Array.Copy(res5, 2, body, 0, body.Length);
+                    return true;
                 }
-                return true;
             }
             body = new byte[res5.Length];
             Array.Copy(res5, body, body.Length);
@@ -2597,7 +2626,7 @@ namespace GardaTia
                 {
                     return false;
                 }
-                if (res5[0] != 0x06 && res5[0] != 0x15 && res5[(int)(res5.Length - 1)] != 0x03)
+                if (res5[0] != 0x02 || res5[(int)(res5.Length - 1)] != 0x03)
                 {
                     return false;
                 }
@@ -2685,6 +2714,7 @@ namespace GardaTia
         private static int currentInputReportDataLength = 0;
         private static bool sameInputReport = false;
         private static bool inputReportReceived = false;
+        private static readonly object inputReportLock = new object();
 
         /// <summary>
         /// Waits for an input report from the device for a specified number of milliseconds.
@@ -2703,16 +2733,19 @@ namespace GardaTia
 
             stopwatch.Stop();
 
-            if (!inputReportReceived)
+            lock (inputReportLock)
             {
-                return 0;
+                if (!inputReportReceived)
+                {
+                    return 0;
+                }
+
+                System.Array.Copy(inputReportData, aucmpData, (int)inputReportDataLength);
+
+                inputReportReceived = false;
+
+                return inputReportDataLength;
             }
-
-            System.Array.Copy(inputReportData, aucmpData, (int)inputReportDataLength);
-
-            inputReportReceived = false;
-
-            return inputReportDataLength;
         }
 
         private static IBuffer getDataBufferFromBytes(byte[] data)
@@ -2729,11 +2762,11 @@ namespace GardaTia
         {
             UInt32 outputReportSent = 0;
 
-            Task t = new Task(async () =>
+            Task t = new Task(() =>
             {
                 try
                 {
-                    await USBConnection.SendOutputReportAsync(outputReport);
+                    USBConnection.SendOutputReportAsync(outputReport).AsTask().Wait();
                 }
                 catch (Exception)
                 {
@@ -2903,16 +2936,19 @@ namespace GardaTia
             checkSameInputReport(inputReportDataBytes);
 
             Common.pause(100);
-            inputReportData = new byte[inputReportData.Length];
-            if (currentInputReportDataLength > inputReportDataBytes.Length)
+            lock (inputReportLock)
             {
-                setInputReportContinue(inputReportDataBytes);
+                inputReportData = new byte[inputReportData.Length];
+                if (currentInputReportDataLength > inputReportDataBytes.Length)
+                {
+                    setInputReportContinue(inputReportDataBytes);
+                }
+                else
+                {
+                    setInputReport(inputReportDataBytes);
+                }
+                inputReportReceived = true;
             }
-            else
-            {
-                setInputReport(inputReportDataBytes);
-            }
-            inputReportReceived = true;
         }
 
         private static byte[] removeTrailingZeroesFromByteArray(byte[] arrayToFilter)
@@ -3344,6 +3380,7 @@ namespace GardaTia
 
         private static UInt32 waitForSerialInput(ref byte[] response, int thetimeout)
         {
+            myPort.ReadTimeout = TimeSpan.FromMilliseconds(thetimeout);
             byte[] readBytes = readDataViaSerialPort(myPort.InputStream);
             System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
             stopwatch.Start();

@@ -17,7 +17,6 @@ namespace Windows.Devices.SerialCommunication
 
     public sealed class SerialDevice : IDisposable, IInputStream, IOutputStream
     {
-        private const int ReadWaitMs = 100;
         private IDeviceLink link;
         private readonly Queue<byte> received = new Queue<byte>();
 
@@ -27,6 +26,8 @@ namespace Windows.Devices.SerialCommunication
         public ushort DataBits { get; set; }
         public SerialStopBitCount StopBits { get; set; }
         public SerialHandshake Handshake { get; set; }
+        /// <summary>How long a read waits for the first byte; zero: until one comes.</summary>
+        public TimeSpan ReadTimeout { get; set; }
         public IInputStream InputStream { get { return this; } }
         public IOutputStream OutputStream { get { return this; } }
 
@@ -58,16 +59,17 @@ namespace Windows.Devices.SerialCommunication
 
         IAsyncOperation<IBuffer> IInputStream.ReadAsync(IBuffer buffer, uint count, InputStreamOptions options)
         {
-            return new AsyncOperation<IBuffer>(Task.Run(() =>
+            // A thread of its own: a read may wait long, and must not hold one of the pool's few threads.
+            return new AsyncOperation<IBuffer>(Task.Factory.StartNew(() =>
             {
                 lock (received)
                 {
-                    if (received.Count == 0) Monitor.Wait(received, ReadWaitMs);
+                    if (received.Count == 0) Monitor.Wait(received, ReadTimeout == TimeSpan.Zero ? Timeout.Infinite : (int)ReadTimeout.TotalMilliseconds);
                     byte[] data = new byte[Math.Min(count, received.Count)];
                     for (int i = 0; i < data.Length; i++) data[i] = received.Dequeue();
                     return (IBuffer)new Storage.Streams.Buffer(data);
                 }
-            }));
+            }, TaskCreationOptions.LongRunning));
         }
 
         IAsyncOperation<uint> IOutputStream.WriteAsync(IBuffer buffer)

@@ -1,6 +1,7 @@
 // Stand-in for the Windows device APIs (Windows.Storage and Windows.Storage.Streams), which Mono doesn't have.
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Windows.Foundation;
 
 namespace Windows.Storage
@@ -86,7 +87,7 @@ namespace Windows.Storage.Streams
             {
                 foreach (byte b in ((Buffer)read.Result).Bytes) loaded.Enqueue(b);
                 return read.Result.Length;
-            }));
+            }, TaskContinuationOptions.ExecuteSynchronously));
         }
 
         public void ReadBytes(byte[] value)
