@@ -481,7 +481,7 @@ namespace GardaTia {
                 }
             }
 
-            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYI_V, curConn);
+            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYI_V, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
                 if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYI_V, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYI_V, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYI_V.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
@@ -506,7 +506,7 @@ namespace GardaTia {
                 }
             }
             
-            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, curConn);
+            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
                 if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
@@ -558,7 +558,7 @@ namespace GardaTia {
 
             comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false))) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
                     ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA);
                     if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) {
@@ -582,30 +582,7 @@ namespace GardaTia {
             }
             comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, true, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, true, false))) {
-                    removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
-                    ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA);
-                    if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) {
-                        if (nextDevice() == null) {
-                            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
-                            _inCheckForDisconnect = false;
-                            resumeListen();
-                            comm = null;
-                            return;
-                        } else {
-                            curType = nextDevice().getDeviceType();
-                        }
-                    }
-                    if (curType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE) {
-                        ZALNORIA_Device.setDeviceType(curType, getComm(curType, curConn).getDeviceConnection(), getComm(curType, curConn).getDeviceProtocol());
-                    } else {
-                        ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
-                    }
-                }
-            }
-            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
-            if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, false, false))) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
                     ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA);
                     if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) {
@@ -627,12 +604,36 @@ namespace GardaTia {
                     }
                 }
             }
-            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, true, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, true, false))) {
-                    removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
-                    ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA);
-                    if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, comm.isSRED, comm.isAlternate))) {
+                    removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
+                    ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB);
+                    if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB) {
+                        if (nextDevice() == null) {
+                            ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
+                            _inCheckForDisconnect = false;
+                            resumeListen();
+                            comm = null;
+                            return;
+                        } else {
+                            curType = nextDevice().getDeviceType();
+                            curConn = nextDevice().getDeviceConnection();
+                        }
+                    }
+                    if (curType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE) {
+                        ZALNORIA_Device.setDeviceType(curType, getComm(curType, curConn).getDeviceConnection(), getComm(curType, curConn).getDeviceProtocol());
+                    } else {
+                        ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
+                    }
+                }
+            }
+            comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
+            if (comm != null) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB, comm.isSRED, comm.isAlternate))) {
+                    removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
+                    ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB);
+                    if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA_KB) {
                         if (nextDevice() == null) {
                             ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
                             _inCheckForDisconnect = false;
@@ -653,7 +654,7 @@ namespace GardaTia {
             }
             comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false))) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, comm.isSRED, comm.isAlternate))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
                     ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII);
                     if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII) {
@@ -677,7 +678,7 @@ namespace GardaTia {
             }
             comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, true, false), 0x1599)) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, comm.isSRED, comm.isAlternate))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
                     ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII);
                     if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII) {
@@ -749,7 +750,7 @@ namespace GardaTia {
             }
             comm = getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB);
             if (comm != null) {
-                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false))) {
+                if (!comm.usb_LookForDevice(getVID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate), getPID(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, comm.isSRED, comm.isAlternate))) {
                     removeDevice(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100.ToString() + DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB.ToString());
                     ZALNORIA_Device.sendCallbackDisconnected(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100);
                     if (curType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100) {
@@ -984,15 +985,16 @@ namespace GardaTia {
 
             String dfu = null;
             var prevtype = ZALNORIA_Device.getDeviceType();
+            var prevconn = ZALNORIA_Device.getConnectionType();
+            var prevprot = ZALNORIA_Device.getProtocolType();
             // noPost is called around the temporary type switch, both before and after the
             // firmware query.
             ZALNORIA_Device.noPost();
             ZALNORIA_Device.setDeviceType(comm.getDeviceType(), comm.getDeviceConnection(), comm.getDeviceProtocol());
             var res = ZALNORIA_Device.SharedController.device_getFirmwareVersion(ref dfu);
             ZALNORIA_Device.noPost();
-            // Restores the previous type, but with this reader's interface and protocol, not the
-            // previous ones.
-            ZALNORIA_Device.setDeviceType(prevtype, comm.getDeviceConnection(), comm.getDeviceProtocol());
+            // Restores the previous type with its own interface and protocol.
+            ZALNORIA_Device.setDeviceType(prevtype, prevconn, prevprot);
             if (res != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return false;
             // A successful return code with a null or empty string still counts as a failure.
