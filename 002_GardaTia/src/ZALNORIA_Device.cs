@@ -108,15 +108,15 @@ namespace GardaTia
 
 		public static void sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types sender, byte[] data, RETURN_CODE returnCode)
 		{
-			// The sender is stored in a static field that is read when the posted callback runs,
-			// not when it is queued.
+			// The sender and result are stored in static fields that the callback reads; a posted
+			// callback stores them again when it runs, so it reports its own.
 			_senderSent = sender;
 			_cbtransactionResultCode = returnCode;
 			// Callbacks are posted to the context captured by setCallback. Without a context, they
 			// run on the calling thread before this method returns.
 			if (context != null)
 			{
-				context.Post(_sendFWCallback, data);
+				context.Post(s => { _senderSent = sender; _cbtransactionResultCode = returnCode; _sendFWCallback(s); }, data);
 			}
 			else
 			{
@@ -138,7 +138,7 @@ namespace GardaTia
 			_senderSent = sender;
 			if (context != null)
             {
-                context.Post(_sendDataSentCallback, data);
+                context.Post(s => { _senderSent = sender; _sendDataSentCallback(s); }, data);
             }
             else
             {
@@ -158,9 +158,10 @@ namespace GardaTia
 				parameters = new Parameters();
 				parameters.sender = (byte)_senderSent;
 				parameters.state = (int)DeviceState.DataSent;
+                GCHandle handle = default(GCHandle);
                 if (((byte[])state != null) && (((byte[])state).Length != 0))
                 {
-                    var handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = ((byte[])state).Length;
                 }
@@ -173,6 +174,10 @@ namespace GardaTia
                 parameters.emvCallback = IntPtr.Zero;
                 parameters.transactionResultCode = (int)RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 myMFCCallback(parameters);
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
             return;
         }
@@ -257,9 +262,10 @@ namespace GardaTia
                 // The MFC callback receives this fixed 5-byte array instead of the sender byte in
                 // state.
                 byte[] dummy = new byte[5] { 0, 1, 2, 3, 4};
+                GCHandle handle = default(GCHandle);
                 if ((dummy != null) && (dummy.Length != 0))
                 {
-                    var handle = GCHandle.Alloc(dummy, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc(dummy, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = dummy.Length;
                 }
@@ -272,6 +278,10 @@ namespace GardaTia
                 parameters.emvCallback = IntPtr.Zero;
                 parameters.transactionResultCode = (int)RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 myMFCCallback(parameters);
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
             return;
         }
@@ -302,9 +312,10 @@ namespace GardaTia
 				parameters = new Parameters();
 				parameters.sender = data[0];
 				parameters.state = (int)DeviceState.Disconnected;
+                GCHandle handle = default(GCHandle);
                 if (((byte[])state != null) && (((byte[])state).Length != 0))
                 {
-                    var handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = ((byte[])state).Length;
                 }
@@ -321,6 +332,10 @@ namespace GardaTia
                 if (myMFCCallback != null)
                 {
                     myMFCCallback(parameters);
+                    if (handle.IsAllocated)
+                    {
+                        handle.Free();
+                    }
                 }
             }
             return;
@@ -410,7 +425,7 @@ namespace GardaTia
 			_senderReceived = sender;
 			if (context != null)
             {
-                context.Post(_sendDataReceiveCallback, data);
+                context.Post(s => { _senderReceived = sender; _sendDataReceiveCallback(s); }, data);
             }
             else
             {
@@ -430,9 +445,10 @@ namespace GardaTia
 				parameters = new Parameters();
 				parameters.sender = (byte)_senderReceived;
 				parameters.state = (int)DeviceState.DataReceived;
+                GCHandle handle = default(GCHandle);
                 if (((byte[])state != null) && (((byte[])state).Length != 0))
                 {
-                    var handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = ((byte[])state).Length;
                 }
@@ -445,6 +461,10 @@ namespace GardaTia
                 parameters.emvCallback = IntPtr.Zero;
                 parameters.transactionResultCode = (int)RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 myMFCCallback(parameters);
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
             return;
         }
@@ -462,9 +482,10 @@ namespace GardaTia
 				parameters = new Parameters();
 				parameters.sender = data[0];
 				parameters.state = (int)DeviceState.DefaultDeviceTypeChange;
+                GCHandle handle = default(GCHandle);
                 if (((byte[])state != null) && (((byte[])state).Length != 0))
                 {
-                    var handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc((byte[])state, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = ((byte[])state).Length;
                 }
@@ -477,6 +498,10 @@ namespace GardaTia
                 parameters.emvCallback = IntPtr.Zero;
                 parameters.transactionResultCode = (int)RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                 myMFCCallback(parameters);
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
             return;
         }
@@ -548,11 +573,12 @@ namespace GardaTia
 				parameters = new Parameters();
 				parameters.sender = (byte)_deviceType;
 				parameters.state = ((int)cbcl._cbstate);
+                GCHandle handle = default(GCHandle);
                 if ((cbcl._cbdata != null) && (cbcl._cbdata.Length != 0))
                 {
                     // The data is pinned so the native callback receives a stable pointer for
                     // dataSize bytes.
-                    var handle = GCHandle.Alloc(cbcl._cbdata, GCHandleType.Pinned);
+                    handle = GCHandle.Alloc(cbcl._cbdata, GCHandleType.Pinned);
                     parameters.data = handle.AddrOfPinnedObject();
                     parameters.dataSize = cbcl._cbdata.Length;
                 }
@@ -583,6 +609,10 @@ namespace GardaTia
                 }
                 parameters.transactionResultCode = (int)cbcl._cbtransactionResultCode;
                 myMFCCallback(parameters);
+                if (handle.IsAllocated)
+                {
+                    handle.Free();
+                }
             }
         }
 
@@ -1661,12 +1691,13 @@ namespace GardaTia
 
         public RETURN_CODE emv_startTransaction(double amount, double amtOther, int exponent, int type, int timeout, byte[] tags, bool forceOnline)
         {
-            // The SDK check is run here in addition to the one in executeDLL, so a pending
-            // bypassCheck is used up by this first check.
+            // The SDK check is run here; a pending bypassCheck is used up by it, so the check in
+            // executeDLL is skipped.
             if (checkSDKStatus() != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return checkSDKStatus();
             }
+            bypassSDKCheck = true;
             object[] parameters = { amount, amtOther, exponent, type, timeout, tags, forceOnline };
             return executeDLL(CallerName(), ref parameters);
         }
@@ -2458,12 +2489,15 @@ namespace GardaTia
                 data = new byte[0];
             }
             // The device nonce fetched here is the one passed to Spectrum_commandMAC below.
-            sharedController.device_getNonce(ref currentHostNonce, ref currentDeviceNonce);
+            if (RETURN_CODE.RETURN_CODE_DO_SUCCESS != sharedController.device_getNonce(ref currentHostNonce, ref currentDeviceNonce))
+            {
+                return 0;
+            }
 
             Common.pause(200);
             byte[] ksn = null;
-            // A KSN failure returns 0, which callers can tell apart from the -1 returned for a
-            // missing UID.
+            // A nonce or KSN failure returns 0, which callers can tell apart from the -1 returned
+            // for a missing UID.
             if (RETURN_CODE.RETURN_CODE_DO_SUCCESS != device_getSpectrumProKSN(5, ref ksn))
             {
                 return 0;
