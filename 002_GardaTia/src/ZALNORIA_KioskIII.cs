@@ -57,14 +57,7 @@ namespace GardaTia
             if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII && ZALNORIA_Device.getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 return true;
 
-            // Any kiosk selection counts as success here, whatever the connection type, so a kiosk
-            // opened on serial stays on serial and true is returned.
-            if (deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII)
-            {
-                return true;
-            }
-
-            // Another device is active but the kiosk was already initialized on USB: only the
+            // Another device or link is active but the kiosk was already initialized on USB: only the
             // active type is switched, with no reinitialization and no Connected callback.
             if (deviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE && Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
             {
@@ -81,8 +74,8 @@ namespace GardaTia
             if (init121 || initSRED)
             {
                 // Initialization may already have changed the active type, so setDeviceType is
-                // called only when it is still not the kiosk.
-                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII)
+                // called only when it is still not the kiosk on USB.
+                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII || ZALNORIA_Device.getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                 }

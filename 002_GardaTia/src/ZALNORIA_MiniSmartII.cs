@@ -69,15 +69,8 @@ namespace GardaTia
                 return true;
             }
 
-            // This model is selected on some other link; the call still reports success and leaves
-            // that link in place.
-            if(type == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
-            {
-                return true;
-            }
-
-            // Another device type is active, but this model's USB profile is already initialized,
-            // so switching the device type is enough and no Connected callback is sent.
+            // Another device type or link is active, but this model's USB profile is already
+            // initialized, so switching the device type is enough and no Connected callback is sent.
             if (type != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE && Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
             {
                 ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA);
@@ -96,7 +89,7 @@ namespace GardaTia
             {
                 // Initialization may already have set the device type, so it is set here only when
                 // it differs.
-                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII)
+                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII || ZALNORIA_Device.getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA);
                 }

@@ -59,13 +59,7 @@ namespace GardaTia
                 return true;
             }
 
-            // Already selected on a non-USB link: success is reported without switching to USB.
-            if (type == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO)
-            {
-                return true;
-            }
-
-            // Profile already initialized while another type is active: only the active type
+            // Profile already initialized while another type or link is active: only the active type
             // changes, no Connected callback.
             if (type != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE && Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB))
             {
@@ -78,7 +72,7 @@ namespace GardaTia
             // The Connected callback is sent only after a successful fresh initialization.
             if (result)
             {
-                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO)
+                if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO || ZALNORIA_Device.getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA);
                 }

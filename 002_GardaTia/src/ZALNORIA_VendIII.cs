@@ -75,10 +75,7 @@ namespace GardaTia
 
             if ((currentDeviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII) && (getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)) { return true; }
 
-            // A serial session of this model also returns true, so no switch to USB takes place.
-            if (currentDeviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII) { return true; }
-
-            // A USB handle for this model is already open while another type is active. The code
+            // A USB handle for this model is already open while another type or link is active. The code
             // retypes the controller without reinitializing and without sending Connected.
             if (currentDeviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE && Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)) {
                 setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
@@ -88,7 +85,7 @@ namespace GardaTia
             bool initialized = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG, false, false);
             if (initialized) 
             { 
-                if (getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII)
+                if (getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII || getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                 }

@@ -78,11 +78,7 @@ namespace GardaTia
             // Short-circuits when Vendi is already active over USB.
             if ((currentDeviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI) && (getConnectionType() == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)) { return true; }
 
-            // Also returns true when Vendi is active over serial. A call to useUSB therefore never
-            // moves a serial session to USB.
-            if (currentDeviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI) { return true; }
-
-            // Another model is active, but a Vendi USB handle is already open. The code switches
+            // Another model or link is active, but a Vendi USB handle is already open. The code switches
             // type without reinitializing and without a Connected callback.
             if (currentDeviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE && Profile.deviceIsInitialized(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)) {
                 setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
@@ -94,7 +90,7 @@ namespace GardaTia
             { 
                 // Ensures the controller's type matches Vendi before Connected is reported, so
                 // callbacks and commands use the right model.
-                if (getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI)
+                if (getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI || getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
                     setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG);
                 }
