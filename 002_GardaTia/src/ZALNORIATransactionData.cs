@@ -110,12 +110,14 @@ namespace GardaTia
         }
 
         /// <summary>
-        /// The DecryptDLL status byte is dropped here, so callers get the buffer back whether or
-        /// not decryption succeeded.
+        /// Returns null when DecryptDLL reports a failure (a status other than 0).
         /// </summary>
         private static byte[] decode(int type, byte[] ksn, byte[] encodedData, int decodedlen)
         {
-            DecryptData(type, ksn, ref encodedData, decodedlen);
+            if (DecryptData(type, ksn, ref encodedData, decodedlen) != 0)
+            {
+                return null;
+            }
             return encodedData;
         }
         
