@@ -53,6 +53,10 @@ namespace Security.Tests
                 System.Threading.Thread.Sleep(1000);
                 demo.Setting("firmware", "FW serial");
                 Assert.Contains("Firmware Ver: FW serial", demo.Click("btnFirmwareVersion"));
+                demo.OnUi(() => demo.Control<RadioButton>("rbUSB").Checked = true);
+                Assert.Equal(DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, ZALNORIA_Device.getConnectionType());
+                Profile.confirmFirmware(Profile.getComm(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL));
+                Assert.Equal(DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, ZALNORIA_Device.getConnectionType());
             }
             finally
             {

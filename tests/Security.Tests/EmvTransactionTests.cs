@@ -64,6 +64,12 @@ namespace Security.Tests
             demo.OnUi(() => started = ZALNORIA_MiniSmartII.SharedController.emv_startTransaction(1.00, 0, 2, 0, 2, null, false));
             Assert.Equal(RETURN_CODE.RETURN_CODE_DO_SUCCESS, started);
             Assert.Contains("Callback:EMVTimeout", demo.WaitFor("Callback:EMVTimeout", mark));
+            MilaRexComm comm = Profile.getComm(ZALNORIA_Device.getDeviceType(), ZALNORIA_Device.getConnectionType());
+            for (int i = 0; i < 100 && comm.isListeningForEMV(); i++) System.Threading.Thread.Sleep(50);
+            byte[] response = null;
+            System.Threading.Tasks.Task<RETURN_CODE> inserted = System.Threading.Tasks.Task.Run(() => comm.insertCommand(Common.getByteArray("784601"), ref response, true));
+            Assert.True(inserted.Wait(5000));
+            Assert.Equal(RETURN_CODE.RETURN_CODE_FAILED, inserted.Result);
         }
     }
 }

@@ -33,6 +33,9 @@ namespace Security.Tests
             {
                 Assert.Contains("ICC Reader Status : [ICC Power Not Ready] [Card Not Seated]", demo.Click("btnICCStatus"));
                 Assert.Contains("ICC Powered On failed Error Code: 0xBBE3: " + errorCode.getErrorString(RETURN_CODE.RETURN_CODE_CM100_CARD_NOT_FOUND), demo.Click("btnPowerOnICC"));
+                ZALNORIA_Device._ledStatus = 2;
+                ZALNORIA_Device.SharedController.device_listenForCardRemoval();
+                Assert.Equal(0, ZALNORIA_Device._ledStatus);
             }
             finally
             {
