@@ -738,10 +738,16 @@ internal static int beq(AlnenorDeviceComm.CHModem* modem) {
     {
         int Cnt;
         Cnt = 0;
-        // Keeps reading until the whole blockSize bytes are in the buffer.
+        // Keeps reading until the whole blockSize bytes are in the buffer. A read that brings no
+        // bytes (timeout) ends it short, and the CRC check below then refuses the block.
         do
         {
-            Cnt = bho((CPortMan*)comm, xBuffer + Cnt, blockSize - Cnt);
+            int chunk = bho((CPortMan*)comm, xBuffer + Cnt, blockSize - Cnt);
+            if (chunk <= 0)
+            {
+                break;
+            }
+            Cnt += chunk;
         }
         while (Cnt < blockSize);
         // The CRC is sent high byte first and then low byte, and both must match.
