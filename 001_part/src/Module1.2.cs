@@ -718,8 +718,8 @@ internal static int beq(AlnenorDeviceComm.CHModem* modem) {
     NumberReadComplement = (uint)bho((CPortMan*)comm);
     int blockNumber = *(int*)((byte*)modem + 12);
     int blockSize = *(int*)((byte*)modem + 4);
-    // 65535 is a -1 read result (timeout) seen as unsigned.
-    if (NumberRead == 65535u || NumberReadComplement == 65535u)
+    // 4294967295 is a -1 read result (timeout) seen as unsigned.
+    if (NumberRead == 4294967295u || NumberReadComplement == 4294967295u)
     {
         bem(modem);
         result = 4;
