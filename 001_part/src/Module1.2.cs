@@ -612,6 +612,7 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, AtlString* pCollector
         }
         switch (c)
         {
+        case 4:
         case 5:
         case 6:
         case 0:
