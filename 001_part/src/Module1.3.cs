@@ -649,8 +649,9 @@ internal partial class Module1
         cnq((ATL.bw*)((nint)info + 96));
         cnq((ATL.bw*)((nint)info + 92));
         cnq((ATL.bw*)((nint)info + 100));
-        // Releases any preparsed data left from a previous device before the validity flags are
-        // cleared.
+        // The preparsed-data slot is cleared first, as a freshly allocated object holds nothing
+        // there yet, so the release below frees no stray pointer.
+        *(int*)((nint)info + 80) = 0;
         FreePreparsedData(info);
         *(sbyte*)((nint)info + 108) = 1;
         *(sbyte*)((nint)info + 84) = 0;
