@@ -73,13 +73,13 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsFinalExitProcess()
 	{
-		return __native_dllmain_reason == 1;
+		return __native_dllmain_reason == 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsInitialProcessAttach()
 	{
-		return __native_dllmain_reason == 0;
+		return __native_dllmain_reason == 1;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
