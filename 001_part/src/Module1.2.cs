@@ -201,7 +201,10 @@ internal static bool bcs (AlnenorDeviceComm.CDeviceComm* comm) {
     while (received == 0)
     {
         received = bho((CPortMan*)comm);
-        clp((AtlSimpleString*)((byte*)comm + 304), (sbyte)received);
+        if (received >= 0)
+        {
+            clp((AtlSimpleString*)((byte*)comm + 304), (sbyte)received);
+        }
         if (received == 13 || received == 21 || received == 5)
         {
             if (*(byte*)((byte*)comm + 296) != 0)
