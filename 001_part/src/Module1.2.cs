@@ -269,7 +269,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
                     }
                     // When flag +296 is set, the byte that follows each reply or terminator is
                     // read and thrown away.
-                    if (*(byte*)((byte*)comm + 296) != 0)
+                    if (state == EchoState.WaitingForTerminator && *(byte*)((byte*)comm + 296) != 0)
                     {
                         bho((CPortMan*)comm);
                     }
@@ -287,7 +287,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
                 {
                     state = EchoState.WaitingForReply;
                 }
-                if (*(byte*)((byte*)comm + 296) != 0)
+                if (state == EchoState.Finished && *(byte*)((byte*)comm + 296) != 0)
                 {
                     bho((CPortMan*)comm);
                 }
