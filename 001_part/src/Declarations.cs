@@ -205,6 +205,7 @@ unsafe partial class Module1
 	static extern void SetLockObject(object a);
 	static extern void Sleep(uint a);
 	static extern char* SysAllocStringByteLen(int a, uint b);
+	static extern void SysFreeString(int a);
 	static extern uint SysStringByteLen(int a);
 	static extern void ThrowModuleLoadException(string a, Exception b);
 	static extern void ThrowNestedModuleLoadException(Exception a, Exception b);

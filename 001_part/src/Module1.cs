@@ -1236,7 +1236,10 @@ internal unsafe partial class Module1
 	[System.Runtime.CompilerServices.SpecialName]
 	internal static CComBSTR* Assign(CComBSTR* This, CComBSTR* src)
 	{
+		// The held string is freed after the copy is taken, so assigning a string to itself still works.
+		int previous = *(int*)This;
 		*(int*)This = (int)CopyBSTR(src);
+		SysFreeString(previous);
 		if (!IsBadString(src) && IsBadString(This))
 		{
 			CheckHR(-2147024882);
