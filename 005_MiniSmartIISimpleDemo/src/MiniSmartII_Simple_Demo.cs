@@ -450,6 +450,10 @@ namespace MiniSmartII_Simple_Demo
         //Select USB Connection  
         private void rbUSB_CheckedChanged(object sender, EventArgs e)
         {
+            if (!rbUSB.Checked)
+            {
+                return;
+            }
             // Set Device 
             ZALNORIA_MiniSmartII.useUSB();
         }
@@ -457,8 +461,18 @@ namespace MiniSmartII_Simple_Demo
          //Select Serial Port
         private void rbCOMM_CheckedChanged(object sender, EventArgs e)
         {
+            int port;
+            if (!rbCOMM.Checked)
+            {
+                return;
+            }
+            if (!int.TryParse(tbCOMPort.Text, out port))
+            {
+                tbOutput.AppendText("COM port must be a number: " + tbCOMPort.Text + "\r\n");
+                return;
+            }
             // Set Device 
-            ZALNORIA_MiniSmartII.useSerialPort(Convert.ToInt32(tbCOMPort.Text), false);
+            ZALNORIA_MiniSmartII.useSerialPort(port, false);
         }
 
         //Power ON the ICC Reader

@@ -44,6 +44,9 @@ namespace Security.Tests
                 int mark = demo.Output.Length;
                 demo.OnUi(() => { demo.Control<TextBox>("tbCOMPort").Text = "7"; demo.Control<RadioButton>("rbCOMM").Checked = true; });
                 Assert.DoesNotContain("Callback:Connected", demo.WaitFor("Callback:Connected", mark, 1500));
+                // A port box left empty or with letters: the form says so and stays up, on check and on uncheck.
+                demo.OnUi(() => { demo.Control<TextBox>("tbCOMPort").Text = ""; demo.Control<RadioButton>("rbUSB").Checked = true; });
+                Assert.Contains("COM port must be a number", demo.OnUi(() => { demo.Control<TextBox>("tbCOMPort").Text = "abc"; demo.Control<RadioButton>("rbCOMM").Checked = true; }));
                 demo.OnUi(() => { demo.Control<RadioButton>("rbUSB").Checked = true; demo.Control<TextBox>("tbCOMPort").Text = "3"; });
                 ZALNORIA_Device.setDeviceType(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_NONE, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_UNKNOWN, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_UNKNOWN);
                 mark = demo.Output.Length;
