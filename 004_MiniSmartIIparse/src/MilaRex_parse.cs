@@ -875,6 +875,7 @@ namespace MiniSmartII_parse
                             return;
                         }
                     }
+                    byte swipeStatus = resData[5];
                     byte[] cSwiped = new byte[resData.Length - 10];
                     Array.Copy(resData, 7, cSwiped, 0, cSwiped.Length);
                     resData = new byte[cSwiped.Length];
@@ -888,7 +889,7 @@ namespace MiniSmartII_parse
                         parserPlaintextNGAMSRFormat(cData, resData);
                     }
                     cData.emv_resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE;
-                    if (resData[5] == (byte)0x11)
+                    if (swipeStatus == (byte)0x11)
                     {
                         cData.emv_hasReversal = true;
                     }
