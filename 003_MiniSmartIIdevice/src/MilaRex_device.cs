@@ -919,10 +919,10 @@ namespace MiniSmartII_device
         {
             string rki = Environment.GetEnvironmentVariable("MINISMARTII_RKI_URL");
             if (rki != null) url = new Uri(new Uri(rki), new Uri(url).PathAndQuery).AbsoluteUri;
-            HttpClient http = new HttpClient();
+            using HttpClient http = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), url);
 
-            var response = http.SendAsync(request).Result;
+            using var response = http.SendAsync(request).Result;
             var body = response.Content.ReadAsStringAsync().Result;
             return (body);
         }
