@@ -1289,7 +1289,7 @@ internal unsafe partial class Module1
 	[System.Runtime.CompilerServices.SpecialName]
 	internal static CComVariant* Assign(CComVariant* This, CComVariant* varSrc)
 	{
-		*(short*)This = 0;
+		// VariantCopy clears the content held before it copies.
 		AttachCopy(This, (tagVARIANT*)varSrc);
 		return This;
 	}
