@@ -200,6 +200,8 @@ namespace GardaTia
             myPort.DataBits = (ushort)Profile.serialBits(deviceType);
             myPort.StopBits = Profile.serialStopBits(deviceType);
             myPort.Handshake = SerialHandshake.None;
+            // A read returns after this long without data, so the read loops can keep to their timeouts.
+            myPort.ReadTimeout = TimeSpan.FromMilliseconds(100);
         }
 
 
@@ -3380,7 +3382,6 @@ namespace GardaTia
 
         private static UInt32 waitForSerialInput(ref byte[] response, int thetimeout)
         {
-            myPort.ReadTimeout = TimeSpan.FromMilliseconds(thetimeout);
             byte[] readBytes = readDataViaSerialPort(myPort.InputStream);
             System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
             stopwatch.Start();
