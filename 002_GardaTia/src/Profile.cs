@@ -76,8 +76,8 @@ namespace GardaTia {
         /// <summary>
         /// Probes for a USB reader and registers it under the key type name + interface name.
         /// Returns true if the key already exists, without probing again. It also returns true on a
-        /// new match. It returns false only when the probe fails, and in that case the temporary
-        /// connection is closed and nothing is stored.
+        /// new match. It returns false only when the probe fails, and in that case nothing is
+        /// stored; the probe opened nothing, and the USB connection in use stays open.
         /// </summary>
         public static Boolean initializeDeviceUSB(ZALNORIA_DEVICE_Types type, DEVICE_INTERFACE_Types connection, DEVICE_PROTOCOL_Types protocol, Boolean isSRED, Boolean isAlternate) {
             MilaRexComm comm = null;
@@ -108,7 +108,6 @@ namespace GardaTia {
                     comm.isAlternate = isAlternate;
                     return true;
                 } else {
-                    comm.Close();
                     comm = null;
                     return false;
                 }
