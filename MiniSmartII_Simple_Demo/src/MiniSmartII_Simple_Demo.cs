@@ -562,14 +562,14 @@ namespace MiniSmartII_Simple_Demo
             double amount_authorized = 1.00;
             double amount_other = 0;
             int transactionType = 0x00;
-            int cardType = 0x02;
+            int exponent = 0x02;
             int timeoutSeconds = 30;
             // No extra tags are sent, hence the null argument.
-            bool is_ICCR_Poll = false;            
+            bool forceOnline = false;            
 
             // A success code only means the reader accepted the start request. Card data and the
             // result arrive later through MessageCallBack in the TransactionData state.
-            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_startTransaction(amount_authorized, amount_other, cardType, transactionType, timeoutSeconds, null, is_ICCR_Poll);
+            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_startTransaction(amount_authorized, amount_other, exponent, transactionType, timeoutSeconds, null, forceOnline);
 
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
