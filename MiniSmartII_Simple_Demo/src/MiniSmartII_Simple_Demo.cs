@@ -59,15 +59,15 @@ namespace MiniSmartII_Simple_Demo
                             
                             // The response code is two ASCII '0' characters, 0x30 0x30, not two
                             // zero bytes.
-                            byte[] resp39 = {(byte)'0', (byte)'0'};
+                            byte[] authCode = {(byte)'0', (byte)'0'};
                             // Eight fixed bytes followed by the same two ASCII '0' characters. Any
                             // edit must keep the bytes in the layout that emv_completeTransaction
                             // expects.
-                            byte[] respData = {0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, (byte)'0', (byte)'0'};
+                            byte[] issuerAuthData = {0x11, 0x22, 0x33, 0x44, 0x55, 0x66, 0x77, 0x88, (byte)'0', (byte)'0'};
                             
                             // The first argument is false and the last two are null. Nothing else
                             // goes back to the reader with this completion.
-                            ZALNORIA_MiniSmartII.SharedController.emv_completeTransaction(false, resp39, respData, null, null);
+                            ZALNORIA_MiniSmartII.SharedController.emv_completeTransaction(false, authCode, issuerAuthData, null, null);
                         }
                         else
                         {
