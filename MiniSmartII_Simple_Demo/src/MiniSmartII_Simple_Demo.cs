@@ -604,8 +604,8 @@ namespace MiniSmartII_Simple_Demo
             // The settings are one fixed hex string of TLV data, which Common.getByteArray turns
             // into bytes. If a value is edited, its length byte must change to match, or the
             // records after it will be misread.
-            byte[] tData = Common.getByteArray("5f3601029f1a0208409f3501229f330320f8c89f4005f00000a0019f1e085465726d696e616c9f150212349f160f3030303030303030303030303030309f1c0838373635343332319f4e2231303732312057616c6b65722053742e20437970726573732c204341202c5553412edf260101df1008656e667265737a68df110101df270100dfee150101dfee160100dfee170107dfee180180dfee1e08f0dc3cf0c29e9400dfee1f0180dfee1b083030303135313030dfee20013cdfee21010adfee2203323c3c");
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_setTerminalData(tData);
+            byte[] terminalData = Common.getByteArray("5f3601029f1a0208409f3501229f330320f8c89f4005f00000a0019f1e085465726d696e616c9f150212349f160f3030303030303030303030303030309f1c0838373635343332319f4e2231303732312057616c6b65722053742e20437970726573732c204341202c5553412edf260101df1008656e667265737a68df110101df270100dfee150101dfee160100dfee170107dfee180180dfee1e08f0dc3cf0c29e9400dfee1f0180dfee1b083030303135313030dfee20013cdfee21010adfee2203323c3c");
+            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_setTerminalData(terminalData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("Set Terminal Successful:  \r\n");
@@ -619,12 +619,12 @@ namespace MiniSmartII_Simple_Demo
         //Get Terminal Data
         private void btnGetTerminalData_Click(object sender, EventArgs e)
         {
-            byte[] tData = null;
-            // tData is filled through ref and printed only on success.
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveTerminalData(ref tData);
+            byte[] terminalData = null;
+            // terminalData is filled through ref and printed only on success.
+            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveTerminalData(ref terminalData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                tbOutput.AppendText("Retrieve Terminal Successful- TLV:   \r\n" + Common.getHexStringFromBytes(tData) + "\r\n");
+                tbOutput.AppendText("Retrieve Terminal Successful- TLV:   \r\n" + Common.getHexStringFromBytes(terminalData) + "\r\n");
             }
             else
             {
@@ -641,9 +641,9 @@ namespace MiniSmartII_Simple_Demo
             byte[] aid = Common.getByteArray("a0000000031010");
             // This is TLV application data stored under the AID above. The same length rule
             // applies to any edit.
-            byte[] data = Common.getByteArray("9f01065649534130305f5701005f2a0208409f090200965f3601029f1b0400003a98df25039f3704df28039f0802dfee150101df13050000000000df14050000000000df15050000000000df180100df170400002710df190100");
+            byte[] aidData = Common.getByteArray("9f01065649534130305f5701005f2a0208409f090200965f3601029f1b0400003a98df25039f3704df28039f0802dfee150101df13050000000000df14050000000000df15050000000000df180100df170400002710df190100");
             // Default AID
-            rt = ZALNORIA_MiniSmartII.SharedController.emv_setApplicationData(aid, data);
+            rt = ZALNORIA_MiniSmartII.SharedController.emv_setApplicationData(aid, aidData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("Default AID Successful\r\n");
@@ -737,9 +737,9 @@ namespace MiniSmartII_Simple_Demo
                     // 12 bytes print two lines, and 14 bytes throw on the third step.
                     for (var i = 0x00; i < capkList.Length; i += 6)
                     {
-                        byte[] rid = { capkList[i], capkList[i + 1], capkList[i + 2], capkList[i + 3], capkList[i + 4], capkList[i + 5] };
+                        byte[] ridAndIndex = { capkList[i], capkList[i + 1], capkList[i + 2], capkList[i + 3], capkList[i + 4], capkList[i + 5] };
 
-                        tbOutput.AppendText(Common.getHexStringFromBytes(rid) + " \r\n");
+                        tbOutput.AppendText(Common.getHexStringFromBytes(ridAndIndex) + " \r\n");
                     }
                 }
             }
