@@ -605,7 +605,7 @@ namespace MiniSmartII_Simple_Demo
             // into bytes. If a value is edited, its length byte must change to match, or the
             // records after it will be misread.
             byte[] terminalData = Common.getByteArray("5f3601029f1a0208409f3501229f330320f8c89f4005f00000a0019f1e085465726d696e616c9f150212349f160f3030303030303030303030303030309f1c0838373635343332319f4e2231303732312057616c6b65722053742e20437970726573732c204341202c5553412edf260101df1008656e667265737a68df110101df270100dfee150101dfee160100dfee170107dfee180180dfee1e08f0dc3cf0c29e9400dfee1f0180dfee1b083030303135313030dfee20013cdfee21010adfee2203323c3c");
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_setTerminalData(terminalData);
+            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_setTerminalData(terminalData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("Set Terminal Successful:  \r\n");
@@ -621,7 +621,7 @@ namespace MiniSmartII_Simple_Demo
         {
             byte[] terminalData = null;
             // terminalData is filled through ref and printed only on success.
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveTerminalData(ref terminalData);
+            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveTerminalData(ref terminalData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("Retrieve Terminal Successful- TLV:   \r\n" + Common.getHexStringFromBytes(terminalData) + "\r\n");
@@ -661,7 +661,7 @@ namespace MiniSmartII_Simple_Demo
             // This must match the AID written in btnSetVisaAid_Click.
             byte[] aid = Common.getByteArray("a0000000031010");
             // aidData is filled through ref and printed as one hex string, not parsed into tags.
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveApplicationData(aid, ref aidData);
+            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveApplicationData(aid, ref aidData);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("Retrieve AID Successful- TLV:   \r\n" + Common.getHexStringFromBytes(aidData) + "  \r\n");
@@ -680,7 +680,7 @@ namespace MiniSmartII_Simple_Demo
             // The keys are loaded one after another with separate calls; rt keeps the first
             // failure, and each later key is still loaded.
             byte[] caData = Common.getByteArray("a000000003500101b769775668cacb5d22a647d1d993141edab7237b000100018000d11197590057b84196c2f4d11a8f3c05408f422a35d702f90106ea5b019bb28ae607aa9cdebcd0d81a38d48c7ebb0062d287369ec0c42124246ac30d80cd602ab7238d51084ded4698162c59d25eac1e66255b4db2352526ef0982c3b8ad3d1cce85b01db5788e75e09f44be7361366def9d1e1317b05e5d0ff5290f88a0db47");
-            GardaTia.RETURN_CODE rt, next;
+            RETURN_CODE rt, next;
             rt = ZALNORIA_MiniSmartII.SharedController.emv_setCAPK(caData);
 
             caData = Common.getByteArray("a000000003510101b9d248075a3f23b522fe45573e04374dc4995d71000000039000db5fa29d1fda8c1634b04dccff148abee63c772035c79851d3512107586e02a917f7c7e885e7c4a7d529710a145334ce67dc412cb1597b77aa2543b98d19cf2cb80c522bdbea0f1b113fa2c86216c8c610a2d58f29cf3355ceb1bd3ef410d1edd1f7ae0f16897979de28c6ef293e0a19282bd1d793f1331523fc71a228800468c01a3653d14c6b4851a5c029478e757f");
@@ -724,7 +724,7 @@ namespace MiniSmartII_Simple_Demo
             byte[] capkList = null;
             // The list holds only the 6-byte entries that the loop below prints, one hex line per
             // entry.
-            GardaTia.RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveCAPKList(ref capkList);
+            RETURN_CODE rt = ZALNORIA_MiniSmartII.SharedController.emv_retrieveCAPKList(ref capkList);
             if (rt == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 tbOutput.AppendText("List CAPK Successful  \r\n");
