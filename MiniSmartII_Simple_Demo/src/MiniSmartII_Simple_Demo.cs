@@ -150,7 +150,7 @@ namespace MiniSmartII_Simple_Demo
                     // This line is written before the rest of the card data. The raw bytes become
                     // uppercase hex with no separators, so {0x0A, 0xFF} prints as "0AFF".
                     // msr_rawData must be non-null for MSR events.
-                    SetOutputText("Data received: (Length [" + cardData.msr_rawData.Length + "])\n" + String.Concat(cardData.msr_rawData.ToArray().Select(b => b.ToString("X2")).ToArray()) + "\r\n");
+                    SetOutputText("Data received: (Length [" + cardData.msr_rawData.Length + "])\n" + String.Concat(cardData.msr_rawData.Select(b => b.ToString("X2"))) + "\r\n");
                 }
             
                 // The serial number is skipped when it is null or empty.
@@ -488,7 +488,7 @@ namespace MiniSmartII_Simple_Demo
             {
                 // This handler runs on the UI thread, so it appends to tbOutput directly without
                 // Invoke.
-                tbOutput.AppendText("ATR:" + String.Concat(atr.ToArray().Select(b => b.ToString("X2")).ToArray()) + "\r\n");
+                tbOutput.AppendText("ATR:" + String.Concat(atr.Select(b => b.ToString("X2"))) + "\r\n");
                 tbOutput.AppendText("ICC Powered On successfully\r\n");
             }
             else
