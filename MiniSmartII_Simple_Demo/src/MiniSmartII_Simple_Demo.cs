@@ -561,7 +561,7 @@ namespace MiniSmartII_Simple_Demo
             double amount_authorized = 1.00;
             double amount_other = 0;
             int transactionType = 0x00;
-            int exponent = 0x02;
+            int exponent = 2;
             int timeoutSeconds = 30;
             // No extra tags are sent, hence the null argument.
             bool forceOnline = false;            
@@ -734,7 +734,7 @@ namespace MiniSmartII_Simple_Demo
                     // The list is read in 6-byte steps, so its length must be a multiple of 6. Any
                     // other length makes the index i + 5 run past the end and throw. For example,
                     // 12 bytes print two lines, and 14 bytes throw on the third step.
-                    for (var i = 0x00; i < capkList.Length; i += 6)
+                    for (int i = 0; i < capkList.Length; i += 6)
                     {
                         byte[] ridAndIndex = { capkList[i], capkList[i + 1], capkList[i + 2], capkList[i + 3], capkList[i + 4], capkList[i + 5] };
 
