@@ -24,7 +24,7 @@ namespace MiniSmartII_Simple_Demo
             ZALNORIA_MiniSmartII.useUSB();
         }
 
-        //Callback Method to display D_MINISMART2 Messages/Results
+        //Callback Method to display MiniSmart II Messages/Results
         private void MessageCallBack(ZALNORIA_DEVICE_Types type, DeviceState state, Byte[] data, ZALNORIATransactionData cardData, EMV_Callback emvCallback, RETURN_CODE transactionResultCode)
         {
                 // The SDK may raise this off the UI thread. Every write therefore goes through
