@@ -555,16 +555,16 @@ namespace GardaTia
                         if (rc > 13 && result[8] == 50 && rc >= 16 + result[13] + result[12] * 256)
                             break;
 
-                        byte[] cc = new byte[1000];
-                        int rcc = (int)serial_Read(ref cc, 1500);
-                        if (rcc > 0)
+                        byte[] more = new byte[1000];
+                        int moreLength = (int)serial_Read(ref more, 1500);
+                        if (moreLength > 0)
                         {
-                            byte[] result1 = new byte[rc + rcc];
-                            Array.Copy(result, result1, rc);
-                            Array.Copy(cc, 0, result1, rc, rcc);
-                            rc += rcc;
+                            byte[] joined = new byte[rc + moreLength];
+                            Array.Copy(result, joined, rc);
+                            Array.Copy(more, 0, joined, rc, moreLength);
+                            rc += moreLength;
                             result = new byte[rc];
-                            Array.Copy(result1, result, rc);
+                            Array.Copy(joined, result, rc);
                             tryCount = 0;
                         }
                     }
@@ -573,17 +573,17 @@ namespace GardaTia
                 {
                     while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(result[1] + result[2] * 256 + 6))))
                     {
-                        byte[] cc = new byte[1000];
-                        int rcc = (int)serial_Read(ref cc, 1500);
-                        if (rcc > 0)
+                        byte[] more = new byte[1000];
+                        int moreLength = (int)serial_Read(ref more, 1500);
+                        if (moreLength > 0)
                         {
-                            byte[] result1 = new byte[rc + rcc];
-                            Array.Copy(result, result1, rc);
-                            Array.Copy(cc, 0, result1, rc, rcc);
-                            rc += rcc;
+                            byte[] joined = new byte[rc + moreLength];
+                            Array.Copy(result, joined, rc);
+                            Array.Copy(more, 0, joined, rc, moreLength);
+                            rc += moreLength;
                             result = null;
                             result = new byte[rc];
-                            Array.Copy(result1, result, rc);
+                            Array.Copy(joined, result, rc);
                         }
                     }
                 }
@@ -1150,16 +1150,16 @@ namespace GardaTia
                     {
                         while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(result[1] + result[2] * 256 + 6))))
                         {
-                            byte[] cc = new byte[1000];
-                            int rcc = (int)serial_Read(ref cc, 1500);
-                            if (rcc > 0)
+                            byte[] more = new byte[1000];
+                            int moreLength = (int)serial_Read(ref more, 1500);
+                            if (moreLength > 0)
                             {
-                                byte[] result1 = new byte[rc + rcc];
-                                Array.Copy(result, result1, rc);
-                                Array.Copy(cc, 0, result1, rc, rcc);
-                                rc += rcc;
+                                byte[] joined = new byte[rc + moreLength];
+                                Array.Copy(result, joined, rc);
+                                Array.Copy(more, 0, joined, rc, moreLength);
+                                rc += moreLength;
                                 result = new byte[rc];
-                                Array.Copy(result1, result, rc);
+                                Array.Copy(joined, result, rc);
                             }
                         }
                     }
@@ -1182,16 +1182,16 @@ namespace GardaTia
                             if (result[0] == 0x03 && result[1] == 0x00)
                                 break;
 
-                            byte[] cc = new byte[1000];
-                            int rcc = (int)serial_Read(ref cc, 1500);
-                            if (rcc > 0)
+                            byte[] more = new byte[1000];
+                            int moreLength = (int)serial_Read(ref more, 1500);
+                            if (moreLength > 0)
                             {
-                                byte[] result1 = new byte[rc + rcc];
-                                Array.Copy(result, result1, rc);
-                                Array.Copy(cc, 0, result1, rc, rcc);
-                                rc += rcc;
+                                byte[] joined = new byte[rc + moreLength];
+                                Array.Copy(result, joined, rc);
+                                Array.Copy(more, 0, joined, rc, moreLength);
+                                rc += moreLength;
                                 result = new byte[rc];
-                                Array.Copy(result1, result, rc);
+                                Array.Copy(joined, result, rc);
                             }
                         }
                     }
@@ -1204,16 +1204,16 @@ namespace GardaTia
                 }
                 else if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
-                    byte[] result1 = new byte[4096];
+                    byte[] readBuffer = new byte[4096];
 
                     if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                     {
-                        rc = (int)usb_GetResponseIDGParse(ref result1, 200);
-                        filterCC(ref result1, ref rc);
+                        rc = (int)usb_GetResponseIDGParse(ref readBuffer, 200);
+                        filterCC(ref readBuffer, ref rc);
                         if (rc > 0)
                         {
                             result = new byte[rc];
-                            Buffer.BlockCopy(result1, 0, result, 0, rc);
+                            Buffer.BlockCopy(readBuffer, 0, result, 0, rc);
                             filterIDGExtraData(ref result);
                             ZALNORIA_Device.sendDataReceiveCallback(deviceType, result);
                             ZALNORIA_Device.processReceivedData(deviceType, result);
@@ -1225,12 +1225,12 @@ namespace GardaTia
                     }
                     else
                     {
-                        rc = (int)usb_GetResponseNGAParse(ref result1, 1024, 200);
-                        filterCC(ref result1, ref rc);
+                        rc = (int)usb_GetResponseNGAParse(ref readBuffer, 1024, 200);
+                        filterCC(ref readBuffer, ref rc);
                         if (rc > 0)
                         {
                             result = new byte[rc];
-                            Buffer.BlockCopy(result1, 0, result, 0, rc);
+                            Buffer.BlockCopy(readBuffer, 0, result, 0, rc);
                             ZALNORIA_Device.sendDataReceiveCallback(deviceType, result);
                             ZALNORIA_Device.processReceivedData(deviceType, result);
                         }
@@ -1354,16 +1354,16 @@ namespace GardaTia
                     {
                         while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(respBuffer[1] + respBuffer[2] * 256 + 6))))
                         {
-                            byte[] cc = new byte[1000];
-                            int rcc = (int)serial_Read(ref cc, 1500);
-                            if (rcc > 0)
+                            byte[] more = new byte[1000];
+                            int moreLength = (int)serial_Read(ref more, 1500);
+                            if (moreLength > 0)
                             {
-                                byte[] respI1 = new byte[rc + rcc];
-                                Array.Copy(respBuffer, respI1, rc);
-                                Array.Copy(cc, 0, respI1, rc, rcc);
-                                rc += rcc;
+                                byte[] joined = new byte[rc + moreLength];
+                                Array.Copy(respBuffer, joined, rc);
+                                Array.Copy(more, 0, joined, rc, moreLength);
+                                rc += moreLength;
                                 respBuffer = new byte[rc];
-                                Array.Copy(respI1, respBuffer, rc);
+                                Array.Copy(joined, respBuffer, rc);
                             }
                             else
                             {
@@ -1389,16 +1389,16 @@ namespace GardaTia
                                     break;
 
                             }
-                            byte[] cc = new byte[1000];
-                            int rcc = (int)serial_Read(ref cc, 1500);
-                            if (rcc > 0)
+                            byte[] more = new byte[1000];
+                            int moreLength = (int)serial_Read(ref more, 1500);
+                            if (moreLength > 0)
                             {
-                                byte[] respI1 = new byte[rc + rcc];
-                                Array.Copy(respBuffer, respI1, rc);
-                                Array.Copy(cc, 0, respI1, rc, rcc);
-                                rc += rcc;
+                                byte[] joined = new byte[rc + moreLength];
+                                Array.Copy(respBuffer, joined, rc);
+                                Array.Copy(more, 0, joined, rc, moreLength);
+                                rc += moreLength;
                                 respBuffer = new byte[rc];
-                                Array.Copy(respI1, respBuffer, rc);
+                                Array.Copy(joined, respBuffer, rc);
                             }
                             else
                             {
@@ -1458,16 +1458,16 @@ namespace GardaTia
                                     {
                                         while (c2 != 0 && (c2 < 4 || ((c2 > 3) && c2 < (int)(respI[1] + respI[2] * 256 + 6))))
                                         {
-                                            byte[] cc = new byte[1000];
-                                            int rcc = (int)serial_Read(ref cc, 1500);
-                                            if (rcc > 0)
+                                            byte[] more = new byte[1000];
+                                            int moreLength = (int)serial_Read(ref more, 1500);
+                                            if (moreLength > 0)
                                             {
-                                                byte[] respI1 = new byte[c2 + rcc];
-                                                Array.Copy(respI, respI1, c2);
-                                                Array.Copy(cc, 0, respI1, c2, rcc);
-                                                c2 += rcc;
+                                                byte[] joined = new byte[c2 + moreLength];
+                                                Array.Copy(respI, joined, c2);
+                                                Array.Copy(more, 0, joined, c2, moreLength);
+                                                c2 += moreLength;
                                                 respI = new byte[c2];
-                                                Array.Copy(respI1, respI, c2);
+                                                Array.Copy(joined, respI, c2);
                                             }
                                             else
                                             {
@@ -1494,16 +1494,16 @@ namespace GardaTia
 
                                             }
 
-                                            byte[] cc = new byte[1000];
-                                            int rcc = (int)serial_Read(ref cc, 1500);
-                                            if (rcc > 0)
+                                            byte[] more = new byte[1000];
+                                            int moreLength = (int)serial_Read(ref more, 1500);
+                                            if (moreLength > 0)
                                             {
-                                                byte[] respI1 = new byte[c2 + rcc];
-                                                Array.Copy(respI, respI1, c2);
-                                                Array.Copy(cc, 0, respI1, c2, rcc);
-                                                c2 += rcc;
+                                                byte[] joined = new byte[c2 + moreLength];
+                                                Array.Copy(respI, joined, c2);
+                                                Array.Copy(more, 0, joined, c2, moreLength);
+                                                c2 += moreLength;
                                                 respI = new byte[c2];
-                                                Array.Copy(respI1, respI, c2);
+                                                Array.Copy(joined, respI, c2);
                                             }
                                             else
                                             {
@@ -1664,9 +1664,9 @@ namespace GardaTia
             }
             else if (connection == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB && protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
-                byte[] respI1 = new byte[4096];
-                respI1[10] = 0x61;
-                respI1[11] = 0x01;
+                byte[] readBuffer = new byte[4096];
+                readBuffer[10] = 0x61;
+                readBuffer[11] = 0x01;
 
                 resetWaitingTime();
                 if ((deviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) &&
@@ -1693,14 +1693,14 @@ namespace GardaTia
                         }
 
                         if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
-                            rc = (int)usb_GetResponseNGAParse(ref respI1, 1024, 1000);
+                            rc = (int)usb_GetResponseNGAParse(ref readBuffer, 1024, 1000);
                         else
-                            rc = (int)usb_GetResponseIDGParse(ref respI1, 1000);
-                        filterCC(ref respI1, ref rc);
+                            rc = (int)usb_GetResponseIDGParse(ref readBuffer, 1000);
+                        filterCC(ref readBuffer, ref rc);
                         if (rc > 0)
                         {
                             respI = new byte[rc];
-                            Buffer.BlockCopy(respI1, 0, respI, 0, rc);
+                            Buffer.BlockCopy(readBuffer, 0, respI, 0, rc);
                             ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
                             break;
                         }
@@ -1727,19 +1727,19 @@ namespace GardaTia
                 }
 
 
-                respI1[3] = 0x49;
-                respI1[4] = 0x72;
-                respI1[10] = 0x61;
+                readBuffer[3] = 0x49;
+                readBuffer[4] = 0x72;
+                readBuffer[10] = 0x61;
 
                 resetWaitingTime();
 
                 while (!_transactionCancelled && _listenForEMVData)
                 {
-                    if (!((respI1[3] == 0x49 && respI1[4] == 0x72) ||
-                        ((respI1[3] == 37 || respI1[3] == 39) && respI1[5] == 0xB0) ||
-                        (respI1[4] == 'W' && respI1[6] == 'P') ||
-                        (respI1[0] == 0x56) ||
-                        (respI1[0] == 0x02 && respI1[1] == 0x02 && deviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100)))
+                    if (!((readBuffer[3] == 0x49 && readBuffer[4] == 0x72) ||
+                        ((readBuffer[3] == 37 || readBuffer[3] == 39) && readBuffer[5] == 0xB0) ||
+                        (readBuffer[4] == 'W' && readBuffer[6] == 'P') ||
+                        (readBuffer[0] == 0x56) ||
+                        (readBuffer[0] == 0x02 && readBuffer[1] == 0x02 && deviceType != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100)))
                     {
                         break;
                     }
@@ -1770,10 +1770,10 @@ namespace GardaTia
                         }
                         if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
-                            rc = (int)usb_GetResponseIDGParse(ref respI1, (uint)1000);
-                            if (respI1[0] == 0x56 && respI1[1] == 0x69 && respI1[2] == 0x56)
+                            rc = (int)usb_GetResponseIDGParse(ref readBuffer, (uint)1000);
+                            if (readBuffer[0] == 0x56 && readBuffer[1] == 0x69 && readBuffer[2] == 0x56)
                             {
-                                if (respI1[11] == 0x08)
+                                if (readBuffer[11] == 0x08)
                                 {
                                     if (Common.mutexEnabled)
                                     {
@@ -1797,25 +1797,25 @@ namespace GardaTia
                                     return;
                                 }
                             }
-                            filterCC(ref respI1, ref rc);
+                            filterCC(ref readBuffer, ref rc);
                         }
                         else
                         {
-                            rc = (int)usb_GetResponseNGAParse(ref respI1, 1024, 1000);
-                            filterCC(ref respI1, ref rc);
+                            rc = (int)usb_GetResponseNGAParse(ref readBuffer, 1024, 1000);
+                            filterCC(ref readBuffer, ref rc);
                         }
                         if (rc > 0)
                         {
                             byte[] act = new byte[rc];
-                            Array.Copy(respI1, act, act.Length);
+                            Array.Copy(readBuffer, act, act.Length);
                             if (processNotification(act))
                             {
                                 if (Common.mutexEnabled)
                                 {
                                     Common.mutex.ReleaseMutex();
                                 }
-                                respI1[3] = 0x49;
-                                respI1[4] = 0x72;
+                                readBuffer[3] = 0x49;
+                                readBuffer[4] = 0x72;
                                 continue;
                             }
                         }
@@ -1843,7 +1843,7 @@ namespace GardaTia
                         cmdx = Common.getByteArray("7346510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                            Common.makeCommand(cmdx), ref respI1, 1024,
+                            Common.makeCommand(cmdx), ref readBuffer, 1024,
                             1000);
 
                         if (!keepConnectionOpen && !_waitForAdditionalData)
@@ -1851,10 +1851,10 @@ namespace GardaTia
                             Close();
                         }
 
-                        if ((rc > 5) && respI1[3] == 0x15 && respI1[4] == 0x85 && respI1[5] == 0x00)
+                        if ((rc > 5) && readBuffer[3] == 0x15 && readBuffer[4] == 0x85 && readBuffer[5] == 0x00)
                         {
-                            respI1[3] = 0x49;
-                            respI1[4] = 0x72;
+                            readBuffer[3] = 0x49;
+                            readBuffer[4] = 0x72;
                             Common.pause(20);
                             continue;
                         }
@@ -1873,7 +1873,7 @@ namespace GardaTia
                         if (rc > 0)
                         {
                             respI = new byte[rc];
-                            Array.Copy(respI1, respI, respI.Length);
+                            Array.Copy(readBuffer, respI, respI.Length);
                             if (rc == 13 && respI[6] == 39 && respI[8] == 0x05 && respI[9] == 0x01)
                             {
                                 ZALNORIATransactionData data = new ZALNORIATransactionData();
@@ -1890,12 +1890,12 @@ namespace GardaTia
                             }
                         }
 
-                        if ((respI1[3] == 0x49 && respI1[4] == 0x72) || ((respI1[3] == 37 || respI1[3] == 39) && respI1[5] == 0xB0) || (respI1[4] == 'W' && respI1[6] == 'P'))
+                        if ((readBuffer[3] == 0x49 && readBuffer[4] == 0x72) || ((readBuffer[3] == 37 || readBuffer[3] == 39) && readBuffer[5] == 0xB0) || (readBuffer[4] == 'W' && readBuffer[6] == 'P'))
                         {
                             if (rc > 0)
                             {
-                                parserEMVCallback(respI1);
-                                if ((deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (respI1[8] == 0x03) && (respI1[18] == 0x1A) && ZALNORIA_Device._ledStatus == 2)
+                                parserEMVCallback(readBuffer);
+                                if ((deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (readBuffer[8] == 0x03) && (readBuffer[18] == 0x1A) && ZALNORIA_Device._ledStatus == 2)
                                 {
                                     byte[] cmdP = new byte[1];
                                     cmdP = Common.getByteArray("7246200101f4");
@@ -1911,7 +1911,7 @@ namespace GardaTia
 
                             }
                         }
-                        if (respI1[4] == 'W' && respI1[6] == 'P' && rc > 0 && ZALNORIA_Device.myCallback != null)
+                        if (readBuffer[4] == 'W' && readBuffer[6] == 'P' && rc > 0 && ZALNORIA_Device.myCallback != null)
                         {
                             //UNIFIED PIN ENTRY CODE GOES HERE
                             ZALNORIA_Device.myCallback(deviceType, DeviceState.PINpadKeypress,
@@ -1945,14 +1945,14 @@ namespace GardaTia
                         if (rc > 6)
                         {
                             byte[] jj = new byte[rc];
-                            Array.Copy(respI1, jj, jj.Length);
+                            Array.Copy(readBuffer, jj, jj.Length);
                             checkIsEMVCanceled(jj);
                         }
                         if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
-                            if (respI1.Length > 10 && respI1[10] == 0x61)
+                            if (readBuffer.Length > 10 && readBuffer[10] == 0x61)
                             {
-                                parserEMVCallback(respI1);
+                                parserEMVCallback(readBuffer);
                                 rc = 0;
                             }
                             else
@@ -1993,7 +1993,7 @@ namespace GardaTia
             }
             else if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
-                byte[] respI1 = new byte[4096];
+                byte[] readBuffer = new byte[4096];
                 resetWaitingTime();
 
                 do
@@ -2020,7 +2020,7 @@ namespace GardaTia
                         command2 = Common.getByteArray("510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                            Common.makeCommandITP(command2), ref respI1, 1024,
+                            Common.makeCommandITP(command2), ref readBuffer, 1024,
                             200);
 
                         if (!keepConnectionOpen && !_waitForAdditionalData)
@@ -2028,10 +2028,10 @@ namespace GardaTia
                             Close();
                         }
 
-                        if ((rc > 5) && respI1[3] == 0x15 && respI1[4] == 0x85 && respI1[5] == 0x00)
+                        if ((rc > 5) && readBuffer[3] == 0x15 && readBuffer[4] == 0x85 && readBuffer[5] == 0x00)
                         {
-                            respI1[3] = 0x49;
-                            respI1[4] = 0x72;
+                            readBuffer[3] = 0x49;
+                            readBuffer[4] = 0x72;
                             Common.pause(200);
                             continue;
                         }
@@ -2043,24 +2043,24 @@ namespace GardaTia
                     }
                     else
                     {
-                        if (respI1.Length == 1 && respI1[0] == 0x18)
+                        if (readBuffer.Length == 1 && readBuffer[0] == 0x18)
                         {
                             respI = new byte[rc];
-                            Array.Copy(respI1, respI, respI.Length);
+                            Array.Copy(readBuffer, respI, respI.Length);
                             ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
                             break;
                         }
                         if (rc > 0)
                         {
-                            if (respI1.Length == 1 && respI1[0] == 0x15)
+                            if (readBuffer.Length == 1 && readBuffer[0] == 0x15)
                             {
                                 respI = new byte[rc];
-                                Array.Copy(respI1, respI, respI.Length);
+                                Array.Copy(readBuffer, respI, respI.Length);
                                 ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
                                 continue;
                             }
                             respI = new byte[rc];
-                            Array.Copy(respI1, respI, respI.Length);
+                            Array.Copy(readBuffer, respI, respI.Length);
                             ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
                             break;
                         }
