@@ -1318,7 +1318,7 @@ namespace GardaTia
 
             bool haveBuffer = false;
 
-            byte[] respI = null;
+            byte[] reply = null;
             int rc = 0;
 
 
@@ -1425,7 +1425,7 @@ namespace GardaTia
                             combinedBuffer = null;
                         }
                     }
-                    int barrSent = 0;
+                    int frames = 0;
                     if (rc <= 0)
                     {
                         if (!_waitForAdditionalData || _transactionCancelled)
@@ -1437,37 +1437,37 @@ namespace GardaTia
                     }
                     else
                     {
-                        byte[] jtt = new byte[rc];
-                        Array.Copy(respBuffer, jtt, rc);
-                        ZALNORIA_Device.sendDataReceiveCallback(deviceType, jtt);
+                        byte[] received = new byte[rc];
+                        Array.Copy(respBuffer, received, rc);
+                        ZALNORIA_Device.sendDataReceiveCallback(deviceType, received);
 
                         if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG && protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                         {
-                            if (!Common.CheckPackage(respBuffer, rc, ref barrSent))
+                            if (!Common.CheckPackage(respBuffer, rc, ref frames))
                             {
-                                int rev = Common.CheckNGAResponse(respBuffer, rc, ref barrSent);
+                                int frameState = Common.CheckNGAResponse(respBuffer, rc, ref frames);
                                 int count = 0;
-                                int c2 = 0;
-                                while (count < 25 && rev == 0 && c2 <= 0)
+                                int replyLength = 0;
+                                while (count < 25 && frameState == 0 && replyLength <= 0)
                                 {
                                     count++;
                                     Common.pause(20);
 
-                                    c2 = (int)serial_Read(ref respI, (int)_listenTimeout);
+                                    replyLength = (int)serial_Read(ref reply, (int)_listenTimeout);
                                     if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                                     {
-                                        while (c2 != 0 && (c2 < 4 || ((c2 > 3) && c2 < (int)(respI[1] + respI[2] * 256 + 6))))
+                                        while (replyLength != 0 && (replyLength < 4 || ((replyLength > 3) && replyLength < (int)(reply[1] + reply[2] * 256 + 6))))
                                         {
                                             byte[] more = new byte[1000];
                                             int moreLength = (int)serial_Read(ref more, 1500);
                                             if (moreLength > 0)
                                             {
-                                                byte[] joined = new byte[c2 + moreLength];
-                                                Array.Copy(respI, joined, c2);
-                                                Array.Copy(more, 0, joined, c2, moreLength);
-                                                c2 += moreLength;
-                                                respI = new byte[c2];
-                                                Array.Copy(joined, respI, c2);
+                                                byte[] joined = new byte[replyLength + moreLength];
+                                                Array.Copy(reply, joined, replyLength);
+                                                Array.Copy(more, 0, joined, replyLength, moreLength);
+                                                replyLength += moreLength;
+                                                reply = new byte[replyLength];
+                                                Array.Copy(joined, reply, replyLength);
                                             }
                                             else
                                             {
@@ -1481,15 +1481,15 @@ namespace GardaTia
                                     {
                                         while (true)
                                         {
-                                            if (c2 == 0)
+                                            if (replyLength == 0)
                                                 break;
 
-                                            if (c2 == 16 && respI[8] == 0)
+                                            if (replyLength == 16 && reply[8] == 0)
                                                 break;
 
-                                            if (c2 > 13 && respI[8] == 50)
+                                            if (replyLength > 13 && reply[8] == 50)
                                             {
-                                                if (c2 >= 16 + respI[13] + respI[12] * 256)
+                                                if (replyLength >= 16 + reply[13] + reply[12] * 256)
                                                     break;
 
                                             }
@@ -1498,12 +1498,12 @@ namespace GardaTia
                                             int moreLength = (int)serial_Read(ref more, 1500);
                                             if (moreLength > 0)
                                             {
-                                                byte[] joined = new byte[c2 + moreLength];
-                                                Array.Copy(respI, joined, c2);
-                                                Array.Copy(more, 0, joined, c2, moreLength);
-                                                c2 += moreLength;
-                                                respI = new byte[c2];
-                                                Array.Copy(joined, respI, c2);
+                                                byte[] joined = new byte[replyLength + moreLength];
+                                                Array.Copy(reply, joined, replyLength);
+                                                Array.Copy(more, 0, joined, replyLength, moreLength);
+                                                replyLength += moreLength;
+                                                reply = new byte[replyLength];
+                                                Array.Copy(joined, reply, replyLength);
                                             }
                                             else
                                             {
@@ -1516,15 +1516,15 @@ namespace GardaTia
 
 
 
-                                    if (c2 > 0)
+                                    if (replyLength > 0)
                                     {
                                         byte[] fullPackage = new byte[respBuffer.Length];
                                         Array.Copy(respBuffer, fullPackage, fullPackage.Length);
-                                        respBuffer = new byte[c2 + fullPackage.Length];
+                                        respBuffer = new byte[replyLength + fullPackage.Length];
                                         Array.Copy(fullPackage, respBuffer, fullPackage.Length);
-                                        Array.Copy(respI, 0, respBuffer, fullPackage.Length, c2);
+                                        Array.Copy(reply, 0, respBuffer, fullPackage.Length, replyLength);
                                         rc = respBuffer.Length;
-                                        if (Common.CheckPackage(respBuffer, rc, ref barrSent))
+                                        if (Common.CheckPackage(respBuffer, rc, ref frames))
                                         {
                                             break;
                                         }
@@ -1546,12 +1546,12 @@ namespace GardaTia
                         {
                             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                             {
-                                respI = new byte[rc];
-                                Buffer.BlockCopy(respBuffer, 0, respI, 0, rc);
-                                filterIDGExtraData(ref respI);
+                                reply = new byte[rc];
+                                Buffer.BlockCopy(respBuffer, 0, reply, 0, rc);
+                                filterIDGExtraData(ref reply);
                                 if (rc <= 0)
                                 {
-                                    respI = new byte[] { 0x15 };
+                                    reply = new byte[] { 0x15 };
                                 }
                                 _waitForAdditionalData = false;
                                 if (!Profile.listenOnBackground(deviceType))
@@ -1559,7 +1559,7 @@ namespace GardaTia
                                     Close();
                                 }
 
-                                ZALNORIA_Device.processReceivedData(deviceType, respI);
+                                ZALNORIA_Device.processReceivedData(deviceType, reply);
 
                                 if (Profile.listenOnBackground(deviceType))
                                 {
@@ -1570,25 +1570,25 @@ namespace GardaTia
                             }
                             else if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                             {
-                                respI = null;
-                                respI = new byte[rc];
-                                Array.Copy(respBuffer, 0, respI, 0, rc);
+                                reply = null;
+                                reply = new byte[rc];
+                                Array.Copy(respBuffer, 0, reply, 0, rc);
                                 _waitForAdditionalData = false;
                                 int readLocation = 0;
 
                                 while (readLocation < rc)
                                 {
-                                    if (respI[readLocation] == 0x02 && readLocation + 2 < rc)
+                                    if (reply[readLocation] == 0x02 && readLocation + 2 < rc)
                                     {
-                                        Int16 len = respI[readLocation + 2];
+                                        Int16 len = reply[readLocation + 2];
                                         len <<= 8;
                                         len = (Int16)(len & 0xff00);
-                                        len |= respI[readLocation + 1];
-                                        if (readLocation + len + 5 < rc && respI[readLocation + len + 5] == 0x03)
+                                        len |= reply[readLocation + 1];
+                                        if (readLocation + len + 5 < rc && reply[readLocation + len + 5] == 0x03)
                                         {
                                             int tmpLen = len + 6;
                                             byte[] tempData = new byte[tmpLen];
-                                            Array.Copy(respI, readLocation, tempData, 0, tmpLen);
+                                            Array.Copy(reply, readLocation, tempData, 0, tmpLen);
 
                                             if ((tempData[3] == 'I' && tempData[4] == 'r') ||
                                                 ((tempData[3] == 39 || tempData[3] == '%') && tempData[5] == 0xB0))
@@ -1634,7 +1634,7 @@ namespace GardaTia
                         else
                         {
                             _waitForAdditionalData = false;
-                            respI = new byte[] { 0x15 };
+                            reply = new byte[] { 0x15 };
                         }
                     }
                 }
@@ -1642,7 +1642,7 @@ namespace GardaTia
 
                 _waitForAdditionalData = false;
                 _waitForAdditionalData_BufferMode = false;
-                respI = new byte[] { 0x15 };
+                reply = new byte[] { 0x15 };
                 _inListenOnThread = false;
 
                 if (!_listenForEMVData)
@@ -1655,7 +1655,7 @@ namespace GardaTia
                     Close();
                 }
 
-                ZALNORIA_Device.processReceivedData(deviceType, respI);
+                ZALNORIA_Device.processReceivedData(deviceType, reply);
 
                 if (Profile.listenOnBackground(deviceType))
                 {
@@ -1699,16 +1699,16 @@ namespace GardaTia
                         filterCC(ref readBuffer, ref rc);
                         if (rc > 0)
                         {
-                            respI = new byte[rc];
-                            Buffer.BlockCopy(readBuffer, 0, respI, 0, rc);
-                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
+                            reply = new byte[rc];
+                            Buffer.BlockCopy(readBuffer, 0, reply, 0, rc);
+                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, reply);
                             break;
                         }
                     }
 
                     if (rc <= 0)
                     {
-                        respI = new byte[] { 0x15 };
+                        reply = new byte[] { 0x15 };
                     }
                     _waitForAdditionalData = false;
                     if (!Profile.listenOnBackground(deviceType))
@@ -1716,7 +1716,7 @@ namespace GardaTia
                         Close();
                     }
 
-                    ZALNORIA_Device.processReceivedData(deviceType, respI);
+                    ZALNORIA_Device.processReceivedData(deviceType, reply);
 
                     if (Profile.listenOnBackground(deviceType))
                     {
@@ -1806,9 +1806,9 @@ namespace GardaTia
                         }
                         if (rc > 0)
                         {
-                            byte[] act = new byte[rc];
-                            Array.Copy(readBuffer, act, act.Length);
-                            if (processNotification(act))
+                            byte[] frame = new byte[rc];
+                            Array.Copy(readBuffer, frame, frame.Length);
+                            if (processNotification(frame))
                             {
                                 if (Common.mutexEnabled)
                                 {
@@ -1872,21 +1872,21 @@ namespace GardaTia
                     {
                         if (rc > 0)
                         {
-                            respI = new byte[rc];
-                            Array.Copy(readBuffer, respI, respI.Length);
-                            if (rc == 13 && respI[6] == 39 && respI[8] == 0x05 && respI[9] == 0x01)
+                            reply = new byte[rc];
+                            Array.Copy(readBuffer, reply, reply.Length);
+                            if (rc == 13 && reply[6] == 39 && reply[8] == 0x05 && reply[9] == 0x01)
                             {
                                 ZALNORIATransactionData data = new ZALNORIATransactionData();
-                                data.emv_resultCode = (EMV_RESULT_CODE)(respI[4] * 256 + respI[5]);
+                                data.emv_resultCode = (EMV_RESULT_CODE)(reply[4] * 256 + reply[5]);
                                 ZALNORIA_Device.sendCallback(DeviceState.TransactionFailed, null, data, null, RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                             }
-                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
+                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, reply);
                         }
                         else
                         {
                             if (emvCallbackWaiting)
                             {
-                                respI = new byte[] { 0x15 };
+                                reply = new byte[] { 0x15 };
                             }
                         }
 
@@ -1944,9 +1944,9 @@ namespace GardaTia
                         }
                         if (rc > 6)
                         {
-                            byte[] jj = new byte[rc];
-                            Array.Copy(readBuffer, jj, jj.Length);
-                            checkIsEMVCanceled(jj);
+                            byte[] frame = new byte[rc];
+                            Array.Copy(readBuffer, frame, frame.Length);
+                            checkIsEMVCanceled(frame);
                         }
                         if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
@@ -1981,9 +1981,9 @@ namespace GardaTia
                     Close();
                 }
 
-                if (respI != null && !Common.CheckIsEMVCallback(respI, respI.Length))
+                if (reply != null && !Common.CheckIsEMVCallback(reply, reply.Length))
                 {
-                    ZALNORIA_Device.processReceivedData(deviceType, respI);
+                    ZALNORIA_Device.processReceivedData(deviceType, reply);
                 }
                 if (Profile.listenOnBackground(deviceType))
                 {
@@ -2045,26 +2045,26 @@ namespace GardaTia
                     {
                         if (readBuffer.Length == 1 && readBuffer[0] == 0x18)
                         {
-                            respI = new byte[rc];
-                            Array.Copy(readBuffer, respI, respI.Length);
-                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
+                            reply = new byte[rc];
+                            Array.Copy(readBuffer, reply, reply.Length);
+                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, reply);
                             break;
                         }
                         if (rc > 0)
                         {
                             if (readBuffer.Length == 1 && readBuffer[0] == 0x15)
                             {
-                                respI = new byte[rc];
-                                Array.Copy(readBuffer, respI, respI.Length);
-                                ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
+                                reply = new byte[rc];
+                                Array.Copy(readBuffer, reply, reply.Length);
+                                ZALNORIA_Device.sendDataReceiveCallback(deviceType, reply);
                                 continue;
                             }
-                            respI = new byte[rc];
-                            Array.Copy(readBuffer, respI, respI.Length);
-                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, respI);
+                            reply = new byte[rc];
+                            Array.Copy(readBuffer, reply, reply.Length);
+                            ZALNORIA_Device.sendDataReceiveCallback(deviceType, reply);
                             break;
                         }
-                        respI = new byte[] { 0x15 };
+                        reply = new byte[] { 0x15 };
                         Common.pause(250);
                     }
                 }
@@ -2086,7 +2086,7 @@ namespace GardaTia
                 }
 
 
-                ZALNORIA_Device.processReceivedData(deviceType, respI);
+                ZALNORIA_Device.processReceivedData(deviceType, reply);
 
                 if (Profile.listenOnBackground(deviceType))
                 {
