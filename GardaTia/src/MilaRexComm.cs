@@ -2138,38 +2138,38 @@ namespace GardaTia
             return RETURN_CODE.RETURN_CODE_DO_SUCCESS;
         }
 
-        static bool checkIsEMVCanceled(byte[] respI)
+        static bool checkIsEMVCanceled(byte[] frame)
         {
-            bool bRet = false;
+            bool canceled = false;
 
-            if (respI.Length < 2)
+            if (frame.Length < 2)
             {
-                return bRet;
+                return canceled;
             }
 
-            if ((0x02 == respI[0]) && 0x03 == respI[respI.Length - 1] && respI.Length > 6)
+            if ((0x02 == frame[0]) && 0x03 == frame[frame.Length - 1] && frame.Length > 6)
             {
-                Int16 nLen = (Int16)(respI[2] & 0xff);
-                nLen = (Int16)((nLen << 8 & 0xff00) | respI[1] & 0xff);
+                Int16 length = (Int16)(frame[2] & 0xff);
+                length = (Int16)((length << 8 & 0xff00) | frame[1] & 0xff);
 
-                if (respI.Length == nLen + 6 && nLen == 0x04 && 0x06 == respI[3] && 0x00 == respI[4] && 0x12 == respI[5])
+                if (frame.Length == length + 6 && length == 0x04 && 0x06 == frame[3] && 0x00 == frame[4] && 0x12 == frame[5])
                 {
-                    bRet = true;
+                    canceled = true;
                     RETURN_CODE returnCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
                     ZALNORIATransactionData resultData = new ZALNORIATransactionData();
                     ZALNORIA_Device.sendCallback(DeviceState.TransactionCancelled, null, resultData, null, returnCode);
                 }
             }
 
-            return bRet;
+            return canceled;
         }
 
-        private static bool processNotification(byte[] respI)
+        private static bool processNotification(byte[] frame)
         {
             bool processedNotification = false;
             EVENT_NOTIFICATION_Types notification = EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN;
 
-            if (Common.checkNotification(respI, ref notification))
+            if (Common.checkNotification(frame, ref notification))
             {
                 processedNotification = true;
                 RETURN_CODE returnCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
@@ -2542,93 +2542,93 @@ namespace GardaTia
             Task.Run(() => listenOnThreadLoop());
         }
 
-        private bool IsEligibleITP(byte[] res5, ref byte[] body)
+        private bool IsEligibleITP(byte[] frame, ref byte[] body)
         {
-            if (res5.Length == 1)
+            if (frame.Length == 1)
             {
-                if (res5[0] == 0x15 || res5[0] == 0x06)
+                if (frame[0] == 0x15 || frame[0] == 0x06)
                 {
-                    body = new byte[res5.Length];
-                    Array.Copy(res5, body, body.Length);
+                    body = new byte[frame.Length];
+                    Array.Copy(frame, body, body.Length);
                     return true;
                 }
             }
-            if (res5.Length < 3)
+            if (frame.Length < 3)
             {
-                body = new byte[res5.Length];
-                Array.Copy(res5, body, body.Length);
+                body = new byte[frame.Length];
+                Array.Copy(frame, body, body.Length);
                 return false;
             }
-            if (res5[0] == 0x06 && res5[1] == 0x02 && res5[res5.Length - 2] == 0x03)
+            if (frame[0] == 0x06 && frame[1] == 0x02 && frame[frame.Length - 2] == 0x03)
             {
-                if (Common.CalculateLRC(res5, res5.Length - 1) == res5[res5.Length - 1])
+                if (Common.CalculateLRC(frame, frame.Length - 1) == frame[frame.Length - 1])
                 {
-                    body = new byte[res5.Length - 4];
-                    Array.Copy(res5, 2, body, 0, body.Length);
+                    body = new byte[frame.Length - 4];
+                    Array.Copy(frame, 2, body, 0, body.Length);
                     return true;
                 }
             }
-            body = new byte[res5.Length];
-            Array.Copy(res5, body, body.Length);
+            body = new byte[frame.Length];
+            Array.Copy(frame, body, body.Length);
             return false;
         }
 
-        private bool IsEligibleIDG(byte[] res5, ref byte[] body)
+        private bool IsEligibleIDG(byte[] frame, ref byte[] body)
         {
-            if (res5.Length < 5)
+            if (frame.Length < 5)
                 return false;
 
-            int crcResult = Common.CalculateCRC(res5, res5.Length - 2);
+            int crcResult = Common.CalculateCRC(frame, frame.Length - 2);
 
             byte first = (byte)(crcResult & 255);
             byte second = (byte)((crcResult & 65280) >> 8);
 
-            if (first != (byte)res5[(res5.Length - 1)])
+            if (first != (byte)frame[(frame.Length - 1)])
                 return false;
 
-            if (second != (byte)res5[(res5.Length - 2)])
+            if (second != (byte)frame[(frame.Length - 2)])
                 return false;
 
-            body = new byte[res5.Length - 2];
+            body = new byte[frame.Length - 2];
             for (int i = 0; i < body.Length; i++)
             {
-                body[i] = res5[i];
+                body[i] = frame[i];
             }
             return true;
         }
 
 
-        private bool IsEligible(byte[] res5, ref byte[] body)
+        private bool IsEligible(byte[] frame, ref byte[] body)
         {
-            if (res5 == null)
+            if (frame == null)
                 return false;
 
-            if (res5.Length < 3)
+            if (frame.Length < 3)
             {
                 return false;
             }
-            if (res5.Length > 10)
+            if (frame.Length > 10)
             {
-                if (res5[res5.Length - 1] == 0x0D || inRKI)
+                if (frame[frame.Length - 1] == 0x0D || inRKI)
                 {
-                    body = new byte[(int)res5.Length];
-                    Array.Copy(res5, body, body.Length);
+                    body = new byte[(int)frame.Length];
+                    Array.Copy(frame, body, body.Length);
                     return true;
                 }
             }
 
-            if (res5[0] == 0x56 && res5[1] == 0x69 && res5[2] == 0x56)
+            if (frame[0] == 0x56 && frame[1] == 0x69 && frame[2] == 0x56)
             {
-                return IsEligibleIDG(res5, ref body);
+                return IsEligibleIDG(frame, ref body);
             }
             else
             {
-                UInt16 len = (UInt16)(((UInt16)res5[2]) * 256 + res5[1]);
-                if (res5.Length != (len + 6))
+                UInt16 len = (UInt16)(((UInt16)frame[2]) * 256 + frame[1]);
+                if (frame.Length != (len + 6))
                 {
                     return false;
                 }
-                if (res5[0] != 0x02 || res5[(int)(res5.Length - 1)] != 0x03)
+                if (frame[0] != 0x02 || frame[(int)(frame.Length - 1)] != 0x03)
                 {
                     return false;
                 }
@@ -2636,14 +2636,14 @@ namespace GardaTia
                 body = new byte[(int)len];
                 for (int i = 0; i < body.Length; i++)
                 {
-                    body[i] = res5[i + 3];
+                    body[i] = frame[i + 3];
                 }
 
-                if (res5[res5.Length - 3] != computeLRC(body))
+                if (frame[frame.Length - 3] != computeLRC(body))
                 {
                     return false;
                 }
-                if (res5[res5.Length - 2] != computeSUM(body))
+                if (frame[frame.Length - 2] != computeSUM(body))
                 {
                     return false;
                 }
@@ -2651,25 +2651,25 @@ namespace GardaTia
             }
         }
 
-        private bool IsEligibleToWaitAddtionalData(byte[] res5, ref byte[] body)
+        private bool IsEligibleToWaitAddtionalData(byte[] frame, ref byte[] body)
         {
             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
-                return IsEligibleIDG(res5, ref body);
+                return IsEligibleIDG(frame, ref body);
             }
 
             else
             {
-                UInt16 len = (UInt16)(((UInt16)res5[2]) * 256 + res5[1]);
-                if (res5.Length != (len + 6))
+                UInt16 len = (UInt16)(((UInt16)frame[2]) * 256 + frame[1]);
+                if (frame.Length != (len + 6))
                 {
                     return false;
                 }
-                if (res5[0] == 0x15)
+                if (frame[0] == 0x15)
                 {
                     return false;
                 }
-                if (res5[3] == 0x15)
+                if (frame[3] == 0x15)
                 {
                     return false;
                 }
