@@ -2699,15 +2699,15 @@ namespace GardaTia
             }
             return sum;
         }
-        public bool usb_LookForDevice(UInt32 auiVid, UInt32 auiPid)
+        public bool usb_LookForDevice(UInt32 vid, UInt32 pid)
         {
             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
-                return usbkb_Open(auiVid, auiPid);
+                return usbkb_Open(vid, pid);
             }
             else
             {
-                return usb_LookDevice(auiVid, auiPid);
+                return usb_LookDevice(vid, pid);
             }
         }
 
@@ -2722,7 +2722,7 @@ namespace GardaTia
         /// Waits for an input report from the device for a specified number of milliseconds.
         /// Returns the number of bytes received.
         /// </summary>
-        private static UInt32 waitForInputReport(byte[] aucmpData, uint auiWaitMs)
+        private static UInt32 waitForInputReport(byte[] data, uint waitMs)
         {
             System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
 
@@ -2731,7 +2731,7 @@ namespace GardaTia
             do
             {
                 // wait until data is received or until time runs out
-            } while (!inputReportReceived && stopwatch.ElapsedMilliseconds < auiWaitMs);
+            } while (!inputReportReceived && stopwatch.ElapsedMilliseconds < waitMs);
 
             stopwatch.Stop();
 
@@ -2742,7 +2742,7 @@ namespace GardaTia
                     return 0;
                 }
 
-                System.Array.Copy(inputReportData, aucmpData, (int)inputReportDataLength);
+                System.Array.Copy(inputReportData, data, (int)inputReportDataLength);
 
                 inputReportReceived = false;
 
@@ -2793,11 +2793,11 @@ namespace GardaTia
         }
         #region "Emulated Porting"
 
-        private static DeviceInformationCollection findAllAttachedDevicesWithinUsageTable(UInt32 auiVid, UInt32 auiPid)
+        private static DeviceInformationCollection findAllAttachedDevicesWithinUsageTable(UInt32 vid, UInt32 pid)
         {
             foreach (var item in usageTable)
             {
-                DeviceInformationCollection usb = findAllAttachedDevicesByUsagePageAndID(item.Key, item.Value, (ushort)auiVid, (ushort)auiPid);
+                DeviceInformationCollection usb = findAllAttachedDevicesByUsagePageAndID(item.Key, item.Value, (ushort)vid, (ushort)pid);
                 if (usb != null)
                 {
                     return usb;
@@ -2965,9 +2965,9 @@ namespace GardaTia
             return trimmedByteArray;
         }
 
-        private static bool usb_LookDevice(UInt32 auiVid, UInt32 auiPid)
+        private static bool usb_LookDevice(UInt32 vid, UInt32 pid)
         {
-            DeviceInformationCollection devices = findAllAttachedDevicesWithinUsageTable(auiVid, auiPid);
+            DeviceInformationCollection devices = findAllAttachedDevicesWithinUsageTable(vid, pid);
             if (devices != null)
             {
                 closeUSBConnection();
@@ -3040,30 +3040,30 @@ namespace GardaTia
             data = temp;
         }
 
-        private static UInt32 beginSendingData(byte[] aucmpData)
+        private static UInt32 beginSendingData(byte[] data)
         {
             HidOutputReport outputReport = USBConnection.CreateOutputReport((UInt16)1);
 
-            while (aucmpData.Length != 0)
+            while (data.Length != 0)
             {
                 byte[] dataToSend = new byte[outputReport.Data.Length];
                 int position = 0;
                 int offset = (ZALNORIA_Device.getProtocolType() == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA) ? 2 : 1;
 
-                if (aucmpData.Length > (dataToSend.Length - offset))
+                if (data.Length > (dataToSend.Length - offset))
                 {
-                    prepareDataToSendContinue(ref position, outputReport.Id, dataToSend, aucmpData);
+                    prepareDataToSendContinue(ref position, outputReport.Id, dataToSend, data);
 
                     if (sendOutputReport(outputReport, dataToSend) == 1)
                     {
                         return 1;
                     }
 
-                    removeSentData(ref aucmpData, position);
+                    removeSentData(ref data, position);
                 }
                 else
                 {
-                    prepareDataToSend(outputReport.Id, dataToSend, aucmpData);
+                    prepareDataToSend(outputReport.Id, dataToSend, data);
 
                     if (sendOutputReport(outputReport, dataToSend) == 1)
                     {
@@ -3077,32 +3077,32 @@ namespace GardaTia
             return 1;
         }
 
-        private static UInt32 usb_GetResponseNGA(byte[] aucmpData, UInt32 len, UInt32 auiWaitMs)
+        private static UInt32 usb_GetResponseNGA(byte[] data, UInt32 len, UInt32 waitMs)
         {
-            return waitForInputReport(aucmpData, auiWaitMs);
+            return waitForInputReport(data, waitMs);
         }
 
-        private static UInt32 usb_GetResponseIDG(byte[] aucmpData, UInt32 auiWaitMs)
+        private static UInt32 usb_GetResponseIDG(byte[] data, UInt32 waitMs)
         {
-            return waitForInputReport(aucmpData, auiWaitMs);
+            return waitForInputReport(data, waitMs);
         }
 
-        private static UInt32 usb_Write(byte[] aucmpData, int auiWaitMs)
+        private static UInt32 usb_Write(byte[] data, int waitMs)
         {
-            return beginSendingData(aucmpData);
+            return beginSendingData(data);
         }
 
-        private static UInt32 usb_WriteIDG(byte[] aucmpData, int auiWaitMs)
+        private static UInt32 usb_WriteIDG(byte[] data, int waitMs)
         {
-            return beginSendingData(aucmpData);
+            return beginSendingData(data);
         }
 
-        private static bool usbkb_Open(UInt32 auiVid, UInt32 auiPid)
+        private static bool usbkb_Open(UInt32 vid, UInt32 pid)
         {
             return false;
         }
 
-        private static UInt32 usbkb_SendCommandITPRaw(UInt32 auiVid, UInt32 auiPid, byte[] aucmpSource, int auiSourceLen, byte[] aucmpResp, int len, int auiWaitMs)
+        private static UInt32 usbkb_SendCommandITPRaw(UInt32 vid, UInt32 pid, byte[] command, int commandLength, byte[] response, int len, int waitMs)
         {
             return 0;
         }
@@ -3141,170 +3141,170 @@ namespace GardaTia
             Array.Copy(temp, results, temp.Length);
             rc -= counter;
         }
-        public uint usb_GetResponseITPParse(ref byte[] aucmpData, uint len, uint auiWaitMs)
+        public uint usb_GetResponseITPParse(ref byte[] data, uint len, uint waitMs)
         {
 
-            byte[] respondData2 = new byte[4096];
-            int rc2 = (int)usb_GetResponseNGA(respondData2, len, auiWaitMs);
+            byte[] received = new byte[4096];
+            int rc = (int)usb_GetResponseNGA(received, len, waitMs);
 
-            if (rc2 > 0)
+            if (rc > 0)
             {
-                aucmpData = new byte[rc2];
-                for (int i = 0; i < rc2; i++)
+                data = new byte[rc];
+                for (int i = 0; i < rc; i++)
                 {
-                    aucmpData[i] = respondData2[i];
+                    data[i] = received[i];
                 }
-                filterCC(ref aucmpData, ref rc2);
+                filterCC(ref data, ref rc);
             }
-            return (uint)rc2;
+            return (uint)rc;
         }
 
-        public uint usb_GetResponseNGAParse(ref byte[] aucmpData, uint len, uint auiWaitMs)
+        public uint usb_GetResponseNGAParse(ref byte[] data, uint len, uint waitMs)
         {
-            byte[] respondData2 = new byte[4096];
-            int rc2 = (int)usb_GetResponseNGA(respondData2, len, auiWaitMs);
-            if (rc2 > 0)
+            byte[] received = new byte[4096];
+            int rc = (int)usb_GetResponseNGA(received, len, waitMs);
+            if (rc > 0)
             {
-                aucmpData = new byte[rc2];
-                for (int i = 0; i < rc2; i++)
+                data = new byte[rc];
+                for (int i = 0; i < rc; i++)
                 {
-                    aucmpData[i] = respondData2[i];
+                    data[i] = received[i];
                 }
-                filterCC(ref aucmpData, ref rc2);
+                filterCC(ref data, ref rc);
             }
-            while (rc2 != 0 && (rc2 < 4 || ((rc2 > 3) && rc2 < (int)(6 + aucmpData[1] + aucmpData[2] * 256))))
+            while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(6 + data[1] + data[2] * 256))))
             {
-                byte[] temp = new byte[1000];
-                respondData2 = new byte[4096];
-                int ret = (int)usb_GetResponseNGA(respondData2, len, auiWaitMs);
-                if (ret == 0)
-                    return (uint)rc2;
-                if (rc2 > 0)
+                byte[] more = new byte[1000];
+                received = new byte[4096];
+                int moreLength = (int)usb_GetResponseNGA(received, len, waitMs);
+                if (moreLength == 0)
+                    return (uint)rc;
+                if (rc > 0)
                 {
-                    temp = new byte[ret];
-                    for (int i = 0; i < ret; i++)
+                    more = new byte[moreLength];
+                    for (int i = 0; i < moreLength; i++)
                     {
-                        temp[i] = respondData2[i];
+                        more[i] = received[i];
                     }
-                    filterCC(ref temp, ref ret);
+                    filterCC(ref more, ref moreLength);
                 }
 
-                if (ret > 0)
+                if (moreLength > 0)
                 {
-                    byte[] respondData32 = new byte[(int)(rc2 + ret)];
-                    Array.Copy(aucmpData, respondData32, rc2);
-                    Array.Copy(temp, 0, respondData32, rc2, ret);
-                    rc2 += ret;
-                    aucmpData = new byte[rc2];
-                    Array.Copy(respondData32, aucmpData, rc2);
+                    byte[] joined = new byte[(int)(rc + moreLength)];
+                    Array.Copy(data, joined, rc);
+                    Array.Copy(more, 0, joined, rc, moreLength);
+                    rc += moreLength;
+                    data = new byte[rc];
+                    Array.Copy(joined, data, rc);
                 }
             }
-            return (uint)rc2;
+            return (uint)rc;
         }
-        public uint usb_GetResponseIDGParse(ref byte[] aucmpData, uint auiWaitMs)
+        public uint usb_GetResponseIDGParse(ref byte[] data, uint waitMs)
         {
-            byte[] respondData2 = new byte[4096];
-            int rc2 = (int)usb_GetResponseIDG(respondData2, auiWaitMs);
+            byte[] received = new byte[4096];
+            int rc = (int)usb_GetResponseIDG(received, waitMs);
 
-            if (rc2 == 0)
+            if (rc == 0)
             {
-                return (uint)rc2;
+                return (uint)rc;
             }
 
-            if (rc2 > 0)
+            if (rc > 0)
             {
-                aucmpData = new byte[rc2];
-                Array.Copy(respondData2, aucmpData, rc2);
-                filterCC(ref aucmpData, ref rc2);
+                data = new byte[rc];
+                Array.Copy(received, data, rc);
+                filterCC(ref data, ref rc);
             }
 
-            if (respondData2[0] == 0x02 && inRKI)
+            if (received[0] == 0x02 && inRKI)
             {
-                return (uint)aucmpData.Length;
+                return (uint)data.Length;
             }
 
-            if (respondData2[0] != 0x56 && respondData2[1] != 0x69 && respondData2[2] != 0x56 && respondData2[0] != 0x01 && respondData2[0] != 0x03 && respondData2[1] != 0x00)
+            if (received[0] != 0x56 && received[1] != 0x69 && received[2] != 0x56 && received[0] != 0x01 && received[0] != 0x03 && received[1] != 0x00)
             {
                 return 0;
             }
 
             while (true)
             {
-                if (rc2 == 16 && aucmpData[8] == 0)
-                    return (uint)rc2;
+                if (rc == 16 && data[8] == 0)
+                    return (uint)rc;
 
-                if (rc2 > 13 && aucmpData[8] == 50)
+                if (rc > 13 && data[8] == 50)
                 {
-                    if (rc2 >= 16 + aucmpData[13] + aucmpData[12] * 256)
-                        return (uint)rc2;
-                    if (rc2 == 16 + respondData2[13] + respondData2[12] * 256 - 1)
+                    if (rc >= 16 + data[13] + data[12] * 256)
+                        return (uint)rc;
+                    if (rc == 16 + received[13] + received[12] * 256 - 1)
                     {
-                        rc2++;
-                        aucmpData = new byte[rc2];
-                        Array.Copy(respondData2, aucmpData, rc2);
-                        return (uint)rc2;
+                        rc++;
+                        data = new byte[rc];
+                        Array.Copy(received, data, rc);
+                        return (uint)rc;
                     }
-                    if (rc2 == 16 + respondData2[13] + respondData2[12] * 256 - 2)
+                    if (rc == 16 + received[13] + received[12] * 256 - 2)
                     {
-                        rc2++;
-                        rc2++;
-                        aucmpData = new byte[rc2];
-                        Array.Copy(respondData2, aucmpData, rc2);
-                        return (uint)rc2;
+                        rc++;
+                        rc++;
+                        data = new byte[rc];
+                        Array.Copy(received, data, rc);
+                        return (uint)rc;
                     }
                 }
 
-                byte[] temp = new byte[1000];
-                int ret = (int)usb_GetResponseIDG(respondData2, auiWaitMs);
+                byte[] more = new byte[1000];
+                int moreLength = (int)usb_GetResponseIDG(received, waitMs);
 
-                if (ret == 0)
+                if (moreLength == 0)
                 {
-                    return (uint)rc2;
+                    return (uint)rc;
                 }
-                if (ret > 0)
+                if (moreLength > 0)
                 {
-                    temp = new byte[ret];
-                    for (int i = 0; i < ret; i++)
+                    more = new byte[moreLength];
+                    for (int i = 0; i < moreLength; i++)
                     {
-                        temp[i] = respondData2[i];
+                        more[i] = received[i];
                     }
-                    filterCC(ref temp, ref ret);
+                    filterCC(ref more, ref moreLength);
                 }
 
-                if (ret > 0)
+                if (moreLength > 0)
                 {
-                    byte[] respondData32 = new byte[rc2 + ret];
-                    Array.Copy(aucmpData, respondData32, rc2);
-                    Array.Copy(temp, 0, respondData32, rc2, ret);
-                    rc2 += ret;
-                    aucmpData = new byte[rc2];
-                    Array.Copy(respondData32, aucmpData, rc2);
+                    byte[] joined = new byte[rc + moreLength];
+                    Array.Copy(data, joined, rc);
+                    Array.Copy(more, 0, joined, rc, moreLength);
+                    rc += moreLength;
+                    data = new byte[rc];
+                    Array.Copy(joined, data, rc);
                 }
             }
         }
         public uint usb_SendCommand(
-                                        UInt32 auiVid,
-                                        UInt32 auiPid,
-                                        byte[] aucmpSource,
-                                        ref byte[] aucmpResp,
+                                        UInt32 vid,
+                                        UInt32 pid,
+                                        byte[] command,
+                                        ref byte[] response,
                                         int len,
-                                        int auiWaitMs)
+                                        int waitMs)
         {
-            ZALNORIA_Device.sendDataSentCallback(deviceType, aucmpSource);
+            ZALNORIA_Device.sendDataSentCallback(deviceType, command);
 
             byte[] respondData = new byte[4096];
             int rc = 0;
             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
-                usb_WriteIDG(aucmpSource, aucmpSource.Length);
-                rc = (int)usb_GetResponseIDGParse(ref respondData, (uint)auiWaitMs);
+                usb_WriteIDG(command, command.Length);
+                rc = (int)usb_GetResponseIDGParse(ref respondData, (uint)waitMs);
             }
             else if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
             {
-                rc = (int)usbkb_SendCommandITPRaw(auiVid, auiPid,
-                    aucmpSource, aucmpSource.Length,
+                rc = (int)usbkb_SendCommandITPRaw(vid, pid,
+                    command, command.Length,
                     respondData, len,
-                    auiWaitMs);
+                    waitMs);
 
                 if (respondData[0] == 0x18)
                 {
@@ -3313,9 +3313,9 @@ namespace GardaTia
             }
             else
             {
-                usb_Write(aucmpSource, aucmpSource.Length);
+                usb_Write(command, command.Length);
                 Common.pause(100);
-                rc = (int)usb_GetResponseNGAParse(ref respondData, (uint)len, (uint)auiWaitMs);
+                rc = (int)usb_GetResponseNGAParse(ref respondData, (uint)len, (uint)waitMs);
             }
             if (rc == -1 || rc == -7 || rc < 0)
             {
@@ -3324,25 +3324,25 @@ namespace GardaTia
 
             if (rc > 0)
             {
-                aucmpResp = new byte[rc];
-                Buffer.BlockCopy(respondData, 0, aucmpResp, 0, rc);
-                filterCC(ref aucmpResp, ref rc);
+                response = new byte[rc];
+                Buffer.BlockCopy(respondData, 0, response, 0, rc);
+                filterCC(ref response, ref rc);
             }
 
-            if (_DataFrame && aucmpResp.Length == 16 && aucmpResp[11] == 0)
+            if (_DataFrame && response.Length == 16 && response[11] == 0)
             {
-                ZALNORIA_Device.sendDataReceiveCallback(deviceType, aucmpResp);
+                ZALNORIA_Device.sendDataReceiveCallback(deviceType, response);
 
                 respondData = new byte[4096];
-                rc = (int)usb_GetResponseIDGParse(ref respondData, (uint)auiWaitMs);
+                rc = (int)usb_GetResponseIDGParse(ref respondData, (uint)waitMs);
                 if (rc > 0)
                 {
-                    aucmpResp = new byte[rc];
+                    response = new byte[rc];
                     for (int i = 0; i < rc; i++)
                     {
-                        aucmpResp[i] = respondData[i];
+                        response[i] = respondData[i];
                     }
-                    filterCC(ref aucmpResp, ref rc);
+                    filterCC(ref response, ref rc);
                 }
             }
 
