@@ -495,8 +495,8 @@ namespace GardaTia
             {
                 if (wrapNGA)
                 {
-                    byte[] cm = Common.makeCommand(command);
-                    serial_Write(cm, _commandTimeout);
+                    byte[] frame = Common.makeCommand(command);
+                    serial_Write(frame, _commandTimeout);
                 }
                 else
                 {
@@ -667,7 +667,7 @@ namespace GardaTia
             {
                 if (_noResponse)
                 {
-                    byte[] mc = null;
+                    byte[] frame = null;
                     try
                     {
                         if (Common.mutexEnabled)
@@ -676,12 +676,12 @@ namespace GardaTia
                         }
                         if (wrapNGA)
                         {
-                            mc = Common.makeCommand(command);
-                            ZALNORIA_Device.sendDataSentCallback(deviceType, mc);
+                            frame = Common.makeCommand(command);
+                            ZALNORIA_Device.sendDataSentCallback(deviceType, frame);
                             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
-                                rc = (int)usb_WriteIDG(mc, mc.Length);
+                                rc = (int)usb_WriteIDG(frame, frame.Length);
                             else
-                                rc = (int)usb_Write(mc, mc.Length);
+                                rc = (int)usb_Write(frame, frame.Length);
                         }
                         else
                         {
@@ -735,10 +735,10 @@ namespace GardaTia
 
                 if (wrapNGA)
                 {
-                    byte[] cmda = Common.makeCommand(command);
+                    byte[] frame = Common.makeCommand(command);
 
                     rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                        cmda, ref result, 1024,
+                        frame, ref result, 1024,
                         _commandTimeout);
                 }
                 else
@@ -853,9 +853,9 @@ namespace GardaTia
                     }
                     if (wrapNGA)
                     {
-                        byte[] cmdb = Common.makeCommandITP(command);
+                        byte[] frame = Common.makeCommandITP(command);
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                            cmdb, ref result, 1024,
+                            frame, ref result, 1024,
                             _commandTimeout);
                     }
                     else
