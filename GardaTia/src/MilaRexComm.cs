@@ -533,16 +533,16 @@ namespace GardaTia
 
                 rc = (int)serial_Read(ref result, _commandTimeout);
                 Common.pause(200);
-                bool ERR6889 = false;
+                bool isIDGCommand = false;
                 if (command.Length > 8)
                 {
                     if ((command[0] == 0x56) && (command[1] == 0x69))
-                        ERR6889 = true;
+                        isIDGCommand = true;
                 }
                 else
-                    ERR6889 = false;
+                    isIDGCommand = false;
 
-                if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || ERR6889)
+                if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG || isIDGCommand)
                 {
                     for (int tryCount = 0; tryCount < 2; tryCount++)
                     {
@@ -602,7 +602,7 @@ namespace GardaTia
                 {
                     int payloadLen = result[1] + result[2] * 256 + 6;
 
-                    if (ERR6889)
+                    if (isIDGCommand)
                     {
                         payloadLen = result[13] + result[12] * 256 + 16;
                     }
