@@ -313,14 +313,14 @@ namespace GardaTia
                     return true;
                 }
 
-                bool bContinue = false;
+                bool found = false;
 
                 DeviceInformationCollection portDevices = findAttachedSerialDevicesByCOMPort(COM.ToString());
                 if (portDevices != null && portDevices.Count > 0)
                 {
-                    bContinue = true;
+                    found = true;
                 }
-                if (!bContinue)
+                if (!found)
                 {
                     return false;
                 }
@@ -630,7 +630,7 @@ namespace GardaTia
                             return RETURN_CODE.RETURN_CODE_FAILED;
                         }
 
-                        if (!IsEligibleToWaitAddtionalData(result, ref response))
+                        if (!IsEligibleToWaitAdditionalData(result, ref response))
                         {
                             _waitForAdditionalData = false;
                         }
@@ -777,7 +777,7 @@ namespace GardaTia
                             return RETURN_CODE.RETURN_CODE_FAILED;
                         }
 
-                        if (!IsEligibleToWaitAddtionalData(result, ref response))
+                        if (!IsEligibleToWaitAdditionalData(result, ref response))
                         {
                             _waitForAdditionalData = false;
                         }
@@ -950,8 +950,8 @@ namespace GardaTia
         protected bool _waitForAdditionalData_BufferMode { get { return __waitForAdditionalData_BufferMode; } set { __waitForAdditionalData_BufferMode = value; } }
         protected bool _waitForAdditionalData { get { return __waitForAdditionalData; } set { __waitForAdditionalData = value; } }
 
-        private bool __inListen = false;
-        protected bool _inListenOnThread { get { return __inListen; } set { __inListen = value; } }
+        private bool __inListenOnThread = false;
+        protected bool _inListenOnThread { get { return __inListenOnThread; } set { __inListenOnThread = value; } }
 
         public static void waitForAdditionalData(bool _bufferMode = false)
         {
@@ -1839,11 +1839,11 @@ namespace GardaTia
                         }
 
 
-                        byte[] cmdx = new byte[1];
-                        cmdx = Common.getByteArray("7346510130");
+                        byte[] pollCommand = new byte[1];
+                        pollCommand = Common.getByteArray("7346510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                            Common.makeCommand(cmdx), ref readBuffer, 1024,
+                            Common.makeCommand(pollCommand), ref readBuffer, 1024,
                             1000);
 
                         if (!keepConnectionOpen && !_waitForAdditionalData)
@@ -1897,13 +1897,13 @@ namespace GardaTia
                                 parserEMVCallback(readBuffer);
                                 if ((deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (readBuffer[8] == 0x03) && (readBuffer[18] == 0x1A) && ZALNORIA_Device._ledStatus == 2)
                                 {
-                                    byte[] cmdP = new byte[1];
-                                    cmdP = Common.getByteArray("7246200101f4");
+                                    byte[] ledCommand = new byte[1];
+                                    ledCommand = Common.getByteArray("7246200101f4");
 
-                                    byte[] respP = new byte[1024];
+                                    byte[] ledResponse = new byte[1024];
 
                                     usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                                        Common.makeCommand(cmdP), ref respP, 1024,
+                                        Common.makeCommand(ledCommand), ref ledResponse, 1024,
                                         1000);
                                     ZALNORIA_Device._ledStatus = 1;
 
@@ -2016,11 +2016,11 @@ namespace GardaTia
                             _inListenOnThread = false;
                             return;
                         }
-                        byte[] command2 = new byte[1];
-                        command2 = Common.getByteArray("510130");
+                        byte[] pollCommand = new byte[1];
+                        pollCommand = Common.getByteArray("510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
-                            Common.makeCommandITP(command2), ref readBuffer, 1024,
+                            Common.makeCommandITP(pollCommand), ref readBuffer, 1024,
                             200);
 
                         if (!keepConnectionOpen && !_waitForAdditionalData)
@@ -2362,13 +2362,13 @@ namespace GardaTia
                     else
                         index += 2;
 
-                    long tlvLength1 = buffer[index] + buffer[index + 1] * 256;
-                    if (tlvLength1 == 0x01)
+                    long languageLength = buffer[index] + buffer[index + 1] * 256;
+                    if (languageLength == 0x01)
                     {
                         emvCallback.language = new byte[] { buffer[index + 2] };
                         index += 3;
                     }
-                    else if (tlvLength1 == 0x02)
+                    else if (languageLength == 0x02)
                     {
                         emvCallback.language = new byte[] { buffer[index + 2], buffer[index + 3] };
                         index += 4;
@@ -2651,7 +2651,7 @@ namespace GardaTia
             }
         }
 
-        private bool IsEligibleToWaitAddtionalData(byte[] frame, ref byte[] body)
+        private bool IsEligibleToWaitAdditionalData(byte[] frame, ref byte[] body)
         {
             if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
             {
@@ -3380,12 +3380,12 @@ namespace GardaTia
             return data;
         }
 
-        private static UInt32 waitForSerialInput(ref byte[] response, int thetimeout)
+        private static UInt32 waitForSerialInput(ref byte[] response, int timeout)
         {
             byte[] readBytes = readDataViaSerialPort(myPort.InputStream);
             System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
             stopwatch.Start();
-            while (readBytes.Length == 0 && stopwatch.ElapsedMilliseconds < thetimeout)
+            while (readBytes.Length == 0 && stopwatch.ElapsedMilliseconds < timeout)
             {
                 readBytes = readDataViaSerialPort(myPort.InputStream);
             }
@@ -3405,16 +3405,16 @@ namespace GardaTia
 
         private static DeviceInformationCollection findAllAttachedSerialDevices()
         {
-            Task<DeviceInformationCollection> tempTask = DeviceInformation.FindAllAsync(SerialDevice.GetDeviceSelector()).AsTask();
-            tempTask.Wait();
-            return tempTask.Result;
+            Task<DeviceInformationCollection> findTask = DeviceInformation.FindAllAsync(SerialDevice.GetDeviceSelector()).AsTask();
+            findTask.Wait();
+            return findTask.Result;
         }
 
         private static SerialDevice getEstablishedSerialConnectionWithDevice(DeviceInformation device)
         {
-            Task<SerialDevice> tempTask2 = SerialDevice.FromIdAsync(device.Id).AsTask();
-            tempTask2.Wait();
-            return tempTask2.Result;
+            Task<SerialDevice> openTask = SerialDevice.FromIdAsync(device.Id).AsTask();
+            openTask.Wait();
+            return openTask.Result;
         }
 
         private static void addDeviceInformationToList(SerialDevice device, List<ZALNORIA_Device.DEVICE_INFO> deviceInfoList)
@@ -3424,13 +3424,13 @@ namespace GardaTia
             deviceInfoList.Add(newDevice);
         }
 
-        private static void testSerialPortConnection(DeviceInformation serialPort, List<ZALNORIA_Device.DEVICE_INFO> deviceInfoList, ref bool _available)
+        private static void testSerialPortConnection(DeviceInformation serialPort, List<ZALNORIA_Device.DEVICE_INFO> deviceInfoList, ref bool available)
         {
             SerialDevice testSerialPort = getEstablishedSerialConnectionWithDevice(serialPort);
             if (testSerialPort != null)
             {
                 addDeviceInformationToList(testSerialPort, deviceInfoList);
-                _available = true;
+                available = true;
                 testSerialPort.Dispose();
             }
         }
@@ -3445,26 +3445,26 @@ namespace GardaTia
             ZALNORIA_Device.sendDataSentCallback(deviceType, command);
         }
 
-        public UInt32 serial_Read(ref byte[] response, int thetimeout)
+        public UInt32 serial_Read(ref byte[] response, int timeout)
         {
             if (myPort == null)
                 return 0;
             if (!serial_IsOpened())
                 return 0;
 
-            return waitForSerialInput(ref response, thetimeout);
+            return waitForSerialInput(ref response, timeout);
         }
         #endregion
 
         public static bool detectSerialDevice(int baud, List<ZALNORIA_Device.DEVICE_INFO> arrayDeviceInfo)
         {
-            bool _available = false;
+            bool available = false;
             foreach (DeviceInformation serialPort in findAllAttachedSerialDevices())
             {
-                testSerialPortConnection(serialPort, arrayDeviceInfo, ref _available);
+                testSerialPortConnection(serialPort, arrayDeviceInfo, ref available);
             }
 
-            return _available;
+            return available;
         }
         #endregion
     }
