@@ -581,7 +581,6 @@ namespace GardaTia
                             Array.Copy(result, joined, rc);
                             Array.Copy(more, 0, joined, rc, moreLength);
                             rc += moreLength;
-                            result = null;
                             result = new byte[rc];
                             Array.Copy(joined, result, rc);
                         }
@@ -1415,7 +1414,6 @@ namespace GardaTia
 
                         if (rc != payloadLen && rc > payloadLen)
                         {
-                            combinedBuffer = null;
                             combinedBuffer = new byte[rc - payloadLen];
                             Array.Copy(respBuffer, payloadLen, combinedBuffer, 0, combinedBuffer.Length);
                             rc = payloadLen;
@@ -1570,7 +1568,6 @@ namespace GardaTia
                             }
                             else if (protocol != DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB)
                             {
-                                reply = null;
                                 reply = new byte[rc];
                                 Array.Copy(respBuffer, 0, reply, 0, rc);
                                 _waitForAdditionalData = false;
@@ -1839,8 +1836,7 @@ namespace GardaTia
                         }
 
 
-                        byte[] pollCommand = new byte[1];
-                        pollCommand = Common.getByteArray("7346510130");
+                        byte[] pollCommand = Common.getByteArray("7346510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
                             Common.makeCommand(pollCommand), ref readBuffer, 1024,
@@ -1897,8 +1893,7 @@ namespace GardaTia
                                 parserEMVCallback(readBuffer);
                                 if ((deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (readBuffer[8] == 0x03) && (readBuffer[18] == 0x1A) && ZALNORIA_Device._ledStatus == 2)
                                 {
-                                    byte[] ledCommand = new byte[1];
-                                    ledCommand = Common.getByteArray("7246200101f4");
+                                    byte[] ledCommand = Common.getByteArray("7246200101f4");
 
                                     byte[] ledResponse = new byte[1024];
 
@@ -2016,8 +2011,7 @@ namespace GardaTia
                             _inListenOnThread = false;
                             return;
                         }
-                        byte[] pollCommand = new byte[1];
-                        pollCommand = Common.getByteArray("510130");
+                        byte[] pollCommand = Common.getByteArray("510130");
 
                         rc = (int)usb_SendCommand(Profile.getVID(deviceType, protocol, isSRED, isAlternate), Profile.getPID(deviceType, protocol, isSRED, isAlternate),
                             Common.makeCommandITP(pollCommand), ref readBuffer, 1024,
@@ -2111,14 +2105,7 @@ namespace GardaTia
 
             commandExecuted = false;
 
-            if (wrapNGA)
-            {
-                injectCommand = command;
-            }
-            else
-            {
-                injectCommand = command;
-            }
+            injectCommand = command;
             while (!commandExecuted && _inListenOnThread)
             {
                 Common.pause(200);
@@ -2752,10 +2739,9 @@ namespace GardaTia
 
         private static IBuffer getDataBufferFromBytes(byte[] data)
         {
-            IBuffer buffer = null;
             DataWriter writer = new DataWriter();
             writer.WriteBytes(data);
-            buffer = writer.DetachBuffer();
+            IBuffer buffer = writer.DetachBuffer();
             writer.Dispose();
             return buffer;
         }
