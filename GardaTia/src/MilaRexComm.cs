@@ -571,7 +571,7 @@ namespace GardaTia
                 }
                 else if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                 {
-                    while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(result[1] + result[2] * 256 + 6))))
+                    while (rc != 0 && (rc < 4 || ((rc > 3) && rc < result[1] + result[2] * 256 + 6)))
                     {
                         byte[] more = new byte[1000];
                         int moreLength = (int)serial_Read(ref more, 1500);
@@ -1147,7 +1147,7 @@ namespace GardaTia
 
                     if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                     {
-                        while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(result[1] + result[2] * 256 + 6))))
+                        while (rc != 0 && (rc < 4 || ((rc > 3) && rc < result[1] + result[2] * 256 + 6)))
                         {
                             byte[] more = new byte[1000];
                             int moreLength = (int)serial_Read(ref more, 1500);
@@ -1351,7 +1351,7 @@ namespace GardaTia
 
                     if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                     {
-                        while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(respBuffer[1] + respBuffer[2] * 256 + 6))))
+                        while (rc != 0 && (rc < 4 || ((rc > 3) && rc < respBuffer[1] + respBuffer[2] * 256 + 6)))
                         {
                             byte[] more = new byte[1000];
                             int moreLength = (int)serial_Read(ref more, 1500);
@@ -1454,7 +1454,7 @@ namespace GardaTia
                                     replyLength = (int)serial_Read(ref reply, (int)_listenTimeout);
                                     if (_protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA)
                                     {
-                                        while (replyLength != 0 && (replyLength < 4 || ((replyLength > 3) && replyLength < (int)(reply[1] + reply[2] * 256 + 6))))
+                                        while (replyLength != 0 && (replyLength < 4 || ((replyLength > 3) && replyLength < reply[1] + reply[2] * 256 + 6)))
                                         {
                                             byte[] more = new byte[1000];
                                             int moreLength = (int)serial_Read(ref more, 1500);
@@ -1767,7 +1767,7 @@ namespace GardaTia
                         }
                         if (protocol == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
-                            rc = (int)usb_GetResponseIDGParse(ref readBuffer, (uint)1000);
+                            rc = (int)usb_GetResponseIDGParse(ref readBuffer, 1000);
                             if (readBuffer[0] == 0x56 && readBuffer[1] == 0x69 && readBuffer[2] == 0x56)
                             {
                                 if (readBuffer[11] == 0x08)
@@ -2303,7 +2303,7 @@ namespace GardaTia
                             index += 2;
                             emvCallback.pin_truncatedPAN = new byte[tlength];
                             Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, tlength);
-                            index += (Int16)tlength;
+                            index += tlength;
 
                         }
                         else if (tlvLength > 0)
@@ -2317,7 +2317,7 @@ namespace GardaTia
                             index += 2;
                             emvCallback.pin_truncatedPAN = new byte[tlength];
                             Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, tlength);
-                            index += (Int16)tlength;
+                            index += tlength;
 
                         }
                     }
@@ -2570,10 +2570,10 @@ namespace GardaTia
             byte first = (byte)(crcResult & 255);
             byte second = (byte)((crcResult & 65280) >> 8);
 
-            if (first != (byte)frame[(frame.Length - 1)])
+            if (first != frame[frame.Length - 1])
                 return false;
 
-            if (second != (byte)frame[(frame.Length - 2)])
+            if (second != frame[frame.Length - 2])
                 return false;
 
             body = new byte[frame.Length - 2];
@@ -2598,7 +2598,7 @@ namespace GardaTia
             {
                 if (frame[frame.Length - 1] == 0x0D || inRKI)
                 {
-                    body = new byte[(int)frame.Length];
+                    body = new byte[frame.Length];
                     Array.Copy(frame, body, body.Length);
                     return true;
                 }
@@ -2610,17 +2610,17 @@ namespace GardaTia
             }
             else
             {
-                UInt16 len = (UInt16)(((UInt16)frame[2]) * 256 + frame[1]);
+                UInt16 len = (UInt16)(frame[2] * 256 + frame[1]);
                 if (frame.Length != (len + 6))
                 {
                     return false;
                 }
-                if (frame[0] != 0x02 || frame[(int)(frame.Length - 1)] != 0x03)
+                if (frame[0] != 0x02 || frame[frame.Length - 1] != 0x03)
                 {
                     return false;
                 }
 
-                body = new byte[(int)len];
+                body = new byte[len];
                 for (int i = 0; i < body.Length; i++)
                 {
                     body[i] = frame[i + 3];
@@ -2647,7 +2647,7 @@ namespace GardaTia
 
             else
             {
-                UInt16 len = (UInt16)(((UInt16)frame[2]) * 256 + frame[1]);
+                UInt16 len = (UInt16)(frame[2] * 256 + frame[1]);
                 if (frame.Length != (len + 6))
                 {
                     return false;
@@ -2975,14 +2975,14 @@ namespace GardaTia
             {
                 case DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA:
                     {
-                        position = ((int)dataToSend.Length) - 2;
+                        position = dataToSend.Length - 2;
                         dataToSend[1] = (byte)position;
                         Array.Copy(allData, 0, dataToSend, 2, position);
                     }
                     break;
                 case DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG:
                     {
-                        position = ((int)dataToSend.Length) - 1;
+                        position = dataToSend.Length - 1;
                         dataToSend[0] = (byte)outputReportID;
                         for (int i = 0; i < position; ++i)
                         {
@@ -3000,7 +3000,7 @@ namespace GardaTia
             {
                 case DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA:
                     {
-                        dataToSend[1] = (byte)((int)allData.Length);
+                        dataToSend[1] = (byte)allData.Length;
                         for (int i = 0; i < allData.Length; ++i)
                         {
                             dataToSend[i + 2] = allData[i];
@@ -3028,7 +3028,7 @@ namespace GardaTia
 
         private static UInt32 beginSendingData(byte[] data)
         {
-            HidOutputReport outputReport = USBConnection.CreateOutputReport((UInt16)1);
+            HidOutputReport outputReport = USBConnection.CreateOutputReport(1);
 
             while (data.Length != 0)
             {
@@ -3158,7 +3158,7 @@ namespace GardaTia
                 }
                 filterCC(ref data, ref rc);
             }
-            while (rc != 0 && (rc < 4 || ((rc > 3) && rc < (int)(6 + data[1] + data[2] * 256))))
+            while (rc != 0 && (rc < 4 || ((rc > 3) && rc < 6 + data[1] + data[2] * 256)))
             {
                 byte[] more = new byte[1000];
                 received = new byte[4096];
@@ -3177,7 +3177,7 @@ namespace GardaTia
 
                 if (moreLength > 0)
                 {
-                    byte[] joined = new byte[(int)(rc + moreLength)];
+                    byte[] joined = new byte[rc + moreLength];
                     Array.Copy(data, joined, rc);
                     Array.Copy(more, 0, joined, rc, moreLength);
                     rc += moreLength;
