@@ -982,7 +982,7 @@ namespace GardaTia {
             if (comm.getDeviceConnection() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
                 return true;
 
-            String dfu = null;
+            String firmwareVersion = null;
             var prevtype = ZALNORIA_Device.getDeviceType();
             var prevconn = ZALNORIA_Device.getConnectionType();
             var prevprot = ZALNORIA_Device.getProtocolType();
@@ -990,26 +990,26 @@ namespace GardaTia {
             // firmware query.
             ZALNORIA_Device.noPost();
             ZALNORIA_Device.setDeviceType(comm.getDeviceType(), comm.getDeviceConnection(), comm.getDeviceProtocol());
-            var res = ZALNORIA_Device.SharedController.device_getFirmwareVersion(ref dfu);
+            var res = ZALNORIA_Device.SharedController.device_getFirmwareVersion(ref firmwareVersion);
             ZALNORIA_Device.noPost();
             // Restores the previous type with its own interface and protocol.
             ZALNORIA_Device.setDeviceType(prevtype, prevconn, prevprot);
             if (res != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 return false;
             // A successful return code with a null or empty string still counts as a failure.
-            if (dfu == null)
+            if (firmwareVersion == null)
                 return false;
-            if (dfu.Length == 0)
+            if (firmwareVersion.Length == 0)
                 return false;
 
             switch (comm.getDeviceType()) {
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO: return dfu.StartsWith("ID TECH Spectrum Pro");
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII: return dfu.StartsWith("MILAREX MiniSmart");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO: return firmwareVersion.StartsWith("ID TECH Spectrum Pro");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_MINISMARTII: return firmwareVersion.StartsWith("MILAREX MiniSmart");
                 // Kiosk III accepts either of two prefixes.
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII: return dfu.StartsWith("KIOSKIII") || dfu.StartsWith("NEO");
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII: return dfu.StartsWith("HG4 AR");
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100: return dfu.StartsWith("MILAREX SmartPIN L100");
-                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI: return dfu.StartsWith("NEO v");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_KIOSKIII: return firmwareVersion.StartsWith("KIOSKIII") || firmwareVersion.StartsWith("NEO");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDIII: return firmwareVersion.StartsWith("HG4 AR");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_L100: return firmwareVersion.StartsWith("MILAREX SmartPIN L100");
+                case ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_VENDI: return firmwareVersion.StartsWith("NEO v");
             }
             return false;
         }
