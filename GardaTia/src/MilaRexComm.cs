@@ -1583,17 +1583,17 @@ namespace GardaTia
                                         len |= reply[readLocation + 1];
                                         if (readLocation + len + 5 < rc && reply[readLocation + len + 5] == 0x03)
                                         {
-                                            int tmpLen = len + 6;
-                                            byte[] tempData = new byte[tmpLen];
-                                            Array.Copy(reply, readLocation, tempData, 0, tmpLen);
+                                            int frameLength = len + 6;
+                                            byte[] frame = new byte[frameLength];
+                                            Array.Copy(reply, readLocation, frame, 0, frameLength);
 
-                                            if ((tempData[3] == 'I' && tempData[4] == 'r') ||
-                                                ((tempData[3] == 39 || tempData[3] == '%') && tempData[5] == 0xB0))
+                                            if ((frame[3] == 'I' && frame[4] == 'r') ||
+                                                ((frame[3] == 39 || frame[3] == '%') && frame[5] == 0xB0))
                                             {
-                                                parserEMVCallback(tempData);
+                                                parserEMVCallback(frame);
                                                 _waitForAdditionalData = true;
                                             }
-                                            else if (tempData[4] == 'W' && tempData[6] == 'P')
+                                            else if (frame[4] == 'W' && frame[6] == 'P')
                                             {
                                                 if (ZALNORIA_Device.myCallback != null)
                                                 {
@@ -1604,14 +1604,14 @@ namespace GardaTia
                                             }
                                             else
                                             {
-                                                if (processNotification(tempData))
+                                                if (processNotification(frame))
                                                 {
                                                     readLocation = readLocation + len + 6;
                                                     continue;
                                                 }
                                                 Common.pause(50);
 
-                                                ZALNORIA_Device.processReceivedData(deviceType, tempData);
+                                                ZALNORIA_Device.processReceivedData(deviceType, frame);
 
                                             }
                                             readLocation = readLocation + len + 6;
@@ -2214,13 +2214,13 @@ namespace GardaTia
                     int index = 9 + indexShift;
                     if (alternate == false || (alternate && emvCallback.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_MESSAGE && emvCallback.lcd_displayMode != EMV_LCD_DISPLAY_MODE.EMV_LCD_DISPLAY_MODE_CLEAR_SCREEN))
                     {
-                        int tlvTag = buffer[index] + buffer[index + 1] * 256;
-                        if (tlvTag == 0x01)
+                        int timeoutLength = buffer[index] + buffer[index + 1] * 256;
+                        if (timeoutLength == 0x01)
                         {
                             emvCallback.lcd_entryTimeout = buffer[index + 2];
                             index += 3;
                         }
-                        else if (tlvTag == 0x02)
+                        else if (timeoutLength == 0x02)
                         {
                             emvCallback.lcd_entryTimeout = (Int16)(buffer[index + 2] + buffer[index + 3] * 256);
                             index += 4;
@@ -2229,13 +2229,13 @@ namespace GardaTia
                             index += 2;
                         if (alternate)
                         {
-                            tlvTag = buffer[index] + buffer[index + 1] * 256;
-                            if (tlvTag == 0x01)
+                            timeoutLength = buffer[index] + buffer[index + 1] * 256;
+                            if (timeoutLength == 0x01)
                             {
                                 emvCallback.lcd_entryTimeoutMinor = buffer[index + 2];
                                 index += 3;
                             }
-                            else if (tlvTag == 0x02)
+                            else if (timeoutLength == 0x02)
                             {
                                 emvCallback.lcd_entryTimeoutMinor = (Int16)(buffer[index + 2] + buffer[index + 3] * 256);
                                 index += 4;
@@ -2294,16 +2294,16 @@ namespace GardaTia
                     if (emvCallback.pin_pinMode != EMV_PIN_MODE.EMV_PIN_MODE_OFFLINE)
                     {
                         int tlvLength = buffer[index] + buffer[index + 1] * 256;
-                        Int16 tlength = 0;
+                        Int16 panLength = 0;
                         if (tlvLength == 0)
                         {
                             index += 2;
 
-                            tlength = (Int16)(buffer[index] + buffer[index + 1] * 256);
+                            panLength = (Int16)(buffer[index] + buffer[index + 1] * 256);
                             index += 2;
-                            emvCallback.pin_truncatedPAN = new byte[tlength];
-                            Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, tlength);
-                            index += tlength;
+                            emvCallback.pin_truncatedPAN = new byte[panLength];
+                            Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, panLength);
+                            index += panLength;
 
                         }
                         else if (tlvLength > 0)
@@ -2313,21 +2313,21 @@ namespace GardaTia
                             Array.Copy(buffer, index, emvCallback.pin_KSN, 0, tlvLength);
                             index += (Int16)tlvLength;
 
-                            tlength = (Int16)(buffer[index] + buffer[index + 1] * 256);
+                            panLength = (Int16)(buffer[index] + buffer[index + 1] * 256);
                             index += 2;
-                            emvCallback.pin_truncatedPAN = new byte[tlength];
-                            Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, tlength);
-                            index += tlength;
+                            emvCallback.pin_truncatedPAN = new byte[panLength];
+                            Array.Copy(buffer, index, emvCallback.pin_truncatedPAN, 0, panLength);
+                            index += panLength;
 
                         }
                     }
-                    long tlvTag = buffer[index] + buffer[index + 1] * 256;
-                    if (tlvTag == 0x01)
+                    long timeoutLength = buffer[index] + buffer[index + 1] * 256;
+                    if (timeoutLength == 0x01)
                     {
                         emvCallback.pin_entryStartTimeout = buffer[index + 2];
                         index += 3;
                     }
-                    else if (tlvTag == 0x02)
+                    else if (timeoutLength == 0x02)
                     {
                         emvCallback.pin_entryStartTimeout = (Int16)(buffer[index + 2] + buffer[index + 3] * 256);
                         index += 4;
@@ -2335,13 +2335,13 @@ namespace GardaTia
                     else
                         index += 2;
 
-                    tlvTag = buffer[index] + buffer[index + 1] * 256;
-                    if (tlvTag == 0x01)
+                    timeoutLength = buffer[index] + buffer[index + 1] * 256;
+                    if (timeoutLength == 0x01)
                     {
                         emvCallback.pin_entryInterval = buffer[index + 2];
                         index += 3;
                     }
-                    else if (tlvTag == 0x02)
+                    else if (timeoutLength == 0x02)
                     {
                         emvCallback.pin_entryInterval = (Int16)(buffer[index + 2] + buffer[index + 3] * 256);
                         index += 4;
@@ -2368,13 +2368,13 @@ namespace GardaTia
             {
                 emvCallbackContinueWhenNoResponse();
                 int index = 8 + indexShift;
-                long tlvTag = buffer[index] + buffer[index + 1] * 256;
-                if (tlvTag == 0x01)
+                long timeoutLength = buffer[index] + buffer[index + 1] * 256;
+                if (timeoutLength == 0x01)
                 {
                     emvCallback.pin_entryStartTimeout = buffer[index + 2];
                     index += 3;
                 }
-                else if (tlvTag == 0x02)
+                else if (timeoutLength == 0x02)
                 {
                     emvCallback.pin_entryStartTimeout = (Int16)(buffer[index + 2] + buffer[index + 3] * 256);
                     index += 4;
@@ -2567,13 +2567,13 @@ namespace GardaTia
 
             int crcResult = Common.CalculateCRC(frame, frame.Length - 2);
 
-            byte first = (byte)(crcResult & 255);
-            byte second = (byte)((crcResult & 65280) >> 8);
+            byte crcLow = (byte)(crcResult & 255);
+            byte crcHigh = (byte)((crcResult & 65280) >> 8);
 
-            if (first != frame[frame.Length - 1])
+            if (crcLow != frame[frame.Length - 1])
                 return false;
 
-            if (second != frame[frame.Length - 2])
+            if (crcHigh != frame[frame.Length - 2])
                 return false;
 
             body = new byte[frame.Length - 2];
