@@ -89,21 +89,21 @@ namespace GardaTia
         static byte DecryptData(int type, byte[] ksn, ref byte[] data, int encryptedDataLen)
         {
             byte ret;
-            byte[] encr = new byte[2048];
+            byte[] buffer = new byte[2048];
             byte[] iv = new byte[8];
             for (int i = 0; i < data.Length; i++)
             {
-                encr[i] = data[i];
+                buffer[i] = data[i];
             }
 
             String key = bdk;
-            ret = DecryptDLL(type, key, ksn, encryptedDataLen, encr, iv);
+            ret = DecryptDLL(type, key, ksn, encryptedDataLen, buffer, iv);
             // The caller's array is replaced, not overwritten, so the result is exactly
             // encryptedDataLen bytes even though the native call worked on 2048.
             data = new byte[encryptedDataLen];
             for (int i = 0; i < encryptedDataLen; i++)
             {
-                data[i] = encr[i];
+                data[i] = buffer[i];
             }
 
             return ret;
@@ -112,9 +112,9 @@ namespace GardaTia
         /// <summary>
         /// Returns null when DecryptDLL reports a failure (a status other than 0).
         /// </summary>
-        private static byte[] decode(int type, byte[] ksn, byte[] encodedData, int decodedlen)
+        private static byte[] decode(int type, byte[] ksn, byte[] encodedData, int decodedLength)
         {
-            if (DecryptData(type, ksn, ref encodedData, decodedlen) != 0)
+            if (DecryptData(type, ksn, ref encodedData, decodedLength) != 0)
             {
                 return null;
             }
