@@ -37,12 +37,12 @@ namespace MiniSmartII_parse
                 case (byte)0x81: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_AAMVA; break;
                 default: cData.msr_cardType = GardaTia.CAPTURE_ENCODE_TYPE.CAPTURE_ENCODE_TYPE_UNKNOWN; break;
             }
-            int australianBlock = 8;
+            int blockSize = 8;
             cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_TDES;
             if ((resData[5] & 0x10) == 0x10)
             {
                 cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
-                australianBlock = 16;
+                blockSize = 16;
             }
             bool trailer = ((resData[1] & 0x40) == 0x40);
             bool serial = ((resData[5] & 0x80) == 0x80);
@@ -122,8 +122,8 @@ namespace MiniSmartII_parse
 
             if (cData.msr_track1Length > 0 && t1_en)
             {
-                int t1_pad = australianBlock - cData.msr_track1Length % australianBlock;
-                if (t1_pad == australianBlock)
+                int t1_pad = blockSize - cData.msr_track1Length % blockSize;
+                if (t1_pad == blockSize)
                 {
                     t1_pad = 0;
                 }
@@ -140,8 +140,8 @@ namespace MiniSmartII_parse
             }
             if (cData.msr_track2Length > 0 && t2_en)
             {
-                int t2_pad = australianBlock - cData.msr_track2Length % australianBlock;
-                if (t2_pad == australianBlock)
+                int t2_pad = blockSize - cData.msr_track2Length % blockSize;
+                if (t2_pad == blockSize)
                 {
                     t2_pad = 0;
                 }
@@ -158,8 +158,8 @@ namespace MiniSmartII_parse
             }
             if (cData.msr_track3Length > 0 && t3_en)
             {
-                int t3_pad = australianBlock - cData.msr_track3Length % australianBlock;
-                if (t3_pad == australianBlock)
+                int t3_pad = blockSize - cData.msr_track3Length % blockSize;
+                if (t3_pad == blockSize)
                 {
                     t3_pad = 0;
                 }
@@ -391,10 +391,10 @@ namespace MiniSmartII_parse
             int t3len = resData[8];
             char tflag1 = (char)resData[9];
             char tflag2 = (char)resData[10];
-            int australianBlock = 8;
+            int blockSize = 8;
             if (cData.msr_captureEncryptType == GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES)
             {
-                australianBlock = 16;
+                blockSize = 16;
             }
             if ((tflag1 & 0x20) == 0x20)
             {
@@ -453,8 +453,8 @@ namespace MiniSmartII_parse
             }
             if ((tflag2 & 0x01) == 0x01)
             {
-                int t1enclen = australianBlock - t1len % australianBlock;
-                if (t1enclen == australianBlock)
+                int t1enclen = blockSize - t1len % blockSize;
+                if (t1enclen == blockSize)
                 {
                     t1enclen = 0;
                 }
@@ -474,8 +474,8 @@ namespace MiniSmartII_parse
 
             if ((tflag2 & 0x02) == 0x02)
             {
-                int t2enclen = australianBlock - t2len % australianBlock;
-                if (t2enclen == australianBlock)
+                int t2enclen = blockSize - t2len % blockSize;
+                if (t2enclen == blockSize)
                 {
                     t2enclen = 0;
                 }
@@ -494,8 +494,8 @@ namespace MiniSmartII_parse
             }
             if ((tflag2 & 0x04) == 0x04)
             {
-                int t3enclen = australianBlock - t3len % australianBlock;
-                if (t3enclen == australianBlock)
+                int t3enclen = blockSize - t3len % blockSize;
+                if (t3enclen == blockSize)
                 {
                     t3enclen = 0;
                 }
