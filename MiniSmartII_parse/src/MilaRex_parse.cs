@@ -26,7 +26,7 @@ namespace MiniSmartII_parse
         }
         private static void parserEnhancedEncryptionMSRFormat(GardaTia.ZALNORIATransactionData cData, byte[] resData)
         {
-            int IV_src_length = 20;
+            int hashLength = 20;
             if (!hasBytes(resData, 0, 7))
             {
                 return;
@@ -67,9 +67,9 @@ namespace MiniSmartII_parse
 
             bool KSN = ((resData[6] & 0x80) == 0x80);
             bool SessionID = ((resData[6] & 0x40) == 0x40);
-            bool IV_t1 = ((resData[6] & 0x08) == 0x08);
-            bool IV_t2 = ((resData[6] & 0x10) == 0x10);
-            bool IV_t3 = ((resData[6] & 0x20) == 0x20);
+            bool t1_hash = ((resData[6] & 0x08) == 0x08);
+            bool t2_hash = ((resData[6] & 0x10) == 0x10);
+            bool t3_hash = ((resData[6] & 0x20) == 0x20);
             bool t1_en = ((resData[6] & 0x01) == 0x01);
             bool t2_en = ((resData[6] & 0x02) == 0x02);
             bool t3_en = ((resData[6] & 0x04) == 0x04);
@@ -98,12 +98,12 @@ namespace MiniSmartII_parse
                     offset += (1 + extLen);
                     if (extLen > 0 && cData.msr_extendedField[0] == (byte)0x01)
                     {
-                        IV_src_length = 32;
+                        hashLength = 32;
                     }
                 }
                 else
                 {
-                    IV_src_length = 32;
+                    hashLength = 32;
                 }
             }
             int t1_enc_len = 0;
@@ -228,43 +228,43 @@ namespace MiniSmartII_parse
             }
 
             //SHA-1 Hash
-            if (IV_t1 && cData.msr_track1Length > 0)
+            if (t1_hash && cData.msr_track1Length > 0)
             {
-                if (!hasBytes(resData, offset, IV_src_length))
+                if (!hasBytes(resData, offset, hashLength))
                 {
                     return;
                 }
-                cData.msr_hashTrack1 = new byte[IV_src_length];
-                Array.Copy(resData, offset, cData.msr_hashTrack1, 0, IV_src_length);
-                offset += IV_src_length;
+                cData.msr_hashTrack1 = new byte[hashLength];
+                Array.Copy(resData, offset, cData.msr_hashTrack1, 0, hashLength);
+                offset += hashLength;
             }
             if (offset >= resData.Length)
             {
                 return;
             }
-            if (IV_t2 && cData.msr_track2Length > 0)
+            if (t2_hash && cData.msr_track2Length > 0)
             {
-                if (!hasBytes(resData, offset, IV_src_length))
+                if (!hasBytes(resData, offset, hashLength))
                 {
                     return;
                 }
-                cData.msr_hashTrack2 = new byte[IV_src_length];
-                Array.Copy(resData, offset, cData.msr_hashTrack2, 0, IV_src_length);
-                offset += IV_src_length;
+                cData.msr_hashTrack2 = new byte[hashLength];
+                Array.Copy(resData, offset, cData.msr_hashTrack2, 0, hashLength);
+                offset += hashLength;
             }
             if (offset >= resData.Length)
             {
                 return;
             }
-            if (IV_t3 && cData.msr_track3Length > 0)
+            if (t3_hash && cData.msr_track3Length > 0)
             {
-                if (!hasBytes(resData, offset, IV_src_length))
+                if (!hasBytes(resData, offset, hashLength))
                 {
                     return;
                 }
-                cData.msr_hashTrack3 = new byte[IV_src_length];
-                Array.Copy(resData, offset, cData.msr_hashTrack3, 0, IV_src_length);
-                offset += IV_src_length;
+                cData.msr_hashTrack3 = new byte[hashLength];
+                Array.Copy(resData, offset, cData.msr_hashTrack3, 0, hashLength);
+                offset += hashLength;
             }
             if (offset >= resData.Length)
             {
@@ -532,13 +532,13 @@ namespace MiniSmartII_parse
                 {
                     return;
                 }
-                byte[] t1IVdata = new byte[20];
-                for (int i = 0; i < t1IVdata.Length; i++)
+                byte[] t1HashData = new byte[20];
+                for (int i = 0; i < t1HashData.Length; i++)
                 {
-                    t1IVdata[i] = resData[offset + i];
+                    t1HashData[i] = resData[offset + i];
                 }
-                offset += t1IVdata.Length;
-                cData.msr_hashTrack1 = t1IVdata;
+                offset += t1HashData.Length;
+                cData.msr_hashTrack1 = t1HashData;
             }
             if ((tflag2 & 0x10) == 0x10)
             {
@@ -546,13 +546,13 @@ namespace MiniSmartII_parse
                 {
                     return;
                 }
-                byte[] t2IVdata = new byte[20];
-                for (int i = 0; i < t2IVdata.Length; i++)
+                byte[] t2HashData = new byte[20];
+                for (int i = 0; i < t2HashData.Length; i++)
                 {
-                    t2IVdata[i] = resData[offset + i];
+                    t2HashData[i] = resData[offset + i];
                 }
-                offset += t2IVdata.Length;
-                cData.msr_hashTrack2 = t2IVdata;
+                offset += t2HashData.Length;
+                cData.msr_hashTrack2 = t2HashData;
             }
             if ((tflag2 & 0x20) == 0x20)
             {
@@ -560,13 +560,13 @@ namespace MiniSmartII_parse
                 {
                     return;
                 }
-                byte[] t3IVdata = new byte[20];
-                for (int i = 0; i < t3IVdata.Length; i++)
+                byte[] t3HashData = new byte[20];
+                for (int i = 0; i < t3HashData.Length; i++)
                 {
-                    t3IVdata[i] = resData[offset + i];
+                    t3HashData[i] = resData[offset + i];
                 }
-                offset += t3IVdata.Length;
-                cData.msr_hashTrack3 = t3IVdata;
+                offset += t3HashData.Length;
+                cData.msr_hashTrack3 = t3HashData;
             }
             if (resData.Length - offset > 10)
             {
