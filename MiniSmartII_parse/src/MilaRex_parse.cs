@@ -1647,38 +1647,38 @@ namespace MiniSmartII_parse
                                     {
                                         cData.emv_encryptionMode = GardaTia.EMV_ENCRYPTION_MODE.EMV_ENCRYPTION_MODE_AES;
                                     }
-                                    int oo = 15;
-                                    int tT = 0;
-                                    Dictionary<string, string> data = null;
-                                    int t = 0;
-                                    byte[] tData = null;
-                                    while (oo < resData.Length - 3)
+                                    int tagOffset = 15;
+                                    int consumed = 0;
+                                    Dictionary<string, string> tag = null;
+                                    int tagKind = 0;
+                                    byte[] tagBytes = null;
+                                    while (tagOffset < resData.Length - 3)
                                     {
-                                        if (resData[oo] == 1)
+                                        if (resData[tagOffset] == 1)
                                         {
-                                            t = GardaTia.Common.getNextTag(resData, oo, ref data, ref tT);
-                                            cData.emv_clearingRecord = GardaTia.Common.encodeTags(data);
-                                            oo += tT;
+                                            tagKind = GardaTia.Common.getNextTag(resData, tagOffset, ref tag, ref consumed);
+                                            cData.emv_clearingRecord = GardaTia.Common.encodeTags(tag);
+                                            tagOffset += consumed;
                                             continue;
                                         }
-                                        else if (resData[oo] == 0)
+                                        else if (resData[tagOffset] == 0)
                                         {
                                             //long jump
-                                            oo++; //skip 0x00
+                                            tagOffset++; //skip 0x00
                                         }
-                                        t = GardaTia.Common.getNextTag(resData, oo, ref data, ref tT);
-                                        tData = GardaTia.Common.encodeTags(data);
-                                        oo += tT;
-                                        switch (t)
+                                        tagKind = GardaTia.Common.getNextTag(resData, tagOffset, ref tag, ref consumed);
+                                        tagBytes = GardaTia.Common.encodeTags(tag);
+                                        tagOffset += consumed;
+                                        switch (tagKind)
                                         {
                                             case 0:
-                                                cData.emv_unencryptedTags = GardaTia.Common.combineByteArrays(cData.emv_unencryptedTags, tData);
+                                                cData.emv_unencryptedTags = GardaTia.Common.combineByteArrays(cData.emv_unencryptedTags, tagBytes);
                                                 break;
                                             case 1:
-                                                cData.emv_encryptedTags = GardaTia.Common.combineByteArrays(cData.emv_encryptedTags, tData);
+                                                cData.emv_encryptedTags = GardaTia.Common.combineByteArrays(cData.emv_encryptedTags, tagBytes);
                                                 break;
                                             case 2:
-                                                cData.emv_maskedTags = GardaTia.Common.combineByteArrays(cData.emv_maskedTags, tData);
+                                                cData.emv_maskedTags = GardaTia.Common.combineByteArrays(cData.emv_maskedTags, tagBytes);
                                                 break;
                                         }
                                     }
