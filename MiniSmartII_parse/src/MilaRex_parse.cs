@@ -1511,8 +1511,8 @@ namespace MiniSmartII_parse
                                         }
                                         if (offset < (dLen + 5))
                                         {
-                                            int temp = resData[offset++];//skip tags
-                                            if (temp == (int)0x01 && hasBytes(resData, offset, 2))
+                                            int marker = resData[offset++];//skip tags
+                                            if (marker == (int)0x01 && hasBytes(resData, offset, 2))
                                             {
                                                 //long jump; 01 F MM LL ... LL
                                                 offset++;
@@ -1524,9 +1524,9 @@ namespace MiniSmartII_parse
 
                                                 if (tlen == (int)0x82 && hasBytes(resData, offset, 2))
                                                 {
-                                                    byte b1 = resData[offset++];
-                                                    byte b2 = resData[offset++];
-                                                    tlen = b1 * 256 + b2;
+                                                    byte lengthHi = resData[offset++];
+                                                    byte lengthLo = resData[offset++];
+                                                    tlen = lengthHi * 256 + lengthLo;
                                                 }
 
                                                 if (hasBytes(resData, offset, tlen))
@@ -1720,8 +1720,8 @@ namespace MiniSmartII_parse
 
                                     if (offset < (dLen + 14))
                                     {
-                                        int temp = resData[offset++];
-                                        if (temp == (int)0x01 && hasBytes(resData, offset, 2))
+                                        int marker = resData[offset++];
+                                        if (marker == (int)0x01 && hasBytes(resData, offset, 2))
                                         {
                                             //long jump; 01 F MM LL ... LL
                                             offset++;
@@ -1732,9 +1732,9 @@ namespace MiniSmartII_parse
                                             }
                                             if (tlen == (int)0x82 && hasBytes(resData, offset, 2))
                                             {
-                                                byte b1 = resData[offset++];
-                                                byte b2 = resData[offset++];
-                                                tlen = b1 * 256 + b2;
+                                                byte lengthHi = resData[offset++];
+                                                byte lengthLo = resData[offset++];
+                                                tlen = lengthHi * 256 + lengthLo;
                                             }
                                             if (hasBytes(resData, offset, tlen))
                                             {
