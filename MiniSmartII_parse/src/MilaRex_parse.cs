@@ -1126,7 +1126,7 @@ namespace MiniSmartII_parse
                     GardaTia.ZALNORIA_Device._tagQueue = new byte[tags.Length];
                     Array.Copy(tags, GardaTia.ZALNORIA_Device._tagQueue, tags.Length);
                     GardaTia.Common.processTLVStream(GardaTia.ZALNORIA_Device._tagQueue, ref cData);
-                    GardaTia.EMV_RESULT_CODE _tcr = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
+                    GardaTia.EMV_RESULT_CODE resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
 
                     bool foundTLV = false;
                     if (cData.emv_unencryptedTags != null && cData.emv_unencryptedTags.Length > 4)
@@ -1141,7 +1141,7 @@ namespace MiniSmartII_parse
                                 int res = int.Parse(eTags, System.Globalization.NumberStyles.HexNumber);
                                 cData.emv_hasReversal = (res & 0x0200) == 0x0200;
                                 cData.emv_hasAdvise = (res & 0x0100) == 0x0100;
-                                _tcr = (GardaTia.EMV_RESULT_CODE)(res & 0xFCFF);
+                                resultCode = (GardaTia.EMV_RESULT_CODE)(res & 0xFCFF);
                                 foundTLV = true;
                             }
 
@@ -1183,27 +1183,27 @@ namespace MiniSmartII_parse
                     {
                         if (GardaTia.ZALNORIA_Device._protocolType != GardaTia.DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_IDG)
                         {
-                            _tcr = (GardaTia.EMV_RESULT_CODE)(resData[4] * 256 + resData[5]);
+                            resultCode = (GardaTia.EMV_RESULT_CODE)(resData[4] * 256 + resData[5]);
                         }
                         else
                         {
                             if ((resData[14] & 0x01) == 0x01 || (resData[14] & 0x08) == 0x08)
                             {
-                                _tcr = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
+                                resultCode = GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED;
                             }
                         }
                     }
-                    cData.emv_resultCode = _tcr;
+                    cData.emv_resultCode = resultCode;
 
                     GardaTia.ZALNORIA_Device.emvEvent = false;
                     cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
-                    if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE)
+                    if (resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_DECLINED_OFFLINE)
                     {
                         GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
                         return;
                     }
-                    else if (_tcr == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION && GardaTia.ZALNORIA_Device._autoAuthenticate == true)
+                    else if (resultCode == GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION && GardaTia.ZALNORIA_Device._autoAuthenticate == true)
                     {
                         Task.Factory.StartNew(() =>
                         {
@@ -1218,7 +1218,7 @@ namespace MiniSmartII_parse
                             {
                                 if (GardaTia.ZALNORIA_Device._ledStatus > 0)
                                 {
-                                    if (_tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE && _tcr != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION)
+                                    if (resultCode != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_GO_ONLINE && resultCode != GardaTia.EMV_RESULT_CODE.EMV_RESULT_CODE_AUTHENTICATE_TRANSACTION)
                                     {
                                         GardaTia.ZALNORIA_Device.bypassCheck = true;
                                         GardaTia.ZALNORIA_Device.sharedController.device_controlLED_ICC(2, 500);
