@@ -1834,21 +1834,21 @@ namespace MiniSmartII_parse
                 Dictionary<string, string> pTLV = GardaTia.Common.processTLVUnencrypted(cData.emv_unencryptedTags);
                 if (pTLV != null)
                 {
-                    string ctlsTag = "";
-                    pTLV.TryGetValue("DFEE23", out ctlsTag);
-                    if (ctlsTag != null && ctlsTag.Length > 6)
+                    string msrTags = "";
+                    pTLV.TryGetValue("DFEE23", out msrTags);
+                    if (msrTags != null && msrTags.Length > 6)
                     {
-                        byte[] mData = GardaTia.Common.getByteArray(ctlsTag);
+                        byte[] mData = GardaTia.Common.getByteArray(msrTags);
                         byte[] tData = new byte[mData.Length - 6];
                         Array.Copy(mData, 3, tData, 0, tData.Length);
                         parserEnhancedEncryptionMSRFormat(cData, tData);
                     }
 
-                    string ctlsTag1 = "";
-                    pTLV.TryGetValue("DFEE26", out ctlsTag1);
-                    if (ctlsTag1 != null && ctlsTag1.Length > 0)
+                    string ctlsTag = "";
+                    pTLV.TryGetValue("DFEE26", out ctlsTag);
+                    if (ctlsTag != null && ctlsTag.Length > 0)
                     {
-                        byte mData = GardaTia.Common.getByteArray(ctlsTag1)[0];
+                        byte mData = GardaTia.Common.getByteArray(ctlsTag)[0];
                         if ((mData & 0x01) == 1)
                         {
                             cData.isCTLS = (int)GardaTia.CTLS_TYPE.CTLS_TYPE_CTLS;
