@@ -44,7 +44,7 @@ namespace MiniSmartII_parse
                 cData.msr_captureEncryptType = GardaTia.CAPTURE_ENCRYPT_TYPE.CAPTURE_ENCRYPT_TYPE_AES;
                 blockSize = 16;
             }
-            bool trailer = ((resData[1] & 0x40) == 0x40);
+            bool extendedField = ((resData[1] & 0x40) == 0x40);
             bool serial = ((resData[5] & 0x80) == 0x80);
             bool track1 = ((resData[5] & 0x01) == 0x01);
             bool track2 = ((resData[5] & 0x02) == 0x02);
@@ -79,7 +79,7 @@ namespace MiniSmartII_parse
             cData.msr_track3Length = resData[4];
             int offset = 7;
             //Extended Fields
-            if (trailer)
+            if (extendedField)
             {
                 if (!hasBytes(resData, 7, 1))
                 {
