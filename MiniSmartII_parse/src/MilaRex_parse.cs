@@ -333,11 +333,11 @@ namespace MiniSmartII_parse
                 string[] splitted = cData.msr_track2.Split('=');
                 if (splitted != null && splitted.Length > 1)
                 {
-                    string mPANServiceCode = splitted[1];
-                    if (mPANServiceCode.Length >= 5)
+                    string expiryAndServiceCode = splitted[1];
+                    if (expiryAndServiceCode.Length >= 5)
                     {
-                        char sChar = mPANServiceCode[4];
-                        if (sChar == '2' || sChar == '6')
+                        char serviceCodeDigit = expiryAndServiceCode[4];
+                        if (serviceCodeDigit == '2' || serviceCodeDigit == '6')
                         {
                             cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_PRESENT;
                         }
@@ -1007,8 +1007,8 @@ namespace MiniSmartII_parse
                         string[] splitted = cData.msr_track2.Split('=');
                         if (splitted.Length > 1)
                         {
-                            char sChar = splitted[1][4];
-                            if (sChar == '2' || sChar == '6')
+                            char serviceCodeDigit = splitted[1][4];
+                            if (serviceCodeDigit == '2' || serviceCodeDigit == '6')
                             {
                                 cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_PRESENT;
                             }
@@ -1438,8 +1438,8 @@ namespace MiniSmartII_parse
                                             string[] splitted = cData.msr_track2.Split('=');
                                             if (splitted.Length > 1)
                                             {
-                                                char sChar = splitted[1][4];
-                                                if (sChar == '2' || sChar == '6')
+                                                char serviceCodeDigit = splitted[1][4];
+                                                if (serviceCodeDigit == '2' || serviceCodeDigit == '6')
                                                 {
                                                     cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_PRESENT;
                                                 }
@@ -1495,8 +1495,8 @@ namespace MiniSmartII_parse
                                                 string[] splitted = cData.msr_track2.Split('=');
                                                 if (splitted.Length > 1)
                                                 {
-                                                    char sChar = splitted[1][4];
-                                                    if (sChar == '2' || sChar == '6')
+                                                    char serviceCodeDigit = splitted[1][4];
+                                                    if (serviceCodeDigit == '2' || serviceCodeDigit == '6')
                                                     {
                                                         cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_PRESENT;
                                                     }
@@ -1703,8 +1703,8 @@ namespace MiniSmartII_parse
                                             string[] splitted = cData.msr_track2.Split('=');
                                             if (splitted.Length > 1)
                                             {
-                                                char sChar = splitted[1][4];
-                                                if (sChar == '2' || sChar == '6')
+                                                char serviceCodeDigit = splitted[1][4];
+                                                if (serviceCodeDigit == '2' || serviceCodeDigit == '6')
                                                 {
                                                     cData.iccPresent = (int)GardaTia.CARD_PRESENSE_Types.CARD_ICC_PRESENT;
                                                 }
