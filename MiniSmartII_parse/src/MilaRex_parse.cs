@@ -1917,21 +1917,21 @@ namespace MiniSmartII_parse
                 {
                     if (temp.Contains("cccc"))
                     {
-                        StringBuilder cTLV = new StringBuilder();
-                        char[] pTLV = temp.ToCharArray();
-                        foreach (var p in pTLV)
+                        StringBuilder asciiHex = new StringBuilder();
+                        char[] valueChars = temp.ToCharArray();
+                        foreach (var p in valueChars)
                         {
                             if (p == 'c')
                             {
-                                cTLV.Append("2a");
+                                asciiHex.Append("2a");
                             }
                             else
                             {
-                                cTLV.Append("3");
-                                cTLV.Append(p);
+                                asciiHex.Append("3");
+                                asciiHex.Append(p);
                             }
                         }
-                        nTLV.Add("DF4C", cTLV.ToString());
+                        nTLV.Add("DF4C", asciiHex.ToString());
                     }
                     else
                     {
