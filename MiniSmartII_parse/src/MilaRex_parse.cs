@@ -712,7 +712,7 @@ namespace MiniSmartII_parse
                         GardaTia.ZALNORIA_Device.resetSDKStatus();
                         return;
                     }
-                    else if (resData.Length > (byte)0x03 && resData[0] == (byte)0x06 && resData[1] == (byte)0x02) 
+                    else if (resData.Length > 0x03 && resData[0] == (byte)0x06 && resData[1] == (byte)0x02) 
                     { 
                         int len = resData[2] * 256 + resData[3];
                         if (resData.Length > (len + 5)) 
@@ -821,13 +821,13 @@ namespace MiniSmartII_parse
                     return;
                 }
             }
-            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII) && (resData.Length > (byte)10)
-                && (resData[(byte)0] & (byte)0x80) == 0x80)
+            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_UNIPAYIII) && (resData.Length > 10)
+                && (resData[0] & 0x80) == 0x80)
             {
                 GardaTia.ZALNORIA_Device.cardSwiped = true;
             }
 
-            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (resData.Length > (byte)10)
+            if ((sender == GardaTia.ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA) && (resData.Length > 10)
                 && (resData[4] == (byte)0x00))
             {
                 if (resData[5] == (byte)0x11 || resData[5] == (byte)0x07)
@@ -1323,7 +1323,7 @@ namespace MiniSmartII_parse
                         }
                         else //EMV + MSR
                         {
-                            if (resData.Length > (byte)10 && true == GardaTia.ZALNORIA_Device.isMSREncryptionEnabled && true == GardaTia.ZALNORIA_Device.isCheckDataKeyExist)
+                            if (resData.Length > 10 && true == GardaTia.ZALNORIA_Device.isMSREncryptionEnabled && true == GardaTia.ZALNORIA_Device.isCheckDataKeyExist)
                             {
                                 byte[] cSwiped = new byte[resData.Length];
                                 Array.Copy(resData, 0, cSwiped, 0, cSwiped.Length);
@@ -1512,7 +1512,7 @@ namespace MiniSmartII_parse
                                         if (offset < (dLen + 5))
                                         {
                                             int marker = resData[offset++];//skip tags
-                                            if (marker == (int)0x01 && hasBytes(resData, offset, 2))
+                                            if (marker == 0x01 && hasBytes(resData, offset, 2))
                                             {
                                                 //long jump; 01 F MM LL ... LL
                                                 offset++;
@@ -1522,7 +1522,7 @@ namespace MiniSmartII_parse
                                                     tlen = resData[offset++];
                                                 }
 
-                                                if (tlen == (int)0x82 && hasBytes(resData, offset, 2))
+                                                if (tlen == 0x82 && hasBytes(resData, offset, 2))
                                                 {
                                                     byte lengthHi = resData[offset++];
                                                     byte lengthLo = resData[offset++];
@@ -1721,7 +1721,7 @@ namespace MiniSmartII_parse
                                     if (offset < (dLen + 14))
                                     {
                                         int marker = resData[offset++];
-                                        if (marker == (int)0x01 && hasBytes(resData, offset, 2))
+                                        if (marker == 0x01 && hasBytes(resData, offset, 2))
                                         {
                                             //long jump; 01 F MM LL ... LL
                                             offset++;
@@ -1730,7 +1730,7 @@ namespace MiniSmartII_parse
                                             {
                                                 tlen = resData[offset++];
                                             }
-                                            if (tlen == (int)0x82 && hasBytes(resData, offset, 2))
+                                            if (tlen == 0x82 && hasBytes(resData, offset, 2))
                                             {
                                                 byte lengthHi = resData[offset++];
                                                 byte lengthLo = resData[offset++];
