@@ -878,8 +878,7 @@ namespace MiniSmartII_parse
                     byte swipeStatus = resData[5];
                     byte[] cSwiped = new byte[resData.Length - 10];
                     Array.Copy(resData, 7, cSwiped, 0, cSwiped.Length);
-                    resData = new byte[cSwiped.Length];
-                    Array.Copy(cSwiped, resData, resData.Length);
+                    resData = cSwiped;
                     if ((resData[0] & 0x80) == 0x80)
                     {
                         parserEnhancedEncryptionMSRFormat(cData, resData);
@@ -1325,24 +1324,20 @@ namespace MiniSmartII_parse
                         {
                             if (resData.Length > 10 && true == GardaTia.ZALNORIA_Device.isMSREncryptionEnabled && true == GardaTia.ZALNORIA_Device.isCheckDataKeyExist)
                             {
-                                byte[] cSwiped = new byte[resData.Length];
-                                Array.Copy(resData, 0, cSwiped, 0, cSwiped.Length);
-                                parserEnhancedEncryptionMSRFormat(cData, cSwiped); //encryption parser
+                                parserEnhancedEncryptionMSRFormat(cData, resData); //encryption parser
                             }
                             else
                             {
                                 cData.msr_rawData = new byte[resData.Length - 9];
                                 Array.Copy(resData, 9, cData.msr_rawData, 0, cData.msr_rawData.Length);
 
-                                byte[] cSwiped = new byte[resData.Length];
-                                Array.Copy(resData, 0, cSwiped, 0, cSwiped.Length);
-                                if ((cSwiped[0] & 0x80) == 0x80)
+                                if ((resData[0] & 0x80) == 0x80)
                                 {
-                                    parserEnhancedEncryptionMSRFormat(cData, cSwiped);
+                                    parserEnhancedEncryptionMSRFormat(cData, resData);
                                 }
                                 else
                                 {
-                                    parserPlaintextNGAMSRFormat(cData, cSwiped);
+                                    parserPlaintextNGAMSRFormat(cData, resData);
                                 }
                             }
                         }
@@ -1352,7 +1347,6 @@ namespace MiniSmartII_parse
                         if (resData[resData.Length - 1] == 0xD && resData[0] != 0)
                         {
                             byte[] cSwiped = (byte[])resData.Clone();
-                            resData = null;
                             resData = new byte[cSwiped.Length + 1];
                             Buffer.BlockCopy(cSwiped, 0, resData, 1, cSwiped.Length);
                             resData[0] = 0;
