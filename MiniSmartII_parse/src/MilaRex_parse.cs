@@ -857,13 +857,13 @@ namespace MiniSmartII_parse
                                 cData.emv_hasReversal = true;
                             }
                             cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
-                            GardaTia.ZALNORIATransactionData tmp = null;
-                            GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref tmp);
-                            if (tmp != null && tmp.emv_unencryptedTags != null)
+                            GardaTia.ZALNORIATransactionData resultData = null;
+                            GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref resultData);
+                            if (resultData != null && resultData.emv_unencryptedTags != null)
                             {
-                                cData.emv_unencryptedTags = new byte[resData.Length - 9 + tmp.emv_unencryptedTags.Length];
+                                cData.emv_unencryptedTags = new byte[resData.Length - 9 + resultData.emv_unencryptedTags.Length];
                                 Array.Copy(resData, 6, cData.emv_unencryptedTags, 0, resData.Length - 9);
-                                Array.Copy(tmp.emv_unencryptedTags, 0, cData.emv_unencryptedTags, resData.Length - 9, tmp.emv_unencryptedTags.Length);
+                                Array.Copy(resultData.emv_unencryptedTags, 0, cData.emv_unencryptedTags, resData.Length - 9, resultData.emv_unencryptedTags.Length);
                             }
                             else
                             {
@@ -894,12 +894,12 @@ namespace MiniSmartII_parse
                     }
                     cData.Event = GardaTia.EVENT_TRANSACTION_DATA_Types.EVENT_TRANSACTION_DATA_EMV_DATA;
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
-                    GardaTia.ZALNORIATransactionData ctmp = null;
-                    GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref ctmp);
-                    if (ctmp != null && ctmp.emv_unencryptedTags != null)
+                    GardaTia.ZALNORIATransactionData swipeResultData = null;
+                    GardaTia.ZALNORIA_Device.sharedController.emv_retrieveTransactionResult(GardaTia.Common.getByteArray("9F399F029F039F359F1E9A9C9F339F15"), ref swipeResultData);
+                    if (swipeResultData != null && swipeResultData.emv_unencryptedTags != null)
                     {
-                        cData.emv_unencryptedTags = new byte[ctmp.emv_unencryptedTags.Length];
-                        Array.Copy(ctmp.emv_unencryptedTags, cData.emv_unencryptedTags, cData.emv_unencryptedTags.Length);
+                        cData.emv_unencryptedTags = new byte[swipeResultData.emv_unencryptedTags.Length];
+                        Array.Copy(swipeResultData.emv_unencryptedTags, cData.emv_unencryptedTags, cData.emv_unencryptedTags.Length);
                     }
                     GardaTia.ZALNORIA_Device.resetSDKStatus();
                     GardaTia.ZALNORIA_Device.sendCallback(GardaTia.DeviceState.TransactionData, null, cData, null, GardaTia.RETURN_CODE.RETURN_CODE_DO_SUCCESS);
