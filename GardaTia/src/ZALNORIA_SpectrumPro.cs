@@ -67,10 +67,10 @@ namespace GardaTia
                 return true;
             }
 
-            bool result = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false);
+            bool found = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB, DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA, false, false);
 
             // The Connected callback is sent only after a successful fresh initialization.
-            if (result)
+            if (found)
             {
                 if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_SPECTRUM_PRO || ZALNORIA_Device.getConnectionType() != DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB)
                 {
@@ -81,7 +81,7 @@ namespace GardaTia
             }
 
             // Cannot be reached with a true result, because the branch above already returned.
-            if (result)
+            if (found)
             {
                 return true;
             }
