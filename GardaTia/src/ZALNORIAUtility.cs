@@ -62,26 +62,26 @@ namespace GardaTia
                                             (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
                                              , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                                              , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA
-                                             , false //alternate
-                                             , false); //sred
-
-                    bool foundNGA_Alternate = Profile.initializeDeviceUSB
-                                            (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
-                                             , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
-                                             , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA
-                                             , true //alternate
-                                             , false); //sred
+                                             , false //sred
+                                             , false); //alternate
 
                     bool foundNGA_SRED = Profile.initializeDeviceUSB
                                             (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
                                              , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                                              , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA
-                                             , false //alternate
-                                             , true); //sred
+                                             , true //sred
+                                             , false); //alternate
+
+                    bool foundNGA_Alternate = Profile.initializeDeviceUSB
+                                            (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
+                                             , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
+                                             , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA
+                                             , false //sred
+                                             , true); //alternate
 
                     // Any NGA variant counts as a connection. The KB probes below run only when
                     // none of them was found.
-                    if(foundNGA || foundNGA_Alternate || foundNGA_SRED)
+                    if(foundNGA || foundNGA_SRED || foundNGA_Alternate)
                     {
                         // set property for native code switching for single device instance
                         if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA)
@@ -104,17 +104,17 @@ namespace GardaTia
                                             (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
                                              , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                                              , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB
-                                             , false //alternate
-                                             , false); //sred
+                                             , false //sred
+                                             , false); //alternate
 
-                    bool foundKB_Alternate = Profile.initializeDeviceUSB
+                    bool foundKB_SRED = Profile.initializeDeviceUSB
                                             (ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA
                                              , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                                              , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_KB
-                                             , true //alternate
-                                             , false); //sred
+                                             , true //sred
+                                             , false); //alternate
 
-                    if (foundKB || foundKB_Alternate)
+                    if (foundKB || foundKB_SRED)
                     {
                         // set property for native code switching for single device instance
                         if (ZALNORIA_Device.getDeviceType() != ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA)
@@ -627,8 +627,8 @@ namespace GardaTia
                     bool foundUSB = Profile.initializeDeviceUSB(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_CM100
                         , DEVICE_INTERFACE_Types.DEVICE_INTERFACE_USB
                         , DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA
-                        , false //alternate
-                        , false); //sred
+                        , false //sred
+                        , false); //alternate
 
                     // The returned comm is discarded; this call has no effect on the decision
                     // below.
