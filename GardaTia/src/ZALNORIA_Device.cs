@@ -358,16 +358,16 @@ namespace GardaTia
             // initialized.
             Profile.closeDevice(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL);
             Profile.initializeDevice(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, prot);
-            MilaRexComm _test = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL);
-            _test.isSRED = sred;
-            _test.setCOM(port);
+            MilaRexComm comm = Profile.getComm(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL);
+            comm.isSRED = sred;
+            comm.setCOM(port);
             _serialPort = port;
             // A baud of 0 or less keeps the comm object's default rate.
             if (baud > 0)
             {
-                _test.baudRate = baud;
+                comm.baudRate = baud;
             }
-            if (_test.Open())
+            if (comm.Open())
             {
                 ZALNORIA_DEVICE_Types oldType = getDeviceType();
                 DEVICE_INTERFACE_Types oldConn = getConnectionType();
@@ -375,7 +375,7 @@ namespace GardaTia
                 // The device type is switched before the firmware query because command dispatch
                 // uses the current type.
                 setDeviceType(type, DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL, prot);
-                String test = "";
+                String firmwareVersion = "";
                 if (sharedController == null)
                 {
                     lock (syncRoot)
@@ -388,15 +388,15 @@ namespace GardaTia
                 }
                 // A non-empty firmware version confirms a device is answering. An empty version
                 // restores the previous type, and in both failure cases the port is closed.
-                sharedController.device_getFirmwareVersion(ref test);
-                if (test != null)
+                sharedController.device_getFirmwareVersion(ref firmwareVersion);
+                if (firmwareVersion != null)
                 {
-                    if (test.Length > 0)
+                    if (firmwareVersion.Length > 0)
                     {
                         sendCallbackConnected(type);
-                        if (_test.serial_IsOpened())
+                        if (comm.serial_IsOpened())
                         {
-							_test.deviceConnected();
+							comm.deviceConnected();
 						}
                         return true;
                     }
@@ -783,13 +783,13 @@ namespace GardaTia
                 return;
             }
             _dllVersions = new List<string>();
-            foreach (var temp in Profile.dllList)
+            foreach (var dllName in Profile.dllList)
             {
                 try
                 {
                     AssemblyName loadName = new AssemblyName
                     {
-                        Name = temp
+                        Name = dllName
                     };
                     Assembly _dll = null;
                     try
@@ -814,20 +814,20 @@ namespace GardaTia
                     }
                     if (_dll != null)
                     {
-                        Char[] sep1 = { '_' };
-                        string[] parts1 = temp.Split(sep1);
-                        int index1 = 0;
+                        Char[] sep = { '_' };
+                        string[] parts = dllName.Split(sep);
+                        int partOffset = 0;
                         // The type is named as executeDLL finds it, without "_UWP": the suffix is
                         // the third part of a four-part name, otherwise the second. For example,
                         // "A_B_C_UWP" gives "A_B_C.MilaRex_C", and "A_B_UWP" gives "A_B.MilaRex_B".
-                        if (parts1.Length == 4)
+                        if (parts.Length == 4)
                         {
-                            index1 = 1;
+                            partOffset = 1;
                         }
-                        MethodInfo myMethod1 = _dll.GetType(temp.Substring(0, temp.Length - 4) + ".MilaRex_" + parts1[1 + index1]).GetMethod("DLL_Version");
-                        object[] parameters1 = new object[] { };
-                        string result1 = (string)myMethod1.Invoke(null, parameters1);
-                        _dllVersions.Add(result1);
+                        MethodInfo versionMethod = _dll.GetType(dllName.Substring(0, dllName.Length - 4) + ".MilaRex_" + parts[1 + partOffset]).GetMethod("DLL_Version");
+                        object[] parameters = new object[] { };
+                        string version = (string)versionMethod.Invoke(null, parameters);
+                        _dllVersions.Add(version);
                     }
                 }
                 catch { }
@@ -1996,7 +1996,7 @@ namespace GardaTia
                 return checkSDKStatus();
             }
 
-			byte[] dataReceivedOne = new byte[1];
+			byte[] response = new byte[1];
             byte[] command = new byte[1];
 			// Only Augusta has a command defined. Every other device keeps the 1-byte placeholder
 			// and gets COMMAND_UNAVAILABLE.
@@ -2009,24 +2009,24 @@ namespace GardaTia
                 //Return Error - Command Not supprted
                 return RETURN_CODE.RETURN_CODE_COMMAND_UNAVAILABLE;
             }
-            RETURN_CODE result = MilaRexComm.sendCommand(command, ref dataReceivedOne, true);
+            RETURN_CODE result = MilaRexComm.sendCommand(command, ref response, true);
             if (result != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return result;
             }
 
-			byte ledType;
+			byte status;
             if (_deviceType == ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA)
             {
                 // 0x06 is accepted as success. For a 3- or 6-byte reply starting with 0x15, bytes
                 // 1 and 2 form a big-endian return code; for example, 15 00 05 gives 5.
-                if (dataReceivedOne[0] != (byte)0x06 || dataReceivedOne.Length < 2)
+                if (response[0] != (byte)0x06 || response.Length < 2)
                 {
-                    if ((dataReceivedOne.Length == 3) || (dataReceivedOne.Length == 6))
+                    if ((response.Length == 3) || (response.Length == 6))
                     {
-                        if (dataReceivedOne[0] == 0x15)
+                        if (response[0] == 0x15)
                         {
-                            return (RETURN_CODE)((dataReceivedOne[1] << 8) + dataReceivedOne[2]);
+                            return (RETURN_CODE)((response[1] << 8) + response[2]);
                         }
                     }
                     return RETURN_CODE.RETURN_CODE_FAILED;
@@ -2034,18 +2034,18 @@ namespace GardaTia
                 // The status is the ASCII character at index 5: '0' means disabled, '1' enabled
                 // without notification, '2' enabled with notification. Any other value leaves both
                 // refs unchanged.
-                ledType = dataReceivedOne[5];
+                status = response[5];
 
-                if (ledType == '0')
+                if (status == '0')
                 {
                     enabled = false;
                 }
-                if (ledType == '1')
+                if (status == '1')
                 {
                     enabled = true;
                     withNotification = false;
                 }
-                if (ledType == '2')
+                if (status == '2')
                 {
                     enabled = true;
                     withNotification = true;
@@ -2398,15 +2398,15 @@ namespace GardaTia
             }
         }
 
-        public static bool IsNGAFormat(byte[] res5)
+        public static bool IsNGAFormat(byte[] frame)
         {
             // The result depends only on the current protocol type; the buffer is not examined.
             return _protocolType == DEVICE_PROTOCOL_Types.DEVICE_PROTOCOL_NGA;
         }
 
-        static public bool IsEligible(byte[] res5)
+        static public bool IsEligible(byte[] frame)
         {
-            if (res5.Length < 3)
+            if (frame.Length < 3)
             {
                 return false;
             }
@@ -2414,16 +2414,16 @@ namespace GardaTia
             // frame is the 3 header bytes, the data, then LRC, SUM and a trailing byte. For
             // example, 06 04 00 + 4 data bytes + LRC + SUM + 03 makes 10 bytes, which is
             // dataLength + 6.
-            int dataLength = res5[2] * 256 + res5[1];
+            int dataLength = frame[2] * 256 + frame[1];
 
-            if (res5.Length != (dataLength + 6))
+            if (frame.Length != (dataLength + 6))
             {
                 return false;
             }
 
             // This check passes when the first byte is 0x06 or 0x15, or when the last byte is
             // 0x03.
-            if ((res5[0] != 0x06) && (res5[0] != 0x15) && (res5[res5.Length - 1] != 0x03))
+            if ((frame[0] != 0x06) && (frame[0] != 0x15) && (frame[frame.Length - 1] != 0x03))
             {
                 return false;
             }
@@ -2431,15 +2431,15 @@ namespace GardaTia
             byte[] resMessage = new byte[dataLength];
             for (int i = 0; i < resMessage.Length; i++)
             {
-                resMessage[i] = res5[i + 3];
+                resMessage[i] = frame[i + 3];
             }
             // The LRC and SUM are computed over the data bytes only, not over the header or
             // trailer.
-            if (res5[res5.Length - 3] != computeLRC(resMessage))
+            if (frame[frame.Length - 3] != computeLRC(resMessage))
             {
                 return false;
             }
-            if (res5[res5.Length - 2] != computeSUM(resMessage))
+            if (frame[frame.Length - 2] != computeSUM(resMessage))
             {
                 return false;
             }
@@ -2508,7 +2508,7 @@ namespace GardaTia
             byte[] outBuffer = new byte[4096];
             int outLen = 0;
             // The buffer holds the command bytes, then a 2-byte length, then the data.
-            byte[] bufferString = new byte[command.Length + data.Length + 2];
+            byte[] commandBuffer = new byte[command.Length + data.Length + 2];
             int length = data.Length;
             if (!noMac)
             {
@@ -2517,31 +2517,31 @@ namespace GardaTia
                 length = data.Length + 30;
             }
             int offset = 0;
-            Array.Copy(command, 0, bufferString, 0, command.Length);
+            Array.Copy(command, 0, commandBuffer, 0, command.Length);
             offset += command.Length;
             // The length is written low byte first.
-            bufferString[offset++] = (byte)(length & 0xff);
-            bufferString[offset++] = (byte)((length >> 8) & 0xff);
+            commandBuffer[offset++] = (byte)(length & 0xff);
+            commandBuffer[offset++] = (byte)((length >> 8) & 0xff);
             if (data.Length != 0)
             {
-                Array.Copy(data, 0, bufferString, offset, data.Length);
+                Array.Copy(data, 0, commandBuffer, offset, data.Length);
             }
             if (noMac)
             {
                 // noMac applies to a single call and is cleared here, so the next call builds a
                 // MAC again.
                 noMac = false;
-                outLen = bufferString.Length;
+                outLen = commandBuffer.Length;
                 if (outLen > 0)
                 {
                     response = new byte[outLen];
-                    Array.Copy(bufferString, response, outLen);
+                    Array.Copy(commandBuffer, response, outLen);
                 }
                 return outLen;
             }
-            String BDK_Test = "";
-            BDK_Test = retrieveBDK();
-            Spectrum_commandMAC(bufferString, bufferString.Length, outBuffer, ref outLen, BDK_Test, currentDeviceNonce, ksn, _spectrumUID);
+            String bdk = "";
+            bdk = retrieveBDK();
+            Spectrum_commandMAC(commandBuffer, commandBuffer.Length, outBuffer, ref outLen, bdk, currentDeviceNonce, ksn, _spectrumUID);
             if (outLen > 0)
             {
                 response = new byte[outLen];
@@ -2562,16 +2562,16 @@ namespace GardaTia
             // The output buffer is sized at the body length plus 200 bytes of room for the MAC'd
             // command.
             int nOutCMDLength = (m_sInputCommandBody.Length + 200);
-            byte[] tempBody = new byte[nOutCMDLength];
-			int ret = (int)MacCommand(tempBody, MacLegth_1, Augusta_BDK, m_sDeviceMAC_KSN, m_sInputCommandBody);
+            byte[] macBuffer = new byte[nOutCMDLength];
+			int macLength = (int)MacCommand(macBuffer, MacLegth_1, Augusta_BDK, m_sDeviceMAC_KSN, m_sInputCommandBody);
 			// A native result of 0 or less is treated as failure and yields an empty string.
-			if (ret <= 0)
+			if (macLength <= 0)
 			{
 				return "";
 			}
-			byte[] tyeidmac = new byte[ret];
-			Array.Copy(tempBody, 0, tyeidmac, 0, ret);
-			return System.Text.Encoding.ASCII.GetString(tyeidmac);
+			byte[] commandWithMAC = new byte[macLength];
+			Array.Copy(macBuffer, 0, commandWithMAC, 0, macLength);
+			return System.Text.Encoding.ASCII.GetString(commandWithMAC);
 		}
     }
 }
