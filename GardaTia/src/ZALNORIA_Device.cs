@@ -1052,7 +1052,7 @@ namespace GardaTia
         public RETURN_CODE emv_getEMVKernelCheckValue(ref string response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[0];
             return returnCode;
         }
@@ -1061,7 +1061,7 @@ namespace GardaTia
         public RETURN_CODE emv_getTerminalID(ref string response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[0];
             return returnCode;
         }
@@ -1076,7 +1076,7 @@ namespace GardaTia
         public RETURN_CODE emv_getEMVConfigurationCheckValue(ref string response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[0];
             return returnCode;
         }
@@ -1084,7 +1084,7 @@ namespace GardaTia
         public RETURN_CODE emv_getEMVKernelVersion(ref string response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[0];
             return returnCode;
         }
@@ -1098,7 +1098,7 @@ namespace GardaTia
         public RETURN_CODE device_getMerchantRecord(int index, ref byte[] record)
         {
             object[] parameters = { index, record };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             record = (byte[])parameters[1];
             return returnCode;
         }
@@ -1112,7 +1112,7 @@ namespace GardaTia
         public RETURN_CODE device_getVersion(byte version, ref string response)
         {
             object[] parameters = { version, response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[1];
             return returnCode;
         }
@@ -1120,7 +1120,7 @@ namespace GardaTia
         public RETURN_CODE device_setUID(string UID, int keyType, ref SpectrumInfo info)
         {
             object[] parameters = { UID, keyType, info };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             info = (SpectrumInfo)parameters[2];
             return returnCode;
         }
@@ -1128,7 +1128,7 @@ namespace GardaTia
         public RETURN_CODE device_getSpectrumProKSN(int type, ref byte[] KSN)
         {
             object[] parameters = { type, KSN };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             KSN = (byte[])parameters[1];
             return returnCode;
         }
@@ -1157,7 +1157,7 @@ namespace GardaTia
         private RETURN_CODE device_getMAC_KSN(int type, int slot, ref byte[] KSN)
         {
             object[] parameters = { type, slot, KSN };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             KSN = (byte[])parameters[2];
             return returnCode;
         }
@@ -1165,7 +1165,7 @@ namespace GardaTia
         public RETURN_CODE device_getDRS(ref byte[] codeDRS)
         {
             object[] parameters = { codeDRS };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             codeDRS = (byte[])parameters[0];
             return returnCode;
         }
@@ -1173,13 +1173,13 @@ namespace GardaTia
         public RETURN_CODE device_selfCheck()
         {
             object[] parameters = { };
-            return (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            return executeDLL(CallerName(), ref parameters);
         }
 
         public RETURN_CODE device_verifyBackdoorKey()
         {
             object[] parameters = { };
-            return (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            return executeDLL(CallerName(), ref parameters);
         }
 
         public RETURN_CODE pin_cancelPINEntry()
@@ -1194,7 +1194,7 @@ namespace GardaTia
         private RETURN_CODE device_getNonce(ref byte[] hostnonce, ref byte[] devicenonce)
         {
             object[] parameters = { hostnonce, devicenonce };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             hostnonce = (byte[])parameters[0];
             devicenonce = (byte[])parameters[1];
             return returnCode;
@@ -1291,7 +1291,7 @@ namespace GardaTia
         public RETURN_CODE device_getBootloaderVersion(ref String response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (string)parameters[0];
             return returnCode;
         }
@@ -1299,7 +1299,7 @@ namespace GardaTia
         public RETURN_CODE device_getFirmwareVersion(ref String version)
         {
             object[] parameters = { version };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             version = (string)parameters[0];
             return returnCode;
         }
@@ -1307,7 +1307,7 @@ namespace GardaTia
         public RETURN_CODE config_getModelNumber(ref String mNumber)
         {
             object[] parameters = { mNumber };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             mNumber = (string)parameters[0];
             return returnCode;
         }
@@ -1315,7 +1315,7 @@ namespace GardaTia
         public RETURN_CODE config_getSerialNumber(ref String sNumber)
         {
             object[] parameters = { sNumber };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             sNumber = (string)parameters[0];
             return returnCode;
         }
@@ -1323,7 +1323,7 @@ namespace GardaTia
         public RETURN_CODE device_getBatteryVoltage(ref String voltage)
         {
             object[] parameters = { voltage };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             voltage = (string)parameters[0];
             return returnCode;
         }
@@ -1331,7 +1331,7 @@ namespace GardaTia
         public RETURN_CODE icc_powerOnICC(ref byte[] ATR)
         {
             object[] parameters = { ATR };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             ATR = (byte[])parameters[0];
             return returnCode;
         }
@@ -1351,7 +1351,7 @@ namespace GardaTia
         public RETURN_CODE icc_getICCStatus(ref byte[] status, ref byte[] atr)
         {
             object[] parameters = { status, atr };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             status = (byte[])parameters[0];
             atr = (byte[])parameters[1];
             return returnCode;
@@ -1360,7 +1360,7 @@ namespace GardaTia
         public RETURN_CODE icc_getICCReaderStatus(ref byte status)
         {
             object[] parameters = { status };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             status = (byte)parameters[0];
             return returnCode;
         }
@@ -1441,7 +1441,7 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveAIDList(ref byte[][] response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (byte[][])parameters[0];
             return returnCode;
         }
@@ -1449,7 +1449,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveAIDList(ref byte[][] response)
         {
             object[] parameters = { response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (byte[][])parameters[0];
             return returnCode;
         }
@@ -1457,7 +1457,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveTransactionResult(byte[] tags, ref ZALNORIATransactionData tlv)
         {
             object[] parameters = { tags, tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (ZALNORIATransactionData)parameters[1];
             return returnCode;
         }
@@ -1507,7 +1507,7 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveApplicationData(byte[] AID, ref byte[] tlv)
         {
             object[] parameters = { AID, tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (byte[])parameters[1];
             return returnCode;
         }
@@ -1515,7 +1515,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveApplicationData(byte[] AID, ref byte[] tlv)
         {
             object[] parameters = { AID, tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (byte[])parameters[1];
             return returnCode;
         }
@@ -1523,7 +1523,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveCAPK(byte[] capk, ref byte[] key)
         {
             object[] parameters = { capk, key };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             key = (byte[])parameters[1];
             return returnCode;
         }
@@ -1531,7 +1531,7 @@ namespace GardaTia
         public RETURN_CODE emv_getTerminalMajorConfiguration(ref int configuration)
         {
             object[] parameters = { configuration };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             configuration = (int)parameters[0];
             return returnCode;
         }
@@ -1545,7 +1545,7 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveCAPK(byte[] capk, ref byte[] key)
         {
             object[] parameters = { capk, key };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             key = (byte[])parameters[1];
             return returnCode;
         }
@@ -1565,7 +1565,7 @@ namespace GardaTia
         public RETURN_CODE device_getDateTime(ref byte[] dateTime)
         {
             object[] parameters = { dateTime };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             dateTime = (byte[])parameters[0];
             return returnCode;
         }
@@ -1573,7 +1573,7 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveCAPKList(ref byte[] keys)
         {
             object[] parameters = { keys };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             keys = (byte[])parameters[0];
             return returnCode;
         }
@@ -1581,7 +1581,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveCAPKList(ref byte[] keys)
         {
             object[] parameters = { keys };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             keys = (byte[])parameters[0];
             return returnCode;
         }
@@ -1589,7 +1589,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveCRLList(ref byte[] list)
         {
             object[] parameters = { list };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             list = (byte[])parameters[0];
             return returnCode;
         }
@@ -1603,7 +1603,7 @@ namespace GardaTia
         public RETURN_CODE ctls_getConfigurationGroup(int group, ref byte[] tlv)
         {
             object[] parameters = { group, tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (byte[])parameters[1];
             return returnCode;
         }
@@ -1611,7 +1611,7 @@ namespace GardaTia
         public RETURN_CODE emv_retrieveTerminalData(ref byte[] tlv)
         {
             object[] parameters = { tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (byte[])parameters[0];
             return returnCode;
         }
@@ -1619,7 +1619,7 @@ namespace GardaTia
         public RETURN_CODE ctls_retrieveTerminalData(ref byte[] tlv)
         {
             object[] parameters = { tlv };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             tlv = (byte[])parameters[0];
             return returnCode;
         }
@@ -1666,7 +1666,7 @@ namespace GardaTia
         public RETURN_CODE device_getKeyStatus(ref byte[] status)
         {
             object[] parameters = { status };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             status = (byte[])parameters[0];
             return returnCode;
         }
@@ -1674,7 +1674,7 @@ namespace GardaTia
         public RETURN_CODE device_getKeyStatus_new(ref byte[] status)
         {
             object[] parameters = { status };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             status = (byte[])parameters[0];
             return returnCode;
         }
@@ -1752,7 +1752,7 @@ namespace GardaTia
         public RETURN_CODE device_pollCardReader(ref byte[] status)
         {
             object[] parameters = { status };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             status = (byte[])parameters[0];
             return returnCode;
         }
@@ -1778,7 +1778,7 @@ namespace GardaTia
         public RETURN_CODE device_sendVivoCommandP2(byte command, byte subCommand, byte[] data, ref byte[] response)
         {
             object[] parameters = { command, subCommand, data, response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (byte[])parameters[3];
             return returnCode;
         }
@@ -1804,7 +1804,7 @@ namespace GardaTia
         public RETURN_CODE msr_getFunctionStatus(ref bool enable, ref bool isBufferMode, ref bool withNotification)
         {
             object[] parameters = { enable, isBufferMode, withNotification };
-            RETURN_CODE returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            RETURN_CODE returnCode = executeDLL(CallerName(), ref parameters);
             enable = (bool)parameters[0];
             isBufferMode = (bool)parameters[1];
             withNotification = (bool)parameters[2];
@@ -1827,7 +1827,7 @@ namespace GardaTia
         public RETURN_CODE icc_exchangeAPDU(String c_APDU, ref byte[] reData)
         {
             object[] parameters = { c_APDU, reData };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             reData = (byte[])parameters[1];
             return returnCode;
         }
@@ -1835,7 +1835,7 @@ namespace GardaTia
         public RETURN_CODE icc_exchangeEncryptedAPDU(String c_APDU, ref byte[] reData)
         {
             object[] parameters = { c_APDU, reData };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             reData = (byte[])parameters[1];
             return returnCode;
         }
@@ -1843,7 +1843,7 @@ namespace GardaTia
         public RETURN_CODE device_sendDataCommand(String cmd, bool calcLRC, ref byte[] response)
         {
             object[] parameters = { cmd, calcLRC, response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (byte[])parameters[2];
             return returnCode;
         }
@@ -1851,7 +1851,7 @@ namespace GardaTia
         public RETURN_CODE device_sendMacDataCommand(byte taskID, byte[] functionID, byte[] data, bool macData, ref byte[] response)
         {
             object[] parameters = { taskID, functionID, data, macData, response };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             response = (byte[])parameters[4];
             return returnCode;
         }
@@ -1902,7 +1902,7 @@ namespace GardaTia
         public RETURN_CODE config_getBaudRate(ref int baud)
         {
             object[] parameters = { baud };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             baud = (int)parameters[0];
             return returnCode;
         }
@@ -1916,7 +1916,7 @@ namespace GardaTia
         public RETURN_CODE icc_getAPDU_KSN(ref byte[] ksn)
         {
             object[] parameters = { ksn };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             ksn = (byte[])parameters[0];
             return returnCode;
         }
@@ -1924,7 +1924,7 @@ namespace GardaTia
         public RETURN_CODE icc_getExpiryDateOption(ref byte[] reData)
         {
             object[] parameters = { reData };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             reData = (byte[])parameters[0];
             return returnCode;
         }
@@ -1938,7 +1938,7 @@ namespace GardaTia
         public RETURN_CODE icc_getReadingCharacteristics(ref String mode)
         {
             object[] parameters = { mode };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             mode = (String)parameters[0];
             return returnCode;
         }
@@ -1952,7 +1952,7 @@ namespace GardaTia
         public RETURN_CODE icc_getKeyTypeForICCDUKPT(ref byte type)
         {
             object[] parameters = { type };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             type = (byte)parameters[0];
             return returnCode;
         }
@@ -1960,7 +1960,7 @@ namespace GardaTia
         public RETURN_CODE icc_getKeyFormatForICCDUKPT(ref byte format)
         {
             object[] parameters = { format };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             format = (byte)parameters[0];
             return returnCode;
         }
@@ -2020,7 +2020,7 @@ namespace GardaTia
             {
                 // 0x06 is accepted as success. For a 3- or 6-byte reply starting with 0x15, bytes
                 // 1 and 2 form a big-endian return code; for example, 15 00 05 gives 5.
-                if (response[0] != (byte)0x06 || response.Length < 2)
+                if (response[0] != 0x06 || response.Length < 2)
                 {
                     if ((response.Length == 3) || (response.Length == 6))
                     {
@@ -2064,7 +2064,7 @@ namespace GardaTia
         public RETURN_CODE msr_RetrieveWhiteList(ref byte[] value)
         {
             object[] parameters = { value };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             value = (byte[])parameters[0];
             return returnCode;
         }
@@ -2083,7 +2083,7 @@ namespace GardaTia
             Type[] parametersType = new Type[parameters.Length];
             parametersType[0] = typeof(System.Byte);
             parametersType[1] = typeof(System.Byte).MakeByRefType();
-            RETURN_CODE returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters, parametersType);
+            RETURN_CODE returnCode = executeDLL(CallerName(), ref parameters, parametersType);
             value = (byte)parameters[1];
             return returnCode;
         }
@@ -2094,7 +2094,7 @@ namespace GardaTia
             Type[] parametersType = new Type[parameters.Length];
             parametersType[0] = typeof(System.Byte);
             parametersType[1] = typeof(System.Byte[]).MakeByRefType();
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters, parametersType);
+            var returnCode = executeDLL(CallerName(), ref parameters, parametersType);
             value = (byte[])parameters[1];
             return returnCode;
         }
@@ -2102,7 +2102,7 @@ namespace GardaTia
         public RETURN_CODE msr_getClearPANID(ref byte value)
         {
             object[] parameters = { value };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             value = (byte)parameters[0];
             return returnCode;
         }
@@ -2111,7 +2111,7 @@ namespace GardaTia
         public RETURN_CODE msr_getExpirationMask(ref byte value)
         {
             object[] parameters = { value };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             value = (byte)parameters[0];
             return returnCode;
         }
@@ -2120,7 +2120,7 @@ namespace GardaTia
         public RETURN_CODE msr_getSwipeEncryption(ref byte encryption)
         {
             object[] parameters = { encryption };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             encryption = (byte)parameters[0];
             return returnCode;
         }
@@ -2128,7 +2128,7 @@ namespace GardaTia
         public RETURN_CODE msr_getSwipeForcedEncryptionOption(ref byte option)
         {
             object[] parameters = { option };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             option = (byte)parameters[0];
             return returnCode;
         }
@@ -2136,7 +2136,7 @@ namespace GardaTia
         public RETURN_CODE msr_getSwipeMaskOption(ref byte option)
         {
             object[] parameters = { option };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             option = (byte)parameters[0];
             return returnCode;
         }
@@ -2205,7 +2205,7 @@ namespace GardaTia
         public RETURN_CODE config_getLEDController(ref bool firmwareControlMSRLED, ref bool firmwareControlICCLED)
         {
             object[] parameters = { firmwareControlMSRLED, firmwareControlICCLED };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             firmwareControlMSRLED = (bool)parameters[0];
             firmwareControlICCLED = (bool)parameters[1];
             return returnCode;
@@ -2221,7 +2221,7 @@ namespace GardaTia
         public RETURN_CODE config_getBeeperController(ref bool firmwareControlBeeper)
         {
             object[] parameters = { firmwareControlBeeper };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             firmwareControlBeeper = (bool)parameters[0];
             return returnCode;
         }
@@ -2237,7 +2237,7 @@ namespace GardaTia
         public RETURN_CODE config_getEncryptionControl(ref bool msr, ref bool icc)
         {
             object[] parameters = { msr, icc };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             msr = (bool)parameters[0];
             icc = (bool)parameters[1];
             return returnCode;
@@ -2315,7 +2315,7 @@ namespace GardaTia
         public RETURN_CODE msr_getMSRData(ref ZALNORIATransactionData card)
         {
             object[] parameters = { card };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             card = (ZALNORIATransactionData)parameters[0];
             return returnCode;
         }
@@ -2323,7 +2323,7 @@ namespace GardaTia
         public RETURN_CODE lcd_getBacklightStatus(ref bool enabled)
         {
             object[] parameters = { enabled };
-            var returnCode = (RETURN_CODE)executeDLL(CallerName(), ref parameters);
+            var returnCode = executeDLL(CallerName(), ref parameters);
             enabled = (bool)parameters[0];
             return returnCode;
         }
@@ -2450,13 +2450,13 @@ namespace GardaTia
         {
             if (data.Length == 0)
             {
-                return (byte)0;
+                return 0;
             }
             byte lrc = 0;
             for (int i = 0; i < data.Length; i++)
             {
                 // The LRC is the XOR of all bytes. For example, {0x01, 0x02, 0x03} gives 0x00.
-                lrc ^= (byte)(data[i]);
+                lrc ^= data[i];
             }
             return lrc;
         }
@@ -2465,13 +2465,13 @@ namespace GardaTia
         {
             if (data.Length == 0)
             {
-                return (byte)0;
+                return 0;
             }
             byte sum = 0;
             for (int i = 0; i < data.Length; i++)
             {
                 // The byte addition wraps modulo 256. For example, {0xFF, 0x02} gives 0x01.
-                sum += (byte)(data[i]);
+                sum += data[i];
             }
             return sum;
         }
