@@ -154,8 +154,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = (byte)_senderSent;
 				parameters.state = (int)DeviceState.DataSent;
                 GCHandle handle = default(GCHandle);
@@ -255,8 +254,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = data[0];
 				parameters.state = (int)DeviceState.Connected;
                 // The MFC callback receives this fixed 5-byte array instead of the sender byte in
@@ -308,8 +306,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = data[0];
 				parameters.state = (int)DeviceState.Disconnected;
                 GCHandle handle = default(GCHandle);
@@ -441,8 +438,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = (byte)_senderReceived;
 				parameters.state = (int)DeviceState.DataReceived;
                 GCHandle handle = default(GCHandle);
@@ -478,8 +474,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = data[0];
 				parameters.state = (int)DeviceState.DefaultDeviceTypeChange;
                 GCHandle handle = default(GCHandle);
@@ -569,8 +564,7 @@ namespace GardaTia
             }
             else if (myMFCCallback != null)
             {
-				Parameters parameters;
-				parameters = new Parameters();
+				Parameters parameters = new Parameters();
 				parameters.sender = (byte)_deviceType;
 				parameters.state = ((int)cbcl._cbstate);
                 GCHandle handle = default(GCHandle);
@@ -752,8 +746,7 @@ namespace GardaTia
             Assembly asm = typeof(ZALNORIA_Device).GetTypeInfo().Assembly;
             string name = asm.FullName.Split(',')[0];
             string version = asm.GetCustomAttribute<AssemblyFileVersionAttribute>().Version;
-            String stringBuild = String.Format("{0}, Version {1}\r\n", name, version);
-            return stringBuild;
+            return String.Format("{0}, Version {1}\r\n", name, version);
         }
 
         public ZALNORIA_DEVICE_Types currentDevice()
@@ -866,14 +859,13 @@ namespace GardaTia
             }
             // bypassSDKCheck covers exactly one command and is cleared before dispatch.
             bypassSDKCheck = false;
-			string _test = name;
 			Assembly _assembly = null;
 			char[] sep = { '_' };
 			// The caller's method name picks the module by its prefix. For example,
 			// "emv_startTransaction" loads assembly dllType + "_emv_UWP" and type dllType +
 			// "_emv.MilaRex_emv". Public wrapper names must therefore match the module method
 			// names exactly.
-			string[] parts = _test.Split(sep);
+			string[] parts = name.Split(sep);
 			AssemblyName loadName = new AssemblyName
 			{
 				Name = Profile.dllType() + "_" + parts[0] + "_UWP"
@@ -933,10 +925,9 @@ namespace GardaTia
         /// </summary>
         private void executeDLLNoReturn(string name, ref Object[] parameters)
         {
-            string _test = name;
             Assembly _assembly = null;
             char[] sep = { '_' };
-            string[] parts = _test.Split(sep);
+            string[] parts = name.Split(sep);
             AssemblyName loadName = new AssemblyName
             {
                 Name = Profile.dllType() + "_" + parts[0] + "_UWP"
@@ -2539,8 +2530,7 @@ namespace GardaTia
                 }
                 return outLen;
             }
-            String bdk = "";
-            bdk = retrieveBDK();
+            String bdk = retrieveBDK();
             Spectrum_commandMAC(commandBuffer, commandBuffer.Length, outBuffer, ref outLen, bdk, currentDeviceNonce, ksn, _spectrumUID);
             if (outLen > 0)
             {
