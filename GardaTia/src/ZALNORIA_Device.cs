@@ -784,28 +784,28 @@ namespace GardaTia
                     {
                         Name = dllName
                     };
-                    Assembly _dll = null;
+                    Assembly assembly = null;
                     try
                     {
-                        _dll = Assembly.Load(loadName);
+                        assembly = Assembly.Load(loadName);
                     }
                     catch (System.IO.FileNotFoundException)
                     {
-                        _dll = null;
+                        assembly = null;
                     }
                     catch (System.IO.FileLoadException)
                     {
-                        _dll = null;
+                        assembly = null;
                     }
                     catch (System.ArgumentNullException)
                     {
-                        _dll = null;
+                        assembly = null;
                     }
                     catch (System.BadImageFormatException)
                     {
-                        _dll = null;
+                        assembly = null;
                     }
-                    if (_dll != null)
+                    if (assembly != null)
                     {
                         Char[] sep = { '_' };
                         string[] parts = dllName.Split(sep);
@@ -817,7 +817,7 @@ namespace GardaTia
                         {
                             partOffset = 1;
                         }
-                        MethodInfo versionMethod = _dll.GetType(dllName.Substring(0, dllName.Length - 4) + ".MilaRex_" + parts[1 + partOffset]).GetMethod("DLL_Version");
+                        MethodInfo versionMethod = assembly.GetType(dllName.Substring(0, dllName.Length - 4) + ".MilaRex_" + parts[1 + partOffset]).GetMethod("DLL_Version");
                         object[] parameters = new object[] { };
                         string version = (string)versionMethod.Invoke(null, parameters);
                         _dllVersions.Add(version);
@@ -859,7 +859,7 @@ namespace GardaTia
             }
             // bypassSDKCheck covers exactly one command and is cleared before dispatch.
             bypassSDKCheck = false;
-			Assembly _assembly = null;
+			Assembly assembly = null;
 			char[] sep = { '_' };
 			// The caller's method name picks the module by its prefix. For example,
 			// "emv_startTransaction" loads assembly dllType + "_emv_UWP" and type dllType +
@@ -872,30 +872,30 @@ namespace GardaTia
 			};
 			try
 			{
-				_assembly = Assembly.Load(loadName);
+				assembly = Assembly.Load(loadName);
 			}
 			catch (System.IO.FileNotFoundException)
 			{
-				_assembly = null;
+				assembly = null;
 			}
 			catch (System.IO.FileLoadException)
 			{
-				_assembly = null;
+				assembly = null;
 			}
 			catch (System.ArgumentNullException)
 			{
-				_assembly = null;
+				assembly = null;
 			}
 			catch (System.BadImageFormatException)
 			{
-				_assembly = null;
+				assembly = null;
 			}
-			if (_assembly == null)
+			if (assembly == null)
 			{
 				return RETURN_CODE.RETURN_CODE_MISSING_DLL;
 			}
-			Type _type = _assembly.GetType(Profile.dllType() + "_" + parts[0] + ".MilaRex_" + parts[0]);
-            if (_type == null)
+			Type moduleType = assembly.GetType(Profile.dllType() + "_" + parts[0] + ".MilaRex_" + parts[0]);
+            if (moduleType == null)
             {
 				return RETURN_CODE.RETURN_CODE_MISSING_DLL;
 			}
@@ -904,13 +904,13 @@ namespace GardaTia
 			{
                 // Invoke writes ref and out results back into the parameters array, and the
                 // wrappers read them back from there by index.
-                returnCode = (RETURN_CODE)_type.GetMethod(name).Invoke(null, parameters);
+                returnCode = (RETURN_CODE)moduleType.GetMethod(name).Invoke(null, parameters);
 			}
 			catch (System.Reflection.AmbiguousMatchException)
 			{
 				// Overloaded module methods make the lookup by name ambiguous. The caller then has
 				// to supply parametersType, as the msr_getSetting and msr_setSetting overloads do.
-				returnCode = (RETURN_CODE)_type.GetMethod(name, parametersType).Invoke(null, parameters);
+				returnCode = (RETURN_CODE)moduleType.GetMethod(name, parametersType).Invoke(null, parameters);
 			}
 			catch (System.IO.FileNotFoundException)
             {
@@ -925,7 +925,7 @@ namespace GardaTia
         /// </summary>
         private void executeDLLNoReturn(string name, ref Object[] parameters)
         {
-            Assembly _assembly = null;
+            Assembly assembly = null;
             char[] sep = { '_' };
             string[] parts = name.Split(sep);
             AssemblyName loadName = new AssemblyName
@@ -934,35 +934,35 @@ namespace GardaTia
             };
             try
             {
-                _assembly = Assembly.Load(loadName);
+                assembly = Assembly.Load(loadName);
             }
             catch (System.IO.FileNotFoundException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.IO.FileLoadException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.ArgumentNullException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.BadImageFormatException)
             {
-                _assembly = null;
+                assembly = null;
             }
-            if (_assembly == null)
+            if (assembly == null)
             {
                 return;
             }
             // The type name here is the one executeDLL uses.
-            Type _type = _assembly.GetType(Profile.dllType() + "_" + parts[0] + ".MilaRex_" + parts[0]);
-            if (_type == null)
+            Type moduleType = assembly.GetType(Profile.dllType() + "_" + parts[0] + ".MilaRex_" + parts[0]);
+            if (moduleType == null)
             {
                 return;
             }
-            _type.GetMethod(name).Invoke(null, parameters);
+            moduleType.GetMethod(name).Invoke(null, parameters);
         }
 
         private string retrieveBDK()
@@ -2347,7 +2347,7 @@ namespace GardaTia
         public static void processReceivedData(ZALNORIA_DEVICE_Types sender, byte[] resData)
         {
             object[] parameters = { sender, resData };
-            Assembly _assembly = null;
+            Assembly assembly = null;
             // CallerName resolves to "processReceivedData", so the parse module must expose a
             // method of that name.
             string name = CallerName();
@@ -2357,29 +2357,29 @@ namespace GardaTia
             };
             try
             {
-                _assembly = Assembly.Load(loadName);
+                assembly = Assembly.Load(loadName);
             }
             catch (System.IO.FileNotFoundException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.IO.FileLoadException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.ArgumentNullException)
             {
-                _assembly = null;
+                assembly = null;
             }
             catch (System.BadImageFormatException)
             {
-                _assembly = null;
+                assembly = null;
             }
-            if (_assembly == null)
+            if (assembly == null)
             {
                 return;
             }
-            MethodInfo method = _assembly.GetType(Profile.dllType() + "_parse.MilaRex_parse").GetMethod(name);
+            MethodInfo method = assembly.GetType(Profile.dllType() + "_parse.MilaRex_parse").GetMethod(name);
             try
             {
                 method.Invoke(null, parameters);
@@ -2540,20 +2540,20 @@ namespace GardaTia
             return outLen;
         }
 
-        public String MacCommand(bool MacLegth_1, String m_sInputCommandBody)
+        public String MacCommand(bool MacLegth_1, String commandBody)
         {
-            String m_sDeviceMAC_KSN = device_getDeviceMAC_KSN();
+            String deviceMacKSN = device_getDeviceMAC_KSN();
 			// An empty KSN means device_getMAC_KSN failed, and an empty string is then returned to
 			// the caller.
-			if (m_sDeviceMAC_KSN.Length < 1)
+			if (deviceMacKSN.Length < 1)
 			{
 				return "";
 			}
             // The output buffer is sized at the body length plus 200 bytes of room for the MAC'd
             // command.
-            int nOutCMDLength = (m_sInputCommandBody.Length + 200);
-            byte[] macBuffer = new byte[nOutCMDLength];
-			int macLength = (int)MacCommand(macBuffer, MacLegth_1, Augusta_BDK, m_sDeviceMAC_KSN, m_sInputCommandBody);
+            int outLength = (commandBody.Length + 200);
+            byte[] macBuffer = new byte[outLength];
+			int macLength = (int)MacCommand(macBuffer, MacLegth_1, Augusta_BDK, deviceMacKSN, commandBody);
 			// A native result of 0 or less is treated as failure and yields an empty string.
 			if (macLength <= 0)
 			{
