@@ -616,7 +616,7 @@ namespace GardaTia
         /// </summary>
         private class CallbackClass
         {
-            public DeviceState _cbstate = new DeviceState();
+            public DeviceState _cbstate = DeviceState.TransactionData;
             public byte[] _cbdata = null;
             public ZALNORIATransactionData _cbcard = null;
             public EMV_Callback _cbemvCallback = null;
