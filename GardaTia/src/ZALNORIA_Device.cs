@@ -227,11 +227,11 @@ namespace GardaTia
                         // On other devices, both modes are taken from the hex text of the
                         // contactless terminal data. An empty or failed read leaves both modes
                         // off.
-                        string response = Common.getHexStringFromBytes(terminal).ToUpper();
-                        if (response != null)
+                        string terminalHex = Common.getHexStringFromBytes(terminal).ToUpper();
+                        if (terminalHex != null)
                         {
-                            burst = response.Contains("FFF70101");
-                            poll = response.Contains("DF891B0100");
+                            burst = terminalHex.Contains("FFF70101");
+                            poll = terminalHex.Contains("DF891B0100");
                         }
                     }
                 }
@@ -1196,7 +1196,7 @@ namespace GardaTia
             int uidOffset = 0;
             int firmwareOffset = 0;
             int applicationOffset = 0;
-            int mhOffset = 0;
+            int msrHeadOffset = 0;
             int hardwareOffset = 0;
             int serialOffset = 0;
             int keyTypeOffset = 0;
@@ -1219,10 +1219,10 @@ namespace GardaTia
                             hardwareOffset = applicationOffset + data[applicationOffset] + 2;
                             if (data.Length > hardwareOffset + data[hardwareOffset] + 2)
                             {
-                                mhOffset = hardwareOffset + data[hardwareOffset] + 2;
-                                if (data.Length > mhOffset + data[mhOffset] + 2)
+                                msrHeadOffset = hardwareOffset + data[hardwareOffset] + 2;
+                                if (data.Length > msrHeadOffset + data[msrHeadOffset] + 2)
                                 {
-                                    serialOffset = mhOffset + data[mhOffset] + 2;
+                                    serialOffset = msrHeadOffset + data[msrHeadOffset] + 2;
                                     if (data.Length > serialOffset + data[serialOffset] + 2)
                                     {
                                         keyTypeOffset = serialOffset + data[serialOffset] + 2;
@@ -1242,40 +1242,40 @@ namespace GardaTia
             }
             if (firmwareOffset > 0)
             {
-                byte[] temp = new byte[data[firmwareOffset]];
-                Array.Copy(data, firmwareOffset + 2, temp, 0, temp.Length);
-                info.firmwareVersion = Encoding.ASCII.GetString(temp);
+                byte[] field = new byte[data[firmwareOffset]];
+                Array.Copy(data, firmwareOffset + 2, field, 0, field.Length);
+                info.firmwareVersion = Encoding.ASCII.GetString(field);
             }
             if (applicationOffset > 0)
             {
-                byte[] temp = new byte[data[applicationOffset]];
-                Array.Copy(data, applicationOffset + 2, temp, 0, temp.Length);
-                info.applicationVersion = Encoding.ASCII.GetString(temp);
+                byte[] field = new byte[data[applicationOffset]];
+                Array.Copy(data, applicationOffset + 2, field, 0, field.Length);
+                info.applicationVersion = Encoding.ASCII.GetString(field);
             }
-            if (mhOffset > 0)
+            if (msrHeadOffset > 0)
             {
-                byte[] temp = new byte[data[mhOffset]];
-                Array.Copy(data, mhOffset + 2, temp, 0, temp.Length);
-                info.msrHead = Encoding.ASCII.GetString(temp);
+                byte[] field = new byte[data[msrHeadOffset]];
+                Array.Copy(data, msrHeadOffset + 2, field, 0, field.Length);
+                info.msrHead = Encoding.ASCII.GetString(field);
             }
             if (hardwareOffset > 0)
             {
-                byte[] temp = new byte[data[hardwareOffset]];
-                Array.Copy(data, hardwareOffset + 2, temp, 0, temp.Length);
-                info.hardwareVersion = Encoding.ASCII.GetString(temp);
+                byte[] field = new byte[data[hardwareOffset]];
+                Array.Copy(data, hardwareOffset + 2, field, 0, field.Length);
+                info.hardwareVersion = Encoding.ASCII.GetString(field);
             }
             if (serialOffset > 0)
             {
-                byte[] temp = new byte[data[serialOffset]];
-                Array.Copy(data, serialOffset + 2, temp, 0, temp.Length);
-                info.serialNumber = Encoding.ASCII.GetString(temp);
+                byte[] field = new byte[data[serialOffset]];
+                Array.Copy(data, serialOffset + 2, field, 0, field.Length);
+                info.serialNumber = Encoding.ASCII.GetString(field);
             }
             if (keyTypeOffset > 0)
             {
-                byte[] temp = new byte[data[keyTypeOffset]];
-                Array.Copy(data, keyTypeOffset + 2, temp, 0, temp.Length);
+                byte[] field = new byte[data[keyTypeOffset]];
+                Array.Copy(data, keyTypeOffset + 2, field, 0, field.Length);
                 // Only the first byte of the key type field is used.
-                info.keyType = temp[0];
+                info.keyType = field[0];
             }
         }
 
@@ -2419,18 +2419,18 @@ namespace GardaTia
                 return false;
             }
 
-            byte[] resMessage = new byte[dataLength];
-            for (int i = 0; i < resMessage.Length; i++)
+            byte[] frameData = new byte[dataLength];
+            for (int i = 0; i < frameData.Length; i++)
             {
-                resMessage[i] = frame[i + 3];
+                frameData[i] = frame[i + 3];
             }
             // The LRC and SUM are computed over the data bytes only, not over the header or
             // trailer.
-            if (frame[frame.Length - 3] != computeLRC(resMessage))
+            if (frame[frame.Length - 3] != computeLRC(frameData))
             {
                 return false;
             }
-            if (frame[frame.Length - 2] != computeSUM(resMessage))
+            if (frame[frame.Length - 2] != computeSUM(frameData))
             {
                 return false;
             }
