@@ -1,4 +1,3 @@
-using GardaTia;
 using System;
 
 namespace GardaTia
