@@ -518,9 +518,9 @@ namespace GardaTia
         {
             return ZALNORIA_Device.SharedController.msr_setSetting(setting, value);
         }
-        public RETURN_CODE msr_setClearPANID(byte val)
+        public RETURN_CODE msr_setClearPANID(byte value)
         {
-            return ZALNORIA_Device.SharedController.msr_setClearPANID(val);
+            return ZALNORIA_Device.SharedController.msr_setClearPANID(value);
         }
         public RETURN_CODE msr_setExpirationMask(bool mask)
         {

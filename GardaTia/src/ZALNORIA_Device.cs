@@ -2058,9 +2058,9 @@ namespace GardaTia
             return returnCode;
         }
 
-        public RETURN_CODE msr_setWhiteList(byte[] val, byte[] MAC)
+        public RETURN_CODE msr_setWhiteList(byte[] value, byte[] MAC)
         {
-            object[] parameters = { val, MAC };
+            object[] parameters = { value, MAC };
             return executeDLL(CallerName(), ref parameters);
         }
 
@@ -2130,18 +2130,18 @@ namespace GardaTia
             return returnCode;
         }
 
-        public RETURN_CODE msr_setSetting(byte setting, byte val)
+        public RETURN_CODE msr_setSetting(byte setting, byte value)
         {
-            object[] parameters = { setting, val };
+            object[] parameters = { setting, value };
             Type[] parametersType = new Type[parameters.Length];
             parametersType[0] = typeof(System.Byte);
             parametersType[1] = typeof(System.Byte);
             return executeDLL(CallerName(), ref parameters, parametersType);
         }
 
-        public RETURN_CODE msr_setSetting(byte setting, byte[] val)
+        public RETURN_CODE msr_setSetting(byte setting, byte[] value)
         {
-            object[] parameters = { setting, val };
+            object[] parameters = { setting, value };
             Type[] parametersType = new Type[parameters.Length];
             parametersType[0] = typeof(System.Byte);
             parametersType[1] = typeof(System.Byte[]);
@@ -2149,9 +2149,9 @@ namespace GardaTia
         }
 
 
-        public RETURN_CODE msr_setClearPANID(byte val)
+        public RETURN_CODE msr_setClearPANID(byte value)
         {
-            object[] parameters = { val };
+            object[] parameters = { value };
             return executeDLL(CallerName(), ref parameters);
         }
 

@@ -212,9 +212,9 @@ namespace GardaTia
             return ZALNORIA_Device.SharedController.msr_getSwipeMaskOption(ref option);
         }
 
-        public RETURN_CODE msr_setClearPANID(Byte val)
+        public RETURN_CODE msr_setClearPANID(Byte value)
         {
-            return ZALNORIA_Device.SharedController.msr_setClearPANID(val);
+            return ZALNORIA_Device.SharedController.msr_setClearPANID(value);
         }
         public RETURN_CODE msr_setExpirationMask(bool mask)
         {
