@@ -1293,19 +1293,19 @@ namespace GardaTia
             return returnCode;
         }
 
-        public RETURN_CODE config_getModelNumber(ref String mNumber)
+        public RETURN_CODE config_getModelNumber(ref String modelNumber)
         {
-            object[] parameters = { mNumber };
+            object[] parameters = { modelNumber };
             var returnCode = executeDLL(CallerName(), ref parameters);
-            mNumber = (string)parameters[0];
+            modelNumber = (string)parameters[0];
             return returnCode;
         }
 
-        public RETURN_CODE config_getSerialNumber(ref String sNumber)
+        public RETURN_CODE config_getSerialNumber(ref String serialNumber)
         {
-            object[] parameters = { sNumber };
+            object[] parameters = { serialNumber };
             var returnCode = executeDLL(CallerName(), ref parameters);
-            sNumber = (string)parameters[0];
+            serialNumber = (string)parameters[0];
             return returnCode;
         }
 
@@ -1813,19 +1813,19 @@ namespace GardaTia
             return executeDLL(CallerName(), ref parameters);
         }
 
-        public RETURN_CODE icc_exchangeAPDU(String c_APDU, ref byte[] reData)
+        public RETURN_CODE icc_exchangeAPDU(String c_APDU, ref byte[] response)
         {
-            object[] parameters = { c_APDU, reData };
+            object[] parameters = { c_APDU, response };
             var returnCode = executeDLL(CallerName(), ref parameters);
-            reData = (byte[])parameters[1];
+            response = (byte[])parameters[1];
             return returnCode;
         }
 
-        public RETURN_CODE icc_exchangeEncryptedAPDU(String c_APDU, ref byte[] reData)
+        public RETURN_CODE icc_exchangeEncryptedAPDU(String c_APDU, ref byte[] response)
         {
-            object[] parameters = { c_APDU, reData };
+            object[] parameters = { c_APDU, response };
             var returnCode = executeDLL(CallerName(), ref parameters);
-            reData = (byte[])parameters[1];
+            response = (byte[])parameters[1];
             return returnCode;
         }
 
@@ -1910,11 +1910,11 @@ namespace GardaTia
             return returnCode;
         }
 
-        public RETURN_CODE icc_getExpiryDateOption(ref byte[] reData)
+        public RETURN_CODE icc_getExpiryDateOption(ref byte[] response)
         {
-            object[] parameters = { reData };
+            object[] parameters = { response };
             var returnCode = executeDLL(CallerName(), ref parameters);
-            reData = (byte[])parameters[0];
+            response = (byte[])parameters[0];
             return returnCode;
         }
 
