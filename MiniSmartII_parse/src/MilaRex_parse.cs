@@ -634,10 +634,10 @@ namespace MiniSmartII_parse
                 }
             }
         }
-        private static bool processNotification(byte[] respI)
+        private static bool processNotification(byte[] frame)
         {
             GardaTia.EVENT_NOTIFICATION_Types notificationType = GardaTia.EVENT_NOTIFICATION_Types.EVENT_NOTIFICATION_UNKNOWN;
-            bool processed = GardaTia.Common.checkNotification(respI, ref notificationType);
+            bool processed = GardaTia.Common.checkNotification(frame, ref notificationType);
 
             if (processed)
             {
