@@ -159,12 +159,12 @@ namespace MiniSmartII_device
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             // Everything after the leading 0x06 is the version text as ASCII.
-            byte[] response1 = new byte[response.Length-1];
+            byte[] payload = new byte[response.Length-1];
             for (int i = 0; i < response.Length-1; i++)
             {
-                response1[i] = response[i + 1];
+                payload[i] = response[i + 1];
             }
-            version = Encoding.ASCII.GetString(response1, 0, response1.Length);
+            version = Encoding.ASCII.GetString(payload, 0, payload.Length);
   
             return retCode;
         }
@@ -442,7 +442,7 @@ namespace MiniSmartII_device
         /// </summary>
         public static RETURN_CODE device_getVersion(byte version, ref string response)
         {
-            byte[] response1 = new byte[1];
+            byte[] reply = new byte[1];
             byte[] cmd = new byte[1];
 
             if (cmd.Length < 2)
@@ -450,30 +450,30 @@ namespace MiniSmartII_device
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
-            RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response1, true);
+            RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref reply, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return retCode;
             }
 
-            if (response1[0] != 0x06 || response1.Length < 2)
+            if (reply[0] != 0x06 || reply.Length < 2)
             {
-                if ((response1.Length == 3 || response1.Length == 6) && response1[0] == 0x15)    // sometimes device will response like this: 0x15 0x36 0x69
+                if ((reply.Length == 3 || reply.Length == 6) && reply[0] == 0x15)    // sometimes device will response like this: 0x15 0x36 0x69
                 {
-                    return (RETURN_CODE)((response1[1] << 8) + response1[2]);
+                    return (RETURN_CODE)((reply[1] << 8) + reply[2]);
                 }
-                else if (response1.Length == 2 && response1[0] == 0x15)
+                else if (reply.Length == 2 && reply[0] == 0x15)
                 {
-                    return (RETURN_CODE)(0x0C00 + response1[1]);
+                    return (RETURN_CODE)(0x0C00 + reply[1]);
                 }
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
-            byte[] response2 = new byte[response1.Length - 1];
-            for (int i = 0; i < response1.Length - 1; i++)
+            byte[] payload = new byte[reply.Length - 1];
+            for (int i = 0; i < reply.Length - 1; i++)
             {
-                response2[i] = response1[i + 1];
+                payload[i] = reply[i + 1];
             }
-            response = Encoding.ASCII.GetString(response2, 0, response2.Length);
+            response = Encoding.ASCII.GetString(payload, 0, payload.Length);
 
             return retCode;
         }
@@ -1081,17 +1081,17 @@ namespace MiniSmartII_device
                 }
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
-            byte[]  response1 = new byte[response.Length - 1];
+            byte[]  payload = new byte[response.Length - 1];
             for (int i = 0; i < response.Length-1; i++)
             {
-                response1[i] = response[i+1];
+                payload[i] = response[i+1];
             }
 
             // The voltage is only returned when the reply carries exactly 4 data bytes after the
             // 0x06; any other length gives an empty string and still returns success.
-            if (response1.Length == 4)
+            if (payload.Length == 4)
             {
-                voltage = Encoding.UTF8.GetString(response1, 0, response1.Length);
+                voltage = Encoding.UTF8.GetString(payload, 0, payload.Length);
             }
             else
             {
@@ -1717,8 +1717,8 @@ namespace MiniSmartII_device
         /// <returns></returns>
         public static RETURN_CODE device_sendDataCommand(string cmd, Boolean calcLRC, ref byte[] response)
         {
-            byte[] response1 = new byte[1];
-            byte[] cmd1 = new byte[1];
+            byte[] reply = new byte[1];
+            byte[] cmdBytes = new byte[1];
             Boolean encrypted = true;
 
             // In this method calcLRC alone decides whether the command is sent encrypted.
@@ -1728,35 +1728,35 @@ namespace MiniSmartII_device
             {
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
-            cmd1 = Common.getByteArray(cmd);
-            if (cmd1.Length < 1)
+            cmdBytes = Common.getByteArray(cmd);
+            if (cmdBytes.Length < 1)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
-            RETURN_CODE retCode = MilaRexComm.sendCommand(cmd1, ref response1, encrypted);
+            RETURN_CODE retCode = MilaRexComm.sendCommand(cmdBytes, ref reply, encrypted);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return retCode;
             }
 
-            if (response1[0] != 0x06)
+            if (reply[0] != 0x06)
             {
 
-                if ((response1.Length == 3 || response1.Length == 6) && response1[0] == 0x15)
+                if ((reply.Length == 3 || reply.Length == 6) && reply[0] == 0x15)
                 {
-                    return (RETURN_CODE)((response1[1] << 8) + response1[2]);
+                    return (RETURN_CODE)((reply[1] << 8) + reply[2]);
                 }
-                else if (response1.Length == 2 && response1[0] == 0x15)
+                else if (reply.Length == 2 && reply[0] == 0x15)
                 {
                     /* special case -- just an ACK NAK -- potentially gather info... */
-                    return (RETURN_CODE)(0x0C00 + response1[1]);
+                    return (RETURN_CODE)(0x0C00 + reply[1]);
                 }
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             // The caller gets the full raw reply, including the leading 0x06.
-            response = response1;
+            response = reply;
             return retCode;
         }
 
@@ -1771,7 +1771,7 @@ namespace MiniSmartII_device
         /// <returns></returns>
         public static RETURN_CODE device_sendMacDataCommand(byte taskID, byte[] functionID, byte[] data, Boolean macData, ref byte[] response)
         {
-            byte[] response1 = new byte[1];
+            byte[] reply = new byte[1];
             byte[] cmd1 = new byte[1];
             // The command is built as taskID, 0x46, then the function ID bytes.
             byte[] cmd = new byte[2 + functionID.Length];
@@ -1786,28 +1786,28 @@ namespace MiniSmartII_device
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
-            RETURN_CODE retCode = MilaRexComm.sendCommand(cmd1, ref response1, encrypted);
+            RETURN_CODE retCode = MilaRexComm.sendCommand(cmd1, ref reply, encrypted);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return retCode;
             }
 
-            if (response1[0] != 0x06)
+            if (reply[0] != 0x06)
             {
 
-                if ((response1.Length == 3 || response1.Length == 6) && response1[0] == 0x15)
+                if ((reply.Length == 3 || reply.Length == 6) && reply[0] == 0x15)
                 {
-                    return (RETURN_CODE)((response1[1] << 8) + response1[2]);
+                    return (RETURN_CODE)((reply[1] << 8) + reply[2]);
                 }
-                else if (response1.Length == 2 && response1[0] == 0x15)
+                else if (reply.Length == 2 && reply[0] == 0x15)
                 {
                     /* special case -- just an ACK NAK -- potentially gather info... */
-                    return (RETURN_CODE)(0x0C00 + response1[1]);
+                    return (RETURN_CODE)(0x0C00 + reply[1]);
                 }
                 return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
-            response = response1;
+            response = reply;
             return retCode;
         }
     }
