@@ -525,7 +525,7 @@ namespace MiniSmartII_device
             // The first 256 bytes of the file are skipped and the rest is sent in 4096-byte
             // chunks. For a file of 256 + 10000 bytes this gives 2 full chunks and a last chunk of
             // 1808 bytes.
-            int chunkLen = (firmwareFile.Length - 256) / 4096;
+            int fullChunkCount = (firmwareFile.Length - 256) / 4096;
             int lastChunkLen = (firmwareFile.Length - 256) % 4096;
 
             byte[] ackResult = new byte[2];
@@ -533,7 +533,7 @@ namespace MiniSmartII_device
             // ackResult[1] holds the total chunk count given to the callback; in the example above
             // 2 full chunks plus the partial one make 3. Only the low byte is kept, so more than
             // 255 chunks wrap.
-            ackResult[1] = (byte)(chunkLen & 0x00ff);
+            ackResult[1] = (byte)(fullChunkCount & 0x00ff);
             if (lastChunkLen > 0)
             {
                 ackResult[1]++;
@@ -564,11 +564,11 @@ namespace MiniSmartII_device
                 return;
             }
             ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
-            // i counts chunks already sent; after the loop it equals chunkLen, so the partial
-            // chunk below starts at offset 256 + chunkLen * 4096.
+            // i counts chunks already sent; after the loop it equals fullChunkCount, so the partial
+            // chunk below starts at offset 256 + fullChunkCount * 4096.
             int i = 0;
             chunk = new byte[4096];
-            while (i < chunkLen)
+            while (i < fullChunkCount)
             {
                 // Every full chunk is exactly 4096 bytes, taken from offset 256 + i * 4096 before
                 // i is moved on.
