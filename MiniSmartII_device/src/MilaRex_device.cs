@@ -937,10 +937,10 @@ namespace MiniSmartII_device
         {
             string response = null;
             byte[] dataResponse = null;
-            RETURN_CODE retValue;
+            RETURN_CODE retCode;
 
-            retValue = ZALNORIA_Device.sharedController.config_getSerialNumber(ref response);
-            if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            retCode = ZALNORIA_Device.sharedController.config_getSerialNumber(ref response);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
@@ -948,25 +948,25 @@ namespace MiniSmartII_device
             // The serial number and version are taken from MilaRexComm._lastResponse, the raw bytes
             // of the command just sent, as hex, not from the parsed strings returned by the calls.
             String serial = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
-            retValue = ZALNORIA_Device.sharedController.device_getFirmwareVersion(ref response);
-            if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            retCode = ZALNORIA_Device.sharedController.device_getFirmwareVersion(ref response);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_DISCONNECT;
             }
 
             String version = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
-            String responseURL = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/authorize/" + serial + "/" + version);
+            String serviceResponse = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/authorize/" + serial + "/" + version);
 
             // A reply whose Result starts with FAIL gives its error as a hex string under "Error
             // Code", which becomes the returned code. For "Error Code":"F0" the code is 0xF0.
-            if (getJsonValue(responseURL, "Result").ToUpper().StartsWith("FAIL"))
+            if (getJsonValue(serviceResponse, "Result").ToUpper().StartsWith("FAIL"))
             {
-                return (RETURN_CODE)Convert.ToInt32(getJsonValue(responseURL, "Error Code"), 16);
+                return (RETURN_CODE)Convert.ToInt32(getJsonValue(serviceResponse, "Error Code"), 16);
             }
 
             // calcLRC false means the service command is sent with encryption off.
-            retValue = device_sendDataCommand(getJsonValue(responseURL, "Command"), false, ref dataResponse);
-            if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            retCode = device_sendDataCommand(getJsonValue(serviceResponse, "Command"), false, ref dataResponse);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
@@ -975,15 +975,15 @@ namespace MiniSmartII_device
             // response.
             String response2 = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
             
-            responseURL = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step1/" + response2);
+            serviceResponse = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step1/" + response2);
 
-            if (getJsonValue(responseURL, "Result").ToUpper().StartsWith("FAIL"))
+            if (getJsonValue(serviceResponse, "Result").ToUpper().StartsWith("FAIL"))
             {
-                return (RETURN_CODE)Convert.ToInt32(getJsonValue(responseURL, "Error Code"), 16);
+                return (RETURN_CODE)Convert.ToInt32(getJsonValue(serviceResponse, "Error Code"), 16);
             }
 
-            retValue = device_sendDataCommand(getJsonValue(responseURL, "Command4"), false, ref dataResponse);
-            if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            retCode = device_sendDataCommand(getJsonValue(serviceResponse, "Command4"), false, ref dataResponse);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
@@ -992,26 +992,26 @@ namespace MiniSmartII_device
             
             // step2 and step3 take the serial number again along with the device reply from the
             // step before.
-            responseURL = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step2/" + serial + "/" + response4);
+            serviceResponse = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step2/" + serial + "/" + response4);
 
-            if (getJsonValue(responseURL, "Result").ToUpper().StartsWith("FAIL"))
+            if (getJsonValue(serviceResponse, "Result").ToUpper().StartsWith("FAIL"))
             {
-                return (RETURN_CODE)Convert.ToInt32(getJsonValue(responseURL, "Error Code"), 16);
+                return (RETURN_CODE)Convert.ToInt32(getJsonValue(serviceResponse, "Error Code"), 16);
             }
 
-            retValue = device_sendDataCommand(getJsonValue(responseURL, "Command5"), false, ref dataResponse);
-            if (retValue != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
+            retCode = device_sendDataCommand(getJsonValue(serviceResponse, "Command5"), false, ref dataResponse);
+            if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
             String response5 = Common.getHexStringFromBytes(MilaRexComm._lastResponse);
             
-            responseURL = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step3/" + serial + "/" + response5);
+            serviceResponse = postURL("https://rki.idtechproducts.com:8443/RKS_WebService/rest/rki/step3/" + serial + "/" + response5);
 
-            if (getJsonValue(responseURL, "Result").ToUpper().StartsWith("FAIL"))
+            if (getJsonValue(serviceResponse, "Result").ToUpper().StartsWith("FAIL"))
             {
-                return (RETURN_CODE)Convert.ToInt32(getJsonValue(responseURL, "Error Code"), 16);
+                return (RETURN_CODE)Convert.ToInt32(getJsonValue(serviceResponse, "Error Code"), 16);
             }
 
             // Success is returned only after all three steps and the authorize request report no
