@@ -273,7 +273,7 @@ namespace MiniSmartII_device
             // Byte 13 of the reply gives the record length, and the record bytes start at offset
             // 14.
             record = new byte[response[13]];
-            Array.Copy((Array)response, 14, (Array)record, 0, record.Length);
+            Array.Copy(response, 14, record, 0, record.Length);
             return retCode;
         }
 
@@ -572,7 +572,7 @@ namespace MiniSmartII_device
             {
                 // Every full chunk is exactly 4096 bytes, taken from offset 256 + i * 4096 before
                 // i is moved on.
-                Array.Copy((Array)firmwareFile, 256 + i * 4096, (Array)chunk, 0, 4096);
+                Array.Copy(firmwareFile, 256 + i * 4096, chunk, 0, 4096);
                 i++;
                 // ackResult[0] holds the 1-based number of the chunk being sent, so a failure
                 // callback tells which chunk failed.
@@ -628,7 +628,7 @@ namespace MiniSmartII_device
                 // The last chunk is shorter than 4096, so the length fields built into the command
                 // for a full chunk have to be rewritten below.
                 chunk = new byte[lastChunkLen];
-                Array.Copy((Array)firmwareFile, 256 + i * 4096, (Array)chunk, 0, lastChunkLen);
+                Array.Copy(firmwareFile, 256 + i * 4096, chunk, 0, lastChunkLen);
                 i++;
                 ackResult[0] = (byte)i;
                 cmd = Common.getByteArray(deviceType + "46" + "8104" + "10" + i.ToString("X2") + "0000" + "10" + Common.getHexStringFromBytes(chunk));
@@ -739,7 +739,7 @@ namespace MiniSmartII_device
             // the caller reuses its buffer. The copy is kept in a static field, so only one upload
             // should run at a time.
             firmwareFile = new byte[firmwareData.Length];
-            Array.Copy((Array)firmwareData, (Array)firmwareFile, firmwareFile.Length);
+            Array.Copy(firmwareData, firmwareFile, firmwareFile.Length);
 
             // The upload runs on the default scheduler and this method returns as soon as the
             // device accepts the first command; the result of the upload comes only through the
@@ -790,7 +790,7 @@ namespace MiniSmartII_device
             KSN = new byte[response[4]];
             if (KSN.Length > 0)
             {
-                Array.Copy((Array)response, 6, (Array)KSN, 0, KSN.Length);
+                Array.Copy(response, 6, KSN, 0, KSN.Length);
 
                 if (type == 5)
                 {
@@ -801,7 +801,7 @@ namespace MiniSmartII_device
                     // The top 3 bits of KSN[7] are kept and the low 5 bits are replaced by bits 16
                     // to 20 of the counter; bytes 8 and 9 take the lower 16 bits.
                     KSN[7] = (byte)(0xE0 & KSN[7]);
-                    KSN[7] = (byte)(KSN[7] | ((byte)((counter >> 16) & 0xFF)));
+                    KSN[7] = (byte)(KSN[7] | ((counter >> 16) & 0xFF));
                     KSN[8] = (byte)((counter >> 8) & 0xFF);
                     KSN[9] = (byte)(counter & 0xFF);
                 }
@@ -907,7 +907,7 @@ namespace MiniSmartII_device
             // The device nonce is the 16 bytes at offset 8 of the reply, so the reply must be at
             // least 24 bytes long.
             devicenonce = new byte[16];
-            Array.Copy((Array)response, 8, (Array)devicenonce, 0, 16);
+            Array.Copy(response, 8, devicenonce, 0, 16);
             return retCode;
         }
 
@@ -1053,7 +1053,7 @@ namespace MiniSmartII_device
             }
 
             status = new byte[6];
-            Array.Copy((Array)response, 6, (Array)status, 0, 6);
+            Array.Copy(response, 6, status, 0, 6);
             return retCode;
         }
 
@@ -1133,7 +1133,7 @@ namespace MiniSmartII_device
             // The six date and time bytes start at offset 5 of the reply, in year, month, day,
             // hour, minute, second order.
             dateTime = new byte[6];
-            Array.Copy((Array)response, 5, (Array)dateTime, 0, 6);
+            Array.Copy(response, 5, dateTime, 0, 6);
             return retCode;
         }
 
@@ -1378,7 +1378,7 @@ namespace MiniSmartII_device
 
             /* pull out appropriate buffer from data... */
             response = new byte[data.Length - 14];
-            Array.Copy((Array)data, 14, (Array)response, 0, response.Length);
+            Array.Copy(data, 14, response, 0, response.Length);
 
             return (retCode);
         } 
@@ -1548,7 +1548,7 @@ namespace MiniSmartII_device
 
 
             status = new byte[6];
-            Array.Copy((Array)response, 1, (Array)status, 0, 6);
+            Array.Copy(response, 1, status, 0, 6);
 
             // Byte 3 of the status tells whether the key used for checking data is loaded (1); the
             // shared flag ZALNORIA_Device.isCheckDataKeyExist is updated from it on every call.
@@ -1590,7 +1590,7 @@ namespace MiniSmartII_device
             }
 
             status = new byte[response.Length-1];
-            Array.Copy((Array)response, 1, (Array)status, 0, response.Length - 1);           
+            Array.Copy(response, 1, status, 0, response.Length - 1);           
             // The key count is a little-endian 16-bit value in the first two status bytes; for
             // 0x03, 0x00 the count is 3.
             short keyCount =  status[1];
@@ -1777,7 +1777,7 @@ namespace MiniSmartII_device
             byte[] cmd = new byte[2 + functionID.Length];
             cmd[0] = taskID;
             cmd[1] = 0x46;
-            Array.Copy((Array)functionID, 0, (Array)cmd, 2, functionID.Length);
+            Array.Copy(functionID, 0, cmd, 2, functionID.Length);
 
             Boolean encrypted = true;
 
