@@ -10,13 +10,11 @@ namespace MiniSmartII_emv
     {
         public static string DLL_Version()
         {
-            TypeInfo typeInfo = typeof(MilaRex_emv).GetTypeInfo();
-            Assembly assembly = typeInfo.Assembly;
-            string SDK_VERSION = assembly.FullName.Split(',')[0];
-            AssemblyFileVersionAttribute fileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
-            string DEVICE_VERSION = fileVersion.Version;
+            Assembly asm = typeof(MilaRex_emv).GetTypeInfo().Assembly;
+            string assemblyName = asm.FullName.Split(',')[0];
+            string version = asm.GetCustomAttribute<AssemblyFileVersionAttribute>().Version;
 
-            return string.Format("{0}, Version {1}\r\n", SDK_VERSION, DEVICE_VERSION);
+            return (assemblyName + ", Version " + version + "\r\n");
         }
 
         /// <summary>
