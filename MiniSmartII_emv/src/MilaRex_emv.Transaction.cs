@@ -25,7 +25,7 @@ namespace MiniSmartII_emv
             MilaRexComm.waitForAdditionalData();
             MilaRexComm.setListenTimeout(ZALNORIA_Device._timeout * 1000);
             listenEnd = DateTime.Now.AddSeconds(ZALNORIA_Device._timeout);
-            RETURN_CODE retCode = sendConfig(cmd);
+            RETURN_CODE retCode = send(cmd);
             if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 ZALNORIA_Device.emvEvent = true;
@@ -49,7 +49,7 @@ namespace MiniSmartII_emv
             if (comm == null || !comm.isListeningForEMV() || DateTime.Now >= listenEnd)
             {
                 MilaRexComm.cancelWaitForAdditionalData();
-                return sendConfig(cmd, ref payload);
+                return send(cmd, ref payload);
             }
             if (ZALNORIA_Device._connectionType == DEVICE_INTERFACE_Types.DEVICE_INTERFACE_SERIAL)
             {

@@ -23,7 +23,7 @@ namespace MiniSmartII_emv
         /// (AID length + AID [+ TLV]), 03 CAPK (RID + index [+ key]), 04 CRL entries (RID 5, index 1, serial 3);
         /// 12 / 13 / 14 all AIDs / CAPKs / CRL entries; 21 kernel version, 22 kernel check value, 23 configuration check value.
         /// </summary>
-        private static RETURN_CODE sendConfig(string cmd, ref byte[] payload, int timeout = 2000)
+        private static RETURN_CODE send(string cmd, ref byte[] payload, int timeout = 2000)
         {
             byte[] response = new byte[1];
             RETURN_CODE retCode = MilaRexComm.sendCommand(Common.getByteArray(cmd), ref response, true, timeout);
@@ -43,16 +43,16 @@ namespace MiniSmartII_emv
             return retCode;
         }
 
-        private static RETURN_CODE sendConfig(string cmd)
+        private static RETURN_CODE send(string cmd)
         {
             byte[] data = null;
-            return sendConfig(cmd, ref data);
+            return send(cmd, ref data);
         }
 
         private static RETURN_CODE readText(string cmd, ref string text)
         {
             byte[] data = null;
-            RETURN_CODE retCode = sendConfig(cmd, ref data);
+            RETURN_CODE retCode = send(cmd, ref data);
             if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 text = Encoding.ASCII.GetString(data);
@@ -68,37 +68,37 @@ namespace MiniSmartII_emv
 
         public static RETURN_CODE emv_setTerminalData(byte[] tlv)
         {
-            return sendConfig("655301" + Common.getHexStringFromBytes(tlv));
+            return send("655301" + Common.getHexStringFromBytes(tlv));
         }
 
         public static RETURN_CODE emv_retrieveTerminalData(ref byte[] tlv)
         {
-            return sendConfig("655201", ref tlv);
+            return send("655201", ref tlv);
         }
 
         public static RETURN_CODE emv_removeTerminalData()
         {
-            return sendConfig("654401");
+            return send("654401");
         }
 
         public static RETURN_CODE emv_setApplicationData(byte[] name, byte[] tlv)
         {
-            return sendConfig("655302" + aidHex(name) + Common.getHexStringFromBytes(tlv));
+            return send("655302" + aidHex(name) + Common.getHexStringFromBytes(tlv));
         }
 
         public static RETURN_CODE emv_retrieveApplicationData(byte[] AID, ref byte[] tlv)
         {
-            return sendConfig("655202" + aidHex(AID), ref tlv);
+            return send("655202" + aidHex(AID), ref tlv);
         }
 
         public static RETURN_CODE emv_removeApplicationData(byte[] AID)
         {
-            return sendConfig("654402" + aidHex(AID));
+            return send("654402" + aidHex(AID));
         }
 
         public static RETURN_CODE emv_removeAllApplicationData()
         {
-            return sendConfig("654412");
+            return send("654412");
         }
 
         /// <summary>
@@ -107,7 +107,7 @@ namespace MiniSmartII_emv
         public static RETURN_CODE emv_retrieveAIDList(ref byte[][] response)
         {
             byte[] data = null;
-            RETURN_CODE retCode = sendConfig("655212", ref data);
+            RETURN_CODE retCode = send("655212", ref data);
             if (retCode == RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
                 List<byte[]> aids = new List<byte[]>();
@@ -127,7 +127,7 @@ namespace MiniSmartII_emv
         public static RETURN_CODE emv_setCAPK(byte[] key)
         {
             byte[] data = null;
-            return sendConfig("655303" + Common.getHexStringFromBytes(key), ref data, 3000);
+            return send("655303" + Common.getHexStringFromBytes(key), ref data, 3000);
         }
 
         /// <summary>
@@ -135,7 +135,7 @@ namespace MiniSmartII_emv
         /// </summary>
         public static RETURN_CODE emv_retrieveCAPK(byte[] capk, ref byte[] key)
         {
-            return sendConfig("655203" + Common.getHexStringFromBytes(capk), ref key);
+            return send("655203" + Common.getHexStringFromBytes(capk), ref key);
         }
 
         /// <summary>
@@ -143,17 +143,17 @@ namespace MiniSmartII_emv
         /// </summary>
         public static RETURN_CODE emv_retrieveCAPKList(ref byte[] keys)
         {
-            return sendConfig("655213", ref keys);
+            return send("655213", ref keys);
         }
 
         public static RETURN_CODE emv_removeCAPK(byte[] capk)
         {
-            return sendConfig("654403" + Common.getHexStringFromBytes(capk));
+            return send("654403" + Common.getHexStringFromBytes(capk));
         }
 
         public static RETURN_CODE emv_removeAllCAPK()
         {
-            return sendConfig("654413");
+            return send("654413");
         }
 
         /// <summary>
@@ -161,22 +161,22 @@ namespace MiniSmartII_emv
         /// </summary>
         public static RETURN_CODE emv_setCRL(byte[] list)
         {
-            return sendConfig("655304" + Common.getHexStringFromBytes(list));
+            return send("655304" + Common.getHexStringFromBytes(list));
         }
 
         public static RETURN_CODE emv_retrieveCRLList(ref byte[] list)
         {
-            return sendConfig("655214", ref list);
+            return send("655214", ref list);
         }
 
         public static RETURN_CODE emv_removeCRL(byte[] crlList)
         {
-            return sendConfig("654404" + Common.getHexStringFromBytes(crlList));
+            return send("654404" + Common.getHexStringFromBytes(crlList));
         }
 
         public static RETURN_CODE emv_removeAllCRL()
         {
-            return sendConfig("654414");
+            return send("654414");
         }
 
         public static RETURN_CODE emv_getEMVKernelVersion(ref string response)
