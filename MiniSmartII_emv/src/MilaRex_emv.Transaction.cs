@@ -96,8 +96,8 @@ namespace MiniSmartII_emv
         /// </summary>
         public static RETURN_CODE emv_cancelTransaction()
         {
-            byte[] payload = null;
-            RETURN_CODE retCode = sendDuringTransaction("654602", ref payload);
+            byte[] data = null;
+            RETURN_CODE retCode = sendDuringTransaction("654602", ref data);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS && retCode != RETURN_CODE.RETURN_CODE_SDK_BUSY_EMV)
             {
                 MilaRexComm.transactionCancel();
@@ -132,23 +132,23 @@ namespace MiniSmartII_emv
         /// <summary>65 46 05 | display mode (1) | selection (1).</summary>
         public static RETURN_CODE emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE type, byte selection)
         {
-            byte[] payload = null;
-            return sendDuringTransaction("654605" + ((byte)type).ToString("X2") + selection.ToString("X2"), ref payload);
+            byte[] data = null;
+            return sendDuringTransaction("654605" + ((byte)type).ToString("X2") + selection.ToString("X2"), ref data);
         }
 
         /// <summary>65 46 06 | PIN mode (1) | KSN length (1) | KSN | PIN length (1) | PIN.</summary>
         public static RETURN_CODE emv_callbackResponsePIN(EMV_PIN_MODE type, byte[] KSN, byte[] PIN)
         {
-            byte[] payload = null;
+            byte[] data = null;
             return sendDuringTransaction("654606" + ((byte)type).ToString("X2") + ((byte)(KSN == null ? 0 : KSN.Length)).ToString("X2") + Common.getHexStringFromBytes(KSN)
-                + ((byte)(PIN == null ? 0 : PIN.Length)).ToString("X2") + Common.getHexStringFromBytes(PIN), ref payload);
+                + ((byte)(PIN == null ? 0 : PIN.Length)).ToString("X2") + Common.getHexStringFromBytes(PIN), ref data);
         }
 
         /// <summary>65 46 07 | MSR data.</summary>
         public static RETURN_CODE emv_callbackResponseMSR(byte[] MSR)
         {
-            byte[] payload = null;
-            return sendDuringTransaction("654607" + Common.getHexStringFromBytes(MSR), ref payload);
+            byte[] data = null;
+            return sendDuringTransaction("654607" + Common.getHexStringFromBytes(MSR), ref data);
         }
 
         /// <summary>65 52 31 | tags wanted (none: all); tlv gets the last transaction's TLVs of those tags.</summary>
