@@ -47,26 +47,26 @@ namespace MiniSmartII_device
                 return (null);
             }
 
-            char[] cspl = {'\"'};
-            string[] spl = json.Split(cspl);
-            Boolean bnext = false;
+            char[] quote = {'\"'};
+            string[] pieces = json.Split(quote);
+            Boolean tagSeen = false;
 
-            foreach (string s in spl)
+            foreach (string piece in pieces)
             {
                 // Once the tag is seen, separator pieces like ":" or ", " are skipped, so the
                 // value is the next quoted token even with the colon between them.
-                if (bnext == true &&
-                    !(s.StartsWith(":")) && !(s.StartsWith(",")) && !(s.StartsWith(" ")))
+                if (tagSeen == true &&
+                    !(piece.StartsWith(":")) && !(piece.StartsWith(",")) && !(piece.StartsWith(" ")))
                 {
-                    return (s);
+                    return (piece);
                 }
 
                 // The tag is matched as a case-insensitive prefix of a quoted piece, so tag
                 // "Command" also matches a key such as "Command4"; the first matching key in the
                 // text wins.
-                if ((bnext == false) && (s.ToUpper().StartsWith(tag.ToUpper())))
+                if ((tagSeen == false) && (piece.ToUpper().StartsWith(tag.ToUpper())))
                 {
-                    bnext = true;
+                    tagSeen = true;
                 }
             }
 
@@ -79,10 +79,10 @@ namespace MiniSmartII_device
         public static string getHashSha256(string text)
         {
             //convstring to byte
-            IBuffer buff_text = CryptographicBuffer.ConvertStringToBinary(text, encoding: BinaryStringEncoding.Utf8);
-            HashAlgorithmProvider objAlgProv = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Sha256);
-            IBuffer buff = objAlgProv.HashData(buff_text);
-            return CryptographicBuffer.EncodeToHexString(buff);
+            IBuffer textBuffer = CryptographicBuffer.ConvertStringToBinary(text, encoding: BinaryStringEncoding.Utf8);
+            HashAlgorithmProvider sha256 = HashAlgorithmProvider.OpenAlgorithm(HashAlgorithmNames.Sha256);
+            IBuffer hashBuffer = sha256.HashData(textBuffer);
+            return CryptographicBuffer.EncodeToHexString(hashBuffer);
         }
 
         public static string DLL_Version()
