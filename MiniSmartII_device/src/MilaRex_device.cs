@@ -1242,8 +1242,7 @@ namespace MiniSmartII_device
             }
             else
             {
-                retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
-                return retCode;
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
 
             return retCode;
@@ -1266,7 +1265,7 @@ namespace MiniSmartII_device
             {
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
-            RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            RETURN_CODE retCode;
             // While the comm object is listening for an EMV transaction, the command is put into
             // that flow with insertCommand instead of being sent directly, so it does not clash
             // with the running transaction.
@@ -1341,7 +1340,6 @@ namespace MiniSmartII_device
                 return Common.getIDGError(response[9], response[11]);
             }
 
-            retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
             return retCode;
         }
 
@@ -1431,7 +1429,7 @@ namespace MiniSmartII_device
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
-            RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            RETURN_CODE retCode;
             // Same rule as for the LEDs: during EMV listening the beep goes through insertCommand
             // on the active comm object.
             if (Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType).isListeningForEMV())
@@ -1479,7 +1477,7 @@ namespace MiniSmartII_device
                 return RETURN_CODE.RETURN_CODE_ERR_OTHER;
             }
 
-            RETURN_CODE retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
+            RETURN_CODE retCode;
             if (Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType).isListeningForEMV())
             {
                 retCode = Profile.getComm(ZALNORIA_Device._deviceType, ZALNORIA_Device._connectionType).insertCommand(cmd, ref response, true);
