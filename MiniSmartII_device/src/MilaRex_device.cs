@@ -1235,7 +1235,7 @@ namespace MiniSmartII_device
             }
 
             // A status byte of 0x00 or 0x63 at offset 11 counts as a live device; any other value
-            // is reported as a too-short reply.
+            // is reported as a command response error.
             if (response[11] == 0x00 || response[11] == 0x63)
             {
                 retCode = RETURN_CODE.RETURN_CODE_DO_SUCCESS;
