@@ -64,7 +64,11 @@ namespace MiniSmartII_emv
             }
             if (response.Length < 1 || response[0] != 0x06)
             {
-                return response.Length == 3 && response[0] == 0x15 ? (RETURN_CODE)((response[1] << 8) + response[2]) : RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
+                if (response.Length == 3 && response[0] == 0x15)
+                {
+                    return (RETURN_CODE)((response[1] << 8) + response[2]);
+                }
+                return RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
             }
             payload = Common.subBytes(response, 1, response.Length - 1);
             return retCode;
