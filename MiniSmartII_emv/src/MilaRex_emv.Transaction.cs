@@ -74,7 +74,9 @@ namespace MiniSmartII_emv
             return retCode;
         }
 
-        /// <summary>Amount in minor units (amount * 10^exponent) as 6 bytes BCD, as tags 9F02 / 9F03 hold it.</summary>
+        /// <summary>
+        /// Amount in minor units (amount * 10^exponent) as 6 bytes BCD, as tags 9F02 / 9F03 hold it.
+        /// </summary>
         private static string amountBCD(double amount, int exponent)
         {
             return ((long)Math.Round(amount * Math.Pow(10, exponent))).ToString("D12");
@@ -109,7 +111,9 @@ namespace MiniSmartII_emv
             return retCode;
         }
 
-        /// <summary>65 46 03 | TLVs to update; answers the result AUTHENTICATE_TRANSACTION.</summary>
+        /// <summary>
+        /// 65 46 03 | TLVs to update; answers the result AUTHENTICATE_TRANSACTION.
+        /// </summary>
         public static RETURN_CODE emv_authenticateTransaction(byte[] updatedTLV)
         {
             return sendAndListen("654603" + Common.getHexStringFromBytes(updatedTLV));
@@ -133,14 +137,18 @@ namespace MiniSmartII_emv
                 + Common.getHexStringFromBytes(tlvScripts) + Common.getHexStringFromBytes(tlv));
         }
 
-        /// <summary>65 46 05 | display mode (1) | selection (1).</summary>
+        /// <summary>
+        /// 65 46 05 | display mode (1) | selection (1).
+        /// </summary>
         public static RETURN_CODE emv_callbackResponseLCD(EMV_LCD_DISPLAY_MODE type, byte selection)
         {
             byte[] data = null;
             return sendDuringTransaction("654605" + ((byte)type).ToString("X2") + selection.ToString("X2"), ref data);
         }
 
-        /// <summary>65 46 06 | PIN mode (1) | KSN length (1) | KSN | PIN length (1) | PIN.</summary>
+        /// <summary>
+        /// 65 46 06 | PIN mode (1) | KSN length (1) | KSN | PIN length (1) | PIN.
+        /// </summary>
         public static RETURN_CODE emv_callbackResponsePIN(EMV_PIN_MODE type, byte[] KSN, byte[] PIN)
         {
             byte[] data = null;
@@ -148,14 +156,19 @@ namespace MiniSmartII_emv
                 + ((byte)(PIN == null ? 0 : PIN.Length)).ToString("X2") + Common.getHexStringFromBytes(PIN), ref data);
         }
 
-        /// <summary>65 46 07 | MSR data.</summary>
+        /// <summary>
+        /// 65 46 07 | MSR data.
+        /// </summary>
         public static RETURN_CODE emv_callbackResponseMSR(byte[] MSR)
         {
             byte[] data = null;
             return sendDuringTransaction("654607" + Common.getHexStringFromBytes(MSR), ref data);
         }
 
-        /// <summary>65 52 31 | tags wanted (none: all); tlv gets the last transaction's TLVs of those tags.</summary>
+        /// <summary>
+        /// 65 52 31 | tags wanted (none: all).
+        /// </summary>
+        /// <param name="tlv">[Out] The last transaction's TLVs of those tags.</param>
         public static RETURN_CODE emv_retrieveTransactionResult(byte[] tags, ref ZALNORIATransactionData tlv)
         {
             byte[] data = null;

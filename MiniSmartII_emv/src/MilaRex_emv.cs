@@ -60,7 +60,9 @@ namespace MiniSmartII_emv
             return retCode;
         }
 
-        /// <summary>AID length (1 byte) + AID, as hex.</summary>
+        /// <summary>
+        /// AID length (1 byte) + AID, as hex.
+        /// </summary>
         private static string aidHex(byte[] AID)
         {
             return ((byte)(AID == null ? 0 : AID.Length)).ToString("X2") + Common.getHexStringFromBytes(AID);
@@ -121,9 +123,10 @@ namespace MiniSmartII_emv
         }
 
         /// <summary>
-        /// key: RID 5, index 1, hash algorithm 1, RSA algorithm 1, SHA-1 20, exponent 4 (big-endian), modulus length 2
-        /// (little-endian), modulus.
+        /// This function sets a CA public key.
         /// </summary>
+        /// <param name="key">RID 5, index 1, hash algorithm 1, RSA algorithm 1, SHA-1 20, exponent 4 (big-endian),
+        /// modulus length 2 (little-endian), modulus.</param>
         public static RETURN_CODE emv_setCAPK(byte[] key)
         {
             byte[] data = null;
@@ -131,16 +134,19 @@ namespace MiniSmartII_emv
         }
 
         /// <summary>
-        /// capk: RID 5 + index 1; key gets the whole key in emv_setCAPK's layout.
+        /// This function retrieves a CA public key.
         /// </summary>
+        /// <param name="capk">RID 5 + index 1.</param>
+        /// <param name="key">[Out] The whole key in emv_setCAPK's layout.</param>
         public static RETURN_CODE emv_retrieveCAPK(byte[] capk, ref byte[] key)
         {
             return send("655203" + Common.getHexStringFromBytes(capk), ref key);
         }
 
         /// <summary>
-        /// keys: RID 5 + index 1 for each key held, empty when none.
+        /// This function retrieves the list of CA public keys.
         /// </summary>
+        /// <param name="keys">[Out] RID 5 + index 1 for each key held, empty when none.</param>
         public static RETURN_CODE emv_retrieveCAPKList(ref byte[] keys)
         {
             return send("655213", ref keys);
@@ -157,8 +163,9 @@ namespace MiniSmartII_emv
         }
 
         /// <summary>
-        /// list: entries of RID 5, CA key index 1, certificate serial number 3.
+        /// This function sets certificate revocation list entries.
         /// </summary>
+        /// <param name="list">Entries of RID 5, CA key index 1, certificate serial number 3.</param>
         public static RETURN_CODE emv_setCRL(byte[] list)
         {
             return send("655304" + Common.getHexStringFromBytes(list));

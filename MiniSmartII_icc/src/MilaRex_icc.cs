@@ -68,16 +68,19 @@ namespace MiniSmartII_icc
         }
 
         /// <summary>
-        /// Bit 0: ICC powered; bit 1: card seated.
+        /// This function gets the ICC reader status.
         /// </summary>
+        /// <param name="status">[Out] Bit 0: ICC powered; bit 1: card seated.</param>
         public static RETURN_CODE icc_getICCReaderStatus(ref byte status)
         {
             return readByte("725202", ref status);
         }
 
         /// <summary>
-        /// c_APDU: the command APDU as hex text; reData: the card's response APDU (data + SW1 SW2).
+        /// This function sends a command APDU to the ICC.
         /// </summary>
+        /// <param name="c_APDU">The command APDU as hex text.</param>
+        /// <param name="reData">[Out] The card's response APDU (data + SW1 SW2).</param>
         public static RETURN_CODE icc_exchangeAPDU(string c_APDU, ref byte[] reData)
         {
             if (c_APDU == null || c_APDU.Length < 8)
