@@ -528,15 +528,15 @@ namespace MiniSmartII_device
             int fullChunkCount = (firmwareFile.Length - 256) / 4096;
             int lastChunkLen = (firmwareFile.Length - 256) % 4096;
 
-            byte[] ackResult = new byte[2];
-            ackResult[0] = 0;
-            // ackResult[1] holds the total chunk count given to the callback; in the example above
+            byte[] progress = new byte[2];
+            progress[0] = 0;
+            // progress[1] holds the total chunk count given to the callback; in the example above
             // 2 full chunks plus the partial one make 3. Only the low byte is kept, so more than
             // 255 chunks wrap.
-            ackResult[1] = (byte)(fullChunkCount & 0x00ff);
+            progress[1] = (byte)(fullChunkCount & 0x00ff);
             if (lastChunkLen > 0)
             {
-                ackResult[1]++;
+                progress[1]++;
             }
 
             byte[] chunk = new byte[256];
@@ -544,7 +544,7 @@ namespace MiniSmartII_device
             RETURN_CODE retCode = MilaRexComm.sendCommand(cmd, ref response, true);
             if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
             {
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                 ZALNORIA_Device.firmwareUpdate = false;
                 return;
             }
@@ -559,11 +559,11 @@ namespace MiniSmartII_device
                     retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
 
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                 ZALNORIA_Device.firmwareUpdate = false;
                 return;
             }
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             // i counts chunks already sent; after the loop it equals fullChunkCount, so the partial
             // chunk below starts at offset 256 + fullChunkCount * 4096.
             int i = 0;
@@ -574,9 +574,9 @@ namespace MiniSmartII_device
                 // i is moved on.
                 Array.Copy(firmwareFile, 256 + i * 4096, chunk, 0, 4096);
                 i++;
-                // ackResult[0] holds the 1-based number of the chunk being sent, so a failure
+                // progress[0] holds the 1-based number of the chunk being sent, so a failure
                 // callback tells which chunk failed.
-                ackResult[0] = (byte)i;
+                progress[0] = (byte)i;
                 // The chunk number goes into the command as two hex digits, so it only fits for
                 // numbers up to 255.
                 cmd = Common.getByteArray(deviceType + "46" + "8104" + "10" + i.ToString("X2") + "0000" + "10" + Common.getHexStringFromBytes(chunk));
@@ -597,7 +597,7 @@ namespace MiniSmartII_device
                 }
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
@@ -615,13 +615,13 @@ namespace MiniSmartII_device
                         retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
 
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
-                // Sent after each accepted chunk so the callback can show progress as ackResult[0]
-                // of ackResult[1].
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
+                // Sent after each accepted chunk so the callback can show the progress as
+                // progress[0] of progress[1].
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             }
             if (lastChunkLen > 0)
             {
@@ -630,7 +630,7 @@ namespace MiniSmartII_device
                 chunk = new byte[lastChunkLen];
                 Array.Copy(firmwareFile, 256 + i * 4096, chunk, 0, lastChunkLen);
                 i++;
-                ackResult[0] = (byte)i;
+                progress[0] = (byte)i;
                 cmd = Common.getByteArray(deviceType + "46" + "8104" + "10" + i.ToString("X2") + "0000" + "10" + Common.getHexStringFromBytes(chunk));
                 // Bytes 3 and 4 take the chunk length plus 4 in little-endian order. For a
                 // 1808-byte chunk that is 1812 = 0x0714, stored as 0x14, 0x07.
@@ -655,7 +655,7 @@ namespace MiniSmartII_device
                 }
                 if (retCode != RETURN_CODE.RETURN_CODE_DO_SUCCESS)
                 {
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
@@ -670,15 +670,15 @@ namespace MiniSmartII_device
                         retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                     }
 
-                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+                    ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
                     ZALNORIA_Device.firmwareUpdate = false;
                     return;
                 }
-                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
+                ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, RETURN_CODE.RETURN_CODE_BLOCK_TRANSFER_SUCCESS);
             }
             // Reported before the final command so the callback knows all chunks are sent and the
             // device is now checking the image.
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, RETURN_CODE.RETURN_CODE_APPLYING_FIRMWARE_UPDATE);
             cmd = Common.getByteArray(deviceType + "46" + "8200" + "00");
             // This final step is given 10 seconds to answer, longer than the default used for the
             // chunks.
@@ -696,7 +696,7 @@ namespace MiniSmartII_device
                     retCode = RETURN_CODE.RETURN_CODE_ERR_CMD_RESPONSE;
                 }
             }
-            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, ackResult, retCode);
+            ZALNORIA_Device.sendFirmwareUpdateCallback(ZALNORIA_DEVICE_Types.ZALNORIA_DEVICE_AUGUSTA, progress, retCode);
             ZALNORIA_Device.firmwareUpdate = false;
         }
 
