@@ -126,12 +126,11 @@ namespace MiniSmartII_device
         /// <returns></returns>
         public static RETURN_CODE device_getFirmwareVersion(ref string version)
         {
-            Boolean encrypted = false;
+            Boolean encrypted = true;
             byte[] cmd = new byte[1];
             byte[] response = new byte[1];
 
             cmd = Common.getByteArray("78" + "46" + "01");
-            encrypted = true;
 
             if (cmd.Length < 2)
             {
@@ -1717,10 +1716,9 @@ namespace MiniSmartII_device
         {
             byte[] reply = new byte[1];
             byte[] cmdBytes = new byte[1];
-            Boolean encrypted = true;
-
             // In this method calcLRC alone decides whether the command is sent encrypted.
-            encrypted = calcLRC;
+            Boolean encrypted = calcLRC;
+
             // A null or empty command string is refused before any device traffic.
             if (cmd == null || cmd.Length == 0)
             {
