@@ -916,8 +916,8 @@ namespace MiniSmartII_device
         /// </summary>
         static string postURL(string url)
         {
-            string rki = Environment.GetEnvironmentVariable("MINISMARTII_RKI_URL");
-            if (rki != null) url = new Uri(new Uri(rki), new Uri(url).PathAndQuery).AbsoluteUri;
+            string baseUrl = Environment.GetEnvironmentVariable("MINISMARTII_RKI_URL");
+            if (baseUrl != null) url = new Uri(new Uri(baseUrl), new Uri(url).PathAndQuery).AbsoluteUri;
             using HttpClient http = new HttpClient();
             HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("POST"), url);
 
