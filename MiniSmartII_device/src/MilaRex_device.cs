@@ -47,8 +47,7 @@ namespace MiniSmartII_device
                 return (null);
             }
 
-            char[] quote = {'\"'};
-            string[] pieces = json.Split(quote);
+            string[] pieces = json.Split('"');
             Boolean tagSeen = false;
 
             foreach (string piece in pieces)
