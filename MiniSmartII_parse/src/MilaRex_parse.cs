@@ -14,11 +14,11 @@ namespace MiniSmartII_parse
         {
             TypeInfo typeInfo = typeof(MilaRex_parse).GetTypeInfo();
             Assembly assembly = typeInfo.Assembly;
-            string SDK_VERSION = assembly.FullName.Split(',')[0];
+            string assemblyName = assembly.FullName.Split(',')[0];
             AssemblyFileVersionAttribute fileVersion = assembly.GetCustomAttribute<AssemblyFileVersionAttribute>();
-            string DEVICE_VERSION = fileVersion.Version;
+            string version = fileVersion.Version;
 
-            return string.Format("{0}, Version {1}\r\n", SDK_VERSION, DEVICE_VERSION);
+            return string.Format("{0}, Version {1}\r\n", assemblyName, version);
         }
         private static bool hasBytes(byte[] data, int offset, int length)
         {
