@@ -4,7 +4,7 @@ using System;
 using ATL;
 using AlnenorDeviceComm;
 
-namespace ATL { struct bg { } struct bh { } struct bj { } struct bw { } }
+namespace ATL { struct CStringW { } struct CStringA { } struct CSimpleStringA { } struct CSimpleStringW { } }
 namespace AlnenorDeviceComm
 {
 	struct CAsyncParser { }
@@ -17,10 +17,10 @@ namespace AlnenorDeviceComm
 class Progress { internal enum State { NotStarted } }
 enum __enative_startup_state { __uninitialized }
 struct CDcb { internal enum Flows_t { None, RtsCts, DtrDsr, XonXoff, RtsDtrEnable } }
-struct jo { internal struct CAssoc { } internal struct CPair { } }
+struct FakeBaudMap { internal struct CAssoc { } internal struct CPair { } }
 struct IUnknown { }
-struct bk { }
-struct bl { }
+struct MessagePtrList { }
+struct MessagePtrListBase { }
 struct AFX_MSGMAP { }
 struct CActionEvent { }
 struct CAdvancedCommPortDlg { }
@@ -111,8 +111,8 @@ struct _HIDP_PREPARSED_DATA { }
 struct _RTL_CRITICAL_SECTION { }
 struct __POSITION { }
 struct _dev_info_data { }
-struct jc { }
-struct jd { }
+struct ReadFunctor { }
+struct StatusFunctor { }
 struct tagMSG { }
 struct tagPOINT { }
 struct tagVARIANT { }
@@ -155,10 +155,10 @@ unsafe partial class Module1
 	static extern void* CreateEventW(int a, int b, int c, int d);
 	static extern void* CreateEventW(void* a, int b, int c, char* d);
 	static extern void* CreateFileMappingW(void* a, void* b, uint c, uint d, uint e, char* f);
-	static extern void DDX_CBString(CDataExchange* a, int b, bg* c);
+	static extern void DDX_CBString(CDataExchange* a, int b, CStringW* c);
 	static extern void DDX_Check(CDataExchange* a, int b, int* c);
 	static extern void DDX_Control(CDataExchange* a, int b, CWnd* c);
-	static extern void DDX_Text(CDataExchange* a, int b, bg* c);
+	static extern void DDX_Text(CDataExchange* a, int b, CStringW* c);
 	static extern void DDX_Text(CDataExchange* a, int b, double* c);
 	static extern void DDX_Text(CDataExchange* a, int b, int* c);
 	static extern void DeleteCriticalSection(_RTL_CRITICAL_SECTION* a);
@@ -256,8 +256,8 @@ unsafe partial class Module1
 	static extern void bbj(CAsyncParser* a);
 	static extern void bbm(CAsyncParser* a);
 	static extern int bbn(CAsyncParser* a, byte* b, uint c);
-	static extern bool bbr(CAsyncParser* a, bh* b);
-	static extern bh* bbs(CAsyncParser* a);
+	static extern bool bbr(CAsyncParser* a, CStringA* b);
+	static extern CStringA* bbs(CAsyncParser* a);
 	static extern void bbu(CAsyncParser* a, byte* b, uint c);
 	static extern bool bdh(CDeviceComm* a);
 	static extern void bfd(CMessageDetails* a);
@@ -283,11 +283,11 @@ unsafe partial class Module1
 	static extern void bja(CPortMan* a, int b, uint c);
 	static extern int bjg(CPortMan* a, _DEV_BROADCAST_HDR* b, bool c);
 	static extern bool bjq(CPortMan* a);
-	static extern void bkw(jo* a, uint b);
-	static extern CFakeBaud2* bkx(jo* a, char* b);
-	static extern void bla(jo* a);
-	static extern void blk(jo.CPair* a);
-	static extern void blm(jo.CPair* a, char* b);
+	static extern void bkw(FakeBaudMap* a, uint b);
+	static extern CFakeBaud2* bkx(FakeBaudMap* a, char* b);
+	static extern void bla(FakeBaudMap* a);
+	static extern void blk(FakeBaudMap.CPair* a);
+	static extern void blm(FakeBaudMap.CPair* a, char* b);
 	static extern void bnh(CMapStringToPort* a, int b);
 	static extern bool boi(CMapStringToPort* a, int b, uint c);
 	static extern CObject* bot(CObArray* a, int b);
@@ -336,29 +336,29 @@ unsafe partial class Module1
 	static extern CRuntimeClass* ccw();
 	static extern void cdz(CThreadMan* a);
 	static extern void cea(CThreadMan* a);
-	static extern int cko(bj* a);
-	static extern void ckq(bh* a);
-	static extern char* cks(bw* a);
-	static extern void cku(int a, bg* b);
-	static extern void ckv(bg* a);
-	static extern void ckx(bj* a);
-	static extern int cky(bj* a, int b);
-	static extern sbyte* ckz(bj* a, int b);
-	static extern void clb(bj* a, int b);
+	static extern int cko(CSimpleStringA* a);
+	static extern void ckq(CStringA* a);
+	static extern char* cks(CSimpleStringW* a);
+	static extern void cku(int a, CStringW* b);
+	static extern void ckv(CStringW* a);
+	static extern void ckx(CSimpleStringA* a);
+	static extern int cky(CSimpleStringA* a, int b);
+	static extern sbyte* ckz(CSimpleStringA* a, int b);
+	static extern void clb(CSimpleStringA* a, int b);
 	static extern void* cli(CPtrList* a);
 	static extern __POSITION* clj(CPtrList* a, void* b);
 	static extern void cll(CPtrList* a);
 	static extern void clm(int a);
 	static extern void clm(void* a);
-	static extern void clp(bj* a, sbyte b);
-	static extern int clw(bh* a, sbyte* b);
+	static extern void clp(CSimpleStringA* a, sbyte b);
+	static extern int clw(CStringA* a, sbyte* b);
 	static extern CRuntimeClass* cmm();
 	static extern void cmu(CSingleLock* a);
-	static extern int cna(bg* a, char* b);
+	static extern int cna(CStringW* a, char* b);
 	static extern uint cnc(CArchive* a, void* b, uint c);
 	static extern void cnd(CArchive* a, void* b, uint c);
 	static extern void* cng(uint a);
-	static extern void cnq(bw* a);
+	static extern void cnq(CSimpleStringW* a);
 	static extern void cnv(CStringArray* a);
 	static extern void cnx(CObArray* a, int b, int c);
 	static extern void cny(CObArray* a);
@@ -367,8 +367,8 @@ unsafe partial class Module1
 	static extern int coe(CMapStringToOb* a, char* b, CObject** c);
 	static extern void cof(CObArray* a, int b, CObject* c);
 	static extern void com(CStringArray* a, int b, int c);
-	static extern void cop(CComboBox* a, int b, bg* c);
-	static extern void coq(CStringArray* a, int b, bg* c);
+	static extern void cop(CComboBox* a, int b, CStringW* c);
+	static extern void coq(CStringArray* a, int b, CStringW* c);
 	static extern void cor(CStringArray* a, int b, int c);
 	static extern void cot(CUIntArray* a, int b, uint c);
 	static extern void cou(CUIntArray* a, int b, int c);

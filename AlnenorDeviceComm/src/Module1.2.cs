@@ -1,10 +1,6 @@
 using System.Security;
 
-using AtlString = ATL.bh;
-using AtlSimpleString = ATL.bj;
-using AtlWideString = ATL.bw;
-using MessagePtrList = bk;
-using MessagePtrListBase = bl;
+using ATL;
 
 internal unsafe partial class Module1 {
 private enum EchoState
@@ -44,8 +40,8 @@ internal static void bbk(AlnenorDeviceComm.CAsyncParser* parser) {
         bbl(message, 1u);
     }
     *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
-    ckx((AtlSimpleString*)((byte*)parser + 12));
-    ckx((AtlSimpleString*)((byte*)parser + 4));
+    ckx((CSimpleStringA*)((byte*)parser + 12));
+    ckx((CSimpleStringA*)((byte*)parser + 4));
     *(int*)parser = 0;
     LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)parser + 108));
 }
@@ -203,7 +199,7 @@ internal static bool bcs (AlnenorDeviceComm.CDeviceComm* comm) {
         received = bho((CPortMan*)comm);
         if (received >= 0)
         {
-            clp((AtlSimpleString*)((byte*)comm + 304), (sbyte)received);
+            clp((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
         }
         if (received == 13 || received == 21 || received == 5)
         {
@@ -227,7 +223,7 @@ internal static bool bcs (AlnenorDeviceComm.CDeviceComm* comm) {
 /// echoed into the string at +304. Read timeouts are tolerated up to ExtraTimeout times.
 /// </summary>
 internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout) {
-    ckx((AtlSimpleString*)((byte*)comm + 304));
+    ckx((CSimpleStringA*)((byte*)comm + 304));
     int received = 0;
     EchoState state = EchoState.WaitingForReply;
     bool success = true;
@@ -248,7 +244,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
         }
         else
         {
-            clp((AtlSimpleString*)((byte*)comm + 304), (sbyte)received);
+            clp((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
             if (state != EchoState.WaitingForTerminator)
             {
                 if (state != EchoState.Finished)
@@ -311,7 +307,7 @@ internal static bool bcu (AlnenorDeviceComm.CDeviceComm* comm) {
     // Waits at most 5000 ms for the event raised on result bit 32.
     if (0u == WaitForSingleObject(*(void**)((byte*)comm + 340), 5000u))
     {
-        result = bbr(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308), (AtlString*)((byte*)comm + 304));
+        result = bbr(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308), (CStringA*)((byte*)comm + 304));
     }
     return result;
 }
@@ -320,7 +316,7 @@ internal static void bcw(AlnenorDeviceComm.CDeviceComm* comm) {
     ResetEvent(*(void**)((byte*)comm + 344));
     ResetEvent(*(void**)((byte*)comm + 340));
     bbm(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
-    ckx((AtlSimpleString*)((byte*)comm + 304));
+    ckx((CSimpleStringA*)((byte*)comm + 304));
 }
 
 internal static bool bdg (AlnenorDeviceComm.CDeviceComm* comm, bool newval) {
@@ -581,7 +577,7 @@ internal static void ben(AlnenorDeviceComm.CHModem* modem) {
 /// transfer was acknowledged (code 6). Each 'C' poll is retried up to 10 times until a header byte
 /// arrives (code 2).
 /// </summary>
-internal static bool beo(AlnenorDeviceComm.CHModem* modem, AtlString* pCollector, uint ExpectedBufferSize) {
+internal static bool beo(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
     int c;
     int d;
     c = 0;
@@ -601,12 +597,12 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, AtlString* pCollector
             bdo(*(AlnenorDeviceComm.CDeviceComm**)modem);
         }
     }
-    uint size = (uint)cko((AtlSimpleString*)pCollector);
+    uint size = (uint)cko((CSimpleStringA*)pCollector);
     *(int*)((byte*)modem + 1048) = (int)size;
     // Room for one extra 1024-byte block past the expected size. For example, 4096 expected gives
     // a capacity of 5120, so a block that ends past the expected size still fits.
     int capacity = (int)ExpectedBufferSize + 1024;
-    *(sbyte**)((byte*)modem + 1044) = ckz((AtlSimpleString*)pCollector, capacity);
+    *(sbyte**)((byte*)modem + 1044) = ckz((CSimpleStringA*)pCollector, capacity);
     do
     {
         if (c != 2)
@@ -644,7 +640,7 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, AtlString* pCollector
     while (c != 6 && c != 0);
     // Truncates the collector to the bytes actually accepted, dropping the spare capacity reserved
     // above.
-    clb((AtlSimpleString*)pCollector, *(int*)((byte*)modem + 1048));
+    clb((CSimpleStringA*)pCollector, *(int*)((byte*)modem + 1048));
     return c == 6;
 }
 
@@ -806,7 +802,7 @@ internal static bool bet (AlnenorDeviceComm.CMessageDetails* message) {
 }
 
 internal static void bev (AlnenorDeviceComm.CMessageDetails* message) {
-    ckq((AtlString*)message);
+    ckq((CStringA*)message);
 }
 
 /// <summary>
@@ -825,7 +821,7 @@ internal static void bew (AlnenorDeviceComm.CMessageDetails* message) {
 
 internal static void bez (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
-    *(int*)((byte*)message + 12) = cko((AtlSimpleString*)message);
+    *(int*)((byte*)message + 12) = cko((CSimpleStringA*)message);
     *(int*)((byte*)message + 16) = 1;
     bes(message);
 }
@@ -859,7 +855,7 @@ internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t bfc(AlnenorDevic
 /// </summary>
 internal static int bfe (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
-    *(int*)((byte*)message + 12) = cko((AtlSimpleString*)message);
+    *(int*)((byte*)message + 12) = cko((CSimpleStringA*)message);
     int c;
     c = *(int*)((byte*)message + 12) - 2;
     if (c < 0)
@@ -868,8 +864,8 @@ internal static int bfe (AlnenorDeviceComm.CMessageDetails* message) {
     }
     byte g;
     int e;
-    g = (byte)cky((AtlSimpleString*)message, c);
-    e = cky((AtlSimpleString*)message, c);
+    g = (byte)cky((CSimpleStringA*)message, c);
+    e = cky((CSimpleStringA*)message, c);
     if (e >= 5 && (e <= 6 || e == 21))
     {
         *((byte*)message + 32) = g;
@@ -884,14 +880,14 @@ internal static int bfe (AlnenorDeviceComm.CMessageDetails* message) {
 internal static bool bfh (AlnenorDeviceComm.CMessageDetails* message, sbyte** pData, uint* Length) {
     if (bet(message))
     {
-        *pData = ckz((AtlSimpleString*)message, cko((AtlSimpleString*)message));
+        *pData = ckz((CSimpleStringA*)message, cko((CSimpleStringA*)message));
         *pData += *(int*)((byte*)message + 8);
         *Length = (uint)(*(int*)((byte*)message + 12));
     }
     return bet(message);
 }
 
-internal static bool bfi (AtlString* str1, sbyte* psz2) {
+internal static bool bfi (CStringA* str1, sbyte* psz2) {
     return clw(str1, psz2) == 0;
 }
 
@@ -1040,7 +1036,7 @@ internal static bool bgu(CDcb* dcb) {
 internal static bool bgv(CDcb* dcb) {
     if (*(int*)((byte*)dcb + 68) != 0)
     {
-        PostMessageW(*(HWND__**)((byte*)dcb + 68), 32879u, 0u, cks((AtlWideString*)((byte*)dcb + 20)));
+        PostMessageW(*(HWND__**)((byte*)dcb + 68), 32879u, 0u, cks((CSimpleStringW*)((byte*)dcb + 20)));
     }
     return true;
 }

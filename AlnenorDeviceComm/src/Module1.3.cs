@@ -42,7 +42,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void SetReadFunctor(CPortMan* port, jc* pFunctorRead)
+    internal static unsafe void SetReadFunctor(CPortMan* port, ReadFunctor* pFunctorRead)
     {
         // A null read functor falls back to the value stored at +204, but only while both a read
         // message id and a target window are set; otherwise reads have no handler.
@@ -60,7 +60,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void SetStatusFunctor(CPortMan* port, jd* pFunctorStatus)
+    internal static unsafe void SetStatusFunctor(CPortMan* port, StatusFunctor* pFunctorStatus)
     {
         // Same fallback rule as SetReadFunctor, keyed on the status message id at +212 and the
         // window at +216.
@@ -383,16 +383,16 @@ internal partial class Module1
 
     internal static unsafe CSpecialBaudrate* ConstructSpecialBaudrate(CSpecialBaudrate* map)
     {
-        bkw((jo*)map, 10u);
+        bkw((FakeBaudMap*)map, 10u);
         return map;
     }
 
     internal static unsafe void DestroySpecialBaudrate(CSpecialBaudrate* map)
     {
-        bla((jo*)map);
+        bla((FakeBaudMap*)map);
     }
 
-    internal static unsafe __POSITION* GetStartPosition(jo* map)
+    internal static unsafe __POSITION* GetStartPosition(FakeBaudMap* map)
     {
         int position;
         // An empty map (count 0) yields a null position. Otherwise it returns the sentinel -1,
@@ -409,14 +409,14 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void SetAt(jo* map, char* key, CFakeBaud2* newValue)
+    internal static unsafe void SetAt(FakeBaudMap* map, char* key, CFakeBaud2* newValue)
     {
         // The lookup creates the key if it is missing, and the value is then copied field by field
         // rather than stored by pointer.
         CopyFakeBaud(bkx(map, key), newValue);
     }
 
-    internal static unsafe void InitHashTable(jo* map, uint hashSize, int bAllocNow)
+    internal static unsafe void InitHashTable(FakeBaudMap* map, uint hashSize, int bAllocNow)
     {
         // Any existing bucket table is freed first, so calling this again re-sizes the table
         // rather than leaking the old one.
@@ -438,7 +438,7 @@ internal partial class Module1
                 byteCount = 0xFFFFFFFFu;
             }
             int allocated;
-            jo.CAssoc** table = (jo.CAssoc**)cng(byteCount);
+            FakeBaudMap.CAssoc** table = (FakeBaudMap.CAssoc**)cng(byteCount);
             *(int*)((nint)map + 4) = (int)table;
             int ok;
             if (*(int*)((nint)map + 4) != 0)
@@ -531,18 +531,18 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void DestroyAssoc(jo.CAssoc* assoc)
+    internal static unsafe void DestroyAssoc(FakeBaudMap.CAssoc* assoc)
     {
-        blk((jo.CPair*)assoc);
+        blk((FakeBaudMap.CPair*)assoc);
     }
 
-    internal static unsafe jo.CAssoc* ConstructAssoc(jo.CAssoc* assoc, char* key)
+    internal static unsafe FakeBaudMap.CAssoc* ConstructAssoc(FakeBaudMap.CAssoc* assoc, char* key)
     {
-        blm((jo.CPair*)assoc, key);
+        blm((FakeBaudMap.CPair*)assoc, key);
         return assoc;
     }
 
-    internal static unsafe int CompareElements(ATL.bg* pElement1, char** pElement2)
+    internal static unsafe int CompareElements(ATL.CStringW* pElement1, char** pElement2)
     {
         int valid;
         if (pElement1 != null && pElement2 != null)
@@ -566,7 +566,7 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool StringEquals(ATL.bg* str1, char* psz2)
+    internal static unsafe bool StringEquals(ATL.CStringW* str1, char* psz2)
     {
         int equal;
         // Equality means the compare returns 0, so the match is case-sensitive or not depending on
@@ -627,7 +627,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void ResetName(CMapStringToPort* PortList, ATL.bg* AnyName)
+    internal static unsafe void ResetName(CMapStringToPort* PortList, ATL.CStringW* AnyName)
     {
         ckv(AnyName);
     }
@@ -645,10 +645,10 @@ internal partial class Module1
         memset((void*)((nint)info + 4), 0, 12u);
         *(int*)((nint)info + 4) = 12;
         memset((void*)((nint)info + 16), 0, 64u);
-        cnq((ATL.bw*)((nint)info + 88));
-        cnq((ATL.bw*)((nint)info + 96));
-        cnq((ATL.bw*)((nint)info + 92));
-        cnq((ATL.bw*)((nint)info + 100));
+        cnq((ATL.CSimpleStringW*)((nint)info + 88));
+        cnq((ATL.CSimpleStringW*)((nint)info + 96));
+        cnq((ATL.CSimpleStringW*)((nint)info + 92));
+        cnq((ATL.CSimpleStringW*)((nint)info + 100));
         // The preparsed-data slot is cleared first, as a freshly allocated object holds nothing
         // there yet, so the release below frees no stray pointer.
         *(int*)((nint)info + 80) = 0;
@@ -1124,10 +1124,10 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool StringEquals(ATL.bg* str1, ATL.bg* str2)
+    internal static unsafe bool StringEquals(ATL.CStringW* str1, ATL.CStringW* str2)
     {
         int equal;
-        if (cna(str1, cks((ATL.bw*)str2)) == 0)
+        if (cna(str1, cks((ATL.CSimpleStringW*)str2)) == 0)
         {
             equal = 1;
         }
@@ -1184,7 +1184,7 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe void SetStringAt(CStringArray* array, int nIndex, ATL.bg* newElement)
+    internal static unsafe void SetStringAt(CStringArray* array, int nIndex, ATL.CStringW* newElement)
     {
         // Indices outside 0..count-1 throw rather than extend the array.
         if (nIndex < 0 || nIndex >= *(int*)((nint)array + 8))
@@ -1194,7 +1194,7 @@ internal partial class Module1
         cku(*(int*)((nint)array + 4) + nIndex * 4, newElement);
     }
 
-    internal static unsafe int AddStringElement(CStringArray* array, ATL.bg* newElement)
+    internal static unsafe int AddStringElement(CStringArray* array, ATL.CStringW* newElement)
     {
         int index = *(int*)((nint)array + 8);
         // Appends at index count and returns that index, which is the new upper bound.
@@ -1203,13 +1203,13 @@ internal partial class Module1
         return result;
     }
 
-    internal static unsafe ATL.bg* GetStringAt(CStringArray* array, int nIndex)
+    internal static unsafe ATL.CStringW* GetStringAt(CStringArray* array, int nIndex)
     {
         if (nIndex < 0 || nIndex >= *(int*)((nint)array + 8))
         {
             AfxThrowInvalidArgException();
         }
-        ATL.bg* result = (ATL.bg*)(*(int*)((nint)array + 4) + nIndex * 4);
+        ATL.CStringW* result = (ATL.CStringW*)(*(int*)((nint)array + 4) + nIndex * 4);
         return result;
     }
 

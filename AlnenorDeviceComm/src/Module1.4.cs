@@ -60,8 +60,8 @@ internal partial class Module1
 	internal static unsafe void btr(CCommDetailsDlg* b, CDataExchange* pDX)
 	{
 		Module1.bsu((CWnd*)b, pDX);
-		Module1.DDX_Text(pDX, 13009, (global::ATL.bg*)((IntPtr)b + 116));
-		Module1.DDX_Text(pDX, 13038, (global::ATL.bg*)((IntPtr)b + 120));
+		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
+		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 120));
 	}
 
 	internal static unsafe AFX_MSGMAP* bts(CCommDetailsDlg* b)
@@ -220,12 +220,12 @@ internal partial class Module1
 	internal static unsafe void bux(CHidDetails* b, CDataExchange* pDX)
 	{
 		Module1.bsu((CWnd*)b, pDX);
-		Module1.DDX_Text(pDX, 13009, (global::ATL.bg*)((IntPtr)b + 116));
-		Module1.DDX_Text(pDX, 13010, (global::ATL.bg*)((IntPtr)b + 120));
-		Module1.DDX_Text(pDX, 13011, (global::ATL.bg*)((IntPtr)b + 124));
-		Module1.DDX_Text(pDX, 13012, (global::ATL.bg*)((IntPtr)b + 128));
-		Module1.DDX_Text(pDX, 13013, (global::ATL.bg*)((IntPtr)b + 132));
-		Module1.DDX_Text(pDX, 13038, (global::ATL.bg*)((IntPtr)b + 136));
+		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
+		Module1.DDX_Text(pDX, 13010, (global::ATL.CStringW*)((IntPtr)b + 120));
+		Module1.DDX_Text(pDX, 13011, (global::ATL.CStringW*)((IntPtr)b + 124));
+		Module1.DDX_Text(pDX, 13012, (global::ATL.CStringW*)((IntPtr)b + 128));
+		Module1.DDX_Text(pDX, 13013, (global::ATL.CStringW*)((IntPtr)b + 132));
+		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 136));
 	}
 
 	internal static unsafe AFX_MSGMAP* buy(CHidDetails* b)
@@ -247,7 +247,7 @@ internal partial class Module1
 	{
 		Module1.bsu((CWnd*)b, pDX);
 		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 232));
-		Module1.DDX_CBString(pDX, 13019, (global::ATL.bg*)((IntPtr)b + 316));
+		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)b + 316));
 		Module1.DDX_Control(pDX, 13038, (CWnd*)((IntPtr)b + 320));
 		if (*(int*)pDX == 0)
 		{
@@ -322,7 +322,7 @@ internal partial class Module1
 		Module1.DDX_Text(pDX, 13046, (int*)((IntPtr)b + 140));
 		Module1.DDX_Text(pDX, 13047, (int*)((IntPtr)b + 144));
 		Module1.DDX_Text(pDX, 13039, (double*)((IntPtr)b + 152));
-		Module1.DDX_CBString(pDX, 13019, (global::ATL.bg*)((IntPtr)b + 160));
+		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)b + 160));
 		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 164));
 		Module1.DDX_Check(pDX, 13048, (int*)((IntPtr)b + 248));
 	}
@@ -364,7 +364,7 @@ internal partial class Module1
 		int num = Module1.brh((CComboBox*)((IntPtr)b + 164));
 		if (num >= 0)
 		{
-			Module1.cop((CComboBox*)((IntPtr)b + 164), num, (global::ATL.bg*)((IntPtr)b + 160));
+			Module1.cop((CComboBox*)((IntPtr)b + 164), num, (global::ATL.CStringW*)((IntPtr)b + 160));
 			Module1.bxc(b);
 		}
 	}
@@ -916,11 +916,11 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool ccc(CPort* b, jc* pFunctorRead, uint nMaxLength, jd* pFunctorStatus, uint mask)
+	internal static unsafe bool ccc(CPort* b, ReadFunctor* pFunctorRead, uint nMaxLength, StatusFunctor* pFunctorStatus, uint mask)
 	{
-		*(jc**)((IntPtr)b + 12) = pFunctorRead;
+		*(ReadFunctor**)((IntPtr)b + 12) = pFunctorRead;
 		*(uint*)((IntPtr)b + 144) = nMaxLength;
-		*(jd**)((IntPtr)b + 8) = pFunctorStatus;
+		*(StatusFunctor**)((IntPtr)b + 8) = pFunctorStatus;
 		*(uint*)((IntPtr)b + 148) = mask;
 		return Module1.ccb(b);
 	}
