@@ -10,44 +10,44 @@ private enum EchoState
     Finished
 }
 
-internal static void bbc (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetExternNoResponse (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 16) = 5;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* bbd (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetReply (AlnenorDeviceComm.CAsyncParser* parser) {
     AlnenorDeviceComm.CMessageDetails* result;
-    result = bbb((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52));
+    result = CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52));
     return result;
 }
 
-internal static void bbh(MessagePtrList* list) {
-    bbi((MessagePtrListBase*)list);
+internal static void DestroyMessagePtrList(MessagePtrList* list) {
+    DestroyMessagePtrListBase((MessagePtrListBase*)list);
 }
 
-internal static void bbi(MessagePtrListBase* list) {
-    cll((CPtrList*)list);
+internal static void DestroyMessagePtrListBase(MessagePtrListBase* list) {
+    DestroyPtrList((CPtrList*)list);
 }
 
 /// <summary>
 /// Holds the parser's critical section while freeing the partial message and clearing both strings,
 /// so the receive thread never sees half-reset state.
 /// </summary>
-internal static void bbk(AlnenorDeviceComm.CAsyncParser* parser) {
+internal static void CAsyncParser_Reset(AlnenorDeviceComm.CAsyncParser* parser) {
     EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)parser + 108));
     AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
     if (message != null)
     {
-        bbl(message, 1u);
+        CMessageDetails_DeletingDestructor(message, 1u);
     }
     *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
-    ckx((CSimpleStringA*)((byte*)parser + 12));
-    ckx((CSimpleStringA*)((byte*)parser + 4));
+    CSimpleStringA_Empty((CSimpleStringA*)((byte*)parser + 12));
+    CSimpleStringA_Empty((CSimpleStringA*)((byte*)parser + 4));
     *(int*)parser = 0;
     LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)parser + 108));
 }
 
-internal static void* bbl (AlnenorDeviceComm.CMessageDetails* message, uint flags) {
-    bev(message);
+internal static void* CMessageDetails_DeletingDestructor (AlnenorDeviceComm.CMessageDetails* message, uint flags) {
+    CMessageDetails_Destroy(message);
     if ((flags & 1u) != 0u)
     {
         delete((void*)message);
@@ -56,22 +56,22 @@ internal static void* bbl (AlnenorDeviceComm.CMessageDetails* message, uint flag
 }
 
 /// <summary>
-/// Files the finished message. When ayl holds, it goes to the FIFO at +52 and bit 32 is returned;
-/// otherwise it goes to the FIFO at +80 and 2 is returned. In both cases the parser goes back to
-/// state 0 without a current message.
+/// Files the finished message. When CMessageDetails_IsReply holds, it goes to the FIFO at +52 and
+/// bit 32 is returned; otherwise it goes to the FIFO at +80 and 2 is returned. In both cases the
+/// parser goes back to state 0 without a current message.
 /// </summary>
-internal static int bbp (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static int CAsyncParser_QueueFinishedMessage (AlnenorDeviceComm.CAsyncParser* parser) {
     int result = 0;
     AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
-    bfc(message);
-    if (ayl(message))
+    CMessageDetails_Parse(message);
+    if (CMessageDetails_IsReply(message))
     {
-        bba((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52), message);
+        CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52), message);
         result = 32;
     }
     else
     {
-        bba((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
+        CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
         result = 2;
     }
     *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
@@ -83,46 +83,46 @@ internal static int bbp (AlnenorDeviceComm.CAsyncParser* parser) {
 /// A failed transfer is still queued, at +80 and marked type 4, so the receiver sees it. Returns
 /// bit 512.
 /// </summary>
-internal static int bbq (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static int CAsyncParser_QueueFailedTransfer (AlnenorDeviceComm.CAsyncParser* parser) {
     AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
-    bfc(message);
-    bfb(message);
-    bba((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
+    CMessageDetails_Parse(message);
+    CMessageDetails_SetRejected(message);
+    CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
     *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
     *(int*)parser = 0;
     return 512;
 }
 
-internal static uint bbt (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static uint CAsyncParser_GetExpectedSize (AlnenorDeviceComm.CAsyncParser* parser) {
     return (uint)(*(int*)((byte*)parser + 8));
 }
 
-internal static bool bbu (AlnenorDeviceComm.CAsyncParser* parser, AlnenorDeviceComm.CMessageDetails* pReceivedMessage) {
-    bbc(pReceivedMessage);
-    bba((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), pReceivedMessage);
+internal static bool CAsyncParser_QueueNoResponse (AlnenorDeviceComm.CAsyncParser* parser, AlnenorDeviceComm.CMessageDetails* pReceivedMessage) {
+    CMessageDetails_SetExternNoResponse(pReceivedMessage);
+    CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), pReceivedMessage);
     return true;
 }
 
-internal static __POSITION* bbw (MessagePtrList* list, AlnenorDeviceComm.CMessageDetails* newElement) {
-    __POSITION* result = clj((CPtrList*)list, (void*)newElement);
+internal static __POSITION* MessagePtrList_AddTail (MessagePtrList* list, AlnenorDeviceComm.CMessageDetails* newElement) {
+    __POSITION* result = CPtrList_AddTail((CPtrList*)list, (void*)newElement);
     return result;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* bbx (MessagePtrListBase* list) {
-    AlnenorDeviceComm.CMessageDetails* result = (AlnenorDeviceComm.CMessageDetails*)cli((CPtrList*)list);
+internal static AlnenorDeviceComm.CMessageDetails* MessagePtrList_RemoveHead (MessagePtrListBase* list) {
+    AlnenorDeviceComm.CMessageDetails* result = (AlnenorDeviceComm.CMessageDetails*)CPtrList_RemoveHead((CPtrList*)list);
     return result;
 }
 
-internal static void bcb(CObject* obj, CDumpContext* dc) {
+internal static void CObject_Dump(CObject* obj, CDumpContext* dc) {
 }
 
-internal static void bcc(CObject* obj) {
+internal static void CObject_AssertValid(CObject* obj) {
 }
 
-internal static void bcd(CObject* obj, CArchive* ar) {
+internal static void CObject_Serialize(CObject* obj, CArchive* ar) {
 }
 
-internal static int bce (CPtrList* list) {
+internal static int CPtrList_IsEmpty (CPtrList* list) {
     return *(int*)((byte*)list + 12) == 0 ? 1 : 0;
 }
 
@@ -138,14 +138,14 @@ internal static sbyte* bck(sbyte** _Dest, sbyte* _Source) {
     return result;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* bcl (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetMessage (AlnenorDeviceComm.CAsyncParser* parser) {
     AlnenorDeviceComm.CMessageDetails* result;
-    result = bbb((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80));
+    result = CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80));
     return result;
 }
 
-internal static void* bcp (AlnenorDeviceComm.CHModem* modem, uint flags) {
-    bek(modem);
+internal static void* CHModem_DeletingDestructor (AlnenorDeviceComm.CHModem* modem, uint flags) {
+    CHModem_Destroy(modem);
     if ((flags & 1u) != 0u)
     {
         delete((void*)modem);
@@ -153,8 +153,8 @@ internal static void* bcp (AlnenorDeviceComm.CHModem* modem, uint flags) {
     return (void*)modem;
 }
 
-internal static void* bcq (AlnenorDeviceComm.CAsyncParser* parser, uint flags) {
-    bbj(parser);
+internal static void* CAsyncParser_DeletingDestructor (AlnenorDeviceComm.CAsyncParser* parser, uint flags) {
+    CAsyncParser_Destroy(parser);
     if ((flags & 1u) != 0u)
     {
         delete((void*)parser);
@@ -166,16 +166,16 @@ internal static void* bcq (AlnenorDeviceComm.CAsyncParser* parser, uint flags) {
 /// Waits for ACK, NAK or ENQ and returns true only for ACK. A negative read (timeout) ends the wait
 /// with false, and zero bytes are skipped.
 /// </summary>
-internal static bool bcr(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForAck(AlnenorDeviceComm.CDeviceComm* comm) {
     int received = 0;
     while (received == 0)
     {
-        received = bho((CPortMan*)comm);
+        received = CPortMan_Read((CPortMan*)comm);
         if (received == 6 || received == 21 || received == 5)
         {
             if (*(byte*)((byte*)comm + 296) != 0)
             {
-                bho((CPortMan*)comm);
+                CPortMan_Read((CPortMan*)comm);
             }
             break;
         }
@@ -192,20 +192,20 @@ internal static bool bcr(AlnenorDeviceComm.CDeviceComm* comm) {
 /// Same as the ACK wait, but succeeds on CR (13) and records every byte received in the string at
 /// +304.
 /// </summary>
-internal static bool bcs (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForCR (AlnenorDeviceComm.CDeviceComm* comm) {
     int received = 0;
     while (received == 0)
     {
-        received = bho((CPortMan*)comm);
+        received = CPortMan_Read((CPortMan*)comm);
         if (received >= 0)
         {
-            clp((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
+            CSimpleStringA_AppendChar((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
         }
         if (received == 13 || received == 21 || received == 5)
         {
             if (*(byte*)((byte*)comm + 296) != 0)
             {
-                bho((CPortMan*)comm);
+                CPortMan_Read((CPortMan*)comm);
             }
             break;
         }
@@ -222,14 +222,14 @@ internal static bool bcs (AlnenorDeviceComm.CDeviceComm* comm) {
 /// Waits for a reply byte (ACK, ENQ or NAK) followed by the terminator '!' or '.'. Every byte is
 /// echoed into the string at +304. Read timeouts are tolerated up to ExtraTimeout times.
 /// </summary>
-internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout) {
-    ckx((CSimpleStringA*)((byte*)comm + 304));
+internal static bool CDeviceComm_WaitForReplyAndTerminator (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout) {
+    CSimpleStringA_Empty((CSimpleStringA*)((byte*)comm + 304));
     int received = 0;
     EchoState state = EchoState.WaitingForReply;
     bool success = true;
     while (state != EchoState.Finished)
     {
-        received = bho((CPortMan*)comm);
+        received = CPortMan_Read((CPortMan*)comm);
         if (received < 0)
         {
             if (ExtraTimeout <= 0)
@@ -244,7 +244,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
         }
         else
         {
-            clp((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
+            CSimpleStringA_AppendChar((CSimpleStringA*)((byte*)comm + 304), (sbyte)received);
             if (state != EchoState.WaitingForTerminator)
             {
                 if (state != EchoState.Finished)
@@ -267,7 +267,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
                     // read and thrown away.
                     if (state == EchoState.WaitingForTerminator && *(byte*)((byte*)comm + 296) != 0)
                     {
-                        bho((CPortMan*)comm);
+                        CPortMan_Read((CPortMan*)comm);
                     }
                 }
             }
@@ -285,7 +285,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
                 }
                 if (state == EchoState.Finished && *(byte*)((byte*)comm + 296) != 0)
                 {
-                    bho((CPortMan*)comm);
+                    CPortMan_Read((CPortMan*)comm);
                 }
             }
         }
@@ -302,7 +302,7 @@ internal static bool bct (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout)
     return false;
 }
 
-internal static bool bcu (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForReply (AlnenorDeviceComm.CDeviceComm* comm) {
     bool result = false;
     // Waits at most 5000 ms for the event raised on result bit 32.
     if (0u == WaitForSingleObject(*(void**)((byte*)comm + 340), 5000u))
@@ -312,11 +312,11 @@ internal static bool bcu (AlnenorDeviceComm.CDeviceComm* comm) {
     return result;
 }
 
-internal static void bcw(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_ResetReceive(AlnenorDeviceComm.CDeviceComm* comm) {
     ResetEvent(*(void**)((byte*)comm + 344));
     ResetEvent(*(void**)((byte*)comm + 340));
     bbm(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
-    ckx((CSimpleStringA*)((byte*)comm + 304));
+    CSimpleStringA_Empty((CSimpleStringA*)((byte*)comm + 304));
 }
 
 internal static bool bdg (AlnenorDeviceComm.CDeviceComm* comm, bool newval) {
@@ -332,28 +332,28 @@ internal static bool bdg (AlnenorDeviceComm.CDeviceComm* comm, bool newval) {
 /// <summary>
 /// Order matters: port settings and timeouts are applied before flag +297 is set through bdg.
 /// </summary>
-internal static bool bdi (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_ConfigurePort (AlnenorDeviceComm.CDeviceComm* comm) {
     bool result = false;
     bja((CPortMan*)comm, *(int*)((byte*)comm + 316), 822083928u);
-    bdw(comm);
+    CDeviceComm_SetLongTimeout(comm);
     biu((CPortMan*)comm);
     result = bdg(comm, true);
     return result;
 }
 
-internal static bool bdj (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_Close (AlnenorDeviceComm.CDeviceComm* comm) {
     bdg(comm, false);
     bool b;
     b = biv((CPortMan*)comm, false);
     return b;
 }
 
-internal static bool bdk (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_Open (AlnenorDeviceComm.CDeviceComm* comm) {
     bool result;
     result = bvz((CPortManGui*)comm, true);
     if (result)
     {
-        result = bdi(comm);
+        result = CDeviceComm_ConfigurePort(comm);
     }
     return result;
 }
@@ -361,71 +361,71 @@ internal static bool bdk (AlnenorDeviceComm.CDeviceComm* comm) {
 /// <summary>
 /// Status bit 268435456 makes the handler run bdh before the status is forwarded.
 /// </summary>
-internal static bool bdl (AlnenorDeviceComm.CDeviceComm* comm, uint dwStatus, uint dwDetail) {
+internal static bool CDeviceComm_OnStatus (AlnenorDeviceComm.CDeviceComm* comm, uint dwStatus, uint dwDetail) {
     if ((dwStatus & 268435456u) != 0u)
     {
         bdh(comm);
     }
     bool result;
-    result = bdp(comm, dwStatus, (int)dwDetail);
+    result = CDeviceComm_PostStatusMessage(comm, dwStatus, (int)dwDetail);
     return result;
 }
 
 /// <summary>
 /// Serial receive callback. Result bit 4 means a transfer is starting and runs it here, on the
-/// receive thread. Bit 32 wakes bcu. Bits 512, 8 and 2 (mask 522) announce a message; if posting
-/// fails, event +344 is set instead.
+/// receive thread. Bit 32 wakes CDeviceComm_WaitForReply. Bits 512, 8 and 2 (mask 522) announce a
+/// message; if posting fails, event +344 is set instead.
 /// </summary>
-internal static bool bdm (AlnenorDeviceComm.CDeviceComm* comm, byte* RxChar, uint nLength) {
+internal static bool CDeviceComm_OnReceive (AlnenorDeviceComm.CDeviceComm* comm, byte* RxChar, uint nLength) {
     int c;
     AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
     if (*(byte*)((byte*)comm + 298) != 0)
     {
-        c = bbn(parser, RxChar, nLength);
+        c = CAsyncParser_Parse(parser, RxChar, nLength);
         if ((c & 4) != 0)
         {
-            c = bdn(comm);
+            c = CDeviceComm_ReceiveTransfer(comm);
         }
     }
     else
     {
-        bbu(parser, RxChar, nLength);
+        CAsyncParser_QueueNoResponse(parser, RxChar, nLength);
         c = 8;
     }
     if ((c & 32) != 0)
     {
         SetEvent(*(void**)((byte*)comm + 340));
     }
-    if ((c & 522) != 0 && !bdq(comm, 0u, 0))
+    if ((c & 522) != 0 && !CDeviceComm_PostReceiveMessage(comm, 0u, 0))
     {
         SetEvent(*(void**)((byte*)comm + 344));
     }
     return false;
 }
 
-internal static int bdn (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static int CDeviceComm_ReceiveTransfer (AlnenorDeviceComm.CDeviceComm* comm) {
     int d;
     AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
-    if (beo(*(AlnenorDeviceComm.CHModem**)((byte*)comm + 336), bbs(parser), bbt(parser)))
+    if (CHModem_Receive(*(AlnenorDeviceComm.CHModem**)((byte*)comm + 336), CAsyncParser_GetCollector(parser), CAsyncParser_GetExpectedSize(parser)))
     {
-        d = bbp(parser);
+        d = CAsyncParser_QueueFinishedMessage(parser);
     }
     else
     {
-        d = bbq(parser);
+        d = CAsyncParser_QueueFailedTransfer(parser);
     }
     return d;
 }
 
-internal static void bdo (AlnenorDeviceComm.CDeviceComm* comm) {
-    bdp(comm, 1073741824u, 0);
+internal static void CDeviceComm_PostTransferProgress (AlnenorDeviceComm.CDeviceComm* comm) {
+    CDeviceComm_PostStatusMessage(comm, 1073741824u, 0);
 }
 
 /// <summary>
 /// Posts only when both the window handle and message id are nonzero. A false result lets callers
 /// fall back to another signal.
 /// </summary>
-internal static bool bdp (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
+internal static bool CDeviceComm_PostStatusMessage (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
     if (*(int*)((byte*)comm + 320) != 0 && *(int*)((byte*)comm + 328) != 0)
     {
         PostMessageW(*(HWND__**)((byte*)comm + 320), (uint)(*(int*)((byte*)comm + 328)), wParam, lParam);
@@ -434,7 +434,7 @@ internal static bool bdp (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int 
     return false;
 }
 
-internal static bool bdq (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
+internal static bool CDeviceComm_PostReceiveMessage (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
     if (*(int*)((byte*)comm + 320) != 0 && *(int*)((byte*)comm + 324) != 0)
     {
         PostMessageW(*(HWND__**)((byte*)comm + 320), (uint)(*(int*)((byte*)comm + 324)), wParam, lParam);
@@ -443,9 +443,9 @@ internal static bool bdq (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int 
     return false;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* bdr (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static AlnenorDeviceComm.CMessageDetails* CDeviceComm_GetMessage (AlnenorDeviceComm.CDeviceComm* comm) {
     AlnenorDeviceComm.CMessageDetails* result;
-    result = bcl(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
+    result = CAsyncParser_GetMessage(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
     return result;
 }
 
@@ -453,55 +453,55 @@ internal static AlnenorDeviceComm.CMessageDetails* bdr (AlnenorDeviceComm.CDevic
 /// Frees the previously held message before taking the next. An empty queue leaves null and returns
 /// 0.
 /// </summary>
-internal static int bds (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static int CDeviceComm_TakeNextMessage (AlnenorDeviceComm.CDeviceComm* comm) {
     AlnenorDeviceComm.CMessageDetails** receivedMessage = (AlnenorDeviceComm.CMessageDetails**)((byte*)comm + 332);
     if (*receivedMessage != null)
     {
-        bbl(*receivedMessage, 1u);
+        CMessageDetails_DeletingDestructor(*receivedMessage, 1u);
     }
-    *receivedMessage = bdr(comm);
+    *receivedMessage = CDeviceComm_GetMessage(comm);
     if (*receivedMessage != null)
     {
-        return (int)bfc(*receivedMessage);
+        return (int)CMessageDetails_Parse(*receivedMessage);
     }
     return 0;
 }
 
 /// <summary>
-/// Clears the flag so bdx leaves the short timeout in place.
+/// Clears the flag so CDeviceComm_RestoreLongTimeout leaves the short timeout in place.
 /// </summary>
-internal static void bdu(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
     biz((CPortMan*)comm, 0, 256u);
     *(sbyte*)((byte*)comm + 299) = 0;
 }
 
-internal static void bdv(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetTemporaryShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
     biz((CPortMan*)comm, 0, 256u);
 }
 
 /// <summary>
-/// Flag +299 records that the configured long timeout is active, so bdx can reapply it after the
-/// short timeout was set.
+/// Flag +299 records that the configured long timeout is active, so CDeviceComm_RestoreLongTimeout
+/// can reapply it after the short timeout was set.
 /// </summary>
-internal static void bdw(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
     *(sbyte*)((byte*)comm + 299) = 1;
     biz((CPortMan*)comm, *(int*)((byte*)comm + 312), 30000u);
 }
 
-internal static void bdx(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_RestoreLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
     if (*(byte*)((byte*)comm + 299) != 0)
     {
-        bdw(comm);
+        CDeviceComm_SetLongTimeout(comm);
     }
 }
 
-internal static bool bdy (AlnenorDeviceComm.CDeviceComm* comm, int timeout) {
+internal static bool CDeviceComm_WaitForMessage (AlnenorDeviceComm.CDeviceComm* comm, int timeout) {
     return 0u == WaitForSingleObject(*(void**)((byte*)comm + 344), (uint)timeout);
 }
 
-internal static bool bea (AlnenorDeviceComm.CDeviceComm* comm, byte bByte) {
+internal static bool CDeviceComm_SendByte (AlnenorDeviceComm.CDeviceComm* comm, byte bByte) {
     bool result;
-    result = bhq((CPortMan*)comm, bByte);
+    result = CPortMan_Write((CPortMan*)comm, bByte);
     return result;
 }
 
@@ -509,7 +509,7 @@ internal static bool bea (AlnenorDeviceComm.CDeviceComm* comm, byte bByte) {
 /// CRC-16 with polynomial 0x1021, initial value 0 and no final XOR. This is the XModem CRC; for
 /// "123456789" it gives 0x31C3, and for count 0 it gives 0.
 /// </summary>
-internal static ushort bei (byte* ptr, int count) {
+internal static ushort XModemCrc (byte* ptr, int count) {
     int w;
     w = 0;
     while (--count >= 0)
@@ -531,41 +531,41 @@ internal static ushort bei (byte* ptr, int count) {
     return (ushort)(w & 0xffff);
 }
 
-internal static AlnenorDeviceComm.CHModem* bej (AlnenorDeviceComm.CHModem* modem, AlnenorDeviceComm.CDeviceComm* pComm) {
+internal static AlnenorDeviceComm.CHModem* CHModem_Construct (AlnenorDeviceComm.CHModem* modem, AlnenorDeviceComm.CDeviceComm* pComm) {
     *(int*)((byte*)modem + 4) = 0;
     *(int*)((byte*)modem + 12) = 0;
     *(AlnenorDeviceComm.CDeviceComm**)modem = pComm;
     return modem;
 }
 
-internal static void bek(AlnenorDeviceComm.CHModem* modem) {
+internal static void CHModem_Destroy(AlnenorDeviceComm.CHModem* modem) {
 }
 
-internal static void bel(AlnenorDeviceComm.CHModem* modem) {
-    bea(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)6);
+internal static void CHModem_SendAck(AlnenorDeviceComm.CHModem* modem) {
+    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)6);
 }
 
 /// <summary>
 /// Discards input until a read times out (-1), pausing 100 ms between purges, so the NAK is sent on
 /// a quiet line. It then sends NAK (21).
 /// </summary>
-internal static void bem(AlnenorDeviceComm.CHModem* modem) {
+internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
     AlnenorDeviceComm.CDeviceComm* comm = *(AlnenorDeviceComm.CDeviceComm**)modem;
     do
     {
         bic((CPortMan*)comm);
         Sleep(100u);
     }
-    while (-1 != bho((CPortMan*)comm));
-    bea(comm, (byte)21);
+    while (-1 != CPortMan_Read((CPortMan*)comm));
+    CDeviceComm_SendByte(comm, (byte)21);
 }
 
 /// <summary>
 /// Sends 'C' to request CRC mode and resets both end-of-transfer flags, the block size and the last
 /// block number.
 /// </summary>
-internal static void ben(AlnenorDeviceComm.CHModem* modem) {
-    bea(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)67);
+internal static void CHModem_RequestCrcMode(AlnenorDeviceComm.CHModem* modem) {
+    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)67);
     *(sbyte*)((byte*)modem + 16) = 1;
     *(sbyte*)((byte*)modem + 17) = 1;
     *(int*)((byte*)modem + 4) = 0;
@@ -577,7 +577,7 @@ internal static void ben(AlnenorDeviceComm.CHModem* modem) {
 /// transfer was acknowledged (code 6). Each 'C' poll is retried up to 10 times until a header byte
 /// arrives (code 2).
 /// </summary>
-internal static bool beo(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
+internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
     int c;
     int d;
     c = 0;
@@ -585,29 +585,29 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector,
     {
         if (c == 0)
         {
-            ben(modem);
+            CHModem_RequestCrcMode(modem);
         }
-        c = bep(modem);
+        c = CHModem_ReadHeader(modem);
         if (c == 2)
         {
             break;
         }
         if (c != 0)
         {
-            bdo(*(AlnenorDeviceComm.CDeviceComm**)modem);
+            CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
         }
     }
-    uint size = (uint)cko((CSimpleStringA*)pCollector);
+    uint size = (uint)CSimpleStringA_GetLength((CSimpleStringA*)pCollector);
     *(int*)((byte*)modem + 1048) = (int)size;
     // Room for one extra 1024-byte block past the expected size. For example, 4096 expected gives
     // a capacity of 5120, so a block that ends past the expected size still fits.
     int capacity = (int)ExpectedBufferSize + 1024;
-    *(sbyte**)((byte*)modem + 1044) = ckz((CSimpleStringA*)pCollector, capacity);
+    *(sbyte**)((byte*)modem + 1044) = CSimpleStringA_GetBuffer((CSimpleStringA*)pCollector, capacity);
     do
     {
         if (c != 2)
         {
-            c = bep(modem);
+            c = CHModem_ReadHeader(modem);
         }
         switch (c)
         {
@@ -623,24 +623,24 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector,
             if (capacity < 0 || *(int*)((byte*)modem + 1048) < 0 || *(int*)((byte*)modem + 4) < 0
                 || (long)*(int*)((byte*)modem + 1048) + *(int*)((byte*)modem + 4) > capacity)
             {
-                bem(modem);
+                CHModem_PurgeAndNak(modem);
                 c = 0;
             }
             else
             {
-                c = beq(modem);
+                c = CHModem_ReadBlock(modem);
             }
             break;
         }
         if (c != 0)
         {
-            bdo(*(AlnenorDeviceComm.CDeviceComm**)modem);
+            CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
         }
     }
     while (c != 6 && c != 0);
     // Truncates the collector to the bytes actually accepted, dropping the spare capacity reserved
     // above.
-    clb((CSimpleStringA*)pCollector, *(int*)((byte*)modem + 1048));
+    CSimpleStringA_ReleaseBuffer((CSimpleStringA*)pCollector, *(int*)((byte*)modem + 1048));
     return c == 6;
 }
 
@@ -649,9 +649,9 @@ internal static bool beo(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector,
 /// caller reads the block body. -1 (nothing received) returns 0, and an unknown byte is drained and
 /// NAKed (4).
 /// </summary>
-internal static int bep (AlnenorDeviceComm.CHModem* modem) {
+internal static int CHModem_ReadHeader (AlnenorDeviceComm.CHModem* modem) {
     int result = 2;
-    *(int*)((byte*)modem + 8) = bho((CPortMan*)(*(AlnenorDeviceComm.CDeviceComm**)modem));
+    *(int*)((byte*)modem + 8) = CPortMan_Read((CPortMan*)(*(AlnenorDeviceComm.CDeviceComm**)modem));
     int header = *(int*)((byte*)modem + 8);
     switch (header)
     {
@@ -664,13 +664,13 @@ internal static int bep (AlnenorDeviceComm.CHModem* modem) {
     case 3:
         if (*(byte*)((byte*)modem + 17) != 0)
         {
-            bem(modem);
+            CHModem_PurgeAndNak(modem);
             *(sbyte*)((byte*)modem + 17) = 0;
             result = 4;
         }
         else
         {
-            bel(modem);
+            CHModem_SendAck(modem);
             *(sbyte*)((byte*)modem + 17) = 1;
             result = 6;
         }
@@ -681,13 +681,13 @@ internal static int bep (AlnenorDeviceComm.CHModem* modem) {
     case 4:
         if (*(byte*)((byte*)modem + 16) != 0)
         {
-            bem(modem);
+            CHModem_PurgeAndNak(modem);
             *(sbyte*)((byte*)modem + 16) = 0;
             result = 5;
         }
         else
         {
-            bel(modem);
+            CHModem_SendAck(modem);
             result = 6;
         }
         break;
@@ -696,7 +696,7 @@ internal static int bep (AlnenorDeviceComm.CHModem* modem) {
         break;
     case 0:
     default:
-        bem(modem);
+        CHModem_PurgeAndNak(modem);
         result = 4;
         break;
     }
@@ -707,31 +707,31 @@ internal static int bep (AlnenorDeviceComm.CHModem* modem) {
 /// Validates and stores one block whose size was set by the preceding header. Returns 1 for a
 /// repeated block, which is ACKed but not stored, 3 for a new block, and 4 after a drain and NAK.
 /// </summary>
-internal static int beq(AlnenorDeviceComm.CHModem* modem) {
+internal static int CHModem_ReadBlock(AlnenorDeviceComm.CHModem* modem) {
     int result;
     AlnenorDeviceComm.CDeviceComm* comm = *(AlnenorDeviceComm.CDeviceComm**)modem;
     byte* xBuffer;
     xBuffer = (byte*)(*(sbyte**)((byte*)modem + 1044)) + *(int*)((byte*)modem + 1048);
     uint NumberRead;
-    NumberRead = (uint)bho((CPortMan*)comm);
+    NumberRead = (uint)CPortMan_Read((CPortMan*)comm);
     uint NumberReadComplement;
-    NumberReadComplement = (uint)bho((CPortMan*)comm);
+    NumberReadComplement = (uint)CPortMan_Read((CPortMan*)comm);
     int blockNumber = *(int*)((byte*)modem + 12);
     int blockSize = *(int*)((byte*)modem + 4);
     // 4294967295 is a -1 read result (timeout) seen as unsigned.
     if (NumberRead == 4294967295u || NumberReadComplement == 4294967295u)
     {
-        bem(modem);
+        CHModem_PurgeAndNak(modem);
         result = 4;
     }
     else if ((NumberRead & 255u) != (~NumberReadComplement & 255u))
     {
-        bem(modem);
+        CHModem_PurgeAndNak(modem);
         result = 4;
     }
     else if (((blockNumber + 1) & 255) != (int)(NumberRead & 255u) && (blockNumber & 255) != (int)(NumberRead & 255u))
     {
-        bem(modem);
+        CHModem_PurgeAndNak(modem);
         result = 4;
     }
     else
@@ -742,7 +742,7 @@ internal static int beq(AlnenorDeviceComm.CHModem* modem) {
         // bytes (timeout) ends it short, and the CRC check below then refuses the block.
         do
         {
-            int chunk = bho((CPortMan*)comm, xBuffer + Cnt, blockSize - Cnt);
+            int chunk = CPortMan_Read((CPortMan*)comm, xBuffer + Cnt, blockSize - Cnt);
             if (chunk <= 0)
             {
                 break;
@@ -751,23 +751,23 @@ internal static int beq(AlnenorDeviceComm.CHModem* modem) {
         }
         while (Cnt < blockSize);
         // The CRC is sent high byte first and then low byte, and both must match.
-        ushort crc = bei(xBuffer, blockSize);
-        bool highByteOk = bho((CPortMan*)comm) == crc >> 8;
-        bool lowByteOk = bho((CPortMan*)comm) == (crc & 255);
+        ushort crc = XModemCrc(xBuffer, blockSize);
+        bool highByteOk = CPortMan_Read((CPortMan*)comm) == crc >> 8;
+        bool lowByteOk = CPortMan_Read((CPortMan*)comm) == (crc & 255);
         bool Result = highByteOk & lowByteOk;
         if (!Result)
         {
-            bem(modem);
+            CHModem_PurgeAndNak(modem);
             result = 4;
         }
         else if (*(int*)((byte*)modem + 8) == 0)
         {
-            bem(modem);
+            CHModem_PurgeAndNak(modem);
             result = 4;
         }
         else
         {
-            bel(modem);
+            CHModem_SendAck(modem);
             // If the number equals the last block, the sender missed our ACK. The block is
             // acknowledged again without advancing the write offset.
             if ((blockNumber & 255) == (int)(NumberRead & 255u))
@@ -789,27 +789,27 @@ internal static int beq(AlnenorDeviceComm.CHModem* modem) {
     return result;
 }
 
-internal static void ber (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_ClearReady (AlnenorDeviceComm.CMessageDetails* message) {
     *((sbyte*)message + 20) = 0;
 }
 
-internal static void bes (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetReady (AlnenorDeviceComm.CMessageDetails* message) {
     *((sbyte*)message + 20) = 1;
 }
 
-internal static bool bet (AlnenorDeviceComm.CMessageDetails* message) {
+internal static bool CMessageDetails_IsReady (AlnenorDeviceComm.CMessageDetails* message) {
     return *((byte*)message + 20) != 0;
 }
 
-internal static void bev (AlnenorDeviceComm.CMessageDetails* message) {
-    ckq((CStringA*)message);
+internal static void CMessageDetails_Destroy (AlnenorDeviceComm.CMessageDetails* message) {
+    CStringA_Destroy((CStringA*)message);
 }
 
 /// <summary>
 /// Defaults: '??' code, offset -1, length 0, type 1, not ready, reply byte ' '.
 /// </summary>
-internal static void bew (AlnenorDeviceComm.CMessageDetails* message) {
-    ber(message);
+internal static void CMessageDetails_SetDefaults (AlnenorDeviceComm.CMessageDetails* message) {
+    CMessageDetails_ClearReady(message);
     *((sbyte*)message + 4) = 63;
     *((sbyte*)message + 5) = 63;
     *((sbyte*)message + 6) = 0;
@@ -819,28 +819,28 @@ internal static void bew (AlnenorDeviceComm.CMessageDetails* message) {
     *((sbyte*)message + 32) = 32;
 }
 
-internal static void bez (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetWholePayload (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
-    *(int*)((byte*)message + 12) = cko((CSimpleStringA*)message);
+    *(int*)((byte*)message + 12) = CSimpleStringA_GetLength((CSimpleStringA*)message);
     *(int*)((byte*)message + 16) = 1;
-    bes(message);
+    CMessageDetails_SetReady(message);
 }
 
-internal static void bfb(AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetRejected(AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 16) = 4;
 }
 
 /// <summary>
 /// Type 4 (rejected) is kept as set and the message is not reparsed.
 /// </summary>
-internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t bfc(AlnenorDeviceComm.CMessageDetails* message) {
+internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t CMessageDetails_Parse(AlnenorDeviceComm.CMessageDetails* message) {
     if (*(int*)((byte*)message + 16) == 4)
     {
         return (AlnenorDeviceComm.CMessageDetails.PayloadType_t)(*(int*)((byte*)message + 16));
     }
-    if (ayl(message))
+    if (CMessageDetails_IsReply(message))
     {
-        bfe(message);
+        CMessageDetails_ParseReply(message);
     }
     else
     {
@@ -853,9 +853,9 @@ internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t bfc(AlnenorDevic
 /// The byte two before the end is taken as the reply code; for lengths below 2 index 0 is used
 /// instead. It is kept at +32 only when it is 5, 6 or 21.
 /// </summary>
-internal static int bfe (AlnenorDeviceComm.CMessageDetails* message) {
+internal static int CMessageDetails_ParseReply (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
-    *(int*)((byte*)message + 12) = cko((CSimpleStringA*)message);
+    *(int*)((byte*)message + 12) = CSimpleStringA_GetLength((CSimpleStringA*)message);
     int c;
     c = *(int*)((byte*)message + 12) - 2;
     if (c < 0)
@@ -864,49 +864,49 @@ internal static int bfe (AlnenorDeviceComm.CMessageDetails* message) {
     }
     byte g;
     int e;
-    g = (byte)cky((CSimpleStringA*)message, c);
-    e = cky((CSimpleStringA*)message, c);
+    g = (byte)CSimpleStringA_GetAt((CSimpleStringA*)message, c);
+    e = CSimpleStringA_GetAt((CSimpleStringA*)message, c);
     if (e >= 5 && (e <= 6 || e == 21))
     {
         *((byte*)message + 32) = g;
     }
-    bes(message);
+    CMessageDetails_SetReady(message);
     return *(int*)((byte*)message + 16);
 }
 
 /// <summary>
 /// Gives out data only once the message is marked ready; pData points offset +8 into the string.
 /// </summary>
-internal static bool bfh (AlnenorDeviceComm.CMessageDetails* message, sbyte** pData, uint* Length) {
-    if (bet(message))
+internal static bool CMessageDetails_GetData (AlnenorDeviceComm.CMessageDetails* message, sbyte** pData, uint* Length) {
+    if (CMessageDetails_IsReady(message))
     {
-        *pData = ckz((CSimpleStringA*)message, cko((CSimpleStringA*)message));
+        *pData = CSimpleStringA_GetBuffer((CSimpleStringA*)message, CSimpleStringA_GetLength((CSimpleStringA*)message));
         *pData += *(int*)((byte*)message + 8);
         *Length = (uint)(*(int*)((byte*)message + 12));
     }
-    return bet(message);
+    return CMessageDetails_IsReady(message);
 }
 
-internal static bool bfi (CStringA* str1, sbyte* psz2) {
-    return clw(str1, psz2) == 0;
+internal static bool CStringA_Equals (CStringA* str1, sbyte* psz2) {
+    return CStringA_Compare(str1, psz2) == 0;
 }
 
-internal static void bfj(CException* exception) {
-    ayt((CObject*)exception);
+internal static void CException_Destroy(CException* exception) {
+    CObject_Destroy((CObject*)exception);
 }
 
-internal static CActionEvent* bfo (CActionEvent* actionEvent) {
+internal static CActionEvent* CActionEvent_Construct (CActionEvent* actionEvent) {
     *(void**)actionEvent = CreateEventW(null, 0, 0, null);
     *(void**)((byte*)actionEvent + 4) = CreateEventW(null, 0, 0, null);
     return actionEvent;
 }
 
-internal static void bfp (CActionEvent* actionEvent) {
+internal static void CActionEvent_Destroy (CActionEvent* actionEvent) {
     CloseHandle(*(void**)actionEvent);
     CloseHandle(*(void**)((byte*)actionEvent + 4));
 }
 
-internal static void bfq (CActionEvent* actionEvent) {
+internal static void CActionEvent_Reset (CActionEvent* actionEvent) {
     ResetEvent(*(void**)actionEvent);
     ResetEvent(*(void**)((byte*)actionEvent + 4));
 }
@@ -915,25 +915,25 @@ internal static void bfq (CActionEvent* actionEvent) {
 /// Clears the second event before signalling the first, so a waiter on the second cannot see a
 /// stale signal.
 /// </summary>
-internal static void bfr (CActionEvent* actionEvent) {
+internal static void CActionEvent_Trigger (CActionEvent* actionEvent) {
     ResetEvent(*(void**)((byte*)actionEvent + 4));
     SetEvent(*(void**)actionEvent);
 }
 
-internal static uint bfs (CActionEvent* actionEvent, uint dwMilliseconds) {
+internal static uint CActionEvent_WaitForTrigger (CActionEvent* actionEvent, uint dwMilliseconds) {
     return WaitForSingleObject(*(void**)actionEvent, dwMilliseconds);
 }
 
-internal static void bft (CActionEvent* actionEvent) {
+internal static void CActionEvent_SignalDone (CActionEvent* actionEvent) {
     SetEvent(*(void**)((byte*)actionEvent + 4));
 }
 
-internal static uint bfu (CActionEvent* actionEvent, uint dwMilliseconds) {
+internal static uint CActionEvent_WaitForDone (CActionEvent* actionEvent, uint dwMilliseconds) {
     return WaitForSingleObject(*(void**)((byte*)actionEvent + 4), dwMilliseconds);
 }
 
-internal static void* bfv (CDcb* dcb, uint flags) {
-    axz(dcb);
+internal static void* CDcb_DeletingDestructor (CDcb* dcb, uint flags) {
+    CDcb_Destroy(dcb);
     if ((flags & 1u) != 0u)
     {
         ays((void*)dcb);
@@ -949,7 +949,7 @@ internal static CRuntimeClass* bfx() {
 /// Each mode enables one handshake and disables the other two. The last mode writes the two DCB
 /// fields directly.
 /// </summary>
-internal static void bgh(CDcb* dcb, CDcb.Flows_t newval) {
+internal static void CDcb_PutFlowControl(CDcb* dcb, CDcb.Flows_t newval) {
     CDcb.Flows_t c;
     c = newval;
     switch (c)
@@ -1005,7 +1005,7 @@ internal static void bgh(CDcb* dcb, CDcb.Flows_t newval) {
 /// <summary>
 /// Checked in this order, so when several handshakes are set the first match wins.
 /// </summary>
-internal static CDcb.Flows_t bgh(CDcb* dcb) {
+internal static CDcb.Flows_t CDcb_GetFlowControl(CDcb* dcb) {
     if (awd(dcb))
     {
         return CDcb.Flows_t.RtsCts;
@@ -1049,7 +1049,7 @@ internal static CObject* bgw(CObject* obj) {
     return obj;
 }
 
-internal static int bgx(CSyncObject* syncObject, int l, int* p) {
+internal static int CSyncObject_Unlock(CSyncObject* syncObject, int l, int* p) {
     return 1;
 }
 
@@ -1057,22 +1057,22 @@ internal static void bgy(CSingleLock* singleLock) {
     cmu(singleLock);
 }
 
-internal static int bhd(CCriticalSection* section, uint dwTimeout) {
+internal static int CCriticalSection_Lock(CCriticalSection* section, uint dwTimeout) {
     int result;
-    result = bhd(section);
+    result = CCriticalSection_Lock(section);
     return result;
 }
 
 /// <summary>
 /// Always reports success.
 /// </summary>
-internal static int bhe(CCriticalSection* section) {
+internal static int CCriticalSection_Unlock(CCriticalSection* section) {
     LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)section + 8));
     return 1;
 }
 
-internal static void* bhf (CPortMan* portMan, uint flags) {
-    bii(portMan);
+internal static void* CPortMan_DeletingDestructor (CPortMan* portMan, uint flags) {
+    CPortMan_Destroy(portMan);
     if ((flags & 1u) != 0u)
     {
         ays((void*)portMan);
@@ -1083,15 +1083,15 @@ internal static void* bhf (CPortMan* portMan, uint flags) {
 /// <summary>
 /// The lock is taken as soon as this is constructed.
 /// </summary>
-internal static CCriticalSectionAuto* bhh(CCriticalSectionAuto* autoLock, CCriticalSection* CritSection) {
+internal static CCriticalSectionAuto* CCriticalSectionAuto_Construct(CCriticalSectionAuto* autoLock, CCriticalSection* CritSection) {
     *(CCriticalSection**)autoLock = CritSection;
-    bhd(*(CCriticalSection**)autoLock);
+    CCriticalSection_Lock(*(CCriticalSection**)autoLock);
     return autoLock;
 }
 
-internal static int bho (CPortMan* portMan, byte* pBlock, int nMaxLength) {
+internal static int CPortMan_Read (CPortMan* portMan, byte* pBlock, int nMaxLength) {
     int result;
-    result = bho(portMan, (sbyte*)pBlock, nMaxLength);
+    result = CPortMan_Read(portMan, (sbyte*)pBlock, nMaxLength);
     return result;
 }
 

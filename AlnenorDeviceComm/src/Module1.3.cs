@@ -3,10 +3,10 @@ using System.Runtime.InteropServices;
 internal partial class Module1
 {
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool bhq(CPortMan* port, byte* str, uint size)
+    internal static unsafe bool CPortMan_Write(CPortMan* port, byte* str, uint size)
     {
         // Reinterprets the bytes as signed chars for the overload; no data is converted.
-        bool result = bhq(port, (sbyte*)str, size);
+        bool result = CPortMan_Write(port, (sbyte*)str, size);
         return result;
     }
 
@@ -225,7 +225,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyFakeBaud(CFakeBaud2* fake)
     {
-        ayt((CObject*)fake);
+        CObject_Destroy((CObject*)fake);
     }
 
     /// <summary>

@@ -91,7 +91,7 @@ internal partial class Module1
 		Module1.aye((CComboBox*)((IntPtr)b + 400), (uint)Module1.avu(*((IntPtr*)((IntPtr)b + 1408))));
 		Module1.ayf((CComboBox*)((IntPtr)b + 484), (uint)Module1.avv(*((IntPtr*)((IntPtr)b + 1408))));
 		Module1.ayg((CComboBox*)((IntPtr)b + 316), (uint)Module1.avt(*((IntPtr*)((IntPtr)b + 1408))));
-		Module1.ayh((CComboBox*)((IntPtr)b + 232), (uint)Module1.bgh(*((IntPtr*)((IntPtr)b + 1408))));
+		Module1.ayh((CComboBox*)((IntPtr)b + 232), (uint)Module1.CDcb_GetFlowControl(*((IntPtr*)((IntPtr)b + 1408))));
 		return 1;
 	}
 
@@ -655,13 +655,13 @@ internal partial class Module1
 		return p;
 	}
 
-	internal static unsafe uint cah(CActionEvent* b, uint dwMilliseconds)
+	internal static unsafe uint CActionEvent_TriggerAndWait(CActionEvent* b, uint dwMilliseconds)
 	{
-		Module1.bfr(b);
-		return Module1.bfu(b, dwMilliseconds);
+		Module1.CActionEvent_Trigger(b);
+		return Module1.CActionEvent_WaitForDone(b, dwMilliseconds);
 	}
 
-	internal static unsafe void* cai(CActionEvent* b)
+	internal static unsafe void* CActionEvent_GetTriggerHandle(CActionEvent* b)
 	{
 		return *(void**)b;
 	}
@@ -872,16 +872,16 @@ internal partial class Module1
 	{
 		*(uint*)((IntPtr)b + 64) = 0U;
 		*(uint*)((IntPtr)b + 68) = 0U;
-		*(void**)((IntPtr)b + 132) = Module1.cai((CActionEvent*)((IntPtr)b + 36));
+		*(void**)((IntPtr)b + 132) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)b + 36));
 		*(void**)((IntPtr)b + 136) = *(void**)((IntPtr)b + 72);
-		*(void**)((IntPtr)b + 140) = Module1.cai((CActionEvent*)((IntPtr)b + 44));
+		*(void**)((IntPtr)b + 140) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)b + 44));
 		Module1.SetEvent(*(void**)((IntPtr)b + 52));
 	}
 
 	internal static unsafe void cbx(CPort* b)
 	{
 		Module1.ResetEvent(*(void**)((IntPtr)b + 52));
-		Module1.bft((CActionEvent*)((IntPtr)b + 36));
+		Module1.CActionEvent_SignalDone((CActionEvent*)((IntPtr)b + 36));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -927,7 +927,7 @@ internal partial class Module1
 
 	internal static unsafe void cce(CPort* b)
 	{
-		Module1.cah((CActionEvent*)((IntPtr)b + 44), uint.MaxValue);
+		Module1.CActionEvent_TriggerAndWait((CActionEvent*)((IntPtr)b + 44), uint.MaxValue);
 	}
 
 	internal static unsafe void ccf(CPort* b, CThreadMan* pThreadMan)
