@@ -1036,7 +1036,7 @@ internal static bool bgu(CDcb* dcb) {
 internal static bool bgv(CDcb* dcb) {
     if (*(int*)((byte*)dcb + 68) != 0)
     {
-        PostMessageW(*(HWND__**)((byte*)dcb + 68), 32879u, 0u, cks((CSimpleStringW*)((byte*)dcb + 20)));
+        PostMessageW(*(HWND__**)((byte*)dcb + 68), 32879u, 0u, CSimpleStringW_GetString((CSimpleStringW*)((byte*)dcb + 20)));
     }
     return true;
 }

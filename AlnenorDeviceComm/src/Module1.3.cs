@@ -29,16 +29,16 @@ internal partial class Module1
         // enumeration.
         ccu();
 
-        bnh(bim(), bge());
+        bnh(GetPortList(), bge());
 
-        int result = GetPortArrayCount(bim());
+        int result = GetPortArrayCount(GetPortList());
         return result;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool DeviceHasFlags(int DeviceIndex, uint mask)
     {
-        bool result = boi(bim(), DeviceIndex, mask);
+        bool result = boi(GetPortList(), DeviceIndex, mask);
         return result;
     }
 
@@ -132,13 +132,13 @@ internal partial class Module1
                 switch (eventType)
                 {
                     case 0x8000u:
-                        handled = bjg(port, header, true);
+                        handled = CPortMan_HandleDeviceChange(port, header, true);
                         break;
                     case 0x8003u:
-                        handled = bjg(port, header, false);
+                        handled = CPortMan_HandleDeviceChange(port, header, false);
                         break;
                     case 0x8004u:
-                        handled = bjg(port, header, false);
+                        handled = CPortMan_HandleDeviceChange(port, header, false);
                         break;
                 }
             }
@@ -168,7 +168,7 @@ internal partial class Module1
     {
         *(int*)((nint)port + 176) = (int)TotalMultiplier;
         *(int*)((nint)port + 180) = (int)TotalConstant;
-        bool result = bjq(port);
+        bool result = CPortMan_ApplyTimeouts(port);
         return result;
     }
 
@@ -178,7 +178,7 @@ internal partial class Module1
         *(int*)((nint)port + 164) = (int)Interval;
         *(int*)((nint)port + 168) = (int)TotalMultiplier;
         *(int*)((nint)port + 172) = (int)TotalConstant;
-        bool result = bjq(port);
+        bool result = CPortMan_ApplyTimeouts(port);
         return result;
     }
 
@@ -199,7 +199,7 @@ internal partial class Module1
         *(int*)((nint)port + 68) = (int)handle;
         if (*(int*)((nint)port + 76) != 0)
         {
-            bys(*(int*)((nint)port + 76), handle, wm_port_query, wm_port_return, wm_port_reply);
+            CInterProcCommPortBorrow_SetWindow(*(int*)((nint)port + 76), handle, wm_port_query, wm_port_return, wm_port_reply);
         }
     }
 
@@ -383,13 +383,13 @@ internal partial class Module1
 
     internal static unsafe CSpecialBaudrate* ConstructSpecialBaudrate(CSpecialBaudrate* map)
     {
-        bkw((FakeBaudMap*)map, 10u);
+        FakeBaudMap_Construct((FakeBaudMap*)map, 10u);
         return map;
     }
 
     internal static unsafe void DestroySpecialBaudrate(CSpecialBaudrate* map)
     {
-        bla((FakeBaudMap*)map);
+        FakeBaudMap_Destroy((FakeBaudMap*)map);
     }
 
     internal static unsafe __POSITION* GetStartPosition(FakeBaudMap* map)
@@ -413,7 +413,7 @@ internal partial class Module1
     {
         // The lookup creates the key if it is missing, and the value is then copied field by field
         // rather than stored by pointer.
-        CopyFakeBaud(bkx(map, key), newValue);
+        CopyFakeBaud(FakeBaudMap_GetOrAdd(map, key), newValue);
     }
 
     internal static unsafe void InitHashTable(FakeBaudMap* map, uint hashSize, int bAllocNow)
@@ -422,7 +422,7 @@ internal partial class Module1
         // rather than leaking the old one.
         if (*(int*)((nint)map + 4) != 0)
         {
-            clm(*(int*)((nint)map + 4));
+            DeleteArray(*(int*)((nint)map + 4));
             *(int*)((nint)map + 4) = 0;
         }
         if (bAllocNow != 0)
@@ -438,7 +438,7 @@ internal partial class Module1
                 byteCount = 0xFFFFFFFFu;
             }
             int allocated;
-            FakeBaudMap.CAssoc** table = (FakeBaudMap.CAssoc**)cng(byteCount);
+            FakeBaudMap.CAssoc** table = (FakeBaudMap.CAssoc**)NewArray(byteCount);
             *(int*)((nint)map + 4) = (int)table;
             int ok;
             if (*(int*)((nint)map + 4) != 0)
@@ -501,7 +501,7 @@ internal partial class Module1
                     chunk = 44739242;
                 }
                 writeChunk = chunk;
-                cnd(ar, (void*)writePointer, writeChunk * 48);
+                CArchive_Write(ar, (void*)writePointer, writeChunk * 48);
                 writeRemaining -= writeChunk;
                 writePointer = (CFakeBaud2*)((nint)writePointer + (int)(writeChunk * 48));
             }
@@ -533,12 +533,12 @@ internal partial class Module1
 
     internal static unsafe void DestroyAssoc(FakeBaudMap.CAssoc* assoc)
     {
-        blk((FakeBaudMap.CPair*)assoc);
+        CPair_Destroy((FakeBaudMap.CPair*)assoc);
     }
 
     internal static unsafe FakeBaudMap.CAssoc* ConstructAssoc(FakeBaudMap.CAssoc* assoc, char* key)
     {
-        blm((FakeBaudMap.CPair*)assoc, key);
+        CPair_Construct((FakeBaudMap.CPair*)assoc, key);
         return assoc;
     }
 
@@ -571,7 +571,7 @@ internal partial class Module1
         int equal;
         // Equality means the compare returns 0, so the match is case-sensitive or not depending on
         // that compare.
-        if (cna(str1, psz2) == 0)
+        if (CStringW_Compare(str1, psz2) == 0)
         {
             equal = 1;
         }
@@ -587,7 +587,7 @@ internal partial class Module1
     {
         // Any read shorter than requested raises an archive exception with cause 3, so callers
         // never see a partial buffer.
-        uint read = cnc(ar, lpBuf, nCount);
+        uint read = CArchive_Read(ar, lpBuf, nCount);
         if (read != nCount)
         {
             AfxThrowArchiveException(3, 0);
@@ -629,7 +629,7 @@ internal partial class Module1
 
     internal static unsafe void ResetName(CMapStringToPort* PortList, ATL.CStringW* AnyName)
     {
-        ckv(AnyName);
+        CStringW_Empty(AnyName);
     }
 
     internal static unsafe CRuntimeClass* GetDetailsRuntimeClass()
@@ -645,10 +645,10 @@ internal partial class Module1
         memset((void*)((nint)info + 4), 0, 12u);
         *(int*)((nint)info + 4) = 12;
         memset((void*)((nint)info + 16), 0, 64u);
-        cnq((ATL.CSimpleStringW*)((nint)info + 88));
-        cnq((ATL.CSimpleStringW*)((nint)info + 96));
-        cnq((ATL.CSimpleStringW*)((nint)info + 92));
-        cnq((ATL.CSimpleStringW*)((nint)info + 100));
+        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 88));
+        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 96));
+        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 92));
+        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 100));
         // The preparsed-data slot is cleared first, as a freshly allocated object holds nothing
         // there yet, so the release below frees no stray pointer.
         *(int*)((nint)info + 80) = 0;
@@ -840,19 +840,19 @@ internal partial class Module1
 
     internal static unsafe CPortDetailsEx* GetDetailsAt(CPortDetailArray* array, int index)
     {
-        CPortDetailsEx* result = (CPortDetailsEx*)bot((CObArray*)array, index);
+        CPortDetailsEx* result = (CPortDetailsEx*)CObArray_GetAt((CObArray*)array, index);
         return result;
     }
 
     internal static unsafe int LookupPort(CMapStringToPort* map, char* key, CPortDetailsEx** rValue)
     {
-        int result = coe((CMapStringToOb*)((nint)map + 52), key, (CObject**)rValue);
+        int result = CMapStringToOb_Lookup((CMapStringToOb*)((nint)map + 52), key, (CObject**)rValue);
         return result;
     }
 
     internal static unsafe void DestroyDetailArray(CPortDetailArray* array)
     {
-        cnz((CObArray*)array);
+        CObArray_Destroy((CObArray*)array);
     }
 
     internal static unsafe int GetPortArrayCount(CMapStringToPort* map)
@@ -866,7 +866,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyStringHistory(CStringHistory* history)
     {
-        cnv((CStringArray*)history);
+        CStringArray_Destroy((CStringArray*)history);
     }
 
     internal static unsafe int GetStringCount(CStringArray* array)
@@ -877,7 +877,7 @@ internal partial class Module1
 
     internal static unsafe void RemoveAllObjects(CObArray* array)
     {
-        cnx(array, 0, -1);
+        CObArray_SetSize(array, 0, -1);
     }
 
     internal static unsafe int GetObjectCount(CObArray* array)
@@ -894,13 +894,13 @@ internal partial class Module1
 
     internal static unsafe void SetObjectAt(CMapStringToOb* map, char* key, CObject* newValue)
     {
-        *(int*)cod(map, key) = (int)newValue;
+        *(int*)CMapStringToOb_GetOrAdd(map, key) = (int)newValue;
     }
 
     internal static unsafe int AddObject(CObArray* array, CObject* newElement)
     {
         int index = *(int*)((nint)array + 8);
-        cof(array, index, newElement);
+        CObArray_SetAtGrow(array, index, newElement);
         int result = index;
         return result;
     }
@@ -909,11 +909,11 @@ internal partial class Module1
     {
         *(int*)((nint)fifo + 28) = size;
         // One extra byte is allocated beyond the requested size.
-        byte* buffer = (byte*)cng((uint)(size + 1));
+        byte* buffer = (byte*)NewArray((uint)(size + 1));
         *(int*)((nint)fifo + 44) = (int)buffer;
         InitializeCriticalSection((_RTL_CRITICAL_SECTION*)((nint)fifo + 60));
         *(int*)((nint)fifo + 56) = (int)CreateEventW(0, 1, 0, 0);
-        boz(fifo);
+        CFifo_Clear(fifo);
         *(int*)((nint)fifo + 20) = 0;
         *(int*)((nint)fifo + 24) = 0;
         *(int*)fifo = -1;
@@ -926,7 +926,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyFifo(CFifo* fifo)
     {
-        clm(*(int*)((nint)fifo + 44));
+        DeleteArray(*(int*)((nint)fifo + 44));
         DeleteCriticalSection((_RTL_CRITICAL_SECTION*)((nint)fifo + 60));
         CloseHandle(*(int*)((nint)fifo + 56));
     }
@@ -938,9 +938,9 @@ internal partial class Module1
         ResetEvent(*(int*)((nint)fifo + 56));
         // This blocks only when fewer bytes are buffered than requested; otherwise the read is
         // served at once.
-        if (bov(fifo) < 1)
+        if (CFifo_GetCount(fifo) < 1)
         {
-            bph(fifo, 1);
+            CFifo_WaitForBytes(fifo, 1);
         }
         short result = bpd(fifo);
         return result;
@@ -949,9 +949,9 @@ internal partial class Module1
     internal static unsafe int ReadBytes(CFifo* fifo, sbyte* pDestination, int size)
     {
         ResetEvent(*(int*)((nint)fifo + 56));
-        if (bov(fifo) < size)
+        if (CFifo_GetCount(fifo) < size)
         {
-            bph(fifo, size);
+            CFifo_WaitForBytes(fifo, size);
         }
         int result = bpd(fifo, pDestination, size);
         return result;
@@ -997,7 +997,7 @@ internal partial class Module1
 
     internal static unsafe void DestroyWordHistory(CWordHistory* history)
     {
-        coz((CWordArray*)history);
+        CWordArray_Destroy((CWordArray*)history);
     }
 
     /// <summary>
@@ -1018,7 +1018,7 @@ internal partial class Module1
     {
         for (int index = 0; index <= GetWordUpperBound((CWordArray*)history); index++)
         {
-            if (value == bsf((CWordArray*)history, index))
+            if (value == CWordArray_GetAt((CWordArray*)history, index))
             {
                 *(int*)((nint)history + 20) = index;
                 return index;
@@ -1034,13 +1034,13 @@ internal partial class Module1
     /// </summary>
     internal static unsafe ushort GetCurrentWord(CWordHistory* history)
     {
-        ushort result = bsf((CWordArray*)history, *(int*)((nint)history + 20));
+        ushort result = CWordArray_GetAt((CWordArray*)history, *(int*)((nint)history + 20));
         return result;
     }
 
     internal static unsafe void DestroyUIntHistory(CUIntHistory* history)
     {
-        cov((CUIntArray*)history);
+        CUIntArray_Destroy((CUIntArray*)history);
     }
 
     internal static unsafe void ClearUIntHistory(CUIntHistory* history)
@@ -1053,7 +1053,7 @@ internal partial class Module1
     {
         for (int index = 0; index <= GetUIntUpperBound((CUIntArray*)history); index++)
         {
-            if (value == brt((CUIntArray*)history, index))
+            if (value == CUIntArray_GetAt((CUIntArray*)history, index))
             {
                 *(int*)((nint)history + 20) = index;
                 return index;
@@ -1066,13 +1066,13 @@ internal partial class Module1
 
     internal static unsafe uint GetCurrentUInt(CUIntHistory* history)
     {
-        uint result = brt((CUIntArray*)history, *(int*)((nint)history + 20));
+        uint result = CUIntArray_GetAt((CUIntArray*)history, *(int*)((nint)history + 20));
         return result;
     }
 
     internal static unsafe void DestroyObjectHistory(CObjectHistory* history)
     {
-        cnz((CObArray*)history);
+        CObArray_Destroy((CObArray*)history);
     }
 
     internal static unsafe void ClearObjectHistory(CObjectHistory* history)
@@ -1088,7 +1088,7 @@ internal partial class Module1
     {
         for (int index = 0; index <= GetObjectUpperBound((CObArray*)history); index++)
         {
-            if ((nint)value == (nint)bot((CObArray*)history, index))
+            if ((nint)value == (nint)CObArray_GetAt((CObArray*)history, index))
             {
                 *(int*)((nint)history + 20) = index;
                 return index;
@@ -1113,7 +1113,7 @@ internal partial class Module1
     {
         if (index <= GetStringUpperBound((CStringArray*)history) && index >= 0)
         {
-            com((CStringArray*)history, index, 1);
+            CStringArray_RemoveAt((CStringArray*)history, index, 1);
             // Removing the current entry itself leaves the index in place, so it then names the
             // following string, or one past the end when the last string was removed.
             if (*(int*)((nint)history + 20) > index)
@@ -1127,7 +1127,7 @@ internal partial class Module1
     internal static unsafe bool StringEquals(ATL.CStringW* str1, ATL.CStringW* str2)
     {
         int equal;
-        if (cna(str1, cks((ATL.CSimpleStringW*)str2)) == 0)
+        if (CStringW_Compare(str1, CSimpleStringW_GetString((ATL.CSimpleStringW*)str2)) == 0)
         {
             equal = 1;
         }
@@ -1191,14 +1191,14 @@ internal partial class Module1
         {
             AfxThrowInvalidArgException();
         }
-        cku(*(int*)((nint)array + 4) + nIndex * 4, newElement);
+        CStringW_Assign(*(int*)((nint)array + 4) + nIndex * 4, newElement);
     }
 
     internal static unsafe int AddStringElement(CStringArray* array, ATL.CStringW* newElement)
     {
         int index = *(int*)((nint)array + 8);
         // Appends at index count and returns that index, which is the new upper bound.
-        coq(array, index, newElement);
+        CStringArray_SetAtGrow(array, index, newElement);
         int result = index;
         return result;
     }
@@ -1221,7 +1221,7 @@ internal partial class Module1
 
     internal static unsafe void RemoveAllStrings(CStringArray* array)
     {
-        cor(array, 0, -1);
+        CStringArray_SetSize(array, 0, -1);
     }
 
     internal static unsafe int GetUIntCount(CUIntArray* array)
@@ -1233,7 +1233,7 @@ internal partial class Module1
     internal static unsafe int AddUIntElement(CUIntArray* array, uint newElement)
     {
         int index = *(int*)((nint)array + 8);
-        cot(array, index, newElement);
+        CUIntArray_SetAtGrow(array, index, newElement);
         int result = index;
         return result;
     }
@@ -1246,7 +1246,7 @@ internal partial class Module1
 
     internal static unsafe void RemoveAllUInts(CUIntArray* array)
     {
-        cou(array, 0, -1);
+        CUIntArray_SetSize(array, 0, -1);
     }
 
     internal static unsafe int ComboSetCurSel(CComboBox* combo, int nSelect)
@@ -1303,7 +1303,7 @@ internal partial class Module1
     internal static unsafe int AddWordElement(CWordArray* array, ushort newElement)
     {
         int index = *(int*)((nint)array + 8);
-        cox(array, index, newElement);
+        CWordArray_SetAtGrow(array, index, newElement);
         int result = index;
         return result;
     }
@@ -1316,7 +1316,7 @@ internal partial class Module1
 
     internal static unsafe void RemoveAllWords(CWordArray* array)
     {
-        coy(array, 0, -1);
+        CWordArray_SetSize(array, 0, -1);
     }
 
     internal static unsafe void DoDataExchange(CAdvancedCommPortDlg* dialog, CDataExchange* pDX)

@@ -174,7 +174,7 @@ internal partial class Module1
 	internal static unsafe int cvy(CComboBox* box, uint value)
 	{
 		int num;
-		int num2 = Module1.bry(box);
+		int num2 = Module1.CComboBox_GetCount(box);
 		int result;
 		if (num2 == -1)
 		{
@@ -184,12 +184,12 @@ internal partial class Module1
 		{
 			for (num = 0; num < num2; num++)
 			{
-				if (value == Module1.brx(box, num))
+				if (value == Module1.CComboBox_GetItemData(box, num))
 				{
-					return Module1.brw(box, num);
+					return Module1.CComboBox_SetCurSel(box, num);
 				}
 			}
-			result = Module1.brw(box, -1);
+			result = Module1.CComboBox_SetCurSel(box, -1);
 		}
 		return result;
 	}
@@ -197,8 +197,8 @@ internal partial class Module1
 	internal static unsafe int cvz(CComboBox* box)
 	{
 		int result;
-		int num = Module1.brh(box);
-		result = (int)Module1.brx(box, num);
+		int num = Module1.CComboBox_GetCurSel(box);
+		result = (int)Module1.CComboBox_GetItemData(box, num);
 		return result;
 	}
 
@@ -361,10 +361,10 @@ internal partial class Module1
 
 	internal static unsafe void bxe(CSpecialBaudDlg* b)
 	{
-		int num = Module1.brh((CComboBox*)((IntPtr)b + 164));
+		int num = Module1.CComboBox_GetCurSel((CComboBox*)((IntPtr)b + 164));
 		if (num >= 0)
 		{
-			Module1.cop((CComboBox*)((IntPtr)b + 164), num, (global::ATL.CStringW*)((IntPtr)b + 160));
+			Module1.CComboBox_GetLBText((CComboBox*)((IntPtr)b + 164), num, (global::ATL.CStringW*)((IntPtr)b + 160));
 			Module1.bxc(b);
 		}
 	}
@@ -545,7 +545,7 @@ internal partial class Module1
 		Module1.byy((CInterProcMsg*)b, *(HWND__**)((IntPtr)b + 40), received_wparam, lparam);
 	}
 
-	internal static unsafe void bys(CInterProcCommPortBorrow* b, HWND__* handle, uint* wm_port_query, uint* wm_port_return, uint* wm_port_reply)
+	internal static unsafe void CInterProcCommPortBorrow_SetWindow(CInterProcCommPortBorrow* b, HWND__* handle, uint* wm_port_query, uint* wm_port_return, uint* wm_port_reply)
 	{
 		*(HWND__**)((IntPtr)b + 40) = handle;
 		*wm_port_query = Module1.byf((CInterProcMsg*)b);
@@ -630,14 +630,14 @@ internal partial class Module1
 		char* ptr3 = (char*)lparam;
 		num3 = (Module1.wcslen(ptr3) + 1U) * 2U;
 		uint num = num3 + 16U;
-		ptr2 = (byte*)Module1.cng(num + 1U);
+		ptr2 = (byte*)Module1.NewArray(num + 1U);
 		ptr = (_DEV_BROADCAST_PORT_W*)ptr2;
 		*(uint*)ptr = num;
 		*(uint*)((IntPtr)ptr + 4) = 3U;
 		*(uint*)((IntPtr)ptr + 8) = 0U;
 		Module1.memcpy((void*)((IntPtr)ptr + 12), (void*)ptr3, num3);
 		Module1.caa(b, 32771U, ptr);
-		Module1.clm((void*)ptr2);
+		Module1.DeleteArray((void*)ptr2);
 		return 0;
 	}
 
@@ -981,13 +981,13 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool cdd(CPortUsbBase* b)
 	{
-		Module1.boz(*((_dev_info_data**)((IntPtr)b + 180)));
+		Module1.CFifo_Clear(*((_dev_info_data**)((IntPtr)b + 180)));
 		return true;
 	}
 
 	internal static unsafe int cde(CPortUsbBase* b)
 	{
-		return Module1.bov(*((_dev_info_data**)((IntPtr)b + 180)));
+		return Module1.CFifo_GetCount(*((_dev_info_data**)((IntPtr)b + 180)));
 	}
 
 	internal static unsafe int cdf(CPortUsbBase* b, sbyte* lpszBlock, int nMaxLength)
