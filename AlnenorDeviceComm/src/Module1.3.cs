@@ -1321,12 +1321,12 @@ internal partial class Module1
 
     internal static unsafe void DoDataExchange(CAdvancedCommPortDlg* dialog, CDataExchange* pDX)
     {
-        bsu((CWnd*)dialog, pDX);
+        CWnd_DoDataExchange((CWnd*)dialog, pDX);
     }
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CAdvancedCommPortDlg* dialog)
     {
-        AFX_MSGMAP* result = bsn();
+        AFX_MSGMAP* result = CAdvancedCommPortDlg_GetThisMessageMap();
         return result;
     }
 

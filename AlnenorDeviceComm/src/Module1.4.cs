@@ -3,24 +3,24 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal static unsafe void bsu(CWnd* b, CDataExchange* pDX)
+	internal static unsafe void CWnd_DoDataExchange(CWnd* b, CDataExchange* pDX)
 	{
 	}
 
-	internal static unsafe void bsx(CAdvancedPortHideDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CAdvancedPortHideDlg* b, CDataExchange* pDX)
 	{
-		Module1.bsu((CWnd*)b, pDX);
+		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
 		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 116));
 	}
 
-	internal static unsafe AFX_MSGMAP* bsy(CAdvancedPortHideDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CAdvancedPortHideDlg* b)
 	{
-		return Module1.bsz();
+		return Module1.CAdvancedPortHideDlg_GetThisMessageMap();
 	}
 
-	internal static unsafe int bta(CAdvancedPortHideDlg* b)
+	internal static unsafe int OnInitDialog(CAdvancedPortHideDlg* b)
 	{
-		Module1.cpf((CDialog*)b);
+		Module1.CDialog_OnInitDialog((CDialog*)b);
 		Module1.bvq((CComboBox*)((IntPtr)b + 116));
 		return 1;
 	}
@@ -36,18 +36,18 @@ internal partial class Module1
 		Module1.bvr((CComboBox*)((IntPtr)b + 116));
 	}
 
-	internal static unsafe void btd(CAdvancedPortHideDlg* b)
+	internal static unsafe void OnOK(CAdvancedPortHideDlg* b)
 	{
 		Module1.btb(b);
-		Module1.cpd((CDialog*)b);
+		Module1.CDialog_OnOK((CDialog*)b);
 	}
 
-	internal static unsafe int bth(CComboBox* b, uint nIndex)
+	internal static unsafe int ComboDeleteString(CComboBox* b, uint nIndex)
 	{
 		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 324U, nIndex, 0);
 	}
 
-	internal static unsafe int bti(CComboBox* b, int nIndex, char* lpszString)
+	internal static unsafe int ComboInsertString(CComboBox* b, int nIndex, char* lpszString)
 	{
 		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 330U, (uint)nIndex, lpszString);
 	}
@@ -57,37 +57,37 @@ internal partial class Module1
 		return Module1.csw();
 	}
 
-	internal static unsafe void btr(CCommDetailsDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CCommDetailsDlg* b, CDataExchange* pDX)
 	{
-		Module1.bsu((CWnd*)b, pDX);
+		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
 		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
 		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 120));
 	}
 
-	internal static unsafe AFX_MSGMAP* bts(CCommDetailsDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommDetailsDlg* b)
 	{
-		return Module1.btt();
+		return Module1.CCommDetailsDlg_GetThisMessageMap();
 	}
 
 	internal static unsafe int SelectValueInComboBox(CComboBox* box, uint value)
 	{
-		return Module1.cvy(box, value);
+		return Module1.SelectItemByData(box, value);
 	}
 
 	internal static unsafe int GetCurrentItemData(CComboBox* box)
 	{
-		return Module1.cvz(box);
+		return Module1.GetSelectedItemData(box);
 	}
 
-	internal static unsafe AFX_MSGMAP* bty(CCommParmDlg2* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommParmDlg2* b)
 	{
-		return Module1.btz();
+		return Module1.CCommParmDlg2_GetThisMessageMap();
 	}
 
-	internal static unsafe int bua(CCommParmDlg2* b)
+	internal static unsafe int OnInitDialog(CCommParmDlg2* b)
 	{
-		Module1.bxo((CToolTipDialog*)b);
-		Module1.ayd((CComboBox*)((IntPtr)b + 568), (uint)Module1.avw(*((IntPtr*)((IntPtr)b + 1408))));
+		Module1.CToolTipDialog_OnInitDialog((CToolTipDialog*)b);
+		Module1.ayd((CComboBox*)((IntPtr)b + 568), (uint)Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408))));
 		Module1.aye((CComboBox*)((IntPtr)b + 400), (uint)Module1.avu(*((IntPtr*)((IntPtr)b + 1408))));
 		Module1.ayf((CComboBox*)((IntPtr)b + 484), (uint)Module1.avv(*((IntPtr*)((IntPtr)b + 1408))));
 		Module1.ayg((CComboBox*)((IntPtr)b + 316), (uint)Module1.avt(*((IntPtr*)((IntPtr)b + 1408))));
@@ -95,83 +95,83 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe void bub(CCommParmDlg2* b)
+	internal static unsafe void UpdateControls(CCommParmDlg2* b)
 	{
 		bool flag = Module1.bgs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.ctb((CWnd*)((IntPtr)b + 568), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 400), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 484), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 316), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 736), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 820), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 904), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 988), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 1072), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 1156), flag ? 1 : 0);
-		Module1.ctb((CWnd*)((IntPtr)b + 1240), flag ? 1 : 0);
-		Module1.cta((CWnd*)((IntPtr)b + 1324), 5);
-		Module1.ctb((CWnd*)((IntPtr)b + 1324), 1);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 568), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 400), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 484), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 316), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 736), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 820), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 904), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 988), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1072), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1156), flag ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1240), flag ? 1 : 0);
+		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)b + 1324), 5);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1324), 1);
 	}
 
 	internal static unsafe void bud(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
 		Module1.avr(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void bue(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
 		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void bug(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
-		Module1.avw(*((IntPtr*)((IntPtr)b + 1408)), 9600);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 9600);
 		Module1.avr(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void buh(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
-		Module1.avw(*((IntPtr*)((IntPtr)b + 1408)), 9600);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 9600);
 		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void bui(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
-		Module1.avw(*((IntPtr*)((IntPtr)b + 1408)), 38400);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 38400);
 		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void buj(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
-		Module1.avw(*((IntPtr*)((IntPtr)b + 1408)), 115200);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 115200);
 		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void bum(CCommParmDlg2* b)
 	{
-		Module1.csx((CWnd*)b, 1);
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
-	internal static unsafe CWaitCursor* buo(CWaitCursor* b)
+	internal static unsafe CWaitCursor* CWaitCursor_Construct(CWaitCursor* b)
 	{
-		Module1.csz((CCmdTarget*)Module1.AfxGetApp());
+		Module1.CCmdTarget_BeginWaitCursor((CCmdTarget*)Module1.AfxGetApp());
 		return b;
 	}
 
-	internal static unsafe int cvy(CComboBox* box, uint value)
+	internal static unsafe int SelectItemByData(CComboBox* box, uint value)
 	{
 		int num;
 		int num2 = Module1.CComboBox_GetCount(box);
@@ -194,7 +194,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int cvz(CComboBox* box)
+	internal static unsafe int GetSelectedItemData(CComboBox* box)
 	{
 		int result;
 		int num = Module1.CComboBox_GetCurSel(box);
@@ -202,24 +202,24 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe CMenu* bur(CMenu* b, int nPos)
+	internal static unsafe CMenu* CMenu_GetSubMenu(CMenu* b, int nPos)
 	{
-		return Module1.cti(Module1.GetSubMenu(*(HMENU__**)((IntPtr)b + 4), nPos));
+		return Module1.CMenu_FromHandle(Module1.GetSubMenu(*(HMENU__**)((IntPtr)b + 4), nPos));
 	}
 
-	internal static unsafe uint bus(CMenu* b, int nPos)
+	internal static unsafe uint CMenu_GetMenuItemID(CMenu* b, int nPos)
 	{
 		return Module1.GetMenuItemID(*(HMENU__**)((IntPtr)b + 4), nPos);
 	}
 
-	internal static unsafe uint but(CMenu* b)
+	internal static unsafe uint CMenu_GetMenuItemCount(CMenu* b)
 	{
 		return (uint)Module1.GetMenuItemCount(*(HMENU__**)((IntPtr)b + 4));
 	}
 
-	internal static unsafe void bux(CHidDetails* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CHidDetails* b, CDataExchange* pDX)
 	{
-		Module1.bsu((CWnd*)b, pDX);
+		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
 		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
 		Module1.DDX_Text(pDX, 13010, (global::ATL.CStringW*)((IntPtr)b + 120));
 		Module1.DDX_Text(pDX, 13011, (global::ATL.CStringW*)((IntPtr)b + 124));
@@ -228,41 +228,41 @@ internal partial class Module1
 		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 136));
 	}
 
-	internal static unsafe AFX_MSGMAP* buy(CHidDetails* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CHidDetails* b)
 	{
-		return Module1.buz();
+		return Module1.CHidDetails_GetThisMessageMap();
 	}
 
-	internal static unsafe ushort bva(_HIDP_CAPS* pCaps)
+	internal static unsafe ushort GetCapsUsage(_HIDP_CAPS* pCaps)
 	{
 		return *(ushort*)pCaps;
 	}
 
-	internal static unsafe ushort bvb(_HIDP_CAPS* pCaps)
+	internal static unsafe ushort GetCapsUsagePage(_HIDP_CAPS* pCaps)
 	{
 		return *(ushort*)((IntPtr)pCaps + 2);
 	}
 
-	internal static unsafe void bvg(CPortDlg2* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CPortDlg2* b, CDataExchange* pDX)
 	{
-		Module1.bsu((CWnd*)b, pDX);
+		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
 		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 232));
 		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)b + 316));
 		Module1.DDX_Control(pDX, 13038, (CWnd*)((IntPtr)b + 320));
 		if (*(int*)pDX == 0)
 		{
-			Module1.bvk(b);
+			Module1.UpdateControls(b);
 		}
 	}
 
-	internal static unsafe AFX_MSGMAP* bvh(CPortDlg2* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CPortDlg2* b)
 	{
-		return Module1.bvi();
+		return Module1.CPortDlg2_GetThisMessageMap();
 	}
 
-	internal static unsafe void bvk(CPortDlg2* b)
+	internal static unsafe void UpdateControls(CPortDlg2* b)
 	{
-		Module1.cta((CWnd*)((IntPtr)b + 320), 5);
+		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)b + 320), 5);
 		int nCmdShow;
 		if (*((IntPtr*)((IntPtr)b + 404)) != (IntPtr)0)
 		{
@@ -272,12 +272,12 @@ internal partial class Module1
 		{
 			nCmdShow = 0;
 		}
-		Module1.ctb((CWnd*)((IntPtr)b + 320), nCmdShow);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 320), nCmdShow);
 	}
 
-	internal static unsafe void* bvs(CPortManGui* b, uint l)
+	internal static unsafe void* CPortManGui_DeletingDestructor(CPortManGui* b, uint l)
 	{
-		Module1.bvy(b);
+		Module1.CPortManGui_Destroy(b);
 		if ((l & 1U) != 0U)
 		{
 			Module1.ays((void*)b);
@@ -290,7 +290,7 @@ internal partial class Module1
 		return Module1.bie();
 	}
 
-	internal static unsafe int bwn(uint dwValue, uint ListSize, uint* pList)
+	internal static unsafe int IsInList(uint dwValue, uint ListSize, uint* pList)
 	{
 		int result;
 		for (uint num = 0U; num < ListSize; num += 1U)
@@ -305,14 +305,14 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int bwq(CComboBox* b, int nStartAfter, char* lpszString)
+	internal static unsafe int ComboFindString(CComboBox* b, int nStartAfter, char* lpszString)
 	{
 		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 332U, (uint)nStartAfter, lpszString);
 	}
 
-	internal static unsafe void bwu(CSpecialBaudDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CSpecialBaudDlg* b, CDataExchange* pDX)
 	{
-		Module1.bsu((CWnd*)b, pDX);
+		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
 		Module1.DDX_Text(pDX, 13040, (int*)((IntPtr)b + 116));
 		Module1.DDX_Text(pDX, 13041, (int*)((IntPtr)b + 120));
 		Module1.DDX_Text(pDX, 13042, (int*)((IntPtr)b + 124));
@@ -327,34 +327,34 @@ internal partial class Module1
 		Module1.DDX_Check(pDX, 13048, (int*)((IntPtr)b + 248));
 	}
 
-	internal static unsafe AFX_MSGMAP* bwv(CSpecialBaudDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CSpecialBaudDlg* b)
 	{
-		return Module1.bww();
+		return Module1.CSpecialBaudDlg_GetThisMessageMap();
 	}
 
-	internal static unsafe void bwy(CSpecialBaudDlg* b)
+	internal static unsafe void OnOK(CSpecialBaudDlg* b)
 	{
 		Module1.bwx(b);
-		Module1.cpd((CDialog*)b);
+		Module1.CDialog_OnOK((CDialog*)b);
 	}
 
 	internal static unsafe void bwz(CSpecialBaudDlg* b)
 	{
-		Module1.csx((CWnd*)b, 1);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
 		*(double*)((IntPtr)b + 152) = Module1.aku;
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe void bxa(CSpecialBaudDlg* b)
 	{
-		Module1.csx((CWnd*)b, 1);
+		Module1.CWnd_UpdateData((CWnd*)b, 1);
 		*(double*)((IntPtr)b + 152) = Module1.aku * 2.0;
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
-	internal static unsafe int bxb(CSpecialBaudDlg* b)
+	internal static unsafe int OnInitDialog(CSpecialBaudDlg* b)
 	{
-		Module1.cpf((CDialog*)b);
+		Module1.CDialog_OnInitDialog((CDialog*)b);
 		Module1.bxc(b);
 		return 1;
 	}
@@ -381,7 +381,7 @@ internal partial class Module1
 		*(int*)((IntPtr)b + 144) = 0;
 		*(double*)((IntPtr)b + 152) = 1.0;
 		*(int*)((IntPtr)b + 248) = 1;
-		Module1.csx((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)b, 0);
 	}
 
 	internal static unsafe CRuntimeClass* bxg()
@@ -389,12 +389,12 @@ internal partial class Module1
 		return Module1.csw();
 	}
 
-	internal static unsafe AFX_MSGMAP* bxj(CToolTipDialog* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CToolTipDialog* b)
 	{
-		return Module1.bxk();
+		return Module1.CToolTipDialog_GetThisMessageMap();
 	}
 
-	internal static unsafe int bxr(CToolTipDialog* b, char* lpszResourceName)
+	internal static unsafe int CToolTipDialog_LoadAccelTable(CToolTipDialog* b, char* lpszResourceName)
 	{
 		int result = 0;
 		HINSTANCE__* instance = Module1.AfxFindResourceHandle(lpszResourceName, 9);
@@ -415,12 +415,12 @@ internal partial class Module1
 		Module1.alk = bEnable;
 	}
 
-	internal static unsafe void bxu(CWnd* b, int bErase)
+	internal static unsafe void CWnd_Invalidate(CWnd* b, int bErase)
 	{
 		Module1.InvalidateRect(*(HWND__**)((IntPtr)b + 32), null, bErase);
 	}
 
-	internal static unsafe void bxw(CWnd* b, tagPOINT* lpPoint)
+	internal static unsafe void CWnd_ScreenToClient(CWnd* b, tagPOINT* lpPoint)
 	{
 		Module1.ScreenToClient(*(HWND__**)((IntPtr)b + 32), lpPoint);
 	}
@@ -430,22 +430,22 @@ internal partial class Module1
 		return Module1.GetClassNameW(hWnd, lpClassName, nMaxCount);
 	}
 
-	internal static unsafe void bxx(CToolTipCtrl* b, tagMSG* lpMsg)
+	internal static unsafe void CToolTipCtrl_RelayEvent(CToolTipCtrl* b, tagMSG* lpMsg)
 	{
 		Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 1031U, 0U, lpMsg);
 	}
 
-	internal static unsafe CWnd* bxy(CWnd* b, uint nCmd)
+	internal static unsafe CWnd* CWnd_GetWindow(CWnd* b, uint nCmd)
 	{
-		return Module1.cts(Module1.GetWindow(*(HWND__**)((IntPtr)b + 32), nCmd));
+		return Module1.CWnd_FromHandle(Module1.GetWindow(*(HWND__**)((IntPtr)b + 32), nCmd));
 	}
 
-	internal static unsafe void bxz(CToolTipCtrl* b, int bActivate)
+	internal static unsafe void CToolTipCtrl_Activate(CToolTipCtrl* b, int bActivate)
 	{
 		Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 1025U, (uint)bActivate, 0);
 	}
 
-	internal static unsafe CFileMapping* bya(CFileMapping* b)
+	internal static unsafe CFileMapping* CFileMapping_Construct(CFileMapping* b)
 	{
 		*(void**)b = null;
 		*(void**)((IntPtr)b + 4) = null;
@@ -453,7 +453,7 @@ internal partial class Module1
 		return b;
 	}
 
-	internal static unsafe void byb(CFileMapping* b)
+	internal static unsafe void CFileMapping_Close(CFileMapping* b)
 	{
 		if (*(void**)((IntPtr)b + 4) != null)
 		{
@@ -468,7 +468,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool byc(CFileMapping* b, char* l, int p)
+	internal static unsafe bool CFileMapping_Create(CFileMapping* b, char* l, int p)
 	{
 		*(int*)((IntPtr)b + 8) = p;
 		*(void**)b = Module1.CreateFileMappingW((void*)(-1), null, 4U, 0U, (uint)(*(int*)((IntPtr)b + 8))
@@ -493,7 +493,7 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void byd(CFileMapping* b, sbyte* pSource, uint size)
+	internal static unsafe void CFileMapping_Write(CFileMapping* b, sbyte* pSource, uint size)
 	{
 		uint size2;
 		uint num;
@@ -509,7 +509,7 @@ internal partial class Module1
 		Module1.memcpy(*(void**)((IntPtr)b + 4), (void*)(pSource), num);
 	}
 
-	internal static unsafe void bye(CFileMapping* b, sbyte** pBuffer, uint buffersize)
+	internal static unsafe void CFileMapping_Read(CFileMapping* b, sbyte** pBuffer, uint buffersize)
 	{
 		uint size;
 		uint num;
@@ -525,56 +525,56 @@ internal partial class Module1
 		Module1.memcpy((void*)(*pBuffer), *(void**)((IntPtr)b + 4), num);
 	}
 
-	internal static unsafe uint byf(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetQueryMessage(CInterProcMsg* b)
 	{
 		return (uint)(*(int*)((IntPtr)b + 4));
 	}
 
-	internal static unsafe uint byg(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetReplyMessage(CInterProcMsg* b)
 	{
 		return (uint)(*(int*)((IntPtr)b + 8));
 	}
 
-	internal static unsafe uint byh(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetReturnMessage(CInterProcMsg* b)
 	{
 		return (uint)(*(int*)((IntPtr)b + 12));
 	}
 
-	internal static unsafe void byr(CInterProcCommPortBorrow* b, uint received_wparam, int lparam)
+	internal static unsafe void CInterProcCommPortBorrow_Reply(CInterProcCommPortBorrow* b, uint received_wparam, int lparam)
 	{
-		Module1.byy((CInterProcMsg*)b, *(HWND__**)((IntPtr)b + 40), received_wparam, lparam);
+		Module1.CInterProcMsg_PostReply((CInterProcMsg*)b, *(HWND__**)((IntPtr)b + 40), received_wparam, lparam);
 	}
 
 	internal static unsafe void CInterProcCommPortBorrow_SetWindow(CInterProcCommPortBorrow* b, HWND__* handle, uint* wm_port_query, uint* wm_port_return, uint* wm_port_reply)
 	{
 		*(HWND__**)((IntPtr)b + 40) = handle;
-		*wm_port_query = Module1.byf((CInterProcMsg*)b);
-		*wm_port_return = Module1.byh((CInterProcMsg*)b);
-		*wm_port_reply = Module1.byg((CInterProcMsg*)b);
+		*wm_port_query = Module1.CInterProcMsg_GetQueryMessage((CInterProcMsg*)b);
+		*wm_port_return = Module1.CInterProcMsg_GetReturnMessage((CInterProcMsg*)b);
+		*wm_port_reply = Module1.CInterProcMsg_GetReplyMessage((CInterProcMsg*)b);
 	}
 
-	internal static unsafe void byw(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
+	internal static unsafe void CInterProcMsg_PostQuery(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)65535, Module1.byf(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetQueryMessage(b), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void byx(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
+	internal static unsafe void CInterProcMsg_PostReturn(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)65535, Module1.byh(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetReturnMessage(b), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void byy(CInterProcMsg* b, HWND__* our_hwnd, uint received_wparam, int lparam)
+	internal static unsafe void CInterProcMsg_PostReply(CInterProcMsg* b, HWND__* our_hwnd, uint received_wparam, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)received_wparam, Module1.byg(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)received_wparam, Module1.CInterProcMsg_GetReplyMessage(b), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void bzc(CDeviceChangeHandler* b, HWND__* hWnd)
+	internal static unsafe void CDeviceChangeHandler_SetWindow(CDeviceChangeHandler* b, HWND__* hWnd)
 	{
 		*(HWND__**)((IntPtr)b + 4) = hWnd;
 		Module1.bzg(b);
 	}
 
-	internal static unsafe void bze(CDeviceChangeHandler* b, void** Handle)
+	internal static unsafe void CDeviceChangeHandler_Unregister(CDeviceChangeHandler* b, void** Handle)
 	{
 		if (*Handle != null)
 		{
@@ -583,11 +583,11 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void bzf(CDeviceChangeHandler* b)
+	internal static unsafe void CDeviceChangeHandler_UnregisterAll(CDeviceChangeHandler* b)
 	{
 		for (int i = 0; i < 4; i++)
 		{
-			Module1.bze(b, (void**)((IntPtr)b + 8 + i * 4));
+			Module1.CDeviceChangeHandler_Unregister(b, (void**)((IntPtr)b + 8 + i * 4));
 		}
 	}
 
@@ -601,9 +601,9 @@ internal partial class Module1
 		Module1.SetEvent(*(void**)((IntPtr)b + 32));
 	}
 
-	internal static unsafe AFX_MSGMAP* bzm(CDeviceChangeThread* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeThread* b)
 	{
-		return Module1.bzn();
+		return Module1.CDeviceChangeThread_GetThisMessageMap();
 	}
 
 	internal static unsafe int bzp(CDeviceChangeThread* b)
@@ -617,12 +617,12 @@ internal partial class Module1
 		return Module1.cuo();
 	}
 
-	internal static unsafe AFX_MSGMAP* bzw(CDeviceChangeReceiver* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeReceiver* b)
 	{
-		return Module1.bzx();
+		return Module1.CDeviceChangeReceiver_GetThisMessageMap();
 	}
 
-	internal static unsafe int bzz(CDeviceChangeReceiver* b, uint wparam, int lparam)
+	internal static unsafe int CDeviceChangeReceiver_OnPortRemovePending(CDeviceChangeReceiver* b, uint wparam, int lparam)
 	{
 		_DEV_BROADCAST_PORT_W* ptr = null;
 		byte* ptr2 = null;
@@ -636,7 +636,7 @@ internal partial class Module1
 		*(uint*)((IntPtr)ptr + 4) = 3U;
 		*(uint*)((IntPtr)ptr + 8) = 0U;
 		Module1.memcpy((void*)((IntPtr)ptr + 12), (void*)ptr3, num3);
-		Module1.caa(b, 32771U, ptr);
+		Module1.CDeviceChangeReceiver_OnDeviceChange(b, 32771U, ptr);
 		Module1.DeleteArray((void*)ptr2);
 		return 0;
 	}
@@ -646,7 +646,7 @@ internal partial class Module1
 		Module1.cum(b);
 	}
 
-	internal static unsafe CRect* cag(CRect* p, int l, int t, int r, int b)
+	internal static unsafe CRect* CRect_Construct(CRect* p, int l, int t, int r, int b)
 	{
 		*(int*)p = l;
 		*(int*)((IntPtr)p + 4) = t;
@@ -812,7 +812,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbl(CPort* b, uint* lpModemStat)
+	internal static unsafe bool CPort_GetModemStatus(CPort* b, uint* lpModemStat)
 	{
 		if (lpModemStat != null)
 		{
@@ -930,7 +930,7 @@ internal partial class Module1
 		Module1.CActionEvent_TriggerAndWait((CActionEvent*)((IntPtr)b + 44), uint.MaxValue);
 	}
 
-	internal static unsafe void ccf(CPort* b, CThreadMan* pThreadMan)
+	internal static unsafe void CPort_SetThreadMan(CPort* b, CThreadMan* pThreadMan)
 	{
 		*(CThreadMan**)((IntPtr)b + 152) = pThreadMan;
 	}
@@ -950,7 +950,7 @@ internal partial class Module1
 		return Module1.cal();
 	}
 
-	internal static unsafe void* cdb(CFifo* b, uint l)
+	internal static unsafe void* CFifo_DeletingDestructor(CFifo* b, uint l)
 	{
 		Module1.boy(b);
 		if ((l & 1U) != 0U)
@@ -961,7 +961,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cdc(CPortUsbBase* b, ushort pid, ushort vid, tagVidPiDTable* pList)
+	internal static unsafe bool CPortUsbBase_IsInVidPidTable(CPortUsbBase* b, ushort pid, ushort vid, tagVidPiDTable* pList)
 	{
 		int num = 0;
 		bool result;
@@ -979,13 +979,13 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cdd(CPortUsbBase* b)
+	internal static unsafe bool CPortUsbBase_ClearInput(CPortUsbBase* b)
 	{
 		Module1.CFifo_Clear(*((_dev_info_data**)((IntPtr)b + 180)));
 		return true;
 	}
 
-	internal static unsafe int cde(CPortUsbBase* b)
+	internal static unsafe int CPortUsbBase_GetInputCount(CPortUsbBase* b)
 	{
 		return Module1.CFifo_GetCount(*((_dev_info_data**)((IntPtr)b + 180)));
 	}
