@@ -273,13 +273,13 @@ unsafe partial class Module1
 	static extern bool CPortMan_Write(CPortMan* a, byte b);
 	static extern bool CPortMan_Write(CPortMan* a, sbyte* b, uint c);
 	static extern bool bhr(CPortMan* a, sbyte* b, uint c);
-	static extern void bic(CPortMan* a);
+	static extern void CPortMan_PurgeInput(CPortMan* a);
 	static extern CRuntimeClass* bie();
 	static extern void CPortMan_Destroy(CPortMan* a);
 	static extern CMapStringToPort* GetPortList();
 	static extern void biu(CPortMan* a);
 	static extern bool biv(CPortMan* a, bool b);
-	static extern void biz(CPortMan* a, int b, uint c);
+	static extern void CPortMan_SetTimeout(CPortMan* a, int b, uint c);
 	static extern void bja(CPortMan* a, int b, uint c);
 	static extern int CPortMan_HandleDeviceChange(CPortMan* a, _DEV_BROADCAST_HDR* b, bool c);
 	static extern bool CPortMan_ApplyTimeouts(CPortMan* a);

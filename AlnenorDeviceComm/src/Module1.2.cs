@@ -471,12 +471,12 @@ internal static int CDeviceComm_TakeNextMessage (AlnenorDeviceComm.CDeviceComm* 
 /// Clears the flag so CDeviceComm_RestoreLongTimeout leaves the short timeout in place.
 /// </summary>
 internal static void CDeviceComm_SetShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
-    biz((CPortMan*)comm, 0, 256u);
+    CPortMan_SetTimeout((CPortMan*)comm, 0, 256u);
     *(sbyte*)((byte*)comm + 299) = 0;
 }
 
 internal static void CDeviceComm_SetTemporaryShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
-    biz((CPortMan*)comm, 0, 256u);
+    CPortMan_SetTimeout((CPortMan*)comm, 0, 256u);
 }
 
 /// <summary>
@@ -485,7 +485,7 @@ internal static void CDeviceComm_SetTemporaryShortTimeout(AlnenorDeviceComm.CDev
 /// </summary>
 internal static void CDeviceComm_SetLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
     *(sbyte*)((byte*)comm + 299) = 1;
-    biz((CPortMan*)comm, *(int*)((byte*)comm + 312), 30000u);
+    CPortMan_SetTimeout((CPortMan*)comm, *(int*)((byte*)comm + 312), 30000u);
 }
 
 internal static void CDeviceComm_RestoreLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
@@ -553,7 +553,7 @@ internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
     AlnenorDeviceComm.CDeviceComm* comm = *(AlnenorDeviceComm.CDeviceComm**)modem;
     do
     {
-        bic((CPortMan*)comm);
+        CPortMan_PurgeInput((CPortMan*)comm);
         Sleep(100u);
     }
     while (-1 != CPortMan_Read((CPortMan*)comm));

@@ -690,7 +690,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cav(CPort* b, uint rx, uint tx)
+	internal static unsafe bool CPort_SetQueueSizes(CPort* b, uint rx, uint tx)
 	{
 		*(uint*)((IntPtr)b + 24) = rx;
 		*(uint*)((IntPtr)b + 28) = tx;
