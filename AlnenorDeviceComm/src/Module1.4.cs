@@ -3,53 +3,53 @@ using System.Runtime.InteropServices;
 
 internal partial class Module1
 {
-	internal static unsafe void CWnd_DoDataExchange(CWnd* b, CDataExchange* pDX)
+	internal static unsafe void CWnd_DoDataExchange(CWnd* window, CDataExchange* pDX)
 	{
 	}
 
-	internal static unsafe void DoDataExchange(CAdvancedPortHideDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CAdvancedPortHideDlg* dialog, CDataExchange* pDX)
 	{
-		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
-		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 116));
+		Module1.CWnd_DoDataExchange((CWnd*)dialog, pDX);
+		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)dialog + 116));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CAdvancedPortHideDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CAdvancedPortHideDlg* dialog)
 	{
 		return Module1.CAdvancedPortHideDlg_GetThisMessageMap();
 	}
 
-	internal static unsafe int OnInitDialog(CAdvancedPortHideDlg* b)
+	internal static unsafe int OnInitDialog(CAdvancedPortHideDlg* dialog)
 	{
-		Module1.CDialog_OnInitDialog((CDialog*)b);
-		Module1.bvq((CComboBox*)((IntPtr)b + 116));
+		Module1.CDialog_OnInitDialog((CDialog*)dialog);
+		Module1.bvq((CComboBox*)((IntPtr)dialog + 116));
 		return 1;
 	}
 
-	internal static unsafe void btb(CAdvancedPortHideDlg* b)
+	internal static unsafe void btb(CAdvancedPortHideDlg* dialog)
 	{
-		Module1.bvr((CComboBox*)((IntPtr)b + 116));
+		Module1.bvr((CComboBox*)((IntPtr)dialog + 116));
 	}
 
-	internal static unsafe void btc(CAdvancedPortHideDlg* b)
+	internal static unsafe void btc(CAdvancedPortHideDlg* dialog)
 	{
-		Module1.bsd((CComboBox*)((IntPtr)b + 116));
-		Module1.bvr((CComboBox*)((IntPtr)b + 116));
+		Module1.bsd((CComboBox*)((IntPtr)dialog + 116));
+		Module1.bvr((CComboBox*)((IntPtr)dialog + 116));
 	}
 
-	internal static unsafe void OnOK(CAdvancedPortHideDlg* b)
+	internal static unsafe void OnOK(CAdvancedPortHideDlg* dialog)
 	{
-		Module1.btb(b);
-		Module1.CDialog_OnOK((CDialog*)b);
+		Module1.btb(dialog);
+		Module1.CDialog_OnOK((CDialog*)dialog);
 	}
 
-	internal static unsafe int ComboDeleteString(CComboBox* b, uint nIndex)
+	internal static unsafe int ComboDeleteString(CComboBox* combo, uint nIndex)
 	{
-		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 324U, nIndex, 0);
+		return Module1.SendMessage(*(HWND__**)((IntPtr)combo + 32), 324U, nIndex, 0);
 	}
 
-	internal static unsafe int ComboInsertString(CComboBox* b, int nIndex, char* lpszString)
+	internal static unsafe int ComboInsertString(CComboBox* combo, int nIndex, char* lpszString)
 	{
-		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 330U, (uint)nIndex, lpszString);
+		return Module1.SendMessage(*(HWND__**)((IntPtr)combo + 32), 330U, (uint)nIndex, lpszString);
 	}
 
 	internal static unsafe CRuntimeClass* btl()
@@ -57,14 +57,14 @@ internal partial class Module1
 		return Module1.csw();
 	}
 
-	internal static unsafe void DoDataExchange(CCommDetailsDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CCommDetailsDlg* dialog, CDataExchange* pDX)
 	{
-		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
-		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
-		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 120));
+		Module1.CWnd_DoDataExchange((CWnd*)dialog, pDX);
+		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)dialog + 116));
+		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)dialog + 120));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommDetailsDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommDetailsDlg* dialog)
 	{
 		return Module1.CCommDetailsDlg_GetThisMessageMap();
 	}
@@ -79,114 +79,114 @@ internal partial class Module1
 		return Module1.GetSelectedItemData(box);
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommParmDlg2* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommParmDlg2* dialog)
 	{
 		return Module1.CCommParmDlg2_GetThisMessageMap();
 	}
 
-	internal static unsafe int OnInitDialog(CCommParmDlg2* b)
+	internal static unsafe int OnInitDialog(CCommParmDlg2* dialog)
 	{
-		Module1.CToolTipDialog_OnInitDialog((CToolTipDialog*)b);
-		Module1.ayd((CComboBox*)((IntPtr)b + 568), (uint)Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408))));
-		Module1.aye((CComboBox*)((IntPtr)b + 400), (uint)Module1.avu(*((IntPtr*)((IntPtr)b + 1408))));
-		Module1.ayf((CComboBox*)((IntPtr)b + 484), (uint)Module1.avv(*((IntPtr*)((IntPtr)b + 1408))));
-		Module1.ayg((CComboBox*)((IntPtr)b + 316), (uint)Module1.avt(*((IntPtr*)((IntPtr)b + 1408))));
-		Module1.ayh((CComboBox*)((IntPtr)b + 232), (uint)Module1.CDcb_GetFlowControl(*((IntPtr*)((IntPtr)b + 1408))));
+		Module1.CToolTipDialog_OnInitDialog((CToolTipDialog*)dialog);
+		Module1.ayd((CComboBox*)((IntPtr)dialog + 568), (uint)Module1.BaudRate(*((IntPtr*)((IntPtr)dialog + 1408))));
+		Module1.aye((CComboBox*)((IntPtr)dialog + 400), (uint)Module1.avu(*((IntPtr*)((IntPtr)dialog + 1408))));
+		Module1.ayf((CComboBox*)((IntPtr)dialog + 484), (uint)Module1.avv(*((IntPtr*)((IntPtr)dialog + 1408))));
+		Module1.ayg((CComboBox*)((IntPtr)dialog + 316), (uint)Module1.avt(*((IntPtr*)((IntPtr)dialog + 1408))));
+		Module1.ayh((CComboBox*)((IntPtr)dialog + 232), (uint)Module1.CDcb_GetFlowControl(*((IntPtr*)((IntPtr)dialog + 1408))));
 		return 1;
 	}
 
-	internal static unsafe void UpdateControls(CCommParmDlg2* b)
+	internal static unsafe void UpdateControls(CCommParmDlg2* dialog)
 	{
-		bool flag = Module1.bgs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 568), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 400), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 484), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 316), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 736), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 820), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 904), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 988), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1072), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1156), flag ? 1 : 0);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1240), flag ? 1 : 0);
-		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)b + 1324), 5);
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 1324), 1);
+		bool enable = Module1.bgs(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 568), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 400), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 484), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 316), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 736), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 820), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 904), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 988), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 1072), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 1156), enable ? 1 : 0);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 1240), enable ? 1 : 0);
+		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)dialog + 1324), 5);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 1324), 1);
 	}
 
-	internal static unsafe void bud(CCommParmDlg2* b)
+	internal static unsafe void bud(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.avr(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.avr(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void bue(CCommParmDlg2* b)
+	internal static unsafe void bue(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.avs(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void bug(CCommParmDlg2* b)
+	internal static unsafe void bug(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 9600);
-		Module1.avr(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)dialog + 1408)), 9600);
+		Module1.avr(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void buh(CCommParmDlg2* b)
+	internal static unsafe void buh(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 9600);
-		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)dialog + 1408)), 9600);
+		Module1.avs(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void bui(CCommParmDlg2* b)
+	internal static unsafe void bui(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 38400);
-		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)dialog + 1408)), 38400);
+		Module1.avs(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void buj(CCommParmDlg2* b)
+	internal static unsafe void buj(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.BaudRate(*((IntPtr*)((IntPtr)b + 1408)), 115200);
-		Module1.avs(*((IntPtr*)((IntPtr)b + 1408)));
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.BaudRate(*((IntPtr*)((IntPtr)dialog + 1408)), 115200);
+		Module1.avs(*((IntPtr*)((IntPtr)dialog + 1408)));
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void bum(CCommParmDlg2* b)
+	internal static unsafe void bum(CCommParmDlg2* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe CWaitCursor* CWaitCursor_Construct(CWaitCursor* b)
+	internal static unsafe CWaitCursor* CWaitCursor_Construct(CWaitCursor* cursor)
 	{
 		Module1.CCmdTarget_BeginWaitCursor((CCmdTarget*)Module1.AfxGetApp());
-		return b;
+		return cursor;
 	}
 
 	internal static unsafe int SelectItemByData(CComboBox* box, uint value)
 	{
-		int num;
-		int num2 = Module1.CComboBox_GetCount(box);
+		int index;
+		int count = Module1.CComboBox_GetCount(box);
 		int result;
-		if (num2 == -1)
+		if (count == -1)
 		{
-			result = num2;
+			result = count;
 		}
 		else
 		{
-			for (num = 0; num < num2; num++)
+			for (index = 0; index < count; index++)
 			{
-				if (value == Module1.CComboBox_GetItemData(box, num))
+				if (value == Module1.CComboBox_GetItemData(box, index))
 				{
-					return Module1.CComboBox_SetCurSel(box, num);
+					return Module1.CComboBox_SetCurSel(box, index);
 				}
 			}
 			result = Module1.CComboBox_SetCurSel(box, -1);
@@ -197,38 +197,38 @@ internal partial class Module1
 	internal static unsafe int GetSelectedItemData(CComboBox* box)
 	{
 		int result;
-		int num = Module1.CComboBox_GetCurSel(box);
-		result = (int)Module1.CComboBox_GetItemData(box, num);
+		int selection = Module1.CComboBox_GetCurSel(box);
+		result = (int)Module1.CComboBox_GetItemData(box, selection);
 		return result;
 	}
 
-	internal static unsafe CMenu* CMenu_GetSubMenu(CMenu* b, int nPos)
+	internal static unsafe CMenu* CMenu_GetSubMenu(CMenu* menu, int nPos)
 	{
-		return Module1.CMenu_FromHandle(Module1.GetSubMenu(*(HMENU__**)((IntPtr)b + 4), nPos));
+		return Module1.CMenu_FromHandle(Module1.GetSubMenu(*(HMENU__**)((IntPtr)menu + 4), nPos));
 	}
 
-	internal static unsafe uint CMenu_GetMenuItemID(CMenu* b, int nPos)
+	internal static unsafe uint CMenu_GetMenuItemID(CMenu* menu, int nPos)
 	{
-		return Module1.GetMenuItemID(*(HMENU__**)((IntPtr)b + 4), nPos);
+		return Module1.GetMenuItemID(*(HMENU__**)((IntPtr)menu + 4), nPos);
 	}
 
-	internal static unsafe uint CMenu_GetMenuItemCount(CMenu* b)
+	internal static unsafe uint CMenu_GetMenuItemCount(CMenu* menu)
 	{
-		return (uint)Module1.GetMenuItemCount(*(HMENU__**)((IntPtr)b + 4));
+		return (uint)Module1.GetMenuItemCount(*(HMENU__**)((IntPtr)menu + 4));
 	}
 
-	internal static unsafe void DoDataExchange(CHidDetails* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CHidDetails* dialog, CDataExchange* pDX)
 	{
-		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
-		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)b + 116));
-		Module1.DDX_Text(pDX, 13010, (global::ATL.CStringW*)((IntPtr)b + 120));
-		Module1.DDX_Text(pDX, 13011, (global::ATL.CStringW*)((IntPtr)b + 124));
-		Module1.DDX_Text(pDX, 13012, (global::ATL.CStringW*)((IntPtr)b + 128));
-		Module1.DDX_Text(pDX, 13013, (global::ATL.CStringW*)((IntPtr)b + 132));
-		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)b + 136));
+		Module1.CWnd_DoDataExchange((CWnd*)dialog, pDX);
+		Module1.DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)dialog + 116));
+		Module1.DDX_Text(pDX, 13010, (global::ATL.CStringW*)((IntPtr)dialog + 120));
+		Module1.DDX_Text(pDX, 13011, (global::ATL.CStringW*)((IntPtr)dialog + 124));
+		Module1.DDX_Text(pDX, 13012, (global::ATL.CStringW*)((IntPtr)dialog + 128));
+		Module1.DDX_Text(pDX, 13013, (global::ATL.CStringW*)((IntPtr)dialog + 132));
+		Module1.DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)dialog + 136));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CHidDetails* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CHidDetails* dialog)
 	{
 		return Module1.CHidDetails_GetThisMessageMap();
 	}
@@ -243,46 +243,46 @@ internal partial class Module1
 		return *(ushort*)((IntPtr)pCaps + 2);
 	}
 
-	internal static unsafe void DoDataExchange(CPortDlg2* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CPortDlg2* dialog, CDataExchange* pDX)
 	{
-		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
-		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 232));
-		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)b + 316));
-		Module1.DDX_Control(pDX, 13038, (CWnd*)((IntPtr)b + 320));
+		Module1.CWnd_DoDataExchange((CWnd*)dialog, pDX);
+		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)dialog + 232));
+		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)dialog + 316));
+		Module1.DDX_Control(pDX, 13038, (CWnd*)((IntPtr)dialog + 320));
 		if (*(int*)pDX == 0)
 		{
-			Module1.UpdateControls(b);
+			Module1.UpdateControls(dialog);
 		}
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CPortDlg2* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CPortDlg2* dialog)
 	{
 		return Module1.CPortDlg2_GetThisMessageMap();
 	}
 
-	internal static unsafe void UpdateControls(CPortDlg2* b)
+	internal static unsafe void UpdateControls(CPortDlg2* dialog)
 	{
-		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)b + 320), 5);
-		int nCmdShow;
-		if (*((IntPtr*)((IntPtr)b + 404)) != (IntPtr)0)
+		Module1.CWnd_ShowWindow((CWnd*)((IntPtr)dialog + 320), 5);
+		int enable;
+		if (*((IntPtr*)((IntPtr)dialog + 404)) != (IntPtr)0)
 		{
-			nCmdShow = 1;
+			enable = 1;
 		}
 		else
 		{
-			nCmdShow = 0;
+			enable = 0;
 		}
-		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)b + 320), nCmdShow);
+		Module1.CWnd_EnableWindow((CWnd*)((IntPtr)dialog + 320), enable);
 	}
 
-	internal static unsafe void* CPortManGui_DeletingDestructor(CPortManGui* b, uint l)
+	internal static unsafe void* CPortManGui_DeletingDestructor(CPortManGui* gui, uint flags)
 	{
-		Module1.CPortManGui_Destroy(b);
-		if ((l & 1U) != 0U)
+		Module1.CPortManGui_Destroy(gui);
+		if ((flags & 1U) != 0U)
 		{
-			Module1.ays((void*)b);
+			Module1.ays((void*)gui);
 		}
-		return (void*)b;
+		return (void*)gui;
 	}
 
 	internal static unsafe CRuntimeClass* bvu()
@@ -293,9 +293,9 @@ internal partial class Module1
 	internal static unsafe int IsInList(uint dwValue, uint ListSize, uint* pList)
 	{
 		int result;
-		for (uint num = 0U; num < ListSize; num += 1U)
+		for (uint index = 0U; index < ListSize; index += 1U)
 		{
-			if (pList[num] == dwValue)
+			if (pList[index] == dwValue)
 			{
 				result = 1;
 				return result;
@@ -305,83 +305,83 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int ComboFindString(CComboBox* b, int nStartAfter, char* lpszString)
+	internal static unsafe int ComboFindString(CComboBox* combo, int nStartAfter, char* lpszString)
 	{
-		return Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 332U, (uint)nStartAfter, lpszString);
+		return Module1.SendMessage(*(HWND__**)((IntPtr)combo + 32), 332U, (uint)nStartAfter, lpszString);
 	}
 
-	internal static unsafe void DoDataExchange(CSpecialBaudDlg* b, CDataExchange* pDX)
+	internal static unsafe void DoDataExchange(CSpecialBaudDlg* dialog, CDataExchange* pDX)
 	{
-		Module1.CWnd_DoDataExchange((CWnd*)b, pDX);
-		Module1.DDX_Text(pDX, 13040, (int*)((IntPtr)b + 116));
-		Module1.DDX_Text(pDX, 13041, (int*)((IntPtr)b + 120));
-		Module1.DDX_Text(pDX, 13042, (int*)((IntPtr)b + 124));
-		Module1.DDX_Text(pDX, 13043, (int*)((IntPtr)b + 128));
-		Module1.DDX_Text(pDX, 13044, (int*)((IntPtr)b + 132));
-		Module1.DDX_Text(pDX, 13045, (int*)((IntPtr)b + 136));
-		Module1.DDX_Text(pDX, 13046, (int*)((IntPtr)b + 140));
-		Module1.DDX_Text(pDX, 13047, (int*)((IntPtr)b + 144));
-		Module1.DDX_Text(pDX, 13039, (double*)((IntPtr)b + 152));
-		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)b + 160));
-		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)b + 164));
-		Module1.DDX_Check(pDX, 13048, (int*)((IntPtr)b + 248));
+		Module1.CWnd_DoDataExchange((CWnd*)dialog, pDX);
+		Module1.DDX_Text(pDX, 13040, (int*)((IntPtr)dialog + 116));
+		Module1.DDX_Text(pDX, 13041, (int*)((IntPtr)dialog + 120));
+		Module1.DDX_Text(pDX, 13042, (int*)((IntPtr)dialog + 124));
+		Module1.DDX_Text(pDX, 13043, (int*)((IntPtr)dialog + 128));
+		Module1.DDX_Text(pDX, 13044, (int*)((IntPtr)dialog + 132));
+		Module1.DDX_Text(pDX, 13045, (int*)((IntPtr)dialog + 136));
+		Module1.DDX_Text(pDX, 13046, (int*)((IntPtr)dialog + 140));
+		Module1.DDX_Text(pDX, 13047, (int*)((IntPtr)dialog + 144));
+		Module1.DDX_Text(pDX, 13039, (double*)((IntPtr)dialog + 152));
+		Module1.DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)dialog + 160));
+		Module1.DDX_Control(pDX, 13019, (CWnd*)((IntPtr)dialog + 164));
+		Module1.DDX_Check(pDX, 13048, (int*)((IntPtr)dialog + 248));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CSpecialBaudDlg* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CSpecialBaudDlg* dialog)
 	{
 		return Module1.CSpecialBaudDlg_GetThisMessageMap();
 	}
 
-	internal static unsafe void OnOK(CSpecialBaudDlg* b)
+	internal static unsafe void OnOK(CSpecialBaudDlg* dialog)
 	{
-		Module1.bwx(b);
-		Module1.CDialog_OnOK((CDialog*)b);
+		Module1.bwx(dialog);
+		Module1.CDialog_OnOK((CDialog*)dialog);
 	}
 
-	internal static unsafe void bwz(CSpecialBaudDlg* b)
+	internal static unsafe void bwz(CSpecialBaudDlg* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		*(double*)((IntPtr)b + 152) = Module1.aku;
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		*(double*)((IntPtr)dialog + 152) = Module1.aku;
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe void bxa(CSpecialBaudDlg* b)
+	internal static unsafe void bxa(CSpecialBaudDlg* dialog)
 	{
-		Module1.CWnd_UpdateData((CWnd*)b, 1);
-		*(double*)((IntPtr)b + 152) = Module1.aku * 2.0;
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		Module1.CWnd_UpdateData((CWnd*)dialog, 1);
+		*(double*)((IntPtr)dialog + 152) = Module1.aku * 2.0;
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
-	internal static unsafe int OnInitDialog(CSpecialBaudDlg* b)
+	internal static unsafe int OnInitDialog(CSpecialBaudDlg* dialog)
 	{
-		Module1.CDialog_OnInitDialog((CDialog*)b);
-		Module1.bxc(b);
+		Module1.CDialog_OnInitDialog((CDialog*)dialog);
+		Module1.bxc(dialog);
 		return 1;
 	}
 
-	internal static unsafe void bxe(CSpecialBaudDlg* b)
+	internal static unsafe void bxe(CSpecialBaudDlg* dialog)
 	{
-		int num = Module1.CComboBox_GetCurSel((CComboBox*)((IntPtr)b + 164));
-		if (num >= 0)
+		int selection = Module1.CComboBox_GetCurSel((CComboBox*)((IntPtr)dialog + 164));
+		if (selection >= 0)
 		{
-			Module1.CComboBox_GetLBText((CComboBox*)((IntPtr)b + 164), num, (global::ATL.CStringW*)((IntPtr)b + 160));
-			Module1.bxc(b);
+			Module1.CComboBox_GetLBText((CComboBox*)((IntPtr)dialog + 164), selection, (global::ATL.CStringW*)((IntPtr)dialog + 160));
+			Module1.bxc(dialog);
 		}
 	}
 
-	internal static unsafe void bxf(CSpecialBaudDlg* b)
+	internal static unsafe void bxf(CSpecialBaudDlg* dialog)
 	{
-		*(int*)((IntPtr)b + 116) = 0;
-		*(int*)((IntPtr)b + 120) = 0;
-		*(int*)((IntPtr)b + 124) = 0;
-		*(int*)((IntPtr)b + 128) = 0;
-		*(int*)((IntPtr)b + 132) = 0;
-		*(int*)((IntPtr)b + 136) = 0;
-		*(int*)((IntPtr)b + 140) = 0;
-		*(int*)((IntPtr)b + 144) = 0;
-		*(double*)((IntPtr)b + 152) = 1.0;
-		*(int*)((IntPtr)b + 248) = 1;
-		Module1.CWnd_UpdateData((CWnd*)b, 0);
+		*(int*)((IntPtr)dialog + 116) = 0;
+		*(int*)((IntPtr)dialog + 120) = 0;
+		*(int*)((IntPtr)dialog + 124) = 0;
+		*(int*)((IntPtr)dialog + 128) = 0;
+		*(int*)((IntPtr)dialog + 132) = 0;
+		*(int*)((IntPtr)dialog + 136) = 0;
+		*(int*)((IntPtr)dialog + 140) = 0;
+		*(int*)((IntPtr)dialog + 144) = 0;
+		*(double*)((IntPtr)dialog + 152) = 1.0;
+		*(int*)((IntPtr)dialog + 248) = 1;
+		Module1.CWnd_UpdateData((CWnd*)dialog, 0);
 	}
 
 	internal static unsafe CRuntimeClass* bxg()
@@ -389,17 +389,17 @@ internal partial class Module1
 		return Module1.csw();
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CToolTipDialog* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CToolTipDialog* dialog)
 	{
 		return Module1.CToolTipDialog_GetThisMessageMap();
 	}
 
-	internal static unsafe int CToolTipDialog_LoadAccelTable(CToolTipDialog* b, char* lpszResourceName)
+	internal static unsafe int CToolTipDialog_LoadAccelTable(CToolTipDialog* dialog, char* lpszResourceName)
 	{
 		int result = 0;
 		HINSTANCE__* instance = Module1.AfxFindResourceHandle(lpszResourceName, 9);
-		*(HACCEL__**)((IntPtr)b + 228) = Module1.LoadAcceleratorsW(instance, lpszResourceName);
-		if (*(HACCEL__**)((IntPtr)b + 228) != null)
+		*(HACCEL__**)((IntPtr)dialog + 228) = Module1.LoadAcceleratorsW(instance, lpszResourceName);
+		if (*(HACCEL__**)((IntPtr)dialog + 228) != null)
 		{
 			result = 1;
 		}
@@ -415,14 +415,14 @@ internal partial class Module1
 		Module1.alk = bEnable;
 	}
 
-	internal static unsafe void CWnd_Invalidate(CWnd* b, int bErase)
+	internal static unsafe void CWnd_Invalidate(CWnd* window, int bErase)
 	{
-		Module1.InvalidateRect(*(HWND__**)((IntPtr)b + 32), null, bErase);
+		Module1.InvalidateRect(*(HWND__**)((IntPtr)window + 32), null, bErase);
 	}
 
-	internal static unsafe void CWnd_ScreenToClient(CWnd* b, tagPOINT* lpPoint)
+	internal static unsafe void CWnd_ScreenToClient(CWnd* window, tagPOINT* lpPoint)
 	{
-		Module1.ScreenToClient(*(HWND__**)((IntPtr)b + 32), lpPoint);
+		Module1.ScreenToClient(*(HWND__**)((IntPtr)window + 32), lpPoint);
 	}
 
 	internal static unsafe int GetClassName(HWND__* hWnd, char* lpClassName, int nMaxCount)
@@ -430,58 +430,58 @@ internal partial class Module1
 		return Module1.GetClassNameW(hWnd, lpClassName, nMaxCount);
 	}
 
-	internal static unsafe void CToolTipCtrl_RelayEvent(CToolTipCtrl* b, tagMSG* lpMsg)
+	internal static unsafe void CToolTipCtrl_RelayEvent(CToolTipCtrl* toolTip, tagMSG* lpMsg)
 	{
-		Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 1031U, 0U, lpMsg);
+		Module1.SendMessage(*(HWND__**)((IntPtr)toolTip + 32), 1031U, 0U, lpMsg);
 	}
 
-	internal static unsafe CWnd* CWnd_GetWindow(CWnd* b, uint nCmd)
+	internal static unsafe CWnd* CWnd_GetWindow(CWnd* window, uint nCmd)
 	{
-		return Module1.CWnd_FromHandle(Module1.GetWindow(*(HWND__**)((IntPtr)b + 32), nCmd));
+		return Module1.CWnd_FromHandle(Module1.GetWindow(*(HWND__**)((IntPtr)window + 32), nCmd));
 	}
 
-	internal static unsafe void CToolTipCtrl_Activate(CToolTipCtrl* b, int bActivate)
+	internal static unsafe void CToolTipCtrl_Activate(CToolTipCtrl* toolTip, int bActivate)
 	{
-		Module1.SendMessage(*(HWND__**)((IntPtr)b + 32), 1025U, (uint)bActivate, 0);
+		Module1.SendMessage(*(HWND__**)((IntPtr)toolTip + 32), 1025U, (uint)bActivate, 0);
 	}
 
-	internal static unsafe CFileMapping* CFileMapping_Construct(CFileMapping* b)
+	internal static unsafe CFileMapping* CFileMapping_Construct(CFileMapping* mapping)
 	{
-		*(void**)b = null;
-		*(void**)((IntPtr)b + 4) = null;
-		*(int*)((IntPtr)b + 8) = 0;
-		return b;
+		*(void**)mapping = null;
+		*(void**)((IntPtr)mapping + 4) = null;
+		*(int*)((IntPtr)mapping + 8) = 0;
+		return mapping;
 	}
 
-	internal static unsafe void CFileMapping_Close(CFileMapping* b)
+	internal static unsafe void CFileMapping_Close(CFileMapping* mapping)
 	{
-		if (*(void**)((IntPtr)b + 4) != null)
+		if (*(void**)((IntPtr)mapping + 4) != null)
 		{
-			Module1.UnmapViewOfFile(*(void**)((IntPtr)b + 4));
+			Module1.UnmapViewOfFile(*(void**)((IntPtr)mapping + 4));
 		}
-		if (*(void**)b != null)
+		if (*(void**)mapping != null)
 		{
-			Module1.CloseHandle(*(void**)b);
+			Module1.CloseHandle(*(void**)mapping);
 		}
-		*(void**)((IntPtr)b + 4) = null;
-		*(void**)b = null;
+		*(void**)((IntPtr)mapping + 4) = null;
+		*(void**)mapping = null;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CFileMapping_Create(CFileMapping* b, char* l, int p)
+	internal static unsafe bool CFileMapping_Create(CFileMapping* mapping, char* name, int size)
 	{
-		*(int*)((IntPtr)b + 8) = p;
-		*(void**)b = Module1.CreateFileMappingW((void*)(-1), null, 4U, 0U, (uint)(*(int*)((IntPtr)b + 8))
-			, l);
+		*(int*)((IntPtr)mapping + 8) = size;
+		*(void**)mapping = Module1.CreateFileMappingW((void*)(-1), null, 4U, 0U, (uint)(*(int*)((IntPtr)mapping + 8))
+			, name);
 		bool result;
-		if (*(void**)b == null)
+		if (*(void**)mapping == null)
 		{
 			result = false;
 		}
 		else
 		{
-			*(void**)((IntPtr)b + 4) = Module1.MapViewOfFile(*(void**)b, 983071U, 0U, 0U, 0U);
-			if (*(void**)((IntPtr)b + 4) == null)
+			*(void**)((IntPtr)mapping + 4) = Module1.MapViewOfFile(*(void**)mapping, 983071U, 0U, 0U, 0U);
+			if (*(void**)((IntPtr)mapping + 4) == null)
 			{
 				result = false;
 			}
@@ -493,88 +493,88 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe void CFileMapping_Write(CFileMapping* b, sbyte* pSource, uint size)
+	internal static unsafe void CFileMapping_Write(CFileMapping* mapping, sbyte* pSource, uint size)
 	{
-		uint size2;
-		uint num;
-		if (size < (uint)(*(int*)((IntPtr)b + 8)))
+		uint clamped;
+		uint count;
+		if (size < (uint)(*(int*)((IntPtr)mapping + 8)))
 		{
-			size2 = size;
+			clamped = size;
 		}
 		else
 		{
-			size2 = (uint)(*(int*)((IntPtr)b + 8));
+			clamped = (uint)(*(int*)((IntPtr)mapping + 8));
 		}
-		num = size2;
-		Module1.memcpy(*(void**)((IntPtr)b + 4), (void*)(pSource), num);
+		count = clamped;
+		Module1.memcpy(*(void**)((IntPtr)mapping + 4), (void*)(pSource), count);
 	}
 
-	internal static unsafe void CFileMapping_Read(CFileMapping* b, sbyte** pBuffer, uint buffersize)
+	internal static unsafe void CFileMapping_Read(CFileMapping* mapping, sbyte** pBuffer, uint buffersize)
 	{
 		uint size;
-		uint num;
-		if (buffersize < (uint)(*(int*)((IntPtr)b + 8)))
+		uint count;
+		if (buffersize < (uint)(*(int*)((IntPtr)mapping + 8)))
 		{
 			size = buffersize;
 		}
 		else
 		{
-			size = (uint)(*(int*)((IntPtr)b + 8));
+			size = (uint)(*(int*)((IntPtr)mapping + 8));
 		}
-		num = size;
-		Module1.memcpy((void*)(*pBuffer), *(void**)((IntPtr)b + 4), num);
+		count = size;
+		Module1.memcpy((void*)(*pBuffer), *(void**)((IntPtr)mapping + 4), count);
 	}
 
-	internal static unsafe uint CInterProcMsg_GetQueryMessage(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetQueryMessage(CInterProcMsg* msg)
 	{
-		return (uint)(*(int*)((IntPtr)b + 4));
+		return (uint)(*(int*)((IntPtr)msg + 4));
 	}
 
-	internal static unsafe uint CInterProcMsg_GetReplyMessage(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetReplyMessage(CInterProcMsg* msg)
 	{
-		return (uint)(*(int*)((IntPtr)b + 8));
+		return (uint)(*(int*)((IntPtr)msg + 8));
 	}
 
-	internal static unsafe uint CInterProcMsg_GetReturnMessage(CInterProcMsg* b)
+	internal static unsafe uint CInterProcMsg_GetReturnMessage(CInterProcMsg* msg)
 	{
-		return (uint)(*(int*)((IntPtr)b + 12));
+		return (uint)(*(int*)((IntPtr)msg + 12));
 	}
 
-	internal static unsafe void CInterProcCommPortBorrow_Reply(CInterProcCommPortBorrow* b, uint received_wparam, int lparam)
+	internal static unsafe void CInterProcCommPortBorrow_Reply(CInterProcCommPortBorrow* borrow, uint received_wparam, int lparam)
 	{
-		Module1.CInterProcMsg_PostReply((CInterProcMsg*)b, *(HWND__**)((IntPtr)b + 40), received_wparam, lparam);
+		Module1.CInterProcMsg_PostReply((CInterProcMsg*)borrow, *(HWND__**)((IntPtr)borrow + 40), received_wparam, lparam);
 	}
 
-	internal static unsafe void CInterProcCommPortBorrow_SetWindow(CInterProcCommPortBorrow* b, HWND__* handle, uint* wm_port_query, uint* wm_port_return, uint* wm_port_reply)
+	internal static unsafe void CInterProcCommPortBorrow_SetWindow(CInterProcCommPortBorrow* borrow, HWND__* handle, uint* wm_port_query, uint* wm_port_return, uint* wm_port_reply)
 	{
-		*(HWND__**)((IntPtr)b + 40) = handle;
-		*wm_port_query = Module1.CInterProcMsg_GetQueryMessage((CInterProcMsg*)b);
-		*wm_port_return = Module1.CInterProcMsg_GetReturnMessage((CInterProcMsg*)b);
-		*wm_port_reply = Module1.CInterProcMsg_GetReplyMessage((CInterProcMsg*)b);
+		*(HWND__**)((IntPtr)borrow + 40) = handle;
+		*wm_port_query = Module1.CInterProcMsg_GetQueryMessage((CInterProcMsg*)borrow);
+		*wm_port_return = Module1.CInterProcMsg_GetReturnMessage((CInterProcMsg*)borrow);
+		*wm_port_reply = Module1.CInterProcMsg_GetReplyMessage((CInterProcMsg*)borrow);
 	}
 
-	internal static unsafe void CInterProcMsg_PostQuery(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
+	internal static unsafe void CInterProcMsg_PostQuery(CInterProcMsg* msg, HWND__* our_hwnd, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetQueryMessage(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetQueryMessage(msg), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void CInterProcMsg_PostReturn(CInterProcMsg* b, HWND__* our_hwnd, int lparam)
+	internal static unsafe void CInterProcMsg_PostReturn(CInterProcMsg* msg, HWND__* our_hwnd, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetReturnMessage(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)65535, Module1.CInterProcMsg_GetReturnMessage(msg), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void CInterProcMsg_PostReply(CInterProcMsg* b, HWND__* our_hwnd, uint received_wparam, int lparam)
+	internal static unsafe void CInterProcMsg_PostReply(CInterProcMsg* msg, HWND__* our_hwnd, uint received_wparam, int lparam)
 	{
-		Module1.PostMessageW((HWND__*)received_wparam, Module1.CInterProcMsg_GetReplyMessage(b), (uint)our_hwnd, lparam);
+		Module1.PostMessageW((HWND__*)received_wparam, Module1.CInterProcMsg_GetReplyMessage(msg), (uint)our_hwnd, lparam);
 	}
 
-	internal static unsafe void CDeviceChangeHandler_SetWindow(CDeviceChangeHandler* b, HWND__* hWnd)
+	internal static unsafe void CDeviceChangeHandler_SetWindow(CDeviceChangeHandler* handler, HWND__* hWnd)
 	{
-		*(HWND__**)((IntPtr)b + 4) = hWnd;
-		Module1.bzg(b);
+		*(HWND__**)((IntPtr)handler + 4) = hWnd;
+		Module1.bzg(handler);
 	}
 
-	internal static unsafe void CDeviceChangeHandler_Unregister(CDeviceChangeHandler* b, void** Handle)
+	internal static unsafe void CDeviceChangeHandler_Unregister(CDeviceChangeHandler* handler, void** Handle)
 	{
 		if (*Handle != null)
 		{
@@ -583,33 +583,33 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void CDeviceChangeHandler_UnregisterAll(CDeviceChangeHandler* b)
+	internal static unsafe void CDeviceChangeHandler_UnregisterAll(CDeviceChangeHandler* handler)
 	{
 		for (int i = 0; i < 4; i++)
 		{
-			Module1.CDeviceChangeHandler_Unregister(b, (void**)((IntPtr)b + 8 + i * 4));
+			Module1.CDeviceChangeHandler_Unregister(handler, (void**)((IntPtr)handler + 8 + i * 4));
 		}
 	}
 
-	internal static unsafe void bzh(CDeviceChangeHandler* b)
+	internal static unsafe void bzh(CDeviceChangeHandler* handler)
 	{
-		Module1.SetEvent(*(void**)((IntPtr)b + 28));
+		Module1.SetEvent(*(void**)((IntPtr)handler + 28));
 	}
 
-	internal static unsafe void bzi(CDeviceChangeHandler* b)
+	internal static unsafe void bzi(CDeviceChangeHandler* handler)
 	{
-		Module1.SetEvent(*(void**)((IntPtr)b + 32));
+		Module1.SetEvent(*(void**)((IntPtr)handler + 32));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeThread* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeThread* thread)
 	{
 		return Module1.CDeviceChangeThread_GetThisMessageMap();
 	}
 
-	internal static unsafe int bzp(CDeviceChangeThread* b)
+	internal static unsafe int bzp(CDeviceChangeThread* thread)
 	{
-		Module1.bzi(*((CDeviceChangeHandler**)((IntPtr)b + 72)));
-		return Module1.cuh((CWinThread*)b);
+		Module1.bzi(*((CDeviceChangeHandler**)((IntPtr)thread + 72)));
+		return Module1.cuh((CWinThread*)thread);
 	}
 
 	internal static unsafe CRuntimeClass* bzq()
@@ -617,53 +617,53 @@ internal partial class Module1
 		return Module1.cuo();
 	}
 
-	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeReceiver* b)
+	internal static unsafe AFX_MSGMAP* GetMessageMap(CDeviceChangeReceiver* receiver)
 	{
 		return Module1.CDeviceChangeReceiver_GetThisMessageMap();
 	}
 
-	internal static unsafe int CDeviceChangeReceiver_OnPortRemovePending(CDeviceChangeReceiver* b, uint wparam, int lparam)
+	internal static unsafe int CDeviceChangeReceiver_OnPortRemovePending(CDeviceChangeReceiver* receiver, uint wparam, int lparam)
 	{
-		_DEV_BROADCAST_PORT_W* ptr = null;
-		byte* ptr2 = null;
-		uint num3;
-		char* ptr3 = (char*)lparam;
-		num3 = (Module1.wcslen(ptr3) + 1U) * 2U;
-		uint num = num3 + 16U;
-		ptr2 = (byte*)Module1.NewArray(num + 1U);
-		ptr = (_DEV_BROADCAST_PORT_W*)ptr2;
-		*(uint*)ptr = num;
-		*(uint*)((IntPtr)ptr + 4) = 3U;
-		*(uint*)((IntPtr)ptr + 8) = 0U;
-		Module1.memcpy((void*)((IntPtr)ptr + 12), (void*)ptr3, num3);
-		Module1.CDeviceChangeReceiver_OnDeviceChange(b, 32771U, ptr);
-		Module1.DeleteArray((void*)ptr2);
+		_DEV_BROADCAST_PORT_W* broadcast = null;
+		byte* buffer = null;
+		uint nameBytes;
+		char* portName = (char*)lparam;
+		nameBytes = (Module1.wcslen(portName) + 1U) * 2U;
+		uint size = nameBytes + 16U;
+		buffer = (byte*)Module1.NewArray(size + 1U);
+		broadcast = (_DEV_BROADCAST_PORT_W*)buffer;
+		*(uint*)broadcast = size;
+		*(uint*)((IntPtr)broadcast + 4) = 3U;
+		*(uint*)((IntPtr)broadcast + 8) = 0U;
+		Module1.memcpy((void*)((IntPtr)broadcast + 12), (void*)portName, nameBytes);
+		Module1.CDeviceChangeReceiver_OnDeviceChange(receiver, 32771U, broadcast);
+		Module1.DeleteArray((void*)buffer);
 		return 0;
 	}
 
-	internal static unsafe void caf(CWnd* b)
+	internal static unsafe void caf(CWnd* window)
 	{
-		Module1.cum(b);
+		Module1.cum(window);
 	}
 
-	internal static unsafe CRect* CRect_Construct(CRect* p, int l, int t, int r, int b)
+	internal static unsafe CRect* CRect_Construct(CRect* rect, int left, int top, int right, int bottom)
 	{
-		*(int*)p = l;
-		*(int*)((IntPtr)p + 4) = t;
-		*(int*)((IntPtr)p + 8) = r;
-		*(int*)((IntPtr)p + 12) = b;
-		return p;
+		*(int*)rect = left;
+		*(int*)((IntPtr)rect + 4) = top;
+		*(int*)((IntPtr)rect + 8) = right;
+		*(int*)((IntPtr)rect + 12) = bottom;
+		return rect;
 	}
 
-	internal static unsafe uint CActionEvent_TriggerAndWait(CActionEvent* b, uint dwMilliseconds)
+	internal static unsafe uint CActionEvent_TriggerAndWait(CActionEvent* actionEvent, uint dwMilliseconds)
 	{
-		Module1.CActionEvent_Trigger(b);
-		return Module1.CActionEvent_WaitForDone(b, dwMilliseconds);
+		Module1.CActionEvent_Trigger(actionEvent);
+		return Module1.CActionEvent_WaitForDone(actionEvent, dwMilliseconds);
 	}
 
-	internal static unsafe void* CActionEvent_GetTriggerHandle(CActionEvent* b)
+	internal static unsafe void* CActionEvent_GetTriggerHandle(CActionEvent* actionEvent)
 	{
-		return *(void**)b;
+		return *(void**)actionEvent;
 	}
 
 	internal static unsafe CRuntimeClass* cak()
@@ -672,105 +672,105 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cas(CPort* b)
+	internal static unsafe bool cas(CPort* port)
 	{
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cat(CPort* b)
+	internal static unsafe bool cat(CPort* port)
 	{
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cau(CPort* b, [MarshalAs(UnmanagedType.U1)] bool bUnplugged)
+	internal static unsafe bool cau(CPort* port, [MarshalAs(UnmanagedType.U1)] bool bUnplugged)
 	{
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CPort_SetQueueSizes(CPort* b, uint rx, uint tx)
+	internal static unsafe bool CPort_SetQueueSizes(CPort* port, uint rx, uint tx)
 	{
-		*(uint*)((IntPtr)b + 24) = rx;
-		*(uint*)((IntPtr)b + 28) = tx;
+		*(uint*)((IntPtr)port + 24) = rx;
+		*(uint*)((IntPtr)port + 28) = tx;
 		return true;
 	}
 
-	internal static unsafe int caw(CPort* b)
+	internal static unsafe int caw(CPort* port)
 	{
 		return 0;
 	}
 
-	internal static unsafe int cax(CPort* b, sbyte* lpszBlock, int nMaxLength)
+	internal static unsafe int cax(CPort* port, sbyte* lpszBlock, int nMaxLength)
 	{
 		return 0;
 	}
 
-	internal static unsafe int cay(CPort* b, sbyte* lpszBlock, int nMaxLength)
+	internal static unsafe int cay(CPort* port, sbyte* lpszBlock, int nMaxLength)
 	{
 		return 0;
 	}
 
-	internal static unsafe int caz(CPort* b, int* @byte)
+	internal static unsafe int caz(CPort* port, int* @byte)
 	{
 		return 0;
 	}
 
-	internal static unsafe int caz(CPort* b)
+	internal static unsafe int caz(CPort* port)
 	{
 		return -1;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cba(CPort* b, byte bByte)
+	internal static unsafe bool cba(CPort* port, byte bByte)
 	{
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbb(CPort* b, sbyte* str, uint size)
+	internal static unsafe bool cbb(CPort* port, sbyte* str, uint size)
 	{
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbc(CPort* b, sbyte* str, uint size)
+	internal static unsafe bool cbc(CPort* port, sbyte* str, uint size)
 	{
 		return false;
 	}
 
-	internal static unsafe void cbd(CPort* b)
+	internal static unsafe void cbd(CPort* port)
 	{
 	}
 
-	internal static unsafe uint cbe(CPort* b)
+	internal static unsafe uint cbe(CPort* port)
 	{
 		return 0U;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbf(CPort* b)
+	internal static unsafe bool cbf(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbg(CPort* b, _COMMTIMEOUTS* pTimeouts)
+	internal static unsafe bool cbg(CPort* port, _COMMTIMEOUTS* pTimeouts)
 	{
 		return true;
 	}
 
-	internal static unsafe int cbh(CPort* b)
+	internal static unsafe int cbh(CPort* port)
 	{
 		return 13133;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbi(CPort* b)
+	internal static unsafe bool cbi(CPort* port)
 	{
 		int num;
-		if ((*(int*)((IntPtr)b + 16) & 32) != 0)
+		if ((*(int*)((IntPtr)port + 16) & 32) != 0)
 		{
 			num = 1;
 		}
@@ -782,10 +782,10 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbj(CPort* b)
+	internal static unsafe bool cbj(CPort* port)
 	{
 		int num;
-		if ((*(int*)((IntPtr)b + 16) & 16) != 0)
+		if ((*(int*)((IntPtr)port + 16) & 16) != 0)
 		{
 			num = 1;
 		}
@@ -797,10 +797,10 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbk(CPort* b)
+	internal static unsafe bool cbk(CPort* port)
 	{
 		int num;
-		if ((*(int*)((IntPtr)b + 16) & 64) != 0)
+		if ((*(int*)((IntPtr)port + 16) & 64) != 0)
 		{
 			num = 1;
 		}
@@ -812,7 +812,7 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CPort_GetModemStatus(CPort* b, uint* lpModemStat)
+	internal static unsafe bool CPort_GetModemStatus(CPort* port, uint* lpModemStat)
 	{
 		if (lpModemStat != null)
 		{
@@ -822,73 +822,73 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbm(CPort* b)
+	internal static unsafe bool cbm(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbn(CPort* b)
+	internal static unsafe bool cbn(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbo(CPort* b)
+	internal static unsafe bool cbo(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbp(CPort* b)
+	internal static unsafe bool cbp(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbq(CPort* b)
+	internal static unsafe bool cbq(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbr(CPort* b)
+	internal static unsafe bool cbr(CPort* port)
 	{
 		return true;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cbt(CPort* b)
+	internal static unsafe bool cbt(CPort* port)
 	{
 		return false;
 	}
 
-	internal static unsafe uint cbv(CPort* b)
+	internal static unsafe uint cbv(CPort* port)
 	{
 		return 1359U;
 	}
 
-	internal static unsafe void cbw(CPort* b)
+	internal static unsafe void cbw(CPort* port)
 	{
-		*(uint*)((IntPtr)b + 64) = 0U;
-		*(uint*)((IntPtr)b + 68) = 0U;
-		*(void**)((IntPtr)b + 132) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)b + 36));
-		*(void**)((IntPtr)b + 136) = *(void**)((IntPtr)b + 72);
-		*(void**)((IntPtr)b + 140) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)b + 44));
-		Module1.SetEvent(*(void**)((IntPtr)b + 52));
+		*(uint*)((IntPtr)port + 64) = 0U;
+		*(uint*)((IntPtr)port + 68) = 0U;
+		*(void**)((IntPtr)port + 132) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)port + 36));
+		*(void**)((IntPtr)port + 136) = *(void**)((IntPtr)port + 72);
+		*(void**)((IntPtr)port + 140) = Module1.CActionEvent_GetTriggerHandle((CActionEvent*)((IntPtr)port + 44));
+		Module1.SetEvent(*(void**)((IntPtr)port + 52));
 	}
 
-	internal static unsafe void cbx(CPort* b)
+	internal static unsafe void cbx(CPort* port)
 	{
-		Module1.ResetEvent(*(void**)((IntPtr)b + 52));
-		Module1.CActionEvent_SignalDone((CActionEvent*)((IntPtr)b + 36));
+		Module1.ResetEvent(*(void**)((IntPtr)port + 52));
+		Module1.CActionEvent_SignalDone((CActionEvent*)((IntPtr)port + 36));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool cby(CPort* b)
+	internal static unsafe bool cby(CPort* port)
 	{
 		int num;
-		if (0U == Module1.WaitForSingleObject(*(void**)((IntPtr)b + 52), 0U))
+		if (0U == Module1.WaitForSingleObject(*(void**)((IntPtr)port + 52), 0U))
 		{
 			num = 1;
 		}
@@ -899,40 +899,40 @@ internal partial class Module1
 		return num != 0;
 	}
 
-	internal static unsafe void cbz(CPort* b)
+	internal static unsafe void cbz(CPort* port)
 	{
-		if (Module1.cby(b) && *((IntPtr*)((IntPtr)b + 152)) != (IntPtr)0)
+		if (Module1.cby(port) && *((IntPtr*)((IntPtr)port + 152)) != (IntPtr)0)
 		{
-			Module1.cdz(*((CThreadMan**)((IntPtr)b + 152)));
+			Module1.cdz(*((CThreadMan**)((IntPtr)port + 152)));
 		}
 	}
 
-	internal static unsafe void cca(CPort* b)
+	internal static unsafe void cca(CPort* port)
 	{
-		if (Module1.cby(b) && *((IntPtr*)((IntPtr)b + 152)) != (IntPtr)0)
+		if (Module1.cby(port) && *((IntPtr*)((IntPtr)port + 152)) != (IntPtr)0)
 		{
-			Module1.cea(*((CThreadMan**)((IntPtr)b + 152)));
+			Module1.cea(*((CThreadMan**)((IntPtr)port + 152)));
 		}
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool ccc(CPort* b, ReadFunctor* pFunctorRead, uint nMaxLength, StatusFunctor* pFunctorStatus, uint mask)
+	internal static unsafe bool ccc(CPort* port, ReadFunctor* pFunctorRead, uint nMaxLength, StatusFunctor* pFunctorStatus, uint mask)
 	{
-		*(ReadFunctor**)((IntPtr)b + 12) = pFunctorRead;
-		*(uint*)((IntPtr)b + 144) = nMaxLength;
-		*(StatusFunctor**)((IntPtr)b + 8) = pFunctorStatus;
-		*(uint*)((IntPtr)b + 148) = mask;
-		return Module1.ccb(b);
+		*(ReadFunctor**)((IntPtr)port + 12) = pFunctorRead;
+		*(uint*)((IntPtr)port + 144) = nMaxLength;
+		*(StatusFunctor**)((IntPtr)port + 8) = pFunctorStatus;
+		*(uint*)((IntPtr)port + 148) = mask;
+		return Module1.ccb(port);
 	}
 
-	internal static unsafe void cce(CPort* b)
+	internal static unsafe void cce(CPort* port)
 	{
-		Module1.CActionEvent_TriggerAndWait((CActionEvent*)((IntPtr)b + 44), uint.MaxValue);
+		Module1.CActionEvent_TriggerAndWait((CActionEvent*)((IntPtr)port + 44), uint.MaxValue);
 	}
 
-	internal static unsafe void CPort_SetThreadMan(CPort* b, CThreadMan* pThreadMan)
+	internal static unsafe void CPort_SetThreadMan(CPort* port, CThreadMan* pThreadMan)
 	{
-		*(CThreadMan**)((IntPtr)b + 152) = pThreadMan;
+		*(CThreadMan**)((IntPtr)port + 152) = pThreadMan;
 	}
 
 	internal static unsafe int DispatchMessage(tagMSG* lpMsg)
@@ -950,65 +950,65 @@ internal partial class Module1
 		return Module1.cal();
 	}
 
-	internal static unsafe void* CFifo_DeletingDestructor(CFifo* b, uint l)
+	internal static unsafe void* CFifo_DeletingDestructor(CFifo* fifo, uint flags)
 	{
-		Module1.boy(b);
-		if ((l & 1U) != 0U)
+		Module1.boy(fifo);
+		if ((flags & 1U) != 0U)
 		{
-			Module1.delete((void*)b);
+			Module1.delete((void*)fifo);
 		}
-		return (void*)b;
+		return (void*)fifo;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CPortUsbBase_IsInVidPidTable(CPortUsbBase* b, ushort pid, ushort vid, tagVidPiDTable* pList)
+	internal static unsafe bool CPortUsbBase_IsInVidPidTable(CPortUsbBase* port, ushort pid, ushort vid, tagVidPiDTable* pList)
 	{
-		int num = 0;
+		int index = 0;
 		bool result;
-		while (*((ushort*)((IntPtr)pList + num * 4)) != 0)
+		while (*((ushort*)((IntPtr)pList + index * 4)) != 0)
 		{
-			if ((int)pid == (int)(*((ushort*)((IntPtr)pList + num * 4 + 2))) && (int)vid == (int)(*((ushort*)((IntPtr)pList + num * 4))))
+			if ((int)pid == (int)(*((ushort*)((IntPtr)pList + index * 4 + 2))) && (int)vid == (int)(*((ushort*)((IntPtr)pList + index * 4))))
 			{
 				result = true;
 				return result;
 			}
-			num++;
+			index++;
 		}
 		result = false;
 		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool CPortUsbBase_ClearInput(CPortUsbBase* b)
+	internal static unsafe bool CPortUsbBase_ClearInput(CPortUsbBase* port)
 	{
-		Module1.CFifo_Clear(*((_dev_info_data**)((IntPtr)b + 180)));
+		Module1.CFifo_Clear(*((_dev_info_data**)((IntPtr)port + 180)));
 		return true;
 	}
 
-	internal static unsafe int CPortUsbBase_GetInputCount(CPortUsbBase* b)
+	internal static unsafe int CPortUsbBase_GetInputCount(CPortUsbBase* port)
 	{
-		return Module1.CFifo_GetCount(*((_dev_info_data**)((IntPtr)b + 180)));
+		return Module1.CFifo_GetCount(*((_dev_info_data**)((IntPtr)port + 180)));
 	}
 
-	internal static unsafe int cdf(CPortUsbBase* b, sbyte* lpszBlock, int nMaxLength)
+	internal static unsafe int cdf(CPortUsbBase* port, sbyte* lpszBlock, int nMaxLength)
 	{
-		return Module1.bpe(*((_dev_info_data**)((IntPtr)b + 180)), lpszBlock, nMaxLength);
+		return Module1.bpe(*((_dev_info_data**)((IntPtr)port + 180)), lpszBlock, nMaxLength);
 	}
 
-	internal static unsafe int cdg(CPortUsbBase* b, sbyte* lpszBlock, int nMaxLength)
+	internal static unsafe int cdg(CPortUsbBase* port, sbyte* lpszBlock, int nMaxLength)
 	{
-		return Module1.bpd(*((_dev_info_data**)((IntPtr)b + 180)), lpszBlock, nMaxLength);
+		return Module1.bpd(*((_dev_info_data**)((IntPtr)port + 180)), lpszBlock, nMaxLength);
 	}
 
-	internal static unsafe int cdh(CPortUsbBase* b, int* @byte)
+	internal static unsafe int cdh(CPortUsbBase* port, int* @byte)
 	{
-		short num = Module1.bpe(*((_dev_info_data**)((IntPtr)b + 180)));
-		if (num != -1)
+		short value = Module1.bpe(*((_dev_info_data**)((IntPtr)port + 180)));
+		if (value != -1)
 		{
-			*@byte = (int)num & 255;
+			*@byte = (int)value & 255;
 		}
 		int result;
-		if (num != -1)
+		if (value != -1)
 		{
 			result = 1;
 		}
@@ -1019,8 +1019,8 @@ internal partial class Module1
 		return result;
 	}
 
-	internal static unsafe int cdh(CPortUsbBase* b)
+	internal static unsafe int cdh(CPortUsbBase* port)
 	{
-		return Module1.bpe(*((_dev_info_data**)((IntPtr)b + 180)));
+		return Module1.bpe(*((_dev_info_data**)((IntPtr)port + 180)));
 	}
 }
