@@ -343,9 +343,9 @@ internal static bool CDeviceComm_ConfigurePort (AlnenorDeviceComm.CDeviceComm* c
 
 internal static bool CDeviceComm_Close (AlnenorDeviceComm.CDeviceComm* comm) {
     bdg(comm, false);
-    bool b;
-    b = biv((CPortMan*)comm, false);
-    return b;
+    bool closed;
+    closed = biv((CPortMan*)comm, false);
+    return closed;
 }
 
 internal static bool CDeviceComm_Open (AlnenorDeviceComm.CDeviceComm* comm) {
@@ -377,26 +377,26 @@ internal static bool CDeviceComm_OnStatus (AlnenorDeviceComm.CDeviceComm* comm, 
 /// message; if posting fails, event +344 is set instead.
 /// </summary>
 internal static bool CDeviceComm_OnReceive (AlnenorDeviceComm.CDeviceComm* comm, byte* RxChar, uint nLength) {
-    int c;
+    int events;
     AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
     if (*(byte*)((byte*)comm + 298) != 0)
     {
-        c = CAsyncParser_Parse(parser, RxChar, nLength);
-        if ((c & 4) != 0)
+        events = CAsyncParser_Parse(parser, RxChar, nLength);
+        if ((events & 4) != 0)
         {
-            c = CDeviceComm_ReceiveTransfer(comm);
+            events = CDeviceComm_ReceiveTransfer(comm);
         }
     }
     else
     {
         CAsyncParser_QueueNoResponse(parser, RxChar, nLength);
-        c = 8;
+        events = 8;
     }
-    if ((c & 32) != 0)
+    if ((events & 32) != 0)
     {
         SetEvent(*(void**)((byte*)comm + 340));
     }
-    if ((c & 522) != 0 && !CDeviceComm_PostReceiveMessage(comm, 0u, 0))
+    if ((events & 522) != 0 && !CDeviceComm_PostReceiveMessage(comm, 0u, 0))
     {
         SetEvent(*(void**)((byte*)comm + 344));
     }
@@ -404,17 +404,17 @@ internal static bool CDeviceComm_OnReceive (AlnenorDeviceComm.CDeviceComm* comm,
 }
 
 internal static int CDeviceComm_ReceiveTransfer (AlnenorDeviceComm.CDeviceComm* comm) {
-    int d;
+    int events;
     AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
     if (CHModem_Receive(*(AlnenorDeviceComm.CHModem**)((byte*)comm + 336), CAsyncParser_GetCollector(parser), CAsyncParser_GetExpectedSize(parser)))
     {
-        d = CAsyncParser_QueueFinishedMessage(parser);
+        events = CAsyncParser_QueueFinishedMessage(parser);
     }
     else
     {
-        d = CAsyncParser_QueueFailedTransfer(parser);
+        events = CAsyncParser_QueueFailedTransfer(parser);
     }
-    return d;
+    return events;
 }
 
 internal static void CDeviceComm_PostTransferProgress (AlnenorDeviceComm.CDeviceComm* comm) {
@@ -510,25 +510,25 @@ internal static bool CDeviceComm_SendByte (AlnenorDeviceComm.CDeviceComm* comm, 
 /// "123456789" it gives 0x31C3, and for count 0 it gives 0.
 /// </summary>
 internal static ushort XModemCrc (byte* ptr, int count) {
-    int w;
-    w = 0;
+    int crc;
+    crc = 0;
     while (--count >= 0)
     {
-        w ^= *ptr << 8;
+        crc ^= *ptr << 8;
         ptr += sizeof(byte);
         for (int j = 0; j < 8; j++)
         {
-            if ((w & 0x8000) != 0)
+            if ((crc & 0x8000) != 0)
             {
-                w = (w << 1) ^ 0x1021;
+                crc = (crc << 1) ^ 0x1021;
             }
             else
             {
-                w = w << 1;
+                crc = crc << 1;
             }
         }
     }
-    return (ushort)(w & 0xffff);
+    return (ushort)(crc & 0xffff);
 }
 
 internal static AlnenorDeviceComm.CHModem* CHModem_Construct (AlnenorDeviceComm.CHModem* modem, AlnenorDeviceComm.CDeviceComm* pComm) {
@@ -578,21 +578,21 @@ internal static void CHModem_RequestCrcMode(AlnenorDeviceComm.CHModem* modem) {
 /// arrives (code 2).
 /// </summary>
 internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
-    int c;
-    int d;
-    c = 0;
-    for (d = 0; d < 10; d++)
+    int code;
+    int attempt;
+    code = 0;
+    for (attempt = 0; attempt < 10; attempt++)
     {
-        if (c == 0)
+        if (code == 0)
         {
             CHModem_RequestCrcMode(modem);
         }
-        c = CHModem_ReadHeader(modem);
-        if (c == 2)
+        code = CHModem_ReadHeader(modem);
+        if (code == 2)
         {
             break;
         }
-        if (c != 0)
+        if (code != 0)
         {
             CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
         }
@@ -605,11 +605,11 @@ internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA*
     *(sbyte**)((byte*)modem + 1044) = CSimpleStringA_GetBuffer((CSimpleStringA*)pCollector, capacity);
     do
     {
-        if (c != 2)
+        if (code != 2)
         {
-            c = CHModem_ReadHeader(modem);
+            code = CHModem_ReadHeader(modem);
         }
-        switch (c)
+        switch (code)
         {
         case 4:
         case 5:
@@ -624,24 +624,24 @@ internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA*
                 || (long)*(int*)((byte*)modem + 1048) + *(int*)((byte*)modem + 4) > capacity)
             {
                 CHModem_PurgeAndNak(modem);
-                c = 0;
+                code = 0;
             }
             else
             {
-                c = CHModem_ReadBlock(modem);
+                code = CHModem_ReadBlock(modem);
             }
             break;
         }
-        if (c != 0)
+        if (code != 0)
         {
             CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
         }
     }
-    while (c != 6 && c != 0);
+    while (code != 6 && code != 0);
     // Truncates the collector to the bytes actually accepted, dropping the spare capacity reserved
     // above.
     CSimpleStringA_ReleaseBuffer((CSimpleStringA*)pCollector, *(int*)((byte*)modem + 1048));
-    return c == 6;
+    return code == 6;
 }
 
 /// <summary>
@@ -754,8 +754,8 @@ internal static int CHModem_ReadBlock(AlnenorDeviceComm.CHModem* modem) {
         ushort crc = XModemCrc(xBuffer, blockSize);
         bool highByteOk = CPortMan_Read((CPortMan*)comm) == crc >> 8;
         bool lowByteOk = CPortMan_Read((CPortMan*)comm) == (crc & 255);
-        bool Result = highByteOk & lowByteOk;
-        if (!Result)
+        bool crcOk = highByteOk & lowByteOk;
+        if (!crcOk)
         {
             CHModem_PurgeAndNak(modem);
             result = 4;
@@ -856,19 +856,19 @@ internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t CMessageDetails_
 internal static int CMessageDetails_ParseReply (AlnenorDeviceComm.CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
     *(int*)((byte*)message + 12) = CSimpleStringA_GetLength((CSimpleStringA*)message);
-    int c;
-    c = *(int*)((byte*)message + 12) - 2;
-    if (c < 0)
+    int replyIndex;
+    replyIndex = *(int*)((byte*)message + 12) - 2;
+    if (replyIndex < 0)
     {
-        c = 0;
+        replyIndex = 0;
     }
-    byte g;
-    int e;
-    g = (byte)CSimpleStringA_GetAt((CSimpleStringA*)message, c);
-    e = CSimpleStringA_GetAt((CSimpleStringA*)message, c);
-    if (e >= 5 && (e <= 6 || e == 21))
+    byte replyByte;
+    int replyCode;
+    replyByte = (byte)CSimpleStringA_GetAt((CSimpleStringA*)message, replyIndex);
+    replyCode = CSimpleStringA_GetAt((CSimpleStringA*)message, replyIndex);
+    if (replyCode >= 5 && (replyCode <= 6 || replyCode == 21))
     {
-        *((byte*)message + 32) = g;
+        *((byte*)message + 32) = replyByte;
     }
     CMessageDetails_SetReady(message);
     return *(int*)((byte*)message + 16);
@@ -1049,7 +1049,7 @@ internal static CObject* bgw(CObject* obj) {
     return obj;
 }
 
-internal static int CSyncObject_Unlock(CSyncObject* syncObject, int l, int* p) {
+internal static int CSyncObject_Unlock(CSyncObject* syncObject, int lCount, int* lpPrevCount) {
     return 1;
 }
 
