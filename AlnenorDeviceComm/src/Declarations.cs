@@ -1,5 +1,5 @@
-// Stand-ins for the native code of the original C++/CLI comm library (MFC/ATL, Win32, CRT and its own
-// native parts), which the decompiled Module1*.cs call. Declarations only: no bodies, no logic.
+// Stand-ins for the native code of the C++/CLI comm library (MFC/ATL, Win32, CRT and its own
+// native parts), which the Module1.*.cs files call. Declarations only: no bodies, no logic.
 using System;
 using ATL;
 using AlnenorDeviceComm;
