@@ -15,9 +15,7 @@ internal static void CMessageDetails_SetExternNoResponse (AlnenorDeviceComm.CMes
 }
 
 internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetReply (AlnenorDeviceComm.CAsyncParser* parser) {
-    AlnenorDeviceComm.CMessageDetails* result;
-    result = CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52));
-    return result;
+    return CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52));
 }
 
 internal static void DestroyMessagePtrList(MessagePtrList* list) {
@@ -104,13 +102,11 @@ internal static bool CAsyncParser_QueueNoResponse (AlnenorDeviceComm.CAsyncParse
 }
 
 internal static __POSITION* MessagePtrList_AddTail (MessagePtrList* list, AlnenorDeviceComm.CMessageDetails* newElement) {
-    __POSITION* result = CPtrList_AddTail((CPtrList*)list, (void*)newElement);
-    return result;
+    return CPtrList_AddTail((CPtrList*)list, (void*)newElement);
 }
 
 internal static AlnenorDeviceComm.CMessageDetails* MessagePtrList_RemoveHead (MessagePtrListBase* list) {
-    AlnenorDeviceComm.CMessageDetails* result = (AlnenorDeviceComm.CMessageDetails*)CPtrList_RemoveHead((CPtrList*)list);
-    return result;
+    return (AlnenorDeviceComm.CMessageDetails*)CPtrList_RemoveHead((CPtrList*)list);
 }
 
 internal static void CObject_Dump(CObject* obj, CDumpContext* dc) {
@@ -127,21 +123,15 @@ internal static int CPtrList_IsEmpty (CPtrList* list) {
 }
 
 internal static sbyte* __insecure_strcpy(sbyte* _Dest, sbyte* _Source) {
-    sbyte* result;
-    result = strcpy(_Dest, _Source);
-    return result;
+    return strcpy(_Dest, _Source);
 }
 
 internal static sbyte* bck(sbyte** _Dest, sbyte* _Source) {
-    sbyte* result;
-    result = __insecure_strcpy(*_Dest, _Source);
-    return result;
+    return __insecure_strcpy(*_Dest, _Source);
 }
 
 internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetMessage (AlnenorDeviceComm.CAsyncParser* parser) {
-    AlnenorDeviceComm.CMessageDetails* result;
-    result = CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80));
-    return result;
+    return CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80));
 }
 
 internal static void* CHModem_DeletingDestructor (AlnenorDeviceComm.CHModem* modem, uint flags) {
@@ -343,9 +333,7 @@ internal static bool CDeviceComm_ConfigurePort (AlnenorDeviceComm.CDeviceComm* c
 
 internal static bool CDeviceComm_Close (AlnenorDeviceComm.CDeviceComm* comm) {
     bdg(comm, false);
-    bool closed;
-    closed = biv((CPortMan*)comm, false);
-    return closed;
+    return biv((CPortMan*)comm, false);
 }
 
 internal static bool CDeviceComm_Open (AlnenorDeviceComm.CDeviceComm* comm) {
@@ -366,9 +354,7 @@ internal static bool CDeviceComm_OnStatus (AlnenorDeviceComm.CDeviceComm* comm, 
     {
         bdh(comm);
     }
-    bool result;
-    result = CDeviceComm_PostStatusMessage(comm, dwStatus, (int)dwDetail);
-    return result;
+    return CDeviceComm_PostStatusMessage(comm, dwStatus, (int)dwDetail);
 }
 
 /// <summary>
@@ -444,9 +430,7 @@ internal static bool CDeviceComm_PostReceiveMessage (AlnenorDeviceComm.CDeviceCo
 }
 
 internal static AlnenorDeviceComm.CMessageDetails* CDeviceComm_GetMessage (AlnenorDeviceComm.CDeviceComm* comm) {
-    AlnenorDeviceComm.CMessageDetails* result;
-    result = CAsyncParser_GetMessage(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
-    return result;
+    return CAsyncParser_GetMessage(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
 }
 
 /// <summary>
@@ -500,9 +484,7 @@ internal static bool CDeviceComm_WaitForMessage (AlnenorDeviceComm.CDeviceComm* 
 }
 
 internal static bool CDeviceComm_SendByte (AlnenorDeviceComm.CDeviceComm* comm, byte bByte) {
-    bool result;
-    result = CPortMan_Write((CPortMan*)comm, bByte);
-    return result;
+    return CPortMan_Write((CPortMan*)comm, bByte);
 }
 
 /// <summary>
@@ -1058,9 +1040,7 @@ internal static void bgy(CSingleLock* singleLock) {
 }
 
 internal static int CCriticalSection_Lock(CCriticalSection* section, uint dwTimeout) {
-    int result;
-    result = CCriticalSection_Lock(section);
-    return result;
+    return CCriticalSection_Lock(section);
 }
 
 /// <summary>
@@ -1090,14 +1070,10 @@ internal static CCriticalSectionAuto* CCriticalSectionAuto_Construct(CCriticalSe
 }
 
 internal static int CPortMan_Read (CPortMan* portMan, byte* pBlock, int nMaxLength) {
-    int result;
-    result = CPortMan_Read(portMan, (sbyte*)pBlock, nMaxLength);
-    return result;
+    return CPortMan_Read(portMan, (sbyte*)pBlock, nMaxLength);
 }
 
 internal static int bhp (CPortMan* portMan, byte* pBlock, int nMaxLength) {
-    int result;
-    result = bhp(portMan, (sbyte*)pBlock, nMaxLength);
-    return result;
+    return bhp(portMan, (sbyte*)pBlock, nMaxLength);
 }
 }

@@ -6,21 +6,18 @@ internal partial class Module1
     internal static unsafe bool CPortMan_Write(CPortMan* port, byte* str, uint size)
     {
         // Reinterprets the bytes as signed chars for the overload; no data is converted.
-        bool result = CPortMan_Write(port, (sbyte*)str, size);
-        return result;
+        return CPortMan_Write(port, (sbyte*)str, size);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool bhr(CPortMan* port, byte* str, uint size)
     {
-        bool result = bhr(port, (sbyte*)str, size);
-        return result;
+        return bhr(port, (sbyte*)str, size);
     }
 
     internal static unsafe CRuntimeClass* GetPortRuntimeClass()
     {
-        CRuntimeClass* result = bfy();
-        return result;
+        return bfy();
     }
 
     internal static unsafe int EnumeratePorts()
@@ -31,15 +28,13 @@ internal partial class Module1
 
         bnh(GetPortList(), bge());
 
-        int result = GetPortArrayCount(GetPortList());
-        return result;
+        return GetPortArrayCount(GetPortList());
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool DeviceHasFlags(int DeviceIndex, uint mask)
     {
-        bool result = boi(GetPortList(), DeviceIndex, mask);
-        return result;
+        return boi(GetPortList(), DeviceIndex, mask);
     }
 
     internal static unsafe void SetReadFunctor(CPortMan* port, ReadFunctor* pFunctorRead)
@@ -90,8 +85,7 @@ internal partial class Module1
             // count in wParam.
             SendMessage((HWND__*)(*(int*)((nint)port + 216)), (uint)(*(int*)((nint)port + 208)), nLenght, (int)RxChar);
         }
-        bool result = true;
-        return result;
+        return true;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -104,8 +98,7 @@ internal partial class Module1
             // before the message is handled.
             PostMessageW(*(int*)((nint)port + 216), (uint)(*(int*)((nint)port + 212)), dwStatus, (int)dwDetail);
         }
-        bool result = true;
-        return result;
+        return true;
     }
 
     internal static unsafe int OnDeviceChange(CPortMan* port, uint nEventType, uint dwData)
@@ -150,8 +143,7 @@ internal partial class Module1
     internal static unsafe uint WaitForPortEvent(CPortMan* port, uint dwMilliseconds)
     {
         // Blocks up to dwMilliseconds on the port event at +220 and returns the Win32 wait result.
-        uint result = WaitForSingleObject(*(int*)((nint)port + 220), dwMilliseconds);
-        return result;
+        return WaitForSingleObject(*(int*)((nint)port + 220), dwMilliseconds);
     }
 
     internal static unsafe void ResetPortEvent(CPortMan* port)
@@ -168,8 +160,7 @@ internal partial class Module1
     {
         *(int*)((nint)port + 176) = (int)TotalMultiplier;
         *(int*)((nint)port + 180) = (int)TotalConstant;
-        bool result = CPortMan_ApplyTimeouts(port);
-        return result;
+        return CPortMan_ApplyTimeouts(port);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -178,8 +169,7 @@ internal partial class Module1
         *(int*)((nint)port + 164) = (int)Interval;
         *(int*)((nint)port + 168) = (int)TotalMultiplier;
         *(int*)((nint)port + 172) = (int)TotalConstant;
-        bool result = CPortMan_ApplyTimeouts(port);
-        return result;
+        return CPortMan_ApplyTimeouts(port);
     }
 
     internal static unsafe void TriggerPortHelper(CPortMan* port)
@@ -205,22 +195,19 @@ internal partial class Module1
 
     internal static unsafe int SendMessage(HWND__* hWnd, uint Msg, uint wParam, int lParam)
     {
-        int result = SendMessageW(hWnd, Msg, wParam, lParam);
-        return result;
+        return SendMessageW(hWnd, Msg, wParam, lParam);
     }
 
     internal static unsafe int SetIgnore(CFakeBaud2* fake, [MarshalAs(UnmanagedType.U1)] bool ignore)
     {
         *(bool*)((nint)fake + 4) = ignore;
-        int result = 1;
-        return result;
+        return 1;
     }
 
     internal static unsafe int GetIgnore(CFakeBaud2* fake, bool* ignore)
     {
         *(byte*)ignore = *(byte*)((nint)fake + 4);
-        int result = 1;
-        return result;
+        return 1;
     }
 
     internal static unsafe void DestroyFakeBaud(CFakeBaud2* fake)
@@ -317,8 +304,7 @@ internal partial class Module1
     internal static unsafe int SetMultiplier(CFakeBaud2* fake, double multiply)
     {
         *(double*)((nint)fake + 8) = multiply;
-        int result = 1;
-        return result;
+        return 1;
     }
 
     /// <summary>
@@ -344,8 +330,7 @@ internal partial class Module1
     internal static unsafe int GetMultiplier(CFakeBaud2* fake, double* multiply)
     {
         *multiply = *(double*)((nint)fake + 8);
-        int result = 1;
-        return result;
+        return 1;
     }
 
     internal static unsafe int GetEntry(CFakeBaud2* fake, uint index, int* baud, int* replace)
@@ -377,8 +362,7 @@ internal partial class Module1
         }
         *(double*)((nint)fake + 8) = *(double*)((nint)rhs + 8);
         *(byte*)((nint)fake + 4) = *(byte*)((nint)rhs + 4);
-        CFakeBaud2* result = fake;
-        return result;
+        return fake;
     }
 
     internal static unsafe CSpecialBaudrate* ConstructSpecialBaudrate(CSpecialBaudrate* map)
@@ -405,8 +389,7 @@ internal partial class Module1
         {
             position = -1;
         }
-        __POSITION* result = (__POSITION*)position;
-        return result;
+        return (__POSITION*)position;
     }
 
     internal static unsafe void SetAt(FakeBaudMap* map, char* key, CFakeBaud2* newValue)
@@ -579,8 +562,7 @@ internal partial class Module1
         {
             equal = 0;
         }
-        bool result = equal != 0;
-        return result;
+        return equal != 0;
     }
 
     internal static unsafe void EnsureRead(CArchive* ar, void* lpBuf, uint nCount)
@@ -600,14 +582,12 @@ internal partial class Module1
 
     internal static unsafe void* @new(uint size, void* _Where)
     {
-        void* result = _Where;
-        return result;
+        return _Where;
     }
 
     internal static unsafe void* PlexData(CPlex* plex)
     {
-        void* result = (void*)((nint)plex + 4);
-        return result;
+        return (void*)((nint)plex + 4);
     }
 
     internal static unsafe int IsStoring(CArchive* ar)
@@ -623,8 +603,7 @@ internal partial class Module1
         {
             storing = 0;
         }
-        int result = storing;
-        return result;
+        return storing;
     }
 
     internal static unsafe void ResetName(CMapStringToPort* PortList, ATL.CStringW* AnyName)
@@ -634,8 +613,7 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* GetDetailsRuntimeClass()
     {
-        CRuntimeClass* result = cmm();
-        return result;
+        return cmm();
     }
 
     internal static unsafe void InitHidInfo(CHidInfo* info)
@@ -664,8 +642,7 @@ internal partial class Module1
         // Existing preparsed data is released first so that reloading for another handle does not
         // leak it.
         FreePreparsedData(info);
-        int result = HidD_GetPreparsedData(hidHandle, (_HIDP_PREPARSED_DATA**)((nint)info + 80));
-        return result;
+        return HidD_GetPreparsedData(hidHandle, (_HIDP_PREPARSED_DATA**)((nint)info + 80));
     }
 
     internal static unsafe void FreePreparsedData(CHidInfo* info)
@@ -679,8 +656,7 @@ internal partial class Module1
 
     internal static unsafe int LoadAttributes(CHidInfo* info, void* hidHandle)
     {
-        int result = HidD_GetAttributes(hidHandle, (_HIDD_ATTRIBUTES*)((nint)info + 4));
-        return result;
+        return HidD_GetAttributes(hidHandle, (_HIDD_ATTRIBUTES*)((nint)info + 4));
     }
 
     internal static unsafe int LoadHidInfo(CHidInfo* info, void* hidHandle)
@@ -721,8 +697,7 @@ internal partial class Module1
         {
             allValid = 0;
         }
-        int result = allValid;
-        return result;
+        return allValid;
     }
 
     /// <summary>
@@ -748,8 +723,7 @@ internal partial class Module1
         {
             set = false;
         }
-        bool result = set;
-        return result;
+        return set;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -764,8 +738,7 @@ internal partial class Module1
         {
             set = false;
         }
-        bool result = set;
-        return result;
+        return set;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -780,8 +753,7 @@ internal partial class Module1
         {
             set = 0;
         }
-        bool result = set != 0;
-        return result;
+        return set != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -796,8 +768,7 @@ internal partial class Module1
         {
             set = 0;
         }
-        bool result = set != 0;
-        return result;
+        return set != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -812,8 +783,7 @@ internal partial class Module1
         {
             clear = true;
         }
-        bool result = clear;
-        return result;
+        return clear;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -828,26 +798,22 @@ internal partial class Module1
         {
             set = false;
         }
-        bool result = set;
-        return result;
+        return set;
     }
 
     internal static unsafe int AddDetails(CPortDetailArray* array, CPortDetailsEx* pDetails)
     {
-        int result = AddObject((CObArray*)array, (CObject*)pDetails);
-        return result;
+        return AddObject((CObArray*)array, (CObject*)pDetails);
     }
 
     internal static unsafe CPortDetailsEx* GetDetailsAt(CPortDetailArray* array, int index)
     {
-        CPortDetailsEx* result = (CPortDetailsEx*)CObArray_GetAt((CObArray*)array, index);
-        return result;
+        return (CPortDetailsEx*)CObArray_GetAt((CObArray*)array, index);
     }
 
     internal static unsafe int LookupPort(CMapStringToPort* map, char* key, CPortDetailsEx** rValue)
     {
-        int result = CMapStringToOb_Lookup((CMapStringToOb*)((nint)map + 52), key, (CObject**)rValue);
-        return result;
+        return CMapStringToOb_Lookup((CMapStringToOb*)((nint)map + 52), key, (CObject**)rValue);
     }
 
     internal static unsafe void DestroyDetailArray(CPortDetailArray* array)
@@ -860,8 +826,7 @@ internal partial class Module1
         // The array is refreshed before it is counted, so the count reflects the current port
         // list.
         cny((CObArray*)((nint)map + 32));
-        int result = GetObjectCount((CObArray*)((nint)map + 32));
-        return result;
+        return GetObjectCount((CObArray*)((nint)map + 32));
     }
 
     internal static unsafe void DestroyStringHistory(CStringHistory* history)
@@ -871,8 +836,7 @@ internal partial class Module1
 
     internal static unsafe int GetStringCount(CStringArray* array)
     {
-        int result = *(int*)((nint)array + 8);
-        return result;
+        return *(int*)((nint)array + 8);
     }
 
     internal static unsafe void RemoveAllObjects(CObArray* array)
@@ -882,14 +846,12 @@ internal partial class Module1
 
     internal static unsafe int GetObjectCount(CObArray* array)
     {
-        int result = *(int*)((nint)array + 8);
-        return result;
+        return *(int*)((nint)array + 8);
     }
 
     internal static unsafe int GetObjectUpperBound(CObArray* array)
     {
-        int result = *(int*)((nint)array + 8) - 1;
-        return result;
+        return *(int*)((nint)array + 8) - 1;
     }
 
     internal static unsafe void SetObjectAt(CMapStringToOb* map, char* key, CObject* newValue)
@@ -901,8 +863,7 @@ internal partial class Module1
     {
         int index = *(int*)((nint)array + 8);
         CObArray_SetAtGrow(array, index, newElement);
-        int result = index;
-        return result;
+        return index;
     }
 
     internal static unsafe CFifo* ConstructFifo(CFifo* fifo, int size)
@@ -942,8 +903,7 @@ internal partial class Module1
         {
             CFifo_WaitForBytes(fifo, 1);
         }
-        short result = bpd(fifo);
-        return result;
+        return bpd(fifo);
     }
 
     internal static unsafe int ReadBytes(CFifo* fifo, sbyte* pDestination, int size)
@@ -953,8 +913,7 @@ internal partial class Module1
         {
             CFifo_WaitForBytes(fifo, size);
         }
-        int result = bpd(fifo, pDestination, size);
-        return result;
+        return bpd(fifo, pDestination, size);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -969,8 +928,7 @@ internal partial class Module1
         {
             idle = 0;
         }
-        bool result = idle != 0;
-        return result;
+        return idle != 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -1025,8 +983,7 @@ internal partial class Module1
             }
         }
         *(int*)((nint)history + 20) = AddWordElement((CWordArray*)history, value);
-        int result = *(int*)((nint)history + 20);
-        return result;
+        return *(int*)((nint)history + 20);
     }
 
     /// <summary>
@@ -1034,8 +991,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe ushort GetCurrentWord(CWordHistory* history)
     {
-        ushort result = CWordArray_GetAt((CWordArray*)history, *(int*)((nint)history + 20));
-        return result;
+        return CWordArray_GetAt((CWordArray*)history, *(int*)((nint)history + 20));
     }
 
     internal static unsafe void DestroyUIntHistory(CUIntHistory* history)
@@ -1060,14 +1016,12 @@ internal partial class Module1
             }
         }
         *(int*)((nint)history + 20) = AddUIntElement((CUIntArray*)history, value);
-        int result = *(int*)((nint)history + 20);
-        return result;
+        return *(int*)((nint)history + 20);
     }
 
     internal static unsafe uint GetCurrentUInt(CUIntHistory* history)
     {
-        uint result = CUIntArray_GetAt((CUIntArray*)history, *(int*)((nint)history + 20));
-        return result;
+        return CUIntArray_GetAt((CUIntArray*)history, *(int*)((nint)history + 20));
     }
 
     internal static unsafe void DestroyObjectHistory(CObjectHistory* history)
@@ -1095,8 +1049,7 @@ internal partial class Module1
             }
         }
         *(int*)((nint)history + 20) = AddObject((CObArray*)history, value);
-        int result = *(int*)((nint)history + 20);
-        return result;
+        return *(int*)((nint)history + 20);
     }
 
     internal static unsafe void ClearStringHistory(CStringHistory* history)
@@ -1135,41 +1088,35 @@ internal partial class Module1
         {
             equal = 0;
         }
-        bool result = equal != 0;
-        return result;
+        return equal != 0;
     }
 
     internal static unsafe int ListGetCurSel(CListBox* list)
     {
         // LB_GETCURSEL: returns LB_ERR (-1) when nothing is selected.
-        int result = SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x188u, 0, 0);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x188u, 0, 0);
     }
 
     internal static unsafe int ListGetCount(CListBox* list)
     {
-        int result = SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x18Bu, 0, 0);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x18Bu, 0, 0);
     }
 
     internal static unsafe int ComboGetCurSel(CComboBox* combo)
     {
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x147u, 0, 0);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x147u, 0, 0);
     }
 
     internal static unsafe int ListSelectString(CListBox* list, int nStartAfter, char* lpszItem)
     {
         // LB_SELECTSTRING searches for a prefix match after nStartAfter; -1 searches the whole
         // list.
-        int result = SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x18Cu, (uint)nStartAfter, (int)lpszItem);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x18Cu, (uint)nStartAfter, (int)lpszItem);
     }
 
     internal static unsafe int ListAddString(CListBox* list, char* lpszItem)
     {
-        int result = SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x180u, 0, (int)lpszItem);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)list + 32)), 0x180u, 0, (int)lpszItem);
     }
 
     internal static unsafe void ListResetContent(CListBox* list)
@@ -1180,8 +1127,7 @@ internal partial class Module1
     internal static unsafe int ComboSelectString(CComboBox* combo, int nStartAfter, char* lpszString)
     {
         // CB_SELECTSTRING performs the same prefix search and selection on a combo box.
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x14Du, (uint)nStartAfter, (int)lpszString);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x14Du, (uint)nStartAfter, (int)lpszString);
     }
 
     internal static unsafe void SetStringAt(CStringArray* array, int nIndex, ATL.CStringW* newElement)
@@ -1199,8 +1145,7 @@ internal partial class Module1
         int index = *(int*)((nint)array + 8);
         // Appends at index count and returns that index, which is the new upper bound.
         CStringArray_SetAtGrow(array, index, newElement);
-        int result = index;
-        return result;
+        return index;
     }
 
     internal static unsafe ATL.CStringW* GetStringAt(CStringArray* array, int nIndex)
@@ -1209,14 +1154,12 @@ internal partial class Module1
         {
             AfxThrowInvalidArgException();
         }
-        ATL.CStringW* result = (ATL.CStringW*)(*(int*)((nint)array + 4) + nIndex * 4);
-        return result;
+        return (ATL.CStringW*)(*(int*)((nint)array + 4) + nIndex * 4);
     }
 
     internal static unsafe int GetStringUpperBound(CStringArray* array)
     {
-        int result = *(int*)((nint)array + 8) - 1;
-        return result;
+        return *(int*)((nint)array + 8) - 1;
     }
 
     internal static unsafe void RemoveAllStrings(CStringArray* array)
@@ -1226,22 +1169,19 @@ internal partial class Module1
 
     internal static unsafe int GetUIntCount(CUIntArray* array)
     {
-        int result = *(int*)((nint)array + 8);
-        return result;
+        return *(int*)((nint)array + 8);
     }
 
     internal static unsafe int AddUIntElement(CUIntArray* array, uint newElement)
     {
         int index = *(int*)((nint)array + 8);
         CUIntArray_SetAtGrow(array, index, newElement);
-        int result = index;
-        return result;
+        return index;
     }
 
     internal static unsafe int GetUIntUpperBound(CUIntArray* array)
     {
-        int result = *(int*)((nint)array + 8) - 1;
-        return result;
+        return *(int*)((nint)array + 8) - 1;
     }
 
     internal static unsafe void RemoveAllUInts(CUIntArray* array)
@@ -1252,47 +1192,40 @@ internal partial class Module1
     internal static unsafe int ComboSetCurSel(CComboBox* combo, int nSelect)
     {
         // CB_SETCURSEL: passing -1 clears the selection.
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x14Eu, (uint)nSelect, 0);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x14Eu, (uint)nSelect, 0);
     }
 
     internal static unsafe uint ComboGetItemData(CComboBox* combo, int nIndex)
     {
-        uint result = (uint)SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x150u, (uint)nIndex, 0);
-        return result;
+        return (uint)SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x150u, (uint)nIndex, 0);
     }
 
     internal static unsafe int ComboGetCount(CComboBox* combo)
     {
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x146u, 0, 0);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x146u, 0, 0);
     }
 
     internal static unsafe int GetWordCount(CWordArray* array)
     {
-        int result = *(int*)((nint)array + 8);
-        return result;
+        return *(int*)((nint)array + 8);
     }
 
     internal static unsafe int ComboSetItemData(CComboBox* combo, int nIndex, uint dwItemData)
     {
         // CB_SETITEMDATA stores a 32-bit value per item; CB_GETITEMDATA reads it back.
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x151u, (uint)nIndex, (int)dwItemData);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x151u, (uint)nIndex, (int)dwItemData);
     }
 
     internal static unsafe int ComboAddString(CComboBox* combo, char* lpszString)
     {
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x143u, 0, (int)lpszString);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x143u, 0, (int)lpszString);
     }
 
     internal static unsafe int ComboFindStringExact(CComboBox* combo, int nIndexStart, char* lpszFind)
     {
         // CB_FINDSTRINGEXACT matches the whole string, not a prefix, and returns CB_ERR when not
         // found.
-        int result = SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x158u, (uint)nIndexStart, (int)lpszFind);
-        return result;
+        return SendMessage((HWND__*)(*(int*)((nint)combo + 32)), 0x158u, (uint)nIndexStart, (int)lpszFind);
     }
 
     internal static unsafe void ComboResetContent(CComboBox* combo)
@@ -1304,14 +1237,12 @@ internal partial class Module1
     {
         int index = *(int*)((nint)array + 8);
         CWordArray_SetAtGrow(array, index, newElement);
-        int result = index;
-        return result;
+        return index;
     }
 
     internal static unsafe int GetWordUpperBound(CWordArray* array)
     {
-        int result = *(int*)((nint)array + 8) - 1;
-        return result;
+        return *(int*)((nint)array + 8) - 1;
     }
 
     internal static unsafe void RemoveAllWords(CWordArray* array)
@@ -1326,8 +1257,7 @@ internal partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetMessageMap(CAdvancedCommPortDlg* dialog)
     {
-        AFX_MSGMAP* result = CAdvancedCommPortDlg_GetThisMessageMap();
-        return result;
+        return CAdvancedCommPortDlg_GetThisMessageMap();
     }
 
     /// <summary>
@@ -1335,8 +1265,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int bsr(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
     {
-        int result = bsr(dialog, (ushort)nIDTemplate, pParentWnd);
-        return result;
+        return bsr(dialog, (ushort)nIDTemplate, pParentWnd);
     }
 
     internal static unsafe void EnableControl(CWnd* window)

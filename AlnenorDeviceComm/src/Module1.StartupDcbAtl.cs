@@ -64,10 +64,9 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -92,10 +91,9 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -108,11 +106,10 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		int result2;
-		if ((byte)result == 0)
+		if (result == 0)
 		{
 			result2 = 1;
 		}
@@ -125,10 +122,9 @@ internal unsafe partial class Module1
 			}
 			else
 			{
-				int num = 1;
-				num2 = num;
+				num2 = 1;
 			}
-			if ((byte)num2 != 0)
+			if (num2 != 0)
 			{
 				result2 = 1;
 			}
@@ -137,7 +133,7 @@ internal unsafe partial class Module1
 				int num;
 				// With both reasons recorded, managed code is allowed only when the DllMain reason
 				// is neither 1 nor 0.
-				if ((byte)((__native_dllmain_reason == 1) ? 1u : 0u) == 0 && (byte)((__native_dllmain_reason == 0) ? 1u : 0u) == 0)
+				if (__native_dllmain_reason != 1 && __native_dllmain_reason != 0)
 				{
 					num = 1;
 				}
@@ -148,7 +144,7 @@ internal unsafe partial class Module1
 				result2 = num;
 			}
 		}
-		return (byte)result2 != 0;
+		return result2 != 0;
 	}
 
 	internal static int KeepAliveStub(void* cookie)
@@ -167,10 +163,9 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -406,10 +401,9 @@ internal unsafe partial class Module1
 		}
 		else
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[System.Diagnostics.DebuggerStepThrough]
@@ -547,8 +541,7 @@ internal unsafe partial class Module1
 	{
 		// The DCB starts 32 bytes into the object; the accessors below read it at fixed offsets
 		// from the object start, so this offset and theirs must agree.
-		_DCB* result = (_DCB*)((byte*)This + 32);
-		return result;
+		return (_DCB*)((byte*)This + 32);
 	}
 
 	internal static void CDcb_xSetPortControlValuesToSafeState(CDcb* This)
@@ -567,8 +560,7 @@ internal unsafe partial class Module1
 
 	internal static byte CDcb_GetByteSize(CDcb* This)
 	{
-		byte result = *((byte*)This + 50);
-		return result;
+		return *((byte*)This + 50);
 	}
 
 	internal static void CDcb_PutByteSize(CDcb* This, byte newval)
@@ -578,8 +570,7 @@ internal unsafe partial class Module1
 
 	internal static byte CDcb_GetParity(CDcb* This)
 	{
-		byte result = *((byte*)This + 51);
-		return result;
+		return *((byte*)This + 51);
 	}
 
 	internal static void CDcb_PutParity(CDcb* This, byte newval)
@@ -589,8 +580,7 @@ internal unsafe partial class Module1
 
 	internal static byte CDcb_GetStopBits(CDcb* This)
 	{
-		byte result = *((byte*)This + 52);
-		return result;
+		return *((byte*)This + 52);
 	}
 
 	internal static void CDcb_PutStopBits(CDcb* This, byte newval)
@@ -600,8 +590,7 @@ internal unsafe partial class Module1
 
 	internal static int CDcb_GetBaudRate(CDcb* This)
 	{
-		int result = *(int*)((byte*)This + 36);
-		return result;
+		return *(int*)((byte*)This + 36);
 	}
 
 	internal static void CDcb_PutBaudRate(CDcb* This, int newval)
@@ -617,36 +606,31 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseHardwareFctRTS(CDcb* This)
 	{
-		bool result = ((*((int*)This + 10) >>> 1) & 1) != 0;
-		return result;
+		return ((*((int*)This + 10) >>> 1) & 1) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseHardwareDSRRTS(CDcb* This)
 	{
-		bool result = ((*((int*)This + 10) >>> 3) & 1) != 0;
-		return result;
+		return ((*((int*)This + 10) >>> 3) & 1) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseHardwareFctCTS(CDcb* This)
 	{
-		bool result = ((*((int*)This + 10) >>> 2) & 1) != 0;
-		return result;
+		return ((*((int*)This + 10) >>> 2) & 1) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseHardwareFctDSR(CDcb* This)
 	{
-		bool result = ((*((int*)This + 10) >>> 9) & 1) != 0;
-		return result;
+		return ((*((int*)This + 10) >>> 9) & 1) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseHardwareFctCD(CDcb* This)
 	{
-		bool result = ((*((int*)This + 10) >>> 8) & 1) != 0;
-		return result;
+		return ((*((int*)This + 10) >>> 8) & 1) != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -657,15 +641,13 @@ internal unsafe partial class Module1
 		// setter writes the same value to both.
 		if (CDcb_GetUseHardwareFctDSR(This) && CDcb_GetUseHardwareFctCD(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	internal static void CDcb_PutUseHardwareFctDSRRTS(CDcb* This, int newval)
@@ -731,15 +713,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetRTSControl(This) == 0)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -748,15 +728,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetRTSControl(This) == 1)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -765,15 +743,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetRTSControl(This) == 2)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -782,22 +758,19 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetRTSControl(This) == 3)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseRTSControl(CDcb* This)
 	{
-		bool result = *((int*)This + 2) != 0;
-		return result;
+		return *((int*)This + 2) != 0;
 	}
 
 	internal static void CDcb_xSetDTRControlToDisableValue(CDcb* This)
@@ -831,15 +804,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetDTRControl(This) == 0)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -848,15 +819,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetDTRControl(This) == 1)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -865,22 +834,19 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetDTRControl(This) == 2)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetUseDTRControl(CDcb* This)
 	{
-		bool result = *((int*)This + 3) != 0;
-		return result;
+		return *((int*)This + 3) != 0;
 	}
 
 	internal static void CDcb_PutDSRFlowControl(CDcb* This, int newval)
@@ -920,15 +886,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetUseHardwareDSRRTS(This) && CDcb_GetDTRControlIsHandshake(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -937,15 +901,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetUseHardwareFctCTS(This) && CDcb_GetRTSControlIsHandshake(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -954,15 +916,13 @@ internal unsafe partial class Module1
 		int result;
 		if (CDcb_GetUseRTSControl(This) && CDcb_GetUseDTRControl(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -971,15 +931,13 @@ internal unsafe partial class Module1
 		int result;
 		if (!CDcb_GetSWFlowControl(This) && !CDcb_GetHWFlowControl(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -989,23 +947,20 @@ internal unsafe partial class Module1
 		// True exactly when hardware flow control is off.
 		if (!CDcb_GetHWFlowControl(This))
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	internal static byte CDcb_GetRTSControl(CDcb* This)
 	{
 		// The RTS control mode takes the two bits 12 and 13 of the flag word, so its range is 0 to
 		// 3; the setter masks with -12289 (0xFFFFCFFF) to clear just those bits.
-		byte result = (byte)((*((int*)This + 10) >>> 12) & 3);
-		return result;
+		return (byte)((*((int*)This + 10) >>> 12) & 3);
 	}
 
 	internal static void CDcb_PutRTSControl(CDcb* This, byte newval)
@@ -1017,8 +972,7 @@ internal unsafe partial class Module1
 	{
 		// The DTR control mode takes bits 4 and 5, range 0 to 3; the setter's mask -49
 		// (0xFFFFFFCF) clears only those two bits.
-		byte result = (byte)((*((int*)This + 10) >>> 4) & 3);
-		return result;
+		return (byte)((*((int*)This + 10) >>> 4) & 3);
 	}
 
 	internal static void CDcb_PutDTRControl(CDcb* This, byte newval)
@@ -1031,8 +985,7 @@ internal unsafe partial class Module1
 	{
 		// Bytes 72 and 73 hold single-byte flags for close-pending and port-ready, past the packed
 		// settings.
-		bool result = *((sbyte*)This + 73) != 0;
-		return result;
+		return *((sbyte*)This + 73) != 0;
 	}
 
 	internal static void CDcb_PutPortReady(CDcb* This, [MarshalAs(UnmanagedType.U1)] bool value)
@@ -1043,8 +996,7 @@ internal unsafe partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDcb_GetClosePortPending(CDcb* This)
 	{
-		bool result = *((sbyte*)This + 72) != 0;
-		return result;
+		return *((sbyte*)This + 72) != 0;
 	}
 
 	internal static void CDcb_PutClosePortPending(CDcb* This, [MarshalAs(UnmanagedType.U1)] bool val)
@@ -1056,8 +1008,7 @@ internal unsafe partial class Module1
 	{
 		// The current port pointer is a 32-bit value stored at byte 80, so this layout assumes
 		// 32-bit pointers.
-		CPort* result = (CPort*)*(int*)((byte*)This + 80);
-		return result;
+		return (CPort*)*(int*)((byte*)This + 80);
 	}
 
 	internal static void CPortMan_ForceUpdate(CPortMan* This)
@@ -1069,32 +1020,27 @@ internal unsafe partial class Module1
 
 	internal static int GetCurrentSetting(CComboBox* combo, uint dwCurrentSetting)
 	{
-		int result = CPortManGui_GetCurrentSetting(combo, dwCurrentSetting);
-		return result;
+		return CPortManGui_GetCurrentSetting(combo, dwCurrentSetting);
 	}
 
 	internal static int GetCurrentSetting1(CComboBox* combo, uint dwCurrentSetting)
 	{
-		int result = CPortManGui_GetCurrentSetting1(combo, dwCurrentSetting);
-		return result;
+		return CPortManGui_GetCurrentSetting1(combo, dwCurrentSetting);
 	}
 
 	internal static int GetCurrentSetting2(CComboBox* combo, uint dwCurrentSetting)
 	{
-		int result = CPortManGui_GetCurrentSetting2(combo, dwCurrentSetting);
-		return result;
+		return CPortManGui_GetCurrentSetting2(combo, dwCurrentSetting);
 	}
 
 	internal static int GetCurrentSetting3(CComboBox* combo, uint dwCurrentSetting)
 	{
-		int result = CPortManGui_GetCurrentSetting3(combo, dwCurrentSetting);
-		return result;
+		return CPortManGui_GetCurrentSetting3(combo, dwCurrentSetting);
 	}
 
 	internal static int GetReceivedCount(CComboBox* combo, uint dwCurrentSetting)
 	{
-		int result = CPortManGui_GetReceivedCount(combo, dwCurrentSetting);
-		return result;
+		return CPortManGui_GetReceivedCount(combo, dwCurrentSetting);
 	}
 
 	internal static void CPortManGui_ForceUpdate(CPortManGui* This)
@@ -1110,15 +1056,13 @@ internal unsafe partial class Module1
 		// unsolicited, 5 extern no-response.
 		if (*((int*)This + 4) == 2)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1127,15 +1071,13 @@ internal unsafe partial class Module1
 		int result;
 		if (*((int*)This + 4) == 3)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1144,15 +1086,13 @@ internal unsafe partial class Module1
 		int result;
 		if (*((int*)This + 4) == 5)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1160,34 +1100,29 @@ internal unsafe partial class Module1
 	{
 		// The last message's details pointer is kept at byte 332; it must be non-null before any
 		// of these checks are called.
-		bool result = CMessageDetails_IsExternResponse((CMessageDetails*)*(int*)((byte*)This + 332));
-		return result;
+		return CMessageDetails_IsExternResponse((CMessageDetails*)*(int*)((byte*)This + 332));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDeviceComm_IsLastMessageExternNoResponse(CDeviceComm* This)
 	{
-		bool result = CMessageDetails_IsExternNoResponse((CMessageDetails*)*(int*)((byte*)This + 332));
-		return result;
+		return CMessageDetails_IsExternNoResponse((CMessageDetails*)*(int*)((byte*)This + 332));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool CDeviceComm_IsLastMessageExternUnsolicited(CDeviceComm* This)
 	{
-		bool result = CMessageDetails_IsExternUnsolicited((CMessageDetails*)*(int*)((byte*)This + 332));
-		return result;
+		return CMessageDetails_IsExternUnsolicited((CMessageDetails*)*(int*)((byte*)This + 332));
 	}
 
 	internal static void* Malloc(uint nSize)
 	{
-		void* result = @new(nSize);
-		return result;
+		return @new(nSize);
 	}
 
 	internal static int _AfxInitManaged()
 	{
-		int result = 0;
-		return result;
+		return 0;
 	}
 
 	internal static void Free(void* p)
@@ -1275,15 +1210,13 @@ internal unsafe partial class Module1
 		int result;
 		if (*(int*)This == 0)
 		{
-			int num = 1;
-			result = num;
+			result = 1;
 		}
 		else
 		{
-			int num = 0;
-			result = num;
+			result = 0;
 		}
-		return (byte)result != 0;
+		return result != 0;
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
@@ -1296,8 +1229,7 @@ internal unsafe partial class Module1
 
 	internal static int InternalCopy(CComVariant* This, tagVARIANT* pSrc)
 	{
-		int result = VariantCopy((tagVARIANT*)This, pSrc);
-		return result;
+		return VariantCopy((tagVARIANT*)This, pSrc);
 	}
 
 	internal static void AttachCopy(CComVariant* This, tagVARIANT* pSrc)
