@@ -48,9 +48,9 @@ internal static void* CMessageDetails_DeletingDestructor (AlnenorDeviceComm.CMes
     CMessageDetails_Destroy(message);
     if ((flags & 1u) != 0u)
     {
-        delete((void*)message);
+        delete(message);
     }
-    return (void*)message;
+    return message;
 }
 
 /// <summary>
@@ -102,7 +102,7 @@ internal static bool CAsyncParser_QueueNoResponse (AlnenorDeviceComm.CAsyncParse
 }
 
 internal static __POSITION* MessagePtrList_AddTail (MessagePtrList* list, AlnenorDeviceComm.CMessageDetails* newElement) {
-    return CPtrList_AddTail((CPtrList*)list, (void*)newElement);
+    return CPtrList_AddTail((CPtrList*)list, newElement);
 }
 
 internal static AlnenorDeviceComm.CMessageDetails* MessagePtrList_RemoveHead (MessagePtrListBase* list) {
@@ -138,18 +138,18 @@ internal static void* CHModem_DeletingDestructor (AlnenorDeviceComm.CHModem* mod
     CHModem_Destroy(modem);
     if ((flags & 1u) != 0u)
     {
-        delete((void*)modem);
+        delete(modem);
     }
-    return (void*)modem;
+    return modem;
 }
 
 internal static void* CAsyncParser_DeletingDestructor (AlnenorDeviceComm.CAsyncParser* parser, uint flags) {
     CAsyncParser_Destroy(parser);
     if ((flags & 1u) != 0u)
     {
-        delete((void*)parser);
+        delete(parser);
     }
-    return (void*)parser;
+    return parser;
 }
 
 /// <summary>
@@ -524,7 +524,7 @@ internal static void CHModem_Destroy(AlnenorDeviceComm.CHModem* modem) {
 }
 
 internal static void CHModem_SendAck(AlnenorDeviceComm.CHModem* modem) {
-    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)6);
+    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, 6);
 }
 
 /// <summary>
@@ -539,7 +539,7 @@ internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
         Sleep(100u);
     }
     while (-1 != CPortMan_Read((CPortMan*)comm));
-    CDeviceComm_SendByte(comm, (byte)21);
+    CDeviceComm_SendByte(comm, 21);
 }
 
 /// <summary>
@@ -547,7 +547,7 @@ internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
 /// block number.
 /// </summary>
 internal static void CHModem_RequestCrcMode(AlnenorDeviceComm.CHModem* modem) {
-    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, (byte)67);
+    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, 67);
     *(sbyte*)((byte*)modem + 16) = 1;
     *(sbyte*)((byte*)modem + 17) = 1;
     *(int*)((byte*)modem + 4) = 0;
@@ -918,9 +918,9 @@ internal static void* CDcb_DeletingDestructor (CDcb* dcb, uint flags) {
     CDcb_Destroy(dcb);
     if ((flags & 1u) != 0u)
     {
-        ays((void*)dcb);
+        ays(dcb);
     }
-    return (void*)dcb;
+    return dcb;
 }
 
 internal static CRuntimeClass* bfx() {
@@ -932,9 +932,7 @@ internal static CRuntimeClass* bfx() {
 /// fields directly.
 /// </summary>
 internal static void CDcb_PutFlowControl(CDcb* dcb, CDcb.Flows_t newval) {
-    CDcb.Flows_t c;
-    c = newval;
-    switch (c)
+    switch (newval)
     {
     case CDcb.Flows_t.None:
         {
@@ -1055,9 +1053,9 @@ internal static void* CPortMan_DeletingDestructor (CPortMan* portMan, uint flags
     CPortMan_Destroy(portMan);
     if ((flags & 1u) != 0u)
     {
-        ays((void*)portMan);
+        ays(portMan);
     }
-    return (void*)portMan;
+    return portMan;
 }
 
 /// <summary>
