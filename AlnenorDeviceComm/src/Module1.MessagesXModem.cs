@@ -1,6 +1,5 @@
-using System.Security;
-
 using ATL;
+using AlnenorDeviceComm;
 
 internal unsafe partial class Module1 {
 private enum EchoState
@@ -10,12 +9,12 @@ private enum EchoState
     Finished
 }
 
-internal static void CMessageDetails_SetExternNoResponse (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetExternNoResponse (CMessageDetails* message) {
     *(int*)((byte*)message + 16) = 5;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetReply (AlnenorDeviceComm.CAsyncParser* parser) {
-    return CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52));
+internal static CMessageDetails* CAsyncParser_GetReply (CAsyncParser* parser) {
+    return CMessageFifoA_RemoveHead((CMessageFifoA*)((byte*)parser + 52));
 }
 
 internal static void DestroyMessagePtrList(MessagePtrList* list) {
@@ -30,21 +29,21 @@ internal static void DestroyMessagePtrListBase(MessagePtrListBase* list) {
 /// Holds the parser's critical section while freeing the partial message and clearing both strings,
 /// so the receive thread never sees half-reset state.
 /// </summary>
-internal static void CAsyncParser_Reset(AlnenorDeviceComm.CAsyncParser* parser) {
+internal static void CAsyncParser_Reset(CAsyncParser* parser) {
     EnterCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)parser + 108));
-    AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
+    CMessageDetails* message = *(CMessageDetails**)((byte*)parser + 48);
     if (message != null)
     {
         CMessageDetails_DeletingDestructor(message, 1u);
     }
-    *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
+    *(CMessageDetails**)((byte*)parser + 48) = null;
     CSimpleStringA_Empty((CSimpleStringA*)((byte*)parser + 12));
     CSimpleStringA_Empty((CSimpleStringA*)((byte*)parser + 4));
     *(int*)parser = 0;
     LeaveCriticalSection((_RTL_CRITICAL_SECTION*)((byte*)parser + 108));
 }
 
-internal static void* CMessageDetails_DeletingDestructor (AlnenorDeviceComm.CMessageDetails* message, uint flags) {
+internal static void* CMessageDetails_DeletingDestructor (CMessageDetails* message, uint flags) {
     CMessageDetails_Destroy(message);
     if ((flags & 1u) != 0u)
     {
@@ -58,21 +57,21 @@ internal static void* CMessageDetails_DeletingDestructor (AlnenorDeviceComm.CMes
 /// bit 32 is returned; otherwise it goes to the FIFO at +80 and 2 is returned. In both cases the
 /// parser goes back to state 0 without a current message.
 /// </summary>
-internal static int CAsyncParser_QueueFinishedMessage (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static int CAsyncParser_QueueFinishedMessage (CAsyncParser* parser) {
     int result = 0;
-    AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
+    CMessageDetails* message = *(CMessageDetails**)((byte*)parser + 48);
     CMessageDetails_Parse(message);
     if (CMessageDetails_IsReply(message))
     {
-        CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 52), message);
+        CMessageFifoA_AddTail((CMessageFifoA*)((byte*)parser + 52), message);
         result = 32;
     }
     else
     {
-        CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
+        CMessageFifoA_AddTail((CMessageFifoA*)((byte*)parser + 80), message);
         result = 2;
     }
-    *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
+    *(CMessageDetails**)((byte*)parser + 48) = null;
     *(int*)parser = 0;
     return result;
 }
@@ -81,32 +80,32 @@ internal static int CAsyncParser_QueueFinishedMessage (AlnenorDeviceComm.CAsyncP
 /// A failed transfer is still queued, at +80 and marked type 4, so the receiver sees it. Returns
 /// bit 512.
 /// </summary>
-internal static int CAsyncParser_QueueFailedTransfer (AlnenorDeviceComm.CAsyncParser* parser) {
-    AlnenorDeviceComm.CMessageDetails* message = *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48);
+internal static int CAsyncParser_QueueFailedTransfer (CAsyncParser* parser) {
+    CMessageDetails* message = *(CMessageDetails**)((byte*)parser + 48);
     CMessageDetails_Parse(message);
     CMessageDetails_SetRejected(message);
-    CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), message);
-    *(AlnenorDeviceComm.CMessageDetails**)((byte*)parser + 48) = null;
+    CMessageFifoA_AddTail((CMessageFifoA*)((byte*)parser + 80), message);
+    *(CMessageDetails**)((byte*)parser + 48) = null;
     *(int*)parser = 0;
     return 512;
 }
 
-internal static uint CAsyncParser_GetExpectedSize (AlnenorDeviceComm.CAsyncParser* parser) {
+internal static uint CAsyncParser_GetExpectedSize (CAsyncParser* parser) {
     return (uint)(*(int*)((byte*)parser + 8));
 }
 
-internal static bool CAsyncParser_QueueNoResponse (AlnenorDeviceComm.CAsyncParser* parser, AlnenorDeviceComm.CMessageDetails* pReceivedMessage) {
+internal static bool CAsyncParser_QueueNoResponse (CAsyncParser* parser, CMessageDetails* pReceivedMessage) {
     CMessageDetails_SetExternNoResponse(pReceivedMessage);
-    CMessageFifoA_AddTail((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80), pReceivedMessage);
+    CMessageFifoA_AddTail((CMessageFifoA*)((byte*)parser + 80), pReceivedMessage);
     return true;
 }
 
-internal static __POSITION* MessagePtrList_AddTail (MessagePtrList* list, AlnenorDeviceComm.CMessageDetails* newElement) {
+internal static __POSITION* MessagePtrList_AddTail (MessagePtrList* list, CMessageDetails* newElement) {
     return CPtrList_AddTail((CPtrList*)list, newElement);
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* MessagePtrList_RemoveHead (MessagePtrListBase* list) {
-    return (AlnenorDeviceComm.CMessageDetails*)CPtrList_RemoveHead((CPtrList*)list);
+internal static CMessageDetails* MessagePtrList_RemoveHead (MessagePtrListBase* list) {
+    return (CMessageDetails*)CPtrList_RemoveHead((CPtrList*)list);
 }
 
 internal static void CObject_Dump(CObject* obj, CDumpContext* dc) {
@@ -130,11 +129,11 @@ internal static sbyte* bck(sbyte** _Dest, sbyte* _Source) {
     return __insecure_strcpy(*_Dest, _Source);
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* CAsyncParser_GetMessage (AlnenorDeviceComm.CAsyncParser* parser) {
-    return CMessageFifoA_RemoveHead((AlnenorDeviceComm.CMessageFifoA*)((byte*)parser + 80));
+internal static CMessageDetails* CAsyncParser_GetMessage (CAsyncParser* parser) {
+    return CMessageFifoA_RemoveHead((CMessageFifoA*)((byte*)parser + 80));
 }
 
-internal static void* CHModem_DeletingDestructor (AlnenorDeviceComm.CHModem* modem, uint flags) {
+internal static void* CHModem_DeletingDestructor (CHModem* modem, uint flags) {
     CHModem_Destroy(modem);
     if ((flags & 1u) != 0u)
     {
@@ -143,7 +142,7 @@ internal static void* CHModem_DeletingDestructor (AlnenorDeviceComm.CHModem* mod
     return modem;
 }
 
-internal static void* CAsyncParser_DeletingDestructor (AlnenorDeviceComm.CAsyncParser* parser, uint flags) {
+internal static void* CAsyncParser_DeletingDestructor (CAsyncParser* parser, uint flags) {
     CAsyncParser_Destroy(parser);
     if ((flags & 1u) != 0u)
     {
@@ -156,7 +155,7 @@ internal static void* CAsyncParser_DeletingDestructor (AlnenorDeviceComm.CAsyncP
 /// Waits for ACK, NAK or ENQ and returns true only for ACK. A negative read (timeout) ends the wait
 /// with false, and zero bytes are skipped.
 /// </summary>
-internal static bool CDeviceComm_WaitForAck(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForAck(CDeviceComm* comm) {
     int received = 0;
     while (received == 0)
     {
@@ -182,7 +181,7 @@ internal static bool CDeviceComm_WaitForAck(AlnenorDeviceComm.CDeviceComm* comm)
 /// Same as the ACK wait, but succeeds on CR (13) and records every byte received in the string at
 /// +304.
 /// </summary>
-internal static bool CDeviceComm_WaitForCR (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForCR (CDeviceComm* comm) {
     int received = 0;
     while (received == 0)
     {
@@ -212,7 +211,7 @@ internal static bool CDeviceComm_WaitForCR (AlnenorDeviceComm.CDeviceComm* comm)
 /// Waits for a reply byte (ACK, ENQ or NAK) followed by the terminator '!' or '.'. Every byte is
 /// echoed into the string at +304. Read timeouts are tolerated up to ExtraTimeout times.
 /// </summary>
-internal static bool CDeviceComm_WaitForReplyAndTerminator (AlnenorDeviceComm.CDeviceComm* comm, int ExtraTimeout) {
+internal static bool CDeviceComm_WaitForReplyAndTerminator (CDeviceComm* comm, int ExtraTimeout) {
     CSimpleStringA_Empty((CSimpleStringA*)((byte*)comm + 304));
     int received = 0;
     EchoState state = EchoState.WaitingForReply;
@@ -292,24 +291,24 @@ internal static bool CDeviceComm_WaitForReplyAndTerminator (AlnenorDeviceComm.CD
     return false;
 }
 
-internal static bool CDeviceComm_WaitForReply (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_WaitForReply (CDeviceComm* comm) {
     bool result = false;
     // Waits at most 5000 ms for the event raised on result bit 32.
     if (0u == WaitForSingleObject(*(void**)((byte*)comm + 340), 5000u))
     {
-        result = bbr(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308), (CStringA*)((byte*)comm + 304));
+        result = bbr(*(CAsyncParser**)((byte*)comm + 308), (CStringA*)((byte*)comm + 304));
     }
     return result;
 }
 
-internal static void CDeviceComm_ResetReceive(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_ResetReceive(CDeviceComm* comm) {
     ResetEvent(*(void**)((byte*)comm + 344));
     ResetEvent(*(void**)((byte*)comm + 340));
-    bbm(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
+    bbm(*(CAsyncParser**)((byte*)comm + 308));
     CSimpleStringA_Empty((CSimpleStringA*)((byte*)comm + 304));
 }
 
-internal static bool bdg (AlnenorDeviceComm.CDeviceComm* comm, bool newval) {
+internal static bool bdg (CDeviceComm* comm, bool newval) {
     bool result = true;
     *(bool*)((byte*)comm + 297) = newval;
     if (axg((CDcb*)comm))
@@ -322,7 +321,7 @@ internal static bool bdg (AlnenorDeviceComm.CDeviceComm* comm, bool newval) {
 /// <summary>
 /// Order matters: port settings and timeouts are applied before flag +297 is set through bdg.
 /// </summary>
-internal static bool CDeviceComm_ConfigurePort (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_ConfigurePort (CDeviceComm* comm) {
     bool result = false;
     bja((CPortMan*)comm, *(int*)((byte*)comm + 316), 822083928u);
     CDeviceComm_SetLongTimeout(comm);
@@ -331,12 +330,12 @@ internal static bool CDeviceComm_ConfigurePort (AlnenorDeviceComm.CDeviceComm* c
     return result;
 }
 
-internal static bool CDeviceComm_Close (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_Close (CDeviceComm* comm) {
     bdg(comm, false);
     return biv((CPortMan*)comm, false);
 }
 
-internal static bool CDeviceComm_Open (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static bool CDeviceComm_Open (CDeviceComm* comm) {
     bool result;
     result = bvz((CPortManGui*)comm, true);
     if (result)
@@ -349,7 +348,7 @@ internal static bool CDeviceComm_Open (AlnenorDeviceComm.CDeviceComm* comm) {
 /// <summary>
 /// Status bit 268435456 makes the handler run bdh before the status is forwarded.
 /// </summary>
-internal static bool CDeviceComm_OnStatus (AlnenorDeviceComm.CDeviceComm* comm, uint dwStatus, uint dwDetail) {
+internal static bool CDeviceComm_OnStatus (CDeviceComm* comm, uint dwStatus, uint dwDetail) {
     if ((dwStatus & 268435456u) != 0u)
     {
         bdh(comm);
@@ -362,9 +361,9 @@ internal static bool CDeviceComm_OnStatus (AlnenorDeviceComm.CDeviceComm* comm, 
 /// receive thread. Bit 32 wakes CDeviceComm_WaitForReply. Bits 512, 8 and 2 (mask 522) announce a
 /// message; if posting fails, event +344 is set instead.
 /// </summary>
-internal static bool CDeviceComm_OnReceive (AlnenorDeviceComm.CDeviceComm* comm, byte* RxChar, uint nLength) {
+internal static bool CDeviceComm_OnReceive (CDeviceComm* comm, byte* RxChar, uint nLength) {
     int events;
-    AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
+    CAsyncParser* parser = *(CAsyncParser**)((byte*)comm + 308);
     if (*(byte*)((byte*)comm + 298) != 0)
     {
         events = CAsyncParser_Parse(parser, RxChar, nLength);
@@ -389,10 +388,10 @@ internal static bool CDeviceComm_OnReceive (AlnenorDeviceComm.CDeviceComm* comm,
     return false;
 }
 
-internal static int CDeviceComm_ReceiveTransfer (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static int CDeviceComm_ReceiveTransfer (CDeviceComm* comm) {
     int events;
-    AlnenorDeviceComm.CAsyncParser* parser = *(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308);
-    if (CHModem_Receive(*(AlnenorDeviceComm.CHModem**)((byte*)comm + 336), CAsyncParser_GetCollector(parser), CAsyncParser_GetExpectedSize(parser)))
+    CAsyncParser* parser = *(CAsyncParser**)((byte*)comm + 308);
+    if (CHModem_Receive(*(CHModem**)((byte*)comm + 336), CAsyncParser_GetCollector(parser), CAsyncParser_GetExpectedSize(parser)))
     {
         events = CAsyncParser_QueueFinishedMessage(parser);
     }
@@ -403,7 +402,7 @@ internal static int CDeviceComm_ReceiveTransfer (AlnenorDeviceComm.CDeviceComm* 
     return events;
 }
 
-internal static void CDeviceComm_PostTransferProgress (AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_PostTransferProgress (CDeviceComm* comm) {
     CDeviceComm_PostStatusMessage(comm, 1073741824u, 0);
 }
 
@@ -411,7 +410,7 @@ internal static void CDeviceComm_PostTransferProgress (AlnenorDeviceComm.CDevice
 /// Posts only when both the window handle and message id are nonzero. A false result lets callers
 /// fall back to another signal.
 /// </summary>
-internal static bool CDeviceComm_PostStatusMessage (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
+internal static bool CDeviceComm_PostStatusMessage (CDeviceComm* comm, uint wParam, int lParam) {
     if (*(int*)((byte*)comm + 320) != 0 && *(int*)((byte*)comm + 328) != 0)
     {
         PostMessageW(*(HWND__**)((byte*)comm + 320), (uint)(*(int*)((byte*)comm + 328)), wParam, lParam);
@@ -420,7 +419,7 @@ internal static bool CDeviceComm_PostStatusMessage (AlnenorDeviceComm.CDeviceCom
     return false;
 }
 
-internal static bool CDeviceComm_PostReceiveMessage (AlnenorDeviceComm.CDeviceComm* comm, uint wParam, int lParam) {
+internal static bool CDeviceComm_PostReceiveMessage (CDeviceComm* comm, uint wParam, int lParam) {
     if (*(int*)((byte*)comm + 320) != 0 && *(int*)((byte*)comm + 324) != 0)
     {
         PostMessageW(*(HWND__**)((byte*)comm + 320), (uint)(*(int*)((byte*)comm + 324)), wParam, lParam);
@@ -429,16 +428,16 @@ internal static bool CDeviceComm_PostReceiveMessage (AlnenorDeviceComm.CDeviceCo
     return false;
 }
 
-internal static AlnenorDeviceComm.CMessageDetails* CDeviceComm_GetMessage (AlnenorDeviceComm.CDeviceComm* comm) {
-    return CAsyncParser_GetMessage(*(AlnenorDeviceComm.CAsyncParser**)((byte*)comm + 308));
+internal static CMessageDetails* CDeviceComm_GetMessage (CDeviceComm* comm) {
+    return CAsyncParser_GetMessage(*(CAsyncParser**)((byte*)comm + 308));
 }
 
 /// <summary>
 /// Frees the previously held message before taking the next. An empty queue leaves null and returns
 /// 0.
 /// </summary>
-internal static int CDeviceComm_TakeNextMessage (AlnenorDeviceComm.CDeviceComm* comm) {
-    AlnenorDeviceComm.CMessageDetails** receivedMessage = (AlnenorDeviceComm.CMessageDetails**)((byte*)comm + 332);
+internal static int CDeviceComm_TakeNextMessage (CDeviceComm* comm) {
+    CMessageDetails** receivedMessage = (CMessageDetails**)((byte*)comm + 332);
     if (*receivedMessage != null)
     {
         CMessageDetails_DeletingDestructor(*receivedMessage, 1u);
@@ -454,12 +453,12 @@ internal static int CDeviceComm_TakeNextMessage (AlnenorDeviceComm.CDeviceComm* 
 /// <summary>
 /// Clears the flag so CDeviceComm_RestoreLongTimeout leaves the short timeout in place.
 /// </summary>
-internal static void CDeviceComm_SetShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetShortTimeout(CDeviceComm* comm) {
     CPortMan_SetTimeout((CPortMan*)comm, 0, 256u);
     *(sbyte*)((byte*)comm + 299) = 0;
 }
 
-internal static void CDeviceComm_SetTemporaryShortTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetTemporaryShortTimeout(CDeviceComm* comm) {
     CPortMan_SetTimeout((CPortMan*)comm, 0, 256u);
 }
 
@@ -467,23 +466,23 @@ internal static void CDeviceComm_SetTemporaryShortTimeout(AlnenorDeviceComm.CDev
 /// Flag +299 records that the configured long timeout is active, so CDeviceComm_RestoreLongTimeout
 /// can reapply it after the short timeout was set.
 /// </summary>
-internal static void CDeviceComm_SetLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_SetLongTimeout(CDeviceComm* comm) {
     *(sbyte*)((byte*)comm + 299) = 1;
     CPortMan_SetTimeout((CPortMan*)comm, *(int*)((byte*)comm + 312), 30000u);
 }
 
-internal static void CDeviceComm_RestoreLongTimeout(AlnenorDeviceComm.CDeviceComm* comm) {
+internal static void CDeviceComm_RestoreLongTimeout(CDeviceComm* comm) {
     if (*(byte*)((byte*)comm + 299) != 0)
     {
         CDeviceComm_SetLongTimeout(comm);
     }
 }
 
-internal static bool CDeviceComm_WaitForMessage (AlnenorDeviceComm.CDeviceComm* comm, int timeout) {
+internal static bool CDeviceComm_WaitForMessage (CDeviceComm* comm, int timeout) {
     return 0u == WaitForSingleObject(*(void**)((byte*)comm + 344), (uint)timeout);
 }
 
-internal static bool CDeviceComm_SendByte (AlnenorDeviceComm.CDeviceComm* comm, byte bByte) {
+internal static bool CDeviceComm_SendByte (CDeviceComm* comm, byte bByte) {
     return CPortMan_Write((CPortMan*)comm, bByte);
 }
 
@@ -513,26 +512,26 @@ internal static ushort XModemCrc (byte* ptr, int count) {
     return (ushort)(crc & 0xffff);
 }
 
-internal static AlnenorDeviceComm.CHModem* CHModem_Construct (AlnenorDeviceComm.CHModem* modem, AlnenorDeviceComm.CDeviceComm* pComm) {
+internal static CHModem* CHModem_Construct (CHModem* modem, CDeviceComm* pComm) {
     *(int*)((byte*)modem + 4) = 0;
     *(int*)((byte*)modem + 12) = 0;
-    *(AlnenorDeviceComm.CDeviceComm**)modem = pComm;
+    *(CDeviceComm**)modem = pComm;
     return modem;
 }
 
-internal static void CHModem_Destroy(AlnenorDeviceComm.CHModem* modem) {
+internal static void CHModem_Destroy(CHModem* modem) {
 }
 
-internal static void CHModem_SendAck(AlnenorDeviceComm.CHModem* modem) {
-    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, 6);
+internal static void CHModem_SendAck(CHModem* modem) {
+    CDeviceComm_SendByte(*(CDeviceComm**)modem, 6);
 }
 
 /// <summary>
 /// Discards input until a read times out (-1), pausing 100 ms between purges, so the NAK is sent on
 /// a quiet line. It then sends NAK (21).
 /// </summary>
-internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
-    AlnenorDeviceComm.CDeviceComm* comm = *(AlnenorDeviceComm.CDeviceComm**)modem;
+internal static void CHModem_PurgeAndNak(CHModem* modem) {
+    CDeviceComm* comm = *(CDeviceComm**)modem;
     do
     {
         CPortMan_PurgeInput((CPortMan*)comm);
@@ -546,8 +545,8 @@ internal static void CHModem_PurgeAndNak(AlnenorDeviceComm.CHModem* modem) {
 /// Sends 'C' to request CRC mode and resets both end-of-transfer flags, the block size and the last
 /// block number.
 /// </summary>
-internal static void CHModem_RequestCrcMode(AlnenorDeviceComm.CHModem* modem) {
-    CDeviceComm_SendByte(*(AlnenorDeviceComm.CDeviceComm**)modem, 67);
+internal static void CHModem_RequestCrcMode(CHModem* modem) {
+    CDeviceComm_SendByte(*(CDeviceComm**)modem, 67);
     *(sbyte*)((byte*)modem + 16) = 1;
     *(sbyte*)((byte*)modem + 17) = 1;
     *(int*)((byte*)modem + 4) = 0;
@@ -559,7 +558,7 @@ internal static void CHModem_RequestCrcMode(AlnenorDeviceComm.CHModem* modem) {
 /// transfer was acknowledged (code 6). Each 'C' poll is retried up to 10 times until a header byte
 /// arrives (code 2).
 /// </summary>
-internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
+internal static bool CHModem_Receive(CHModem* modem, CStringA* pCollector, uint ExpectedBufferSize) {
     int code;
     int attempt;
     code = 0;
@@ -576,7 +575,7 @@ internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA*
         }
         if (code != 0)
         {
-            CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
+            CDeviceComm_PostTransferProgress(*(CDeviceComm**)modem);
         }
     }
     uint size = (uint)CSimpleStringA_GetLength((CSimpleStringA*)pCollector);
@@ -616,7 +615,7 @@ internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA*
         }
         if (code != 0)
         {
-            CDeviceComm_PostTransferProgress(*(AlnenorDeviceComm.CDeviceComm**)modem);
+            CDeviceComm_PostTransferProgress(*(CDeviceComm**)modem);
         }
     }
     while (code != 6 && code != 0);
@@ -631,9 +630,9 @@ internal static bool CHModem_Receive(AlnenorDeviceComm.CHModem* modem, CStringA*
 /// caller reads the block body. -1 (nothing received) returns 0, and an unknown byte is drained and
 /// NAKed (4).
 /// </summary>
-internal static int CHModem_ReadHeader (AlnenorDeviceComm.CHModem* modem) {
+internal static int CHModem_ReadHeader (CHModem* modem) {
     int result = 2;
-    *(int*)((byte*)modem + 8) = CPortMan_Read((CPortMan*)(*(AlnenorDeviceComm.CDeviceComm**)modem));
+    *(int*)((byte*)modem + 8) = CPortMan_Read((CPortMan*)(*(CDeviceComm**)modem));
     int header = *(int*)((byte*)modem + 8);
     switch (header)
     {
@@ -689,9 +688,9 @@ internal static int CHModem_ReadHeader (AlnenorDeviceComm.CHModem* modem) {
 /// Validates and stores one block whose size was set by the preceding header. Returns 1 for a
 /// repeated block, which is ACKed but not stored, 3 for a new block, and 4 after a drain and NAK.
 /// </summary>
-internal static int CHModem_ReadBlock(AlnenorDeviceComm.CHModem* modem) {
+internal static int CHModem_ReadBlock(CHModem* modem) {
     int result;
-    AlnenorDeviceComm.CDeviceComm* comm = *(AlnenorDeviceComm.CDeviceComm**)modem;
+    CDeviceComm* comm = *(CDeviceComm**)modem;
     byte* xBuffer;
     xBuffer = (byte*)(*(sbyte**)((byte*)modem + 1044)) + *(int*)((byte*)modem + 1048);
     uint NumberRead;
@@ -771,26 +770,26 @@ internal static int CHModem_ReadBlock(AlnenorDeviceComm.CHModem* modem) {
     return result;
 }
 
-internal static void CMessageDetails_ClearReady (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_ClearReady (CMessageDetails* message) {
     *((sbyte*)message + 20) = 0;
 }
 
-internal static void CMessageDetails_SetReady (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetReady (CMessageDetails* message) {
     *((sbyte*)message + 20) = 1;
 }
 
-internal static bool CMessageDetails_IsReady (AlnenorDeviceComm.CMessageDetails* message) {
+internal static bool CMessageDetails_IsReady (CMessageDetails* message) {
     return *((byte*)message + 20) != 0;
 }
 
-internal static void CMessageDetails_Destroy (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_Destroy (CMessageDetails* message) {
     CStringA_Destroy((CStringA*)message);
 }
 
 /// <summary>
 /// Defaults: '??' code, offset -1, length 0, type 1, not ready, reply byte ' '.
 /// </summary>
-internal static void CMessageDetails_SetDefaults (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetDefaults (CMessageDetails* message) {
     CMessageDetails_ClearReady(message);
     *((sbyte*)message + 4) = 63;
     *((sbyte*)message + 5) = 63;
@@ -801,24 +800,24 @@ internal static void CMessageDetails_SetDefaults (AlnenorDeviceComm.CMessageDeta
     *((sbyte*)message + 32) = 32;
 }
 
-internal static void CMessageDetails_SetWholePayload (AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetWholePayload (CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
     *(int*)((byte*)message + 12) = CSimpleStringA_GetLength((CSimpleStringA*)message);
     *(int*)((byte*)message + 16) = 1;
     CMessageDetails_SetReady(message);
 }
 
-internal static void CMessageDetails_SetRejected(AlnenorDeviceComm.CMessageDetails* message) {
+internal static void CMessageDetails_SetRejected(CMessageDetails* message) {
     *(int*)((byte*)message + 16) = 4;
 }
 
 /// <summary>
 /// Type 4 (rejected) is kept as set and the message is not reparsed.
 /// </summary>
-internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t CMessageDetails_Parse(AlnenorDeviceComm.CMessageDetails* message) {
+internal static CMessageDetails.PayloadType_t CMessageDetails_Parse(CMessageDetails* message) {
     if (*(int*)((byte*)message + 16) == 4)
     {
-        return (AlnenorDeviceComm.CMessageDetails.PayloadType_t)(*(int*)((byte*)message + 16));
+        return (CMessageDetails.PayloadType_t)(*(int*)((byte*)message + 16));
     }
     if (CMessageDetails_IsReply(message))
     {
@@ -828,14 +827,14 @@ internal static AlnenorDeviceComm.CMessageDetails.PayloadType_t CMessageDetails_
     {
         bfd(message);
     }
-    return (AlnenorDeviceComm.CMessageDetails.PayloadType_t)(*(int*)((byte*)message + 16));
+    return (CMessageDetails.PayloadType_t)(*(int*)((byte*)message + 16));
 }
 
 /// <summary>
 /// The byte two before the end is taken as the reply code; for lengths below 2 index 0 is used
 /// instead. It is kept at +32 only when it is 5, 6 or 21.
 /// </summary>
-internal static int CMessageDetails_ParseReply (AlnenorDeviceComm.CMessageDetails* message) {
+internal static int CMessageDetails_ParseReply (CMessageDetails* message) {
     *(int*)((byte*)message + 8) = 0;
     *(int*)((byte*)message + 12) = CSimpleStringA_GetLength((CSimpleStringA*)message);
     int replyIndex;
@@ -859,7 +858,7 @@ internal static int CMessageDetails_ParseReply (AlnenorDeviceComm.CMessageDetail
 /// <summary>
 /// Gives out data only once the message is marked ready; pData points offset +8 into the string.
 /// </summary>
-internal static bool CMessageDetails_GetData (AlnenorDeviceComm.CMessageDetails* message, sbyte** pData, uint* Length) {
+internal static bool CMessageDetails_GetData (CMessageDetails* message, sbyte** pData, uint* Length) {
     if (CMessageDetails_IsReady(message))
     {
         *pData = CSimpleStringA_GetBuffer((CSimpleStringA*)message, CSimpleStringA_GetLength((CSimpleStringA*)message));
