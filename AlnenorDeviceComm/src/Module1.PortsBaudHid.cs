@@ -410,17 +410,15 @@ internal partial class Module1
         }
         if (bAllocNow != 0)
         {
-            uint count = hashSize;
             uint byteCount;
-            if (count <= 1073741823u)
+            if (hashSize <= 1073741823u)
             {
-                byteCount = count * 4;
+                byteCount = hashSize * 4;
             }
             else
             {
                 byteCount = 0xFFFFFFFFu;
             }
-            int allocated;
             FakeBaudMap.CAssoc** table = (FakeBaudMap.CAssoc**)NewArray(byteCount);
             *(int*)((nint)map + 4) = (int)table;
             int ok;
@@ -432,8 +430,7 @@ internal partial class Module1
             {
                 ok = 0;
             }
-            allocated = ok;
-            if (allocated == 0)
+            if (ok == 0)
             {
                 AfxThrowInvalidArgException();
             }
@@ -461,8 +458,7 @@ internal partial class Module1
         {
             argsValid = 1;
         }
-        int isValid = argsValid;
-        if (isValid == 0)
+        if (argsValid == 0)
         {
             AfxThrowInvalidArgException();
         }
@@ -536,16 +532,13 @@ internal partial class Module1
         {
             valid = 0;
         }
-        int result;
-        int check = valid;
-        if (check == 0)
+        if (valid == 0)
         {
             AfxThrowInvalidArgException();
         }
         // The second argument points to a string pointer and is dereferenced once; both arguments
         // must be non-null or this throws.
-        result = StringEquals(pElement1, (char*)(*(int*)pElement2)) ? 1 : 0;
-        return result;
+        return StringEquals(pElement1, (char*)(*(int*)pElement2)) ? 1 : 0;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
