@@ -322,12 +322,10 @@ internal static bool bdg (CDeviceComm* comm, bool newval) {
 /// Order matters: port settings and timeouts are applied before flag +297 is set through bdg.
 /// </summary>
 internal static bool CDeviceComm_ConfigurePort (CDeviceComm* comm) {
-    bool result = false;
     bja((CPortMan*)comm, *(int*)((byte*)comm + 316), 822083928u);
     CDeviceComm_SetLongTimeout(comm);
     biu((CPortMan*)comm);
-    result = bdg(comm, true);
-    return result;
+    return bdg(comm, true);
 }
 
 internal static bool CDeviceComm_Close (CDeviceComm* comm) {
@@ -578,8 +576,7 @@ internal static bool CHModem_Receive(CHModem* modem, CStringA* pCollector, uint 
             CDeviceComm_PostTransferProgress(*(CDeviceComm**)modem);
         }
     }
-    uint size = (uint)CSimpleStringA_GetLength((CSimpleStringA*)pCollector);
-    *(int*)((byte*)modem + 1048) = (int)size;
+    *(int*)((byte*)modem + 1048) = CSimpleStringA_GetLength((CSimpleStringA*)pCollector);
     // Room for one extra 1024-byte block past the expected size. For example, 4096 expected gives
     // a capacity of 5120, so a block that ends past the expected size still fits.
     int capacity = (int)ExpectedBufferSize + 1024;
