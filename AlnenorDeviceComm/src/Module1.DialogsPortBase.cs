@@ -364,7 +364,7 @@ internal partial class Module1
 		}
 	}
 
-	internal static unsafe void bxf(CSpecialBaudDlg* dialog)
+	internal static unsafe void ResetFields(CSpecialBaudDlg* dialog)
 	{
 		*(int*)((IntPtr)dialog + 116) = 0;
 		*(int*)((IntPtr)dialog + 120) = 0;

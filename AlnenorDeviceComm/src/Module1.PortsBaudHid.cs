@@ -1256,9 +1256,9 @@ internal partial class Module1
     /// <summary>
     /// Narrows the template id to 16 bits; higher bits are dropped.
     /// </summary>
-    internal static unsafe int bsr(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
+    internal static unsafe int CDialog_Create(CDialog* dialog, uint nIDTemplate, CWnd* pParentWnd)
     {
-        return bsr(dialog, (ushort)nIDTemplate, pParentWnd);
+        return CDialog_Create(dialog, (ushort)nIDTemplate, pParentWnd);
     }
 
     internal static unsafe void EnableControl(CWnd* window)
