@@ -60,8 +60,8 @@ internal partial class Module1
 	internal static unsafe void DoDataExchange(CCommDetailsDlg* dialog, CDataExchange* pDX)
 	{
 		CWnd_DoDataExchange((CWnd*)dialog, pDX);
-		DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)dialog + 116));
-		DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)dialog + 120));
+		DDX_Text(pDX, 13009, (ATL.CStringW*)((IntPtr)dialog + 116));
+		DDX_Text(pDX, 13038, (ATL.CStringW*)((IntPtr)dialog + 120));
 	}
 
 	internal static unsafe AFX_MSGMAP* GetMessageMap(CCommDetailsDlg* dialog)
@@ -218,12 +218,12 @@ internal partial class Module1
 	internal static unsafe void DoDataExchange(CHidDetails* dialog, CDataExchange* pDX)
 	{
 		CWnd_DoDataExchange((CWnd*)dialog, pDX);
-		DDX_Text(pDX, 13009, (global::ATL.CStringW*)((IntPtr)dialog + 116));
-		DDX_Text(pDX, 13010, (global::ATL.CStringW*)((IntPtr)dialog + 120));
-		DDX_Text(pDX, 13011, (global::ATL.CStringW*)((IntPtr)dialog + 124));
-		DDX_Text(pDX, 13012, (global::ATL.CStringW*)((IntPtr)dialog + 128));
-		DDX_Text(pDX, 13013, (global::ATL.CStringW*)((IntPtr)dialog + 132));
-		DDX_Text(pDX, 13038, (global::ATL.CStringW*)((IntPtr)dialog + 136));
+		DDX_Text(pDX, 13009, (ATL.CStringW*)((IntPtr)dialog + 116));
+		DDX_Text(pDX, 13010, (ATL.CStringW*)((IntPtr)dialog + 120));
+		DDX_Text(pDX, 13011, (ATL.CStringW*)((IntPtr)dialog + 124));
+		DDX_Text(pDX, 13012, (ATL.CStringW*)((IntPtr)dialog + 128));
+		DDX_Text(pDX, 13013, (ATL.CStringW*)((IntPtr)dialog + 132));
+		DDX_Text(pDX, 13038, (ATL.CStringW*)((IntPtr)dialog + 136));
 	}
 
 	internal static unsafe AFX_MSGMAP* GetMessageMap(CHidDetails* dialog)
@@ -245,7 +245,7 @@ internal partial class Module1
 	{
 		CWnd_DoDataExchange((CWnd*)dialog, pDX);
 		DDX_Control(pDX, 13019, (CWnd*)((IntPtr)dialog + 232));
-		DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)dialog + 316));
+		DDX_CBString(pDX, 13019, (ATL.CStringW*)((IntPtr)dialog + 316));
 		DDX_Control(pDX, 13038, (CWnd*)((IntPtr)dialog + 320));
 		if (*(int*)pDX == 0)
 		{
@@ -317,7 +317,7 @@ internal partial class Module1
 		DDX_Text(pDX, 13046, (int*)((IntPtr)dialog + 140));
 		DDX_Text(pDX, 13047, (int*)((IntPtr)dialog + 144));
 		DDX_Text(pDX, 13039, (double*)((IntPtr)dialog + 152));
-		DDX_CBString(pDX, 13019, (global::ATL.CStringW*)((IntPtr)dialog + 160));
+		DDX_CBString(pDX, 13019, (ATL.CStringW*)((IntPtr)dialog + 160));
 		DDX_Control(pDX, 13019, (CWnd*)((IntPtr)dialog + 164));
 		DDX_Check(pDX, 13048, (int*)((IntPtr)dialog + 248));
 	}
@@ -359,7 +359,7 @@ internal partial class Module1
 		int selection = CComboBox_GetCurSel((CComboBox*)((IntPtr)dialog + 164));
 		if (selection >= 0)
 		{
-			CComboBox_GetLBText((CComboBox*)((IntPtr)dialog + 164), selection, (global::ATL.CStringW*)((IntPtr)dialog + 160));
+			CComboBox_GetLBText((CComboBox*)((IntPtr)dialog + 164), selection, (ATL.CStringW*)((IntPtr)dialog + 160));
 			bxc(dialog);
 		}
 	}
