@@ -253,9 +253,9 @@ internal unsafe partial class Module1
 		}
 		// Only the caller that brings the attachment count to zero unhooks from the runtime; the
 		// exit work runs first in every case.
-		bool num = Interlocked.Decrement(ref __runtime_attachment_refcount) == 0;
+		bool lastAttachment = Interlocked.Decrement(ref __runtime_attachment_refcount) == 0;
 		FinalExitWork();
-		if (num)
+		if (lastAttachment)
 		{
 			UnhookFromRuntime();
 		}
@@ -267,9 +267,9 @@ internal unsafe partial class Module1
 	{
 		try
 		{
-			bool flag = Interlocked.Decrement(ref __runtime_attachment_refcount) == 0;
+			bool lastAttachment = Interlocked.Decrement(ref __runtime_attachment_refcount) == 0;
 			FinalExitWork();
-			if (flag)
+			if (lastAttachment)
 			{
 				UnhookFromRuntime();
 			}
@@ -1234,12 +1234,12 @@ internal unsafe partial class Module1
 
 	internal static void AttachCopy(CComVariant* This, tagVARIANT* pSrc)
 	{
-		int num = InternalCopy(This, pSrc);
-		if (num < 0)
+		int hr = InternalCopy(This, pSrc);
+		if (hr < 0)
 		{
 			*(short*)This = 10;
-			*((int*)This + 2) = num;
-			CheckHR(num);
+			*((int*)This + 2) = hr;
+			CheckHR(hr);
 		}
 	}
 
