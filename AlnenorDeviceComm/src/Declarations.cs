@@ -340,7 +340,7 @@ unsafe partial class Module1
 	static extern void CStringA_Destroy(CStringA* a);
 	static extern char* CSimpleStringW_GetString(CSimpleStringW* a);
 	static extern void CStringW_Assign(int a, CStringW* b);
-	static extern void CStringW_Empty(CStringW* a);
+	static extern void CStringW_Destroy(CStringW* a);
 	static extern void CSimpleStringA_Empty(CSimpleStringA* a);
 	static extern int CSimpleStringA_GetAt(CSimpleStringA* a, int b);
 	static extern sbyte* CSimpleStringA_GetBuffer(CSimpleStringA* a, int b);
@@ -358,7 +358,7 @@ unsafe partial class Module1
 	static extern uint CArchive_Read(CArchive* a, void* b, uint c);
 	static extern void CArchive_Write(CArchive* a, void* b, uint c);
 	static extern void* NewArray(uint a);
-	static extern void CSimpleStringW_Construct(CSimpleStringW* a);
+	static extern void CSimpleStringW_Empty(CSimpleStringW* a);
 	static extern void CStringArray_Destroy(CStringArray* a);
 	static extern void CObArray_SetSize(CObArray* a, int b, int c);
 	static extern void cny(CObArray* a);

@@ -601,7 +601,7 @@ internal partial class Module1
 
     internal static unsafe void ResetName(CMapStringToPort* PortList, ATL.CStringW* AnyName)
     {
-        CStringW_Empty(AnyName);
+        CStringW_Destroy(AnyName);
     }
 
     internal static unsafe CRuntimeClass* GetDetailsRuntimeClass()
@@ -616,10 +616,10 @@ internal partial class Module1
         memset((void*)((nint)info + 4), 0, 12u);
         *(int*)((nint)info + 4) = 12;
         memset((void*)((nint)info + 16), 0, 64u);
-        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 88));
-        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 96));
-        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 92));
-        CSimpleStringW_Construct((ATL.CSimpleStringW*)((nint)info + 100));
+        CSimpleStringW_Empty((ATL.CSimpleStringW*)((nint)info + 88));
+        CSimpleStringW_Empty((ATL.CSimpleStringW*)((nint)info + 96));
+        CSimpleStringW_Empty((ATL.CSimpleStringW*)((nint)info + 92));
+        CSimpleStringW_Empty((ATL.CSimpleStringW*)((nint)info + 100));
         // The preparsed-data slot is cleared first, as a freshly allocated object holds nothing
         // there yet, so the release below frees no stray pointer.
         *(int*)((nint)info + 80) = 0;
