@@ -347,7 +347,7 @@ unsafe partial class Module1
 	static extern void CSimpleStringA_ReleaseBuffer(CSimpleStringA* a, int b);
 	static extern void* CPtrList_RemoveHead(CPtrList* a);
 	static extern __POSITION* CPtrList_AddTail(CPtrList* a, void* b);
-	static extern void DestroyPtrList(CPtrList* a);
+	static extern void CPtrList_Destroy(CPtrList* a);
 	static extern void DeleteArray(int a);
 	static extern void DeleteArray(void* a);
 	static extern void CSimpleStringA_AppendChar(CSimpleStringA* a, sbyte b);

@@ -17,12 +17,12 @@ internal static CMessageDetails* CAsyncParser_GetReply (CAsyncParser* parser) {
     return CMessageFifoA_RemoveHead((CMessageFifoA*)((byte*)parser + 52));
 }
 
-internal static void DestroyMessagePtrList(MessagePtrList* list) {
-    DestroyMessagePtrListBase((MessagePtrListBase*)list);
+internal static void MessagePtrList_Destroy(MessagePtrList* list) {
+    MessagePtrListBase_Destroy((MessagePtrListBase*)list);
 }
 
-internal static void DestroyMessagePtrListBase(MessagePtrListBase* list) {
-    DestroyPtrList((CPtrList*)list);
+internal static void MessagePtrListBase_Destroy(MessagePtrListBase* list) {
+    CPtrList_Destroy((CPtrList*)list);
 }
 
 /// <summary>
